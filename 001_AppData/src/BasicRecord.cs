@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+namespace App.Data
+{
+    /// <summary>
+    /// One row of the DataplanAM_AM_Playlist_Track_Large_Override table, holding only the Handle,
+    /// Artwork_PID, Asset_Flavor_ID and Persistent_ID columns.
+    /// </summary>
+    internal sealed class BasicRecord
+    {
+        #region Field Members
+        private long id;
+        private System.Nullable<long> parentId = null;
+        private System.Nullable<long> ownerId = null;
+        private string category;
+        #endregion
+        #region Properties
+        internal long Id { get { return id; } }
+        internal
+#region Type Safe Property
+System.Nullable<long> ParentId
+#endregion
+ { get { return parentId ; } }
+        internal
+#region Type Safe Property
+System.Nullable<long> OwnerId
+#endregion
+ { get { return ownerId ; } }
+        internal
+string Category { get { return category; } }
+        #endregion
+        #region Methods
+        /// <summary>
+        /// Follows the same reading rules as ExtendedRecord.LoadAll. An empty table gives an empty
+        /// dictionary, never null.
+        /// </summary>
+        internal static Dictionary<long, BasicRecord> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null ) {
+            Dictionary<long, BasicRecord> objects = new Dictionary<long, BasicRecord>();
+            using (IDbCommand com = database.CreateCommand("SELECT * FROM [DataplanAM_AM_Playlist_Track_Large_Override]", connection, transaction))
+            {
+                IDataReader r = com.ExecuteReader();
+                int idOrdinal = r.GetOrdinal("Handle");
+                int parentIdOrdinal = r.GetOrdinal("Artwork_PID");
+                int ownerIdOrdinal = r.GetOrdinal("Asset_Flavor_ID");
+                int categoryOrdinal = r.GetOrdinal("Persistent_ID");
+                while (r.Read())
+                {
+                    BasicRecord record = new BasicRecord();
+                    if (idOrdinal >= 0) record.id = (long)r.GetValue(idOrdinal);
+                    if (parentIdOrdinal >= 0) { record.parentId = r.GetValue(parentIdOrdinal) as System.Nullable<long>; }
+                    else { System.Nullable<long> noLong = null; record.parentId = noLong; }
+                    if (ownerIdOrdinal >= 0) { record.ownerId = r.GetValue(ownerIdOrdinal) as System.Nullable<long>; }
+                    else { System.Nullable<long> noLong = null; record.ownerId = noLong; }
+                    // Persistent_ID is read here as a string, while ExtendedRecord reads the same
+                    // column name as a double. A value not boxed as string reads as null.
+                    if (categoryOrdinal >= 0) { record.category = r.GetValue(categoryOrdinal) as string; }
+                    else { record.category = null; }
+                    // A repeated Handle overwrites the earlier entry, so the last row read wins.
+                    objects[record.id] = record;
+                }
+            }
+            return objects;
+        }
+        #endregion
+    }
+}

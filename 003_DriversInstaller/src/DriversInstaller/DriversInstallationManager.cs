@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Common.WinInterop.ExceptionHandling;
+using Common.WinInterop.WinApi.Consts;
+using Common.WinInterop.WinApi.WinApiWrappers;
+using Common.WinInterop.WinApiWrappers;
+using CustomProgressDialog;
+using CustomProgressDialog.UI;
+using DriversInstaller.CustomInstaller;
+using DriversInstaller.DriversInstaller;
+using Downloads;
+
+namespace DriversInstaller
+{
+    /// <summary>
+    /// Tracks one driver job through the phases Unknown (idle), Folder (downloading), File
+    /// (installing) and Link (finished or failed), and relays the downloader's and install job's
+    /// events to subscribers.
+    /// </summary>
+    public sealed class DriversInstallationManager : IDriverManager
+    {
+        private readonly InstallJobContext _driversInstallationData;
+        private readonly DriverDownloader _downloadProcessingExecutor;
+        private readonly DriverInstallJob _driversProcessingExecutor;
+        private ShellItemKind _driversInstallationProcessState;
+        private readonly Common.WinInterop.Synchronization.ReaderWriterLockSlim _classOperationLock = new Common.WinInterop.Synchronization.ReaderWriterLockSlim();
+
+        #region Events
+        public event Action<List<Error>, Exception, bool, bool> ExceptionOccurs;
+        public event Action<UInt64, UInt64> DownloadProgressChanged;
+        public event EventHandler DownloadCanceled;
+        public event Action<String> MsIinstallinStarted;
+        public event Action<String> MsIinstallinFinished;
+        public event Action<Boolean> DriversInstallationProcessFinished;
+        public event Action<Boolean> DriversExtractingFinished;
+        public event EventHandler DriversExtractingStarted;
+        #endregion
+
+        /// <summary>
+        /// A null or empty product name returns before any field is set, so no other member may be
+        /// called on such an instance.
+        /// </summary>
+        public DriversInstallationManager(string productName, string companyName = "Dratedex") 
+        {
+            if (string.IsNullOrEmpty(productName))
+            {
+                return;
+            }
+
+            _driversInstallationData = new InstallJobContext
+                                           {
+                                               ErrorsHolder = new ErrorCollection(),
+                                               CompanyName = companyName,
+                                               ProductName = productName,
+                                           };
+
+            _downloadProcessingExecutor = new DriverDownloader(_driversInstallationData);
+            _downloadProcessingExecutor.ProgressChanged += _downloadProcessingExecutor_ProgressChanged;
+            _downloadProcessingExecutor.ExceptionOccurs += _driversProcessingExecutor_ExceptionOccurs;
+            _downloadProcessingExecutor.Completed += _downloadProcessingExecutor_Completed;
+            _driversProcessingExecutor = new DriverInstallJob(_driversInstallationData);
+            _driversProcessingExecutor.ExceptionOccurs += _driversProcessingExecutor_ExceptionOccurs;
+            // The job's status and log strings are relayed unchanged as the started and finished
+            // notifications.
+            _driversProcessingExecutor.StatusChanged += inifPath => MsIinstallinStarted?.Invoke(inifPath);
+            _driversProcessingExecutor.MessageLogged += inifPath => MsIinstallinFinished?.Invoke(inifPath);
+            _driversProcessingExecutor.BusyChanged += _driversProcessingExecutor_DriversInstallationProcessFinished;
+            _driversProcessingExecutor.InstallCompleted += b => DriversExtractingFinished?.Invoke(b);
+            _driversProcessingExecutor.InstallStarting += (sender, args) => DriversExtractingStarted?.Invoke(sender, args);
+            
+
+            try
+            {
+                // The cache folder is
+                // CommonApplicationData\company\product\DriversCacheDataDirName, for example
+                // C:\ProgramData\<company>\<product>\<cache dir>, shared by all users of the
+                // machine.
+                _driversInstallationData.DriversInstallCacheDir = Path.Combine(
+                                               Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+                                               Path.Combine(Path.Combine(_driversInstallationData.CompanyName,
+                                                                         _driversInstallationData.ProductName),
+                                                                         ConstStrings.DriversCacheDataDirName));
+                if (!Directory.Exists(_driversInstallationData.DriversInstallCacheDir))
+                {
+                    DirectoryInfo dirInf = Directory.CreateDirectory(_driversInstallationData.DriversInstallCacheDir);
+                }
+
+                _driversInstallationData.TempDriverName = Path.Combine(_driversInstallationData.DriversInstallCacheDir,
+                                                                       ConstStrings.DriversTempFileName);
+                _driversInstallationData.LoadedDriverName = Path.Combine(_driversInstallationData.DriversInstallCacheDir,
+                                                                       ConstStrings.LoadedDriverName);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        #region properties realization
+        public bool VistaOrLater => _driversInstallationData._vistaOrLater;
+        #endregion
+
+        #region methods realization
+        public bool NeedShowAsterisk()
+        {
+            // If the lock isn't obtained within one second the state is still read; the finally
+            // block releases only a lock actually held.
+            bool lockTakenMsg = _classOperationLock.TryEnterWriteLock(1000);
+            try
+            {
+                // True only while a download or an installation is running.
+                switch (_driversInstallationProcessState)
+                {
+                    case ShellItemKind.Unknown:
+                        return false;
+                    case ShellItemKind.Folder:
+                        return true;
+                    case ShellItemKind.File:
+                        return true;
+                    case ShellItemKind.Link:
+                        return false;    
+                    default:
+                        return false;
+                }
+            }
+            finally
+            {
+                if (_classOperationLock.IsWriteLockHeld)
+                {
+                    _classOperationLock.ExitWriteLock();
+                }
+            }
+            
+        }
+        public void ForceCancel()
+        {
+            // Same one-second lock attempt as above; the state is acted on whether or not the lock
+            // was taken.
+            bool lockTakenMsg = _classOperationLock.TryEnterWriteLock(1000);
+            try 
+            {
+                // Only a download can be stopped; once installation has begun a cancel does
+                // nothing.
+                switch (_driversInstallationProcessState)
+                {
+                    case ShellItemKind.Unknown:
+                        
+                        return;
+                    case ShellItemKind.Folder:
+                        _downloadProcessingExecutor.StopDownload();
+                        return;
+                    case ShellItemKind.File:
+                        return;
+                    case ShellItemKind.Link:
+                        return;
+                    default:
+                        return;
+                }
+            }
+            finally
+            {
+                if (_classOperationLock.IsWriteLockHeld)
+                {
+                    _classOperationLock.ExitWriteLock();
+                }
+            }
+        }
+
+        void DrvManChangeStateHandler(ShellItemKind driversInstallationProcessState)
+        {
+            _classOperationLock.EnterWriteLock();
+            try
+            {
+                _driversInstallationProcessState = driversInstallationProcessState;
+            }
+            finally
+            {
+                if (_classOperationLock.IsWriteLockHeld)
+                {
+                    _classOperationLock.ExitWriteLock();
+                }
+            }
+        }
+        public void StartDriverInstallationProcess(Uri uri)
+        {
+            // The URI is stored even when the cached package is used and no download follows.
+            _downloadProcessingExecutor.DownloadUri = uri;
+            var dirInf = new DirectoryInfo(_driversInstallationData.DriversInstallCacheDir);
+            FileInfo[] files = dirInf.GetFiles();
+            // With more than one file in the cache folder the downloader cleans it before the
+            // package check; its result is not used.
+            if (files.Length > 1)
+            {
+                var result = _downloadProcessingExecutor.CleanDriversFolder();
+            }
+
+            // A package already in the cache is installed straight away, without downloading.
+            if (File.Exists(_driversInstallationData.LoadedDriverName))
+            {
+                // The phase is set before the work starts, so a cancel or query arriving during
+                // the call sees it.
+                DrvManChangeStateHandler(ShellItemKind.File);
+                _driversProcessingExecutor.InstallAll();
+                return;
+            }
+
+            // With an invalid URI nothing starts, no event is raised and the phase stays as it
+            // was.
+            if (_downloadProcessingExecutor.IsDownloadUriValid())
+            {
+                DrvManChangeStateHandler(ShellItemKind.Folder);
+                _downloadProcessingExecutor.StartDownload();
+            }
+        }
+
+        /// <summary>
+        /// A finished download leads straight into installation of the downloaded package.
+        /// </summary>
+        private void _downloadProcessingExecutor_Completed(object sender, EventArgs e)
+        {
+            DrvManChangeStateHandler(ShellItemKind.File);
+            _driversProcessingExecutor.InstallAll();
+        }
+
+        private void _driversProcessingExecutor_ExceptionOccurs(List<Error> errors, Exception exception, bool showCustomUi, bool serious)
+        {
+            // An error from either the downloader or the install job ends the process, so no
+            // asterisk is shown afterwards.
+            _driversInstallationProcessState = ShellItemKind.Link;
+            ExceptionOccurs?.Invoke(errors, exception, showCustomUi, serious);
+        }
+
+        private void _downloadProcessingExecutor_ProgressChanged(ulong received, ulong total)
+        {
+            DownloadProgressChanged?.Invoke(received, total);
+        }
+
+        /// <summary>
+        /// Every BusyChanged from the install job ends the process, whatever the flag's value.
+        /// </summary>
+        private void _driversProcessingExecutor_DriversInstallationProcessFinished(bool isLoadedDriver)
+        {
+            DrvManChangeStateHandler(ShellItemKind.Link);
+            DriversInstallationProcessFinished?.Invoke(isLoadedDriver);
+        }
+
+        #endregion
+
+    }
+}

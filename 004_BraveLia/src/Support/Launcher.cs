@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Windows;
+using System.Windows.Threading;
+using BraveLia;
+
+namespace Support
+{
+    public class Launcher
+    {
+        private static bool ShowMainWindow = true;
+        private static string AllPassedLogs = "";
+
+        public static void RunCrashReport(string[] args)
+        {
+            var startupArgs = new List<string>(args);
+
+            var silentMode = false;
+
+            string crashLogPath = null;
+            if (startupArgs != null)
+            {
+                if (startupArgs.Contains(@"--silent"))
+                    silentMode = true;
+
+                int pathIndex = startupArgs.IndexOf(@"--path");
+
+                if (pathIndex >= 0)
+                {
+                    if (startupArgs.Count >= pathIndex + 2)
+                        crashLogPath = startupArgs[pathIndex + 1];
+                }
+            }
+
+            bool pathExists = false;
+
+            try
+            {
+                pathExists = crashLogPath != null && File.Exists(crashLogPath);
+
+                if (silentMode && ShowMainWindow && !pathExists && Utilities.GetFileSizeInMBytesApprox(PathBuilder.GetPath(@"WALTRWin")) <= 0)
+                {
+                    Application.Current.Shutdown();
+                    return;
+                }
+            }
+            catch
+            {
+            }
+
+            MainWindow mainWindow = null;
+            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(
+                ()
+                    => { mainWindow = Application.Current.MainWindow as MainWindow; }));
+
+            if (mainWindow != null)
+            {
+                try
+                {
+                    var crashText = crashLogPath != null ? Utilities.LoadTextFromFile(crashLogPath) : null;
+
+                    if (crashText == null)
+                        crashText = "";
+
+                    crashText = AllPassedLogs = crashText + AllPassedLogs;
+
+                    crashText += Utilities.GetAllLogs(PathBuilder.GetPath(@"WALTRWin"));
+
+                    var logsText = Utilities.ReadLogFile(PathBuilder.GetPath(@"logs"));
+
+                    mainWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(
+                    () =>
+                    {
+                        mainWindow.CrashText = crashText;
+                        mainWindow.LogsText = logsText;
+
+                        if (ShowMainWindow)
+                            mainWindow.SysInfoText = Utilities.GetSystemInfoText();
+
+                        if (pathExists)
+                            mainWindow.CustomErrorLocations.Add(crashLogPath);
+                    }));
+                }
+                catch
+                {
+                }
+
+                mainWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(mainWindow.Activate));
+            }
+
+            ShowMainWindow = false;
+        }
+    }
+}

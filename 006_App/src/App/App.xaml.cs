@@ -1,0 +1,130 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Resources;
+using System.Threading;
+using System.Windows;
+using Common.Core.Logging;
+using Common.WinInterop.Helpers;
+using GoogleAnalytics.MeasurementProtocol;
+using GoogleAnalytics.MeasurementProtocol.Measurements;
+using Microsoft.Win32;
+
+namespace App
+{
+    public sealed partial class WaltrApplication : Application
+    {
+        public WaltrApplication()
+        {
+        }
+
+        public static WaltrApplication CurrentApp
+        {
+            get { return Application.Current as WaltrApplication; }
+        }
+
+        public bool TrackMeasurement(IMeasurement measurement)
+        {
+            bool result = false;
+            if (AllowAnalyticsTracking)
+            {
+                var send = CurrentTracker.AddMeasurement(measurement);
+                result = CurrentTracker.Track();
+                if (!result)
+                    Logger.Log("Application crashes track is not sent");
+            }
+
+            return result;
+        }
+
+        public GoogleAnalytics.MeasurementProtocol.Tracker CurrentTracker { get; private set; }
+
+        public bool AllowAnalyticsTracking { get; private set; }
+
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            TypeRegistry.RegisterSingleton<IDeviceDetector, DeviceDetector>();
+            TypeRegistry.RegisterSingleton<ILogSink, ViewModelTypeMapper>();
+            TypeRegistry.Register<IAppSettings, AppSettings>();
+
+            CurrentTracker = new Tracker(new GeneralMeasurements("UA-XXXXXXXX-X", "1", @"SOFTWARE\Dratedex\WALTR"));
+
+            InitializeAnalyticsTrackingAvailability();
+
+            StartupHandler.HandleArguments(e.Args);
+        }
+
+        private void InitializeAnalyticsTrackingAvailability()
+        {
+            Logger.Log("InitializeAnalyticsTrackingAvailability called");
+            AllowAnalyticsTracking = false;
+            try
+            {
+                var key = RegistryHelper.SafeOpenSubKey(Registry.LocalMachine, @"SOFTWARE\Dratedex\WALTR");
+                if (key != null)
+                {
+                    AllowAnalyticsTracking = Convert.ToBoolean(RegistryHelper.SafeGetValue(key, "AllowAnonymousReport"));
+                }
+            }
+            catch (Exception ex)              
+            {
+                Logger.Log(string.Format("InitializeAnalyticsTrackingAvailability failed : \n {0} \n", ex.Message));
+            }
+        }
+
+        public static void ExtractEmbeddedFiles(string namePart, string targetDirectory)
+        {
+            UnmanagedMemoryStream stream = null;
+
+            try
+            {
+
+                var curAssembly = Assembly.GetExecutingAssembly();
+                var curCulture = Thread.CurrentThread.CurrentCulture;
+                var resourceName = curAssembly.GetName().Name + ".g";
+                var resourceManager = new ResourceManager(resourceName, curAssembly);
+                var resourceSet = resourceManager.GetResourceSet(curCulture, true, true);
+
+                foreach (DictionaryEntry resource in resourceSet)
+                {
+                    if (resource.Key.ToString().ToLower().IndexOf(namePart, StringComparison.Ordinal) >= 0)
+                    {
+                        stream = resource.Value as UnmanagedMemoryStream;
+                        var buffer = new byte[stream.Length];
+                        var x = stream.Read(buffer, 0, buffer.Length);
+                        var vvvv = resource.Key.ToString();
+                        var pos1 = vvvv.LastIndexOf("/") + 1;
+                        var len = vvvv.Length - pos1;
+                        var path = resource.Key.ToString().Substring(pos1, len);
+
+                        var fs = new FileStream(targetDirectory + "\\" + path, FileMode.Create);
+                        fs.Write(buffer, 0, buffer.Length);
+                        fs.Close();
+                        stream.Close();
+                    }
+                }
+            }
+            catch
+            {            }
+            finally
+            {
+                if (stream != null)
+                    stream.Close();
+            }
+
+        }
+
+        public static string GetFileVersion()
+        {
+            var fileinfo = new Assembly[] {Assembly.GetExecutingAssembly()};
+            var assembly = fileinfo[0];
+            var myFileVersionInfo = FileVersionInfo.GetVersionInfo(assembly.Location);
+            return myFileVersionInfo.FileVersion;
+        }
+    }
+}

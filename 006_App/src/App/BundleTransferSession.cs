@@ -1,0 +1,528 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using AMDeviceLib.Media;
+using Common.Core.Synchronization;
+
+namespace App {
+    internal sealed class BundleTransferSession {
+        public sealed class TrackWithSource {
+            private MediaTrack track;
+            private FileInfo fileInfo;
+            private MediaConversionSettings metaData;
+            public MediaTrack Track {
+                get {
+                    return track;
+                }
+                set {
+                    track = value;
+                }
+            }
+            public FileInfo FileInfo {
+                get {
+                    return fileInfo;
+                }
+                set {
+                    fileInfo = value;
+                }
+            }
+            public MediaConversionSettings MetaData {
+                get {
+                    return metaData;
+                }
+                set {
+                    metaData = value;
+                }
+            }
+        }
+		/// <summary>
+		/// Constructor
+		/// </summary>
+		/// <param name="bundleID">bundle id</param>
+		internal BundleTransferSession(string bundleID) {
+			this.BundleId = bundleID;
+            this.CurrentFileCreateFileParams = new MediaConversionSettings() {
+                Access = FileAccess.Write,
+                Mode = FileMode.Create,
+                Share =  FileShare.ReadWrite
+            };
+		}
+        private readonly List<TracksSectionType> dummyTracksSectionTypes = new List<TracksSectionType>() {
+                TracksSectionType.Movie,
+                TracksSectionType.Music,
+                TracksSectionType.Audiobook, 
+                TracksSectionType.Playlist,
+                TracksSectionType.Podcast,
+                TracksSectionType.Radio,
+                TracksSectionType.TVShow,
+                TracksSectionType.Audio,
+                TracksSectionType.Memo,
+                TracksSectionType.SpokenContentMedia
+        };
+        private readonly List<TracksSectionType> dummyNotAcceptedTracksSectionTypes = new List<TracksSectionType>();
+        private CancelationObject cancelationObject = new CancelationObject();
+
+		internal string BundleId { get; set; }
+		internal MediaConversionSettings CurrentFileCreateFileParams { get; set; }
+
+		internal MobileDevice Device {
+			get;
+			set;
+		}
+
+		internal DeviceStorage Storage {
+			get;
+			set;
+		}
+
+		internal List<TrackWithSource> TracksWithSources {
+			get;
+			set;
+		}
+
+        internal event EventHandler<UploadProgressEventArgs> WriteProgressed;
+        internal event EventHandler<EventArgs> Started;
+        internal event EventHandler<EventArgs> Finished;
+        internal event Action<string, string, bool> TransferStarted;
+        internal event Action<string, string> FileProcessing;
+        internal event Action<bool> TransferCompleted;
+        internal event Action<string, bool> DeviceStatusChanged;
+        internal event EventHandler<EventArgs> BundleChanged;
+        internal event Action<Stream> StreamReady;
+
+		internal void AttachDevice(MobileDevice amDevice) {
+			if(amDevice == null) {
+				return;
+			}
+			Device = amDevice;
+			this.Storage = Device.GetStorage();
+			Device.IsItunesDB();
+			TracksWithSources = new List<TrackWithSource>();
+		}
+
+		internal long ComputeRequiredSpace() {
+			long currentUsedSpace = Storage.TotalSpace;
+			MediaFolder item2 = null;
+			foreach(var section in this.dummyNotAcceptedTracksSectionTypes) {
+				if(!Storage.TryGetTracksSection(section, ref item2)) {
+					continue;
+				}
+				currentUsedSpace = currentUsedSpace - item2.TotalSpace;
+			}
+			return currentUsedSpace;
+		}
+
+		internal bool RemoveBundle() {
+			if(NativeTranscoder.Instance.Sequence == 1) {
+				NativeTranscoder.Instance.Shutdown();
+				NativeTranscoder.Instance.ClearCallbacks();
+			}
+			cancelationObject.RequestCancelation();
+			var result = Storage.RemoveBundle(this.Device.GetBundle(BundleId));
+			return result;
+		}
+
+		/// <summary>
+		/// Reset cancelation flag
+		/// </summary>
+		internal void ResetCancelation() {
+			this.cancelationObject = new CancelationObject();
+		}
+
+		internal bool SendBundle(Common.Core.Func<bool, string, string, string> inputFileStreamOpenRoutine,
+			int howTimesToRetryOnFail = 0) {
+			OnBundleChanged(Device.DeviceId, EventArgs.Empty);
+			DeviceBundle bundle = Device.GetBundle(BundleId);
+			Device.IsSshConnected();
+			Storage.TransportStreamChanged += OnStorageTransportStreamChanged;
+			Storage.TransferCompleted += OnTransferCompleted;
+			Device.EnsureConnection();
+			bool success = Storage.SendFileAndReceiveFileDescriptor(bundle, inputFileStreamOpenRoutine,
+				DeviceConnectionMonitor.Instance.ComputeHash, DeviceConnectionMonitor.Instance.ComputeChecksum,
+				ReceiveInputStream, cancelationObject, howTimesToRetryOnFail);
+			if(!success) {
+				this.TracksWithSources.RemoveAll(track => track != null);
+			}
+			Device.ReleaseAFCConnection();
+			Storage.TransferCompleted -= OnTransferCompleted;
+			OnDeviceStatusChanged(Device.DeviceId, false);
+			return success;
+		}
+
+		internal SyncStatusFlags PrepareFile(MediaConversionSettings parameter) {
+			if(this.cancelationObject.IsCancelationRequested) {
+				return new SyncStatusFlags() {
+					IsEnabled = false
+				};
+			}
+			string resultPath;
+			string resultFileName;
+			bool isAudio, needsTranscode;
+			string tvShowTitle;
+			int? seasonNumber, serieNumber;
+			if(!CreateResultTrackPath(parameter.OriginalName, out resultPath, out resultFileName, out isAudio,
+					out needsTranscode, out tvShowTitle, out seasonNumber, out serieNumber)) {
+				return new SyncStatusFlags() {
+					HasAssetManifest = true,
+					IsEnabled = false
+				};
+			}
+			string fileName = Path.GetFileName(parameter.OriginalName);
+			parameter.ResultFileName = resultFileName;
+			parameter.IsAudio = isAudio;
+			parameter.NeedTranscode = needsTranscode;
+			parameter.TvShowTitle = tvShowTitle;
+			if(serieNumber.HasValue) {
+				parameter.SerieNumber = serieNumber.Value;
+			}
+			if(seasonNumber.HasValue) {
+				parameter.SeasonNumber = seasonNumber.Value;
+			}
+			if(string.IsNullOrEmpty(resultPath)) {
+				return new SyncStatusFlags() {
+					IsEnabled = false,
+					IsFinished = true
+				};
+			}
+			MediaTrack existingTrack = null;
+			if(!string.IsNullOrEmpty(fileName)) {
+				MediaTrack trackByName = Storage.FindTrack(item => item.FileName == fileName);
+				MediaTrack trackByTitle = Storage.FindTrack(item => fileName.Contains(item.Title));
+				existingTrack = trackByName ?? trackByTitle;
+			}
+			MediaFolder folder;
+			if(!Storage.Folders.TryGetValue(resultPath, out folder) || folder.IsLocked ||
+				!dummyTracksSectionTypes.Contains(folder.SectionType)) {
+				return new SyncStatusFlags() {
+					HasAssetManifest = true,
+					IsEnabled = false
+				};
+			}
+			MediaNode showNode = null;
+			if(folder.SectionType == TracksSectionType.TVShow) {
+				existingTrack = null;
+				parameter.IsTvShow = true;
+				SeasonNode season;
+				if(folder.Seasons.TryGetValue(string.Format("{0} season {1}", parameter.TvShowTitle, parameter.SeasonNumber), out season)) {
+					showNode = season;
+				} else {
+					showNode = folder.GetOrCreateShow(parameter.TvShowTitle);
+				}
+			}
+			MediaNode parentNode = existingTrack != null ? existingTrack.Parent : (showNode ?? folder);
+			return WriteToFileSystem(parameter.Mode, parentNode, parameter);
+		}
+
+		private void ReceiveInputStream(Stream front) {
+			if(front != null && front.CanRead && front.Length > 0) {
+				OnStreamReady(front);
+			}
+		}
+
+		private SyncStatusFlags WriteToFileSystem(FileMode mode, MediaNode parentNode, MediaConversionSettings parameter) {
+			if(mode == FileMode.Create || mode == FileMode.CreateNew || mode == FileMode.OpenOrCreate ||
+				mode == FileMode.Append) {
+				if(!this.cancelationObject.IsCancelationRequested) {
+					MediaTrack trackSourceView = MediaTrack.LinkTrack(parameter.ResultFileName, parentNode);
+					if(trackSourceView != null) {
+						DeviceBundle bundle = this.Device.GetBundle(BundleId);
+						if(bundle != null) {
+							this.TracksWithSources.Add(new TrackWithSource() {
+								Track = trackSourceView,
+								FileInfo = new FileInfo(parameter.OriginalName),
+                                MetaData = parameter
+							});
+							if(parameter.IsAudio) {
+								trackSourceView.OriginalFileStream = new FileStream(parameter.OriginalName,
+									FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                            } else if(parameter.IsTvShow) {
+                                trackSourceView.TvShowTitle = parameter.TvShowTitle;
+                                trackSourceView.SeasonNumber = parameter.SeasonNumber;
+                                trackSourceView.SerieNumber = parameter.SerieNumber;
+                            }
+							trackSourceView.CreateTrackContext();
+							ResetTracksList(trackSourceView);
+						}
+						return new SyncStatusFlags();
+					}
+					return new SyncStatusFlags() {
+						IsAccessDenied = true,
+						IsEnabled = false
+					};
+				}
+			}
+			return new SyncStatusFlags() {
+				HasAssetManifest = true,
+				IsEnabled = false
+			};
+		}
+
+		internal bool TransferFile(string sourcePath, string displayName, string remotePath) {
+			bool succeeded = false;
+			if(!this.cancelationObject.IsCancelationRequested && TracksWithSources != null && TracksWithSources.Count > 0) {
+				TrackWithSource track = null;
+				try {
+					try {
+						DeviceBundle bundle = Device.GetBundle(BundleId);
+						track = TracksWithSources.First(item => item.Track.DevicePath.Equals(sourcePath));
+						if(track.MetaData.NeedTranscode) {
+							OnFileProcessing(Device.DeviceId, track.FileInfo.Name);
+							long totalLength = 0;
+							using(var fileStream = new FileStream(track.FileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
+								totalLength = fileStream.Length;
+							}
+							DeviceFileStream deviceFile = bundle.CreateAccess(sourcePath,
+								FileAccess.ReadWrite, FileShare.ReadWrite, FileMode.Open);
+							NativeTranscoder.Instance.ClearCallbacks();
+							NativeTranscoder.Instance.ChunkReady += chunk => {
+								Storage.DoesSendFileAndReceiveFileDescriptorCallbacksCalled = true;
+								WriteBytes(deviceFile, chunk, remotePath, displayName, totalLength);
+							};
+							NativeTranscoder.Instance.SeekCallback += (offset, origin) => {
+								Storage.DoesSendFileAndReceiveFileDescriptorCallbacksCalled = true;
+								SeekStream(deviceFile, offset, origin, totalLength, remotePath, displayName);
+							};
+							NativeTranscoder.Instance.Finished += () => {
+								succeeded = FlushStream(deviceFile, remotePath, displayName);
+							};
+							Thread thread = new Thread(delegate() {
+								NativeTranscoder.Instance.TranscodeFile(track.FileInfo.FullName, track.MetaData.IsAudio, null);
+							});
+							thread.IsBackground = true;
+							thread.Start();
+							thread.Join();
+							OnTransferStarted(Device.DeviceId, sourcePath, true);
+							if(succeeded) {
+								track.Track.CreateTrackContext();
+								if(deviceFile != null) {
+									track.Track.FileSize = deviceFile.GetSize();
+								}
+							}
+							var finalizableFile = deviceFile as FinalizableFile;
+							if(finalizableFile != null) {
+								finalizableFile.Complete();
+							}
+						} else {
+							OnFileProcessing(Device.DeviceId, track.FileInfo.Name);
+							var outputFileSourceAccess = bundle.CreateAccess(sourcePath, FileAccess.ReadWrite, FileShare.ReadWrite, FileMode.Open);
+							using(var fileStream = new FileStream(track.FileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
+								fileStream.Seek(0, SeekOrigin.Begin);
+								succeeded = SourceAccessed(outputFileSourceAccess, fileStream, remotePath, displayName, 1024 * 1024 * 2);
+								OnTransferStarted(Device.DeviceId, sourcePath, true);
+								if(succeeded) {
+									track.Track.CreateTrackContext();
+									if(outputFileSourceAccess != null) {
+										track.Track.FileSize = outputFileSourceAccess.GetSize();
+									}
+								}
+								fileStream.Close();
+								outputFileSourceAccess.Commit();
+								var finalizableFile = outputFileSourceAccess as FinalizableFile;
+								if(finalizableFile != null) {
+									finalizableFile.Complete();
+								}
+							}
+						}
+					} catch(Exception) {
+					}
+				} finally {
+					if(track != null) {
+						TracksWithSources.Remove(track);
+					}
+				}
+			}
+			return succeeded;
+		}
+
+        private void ResetTracksList(MediaTrack trackSourceView) {
+            Thread.Sleep(100);
+            Storage.DoesSendFileAndReceiveFileDescriptorCallbacksCalled = false;
+            trackSourceView.ProgressTrackFilled();
+        }
+
+        private bool SourceAccessed(DeviceFileStream sourceAccess, Stream fs, string source, string deviceDestinationPath, uint chunkSize = 1024 * 1024 * 2) {
+			var bundle = Device.GetBundle(BundleId);
+			if(bundle == null) {
+				return false;
+			}
+			if(sourceAccess != null) {
+				if(sourceAccess.IsOpen) {
+					this.Storage.DoesSendFileAndReceiveFileDescriptorCallbacksCalled = true;
+					byte[] buffer = new byte[chunkSize];
+					uint chunksCount = (uint)fs.Length / chunkSize;
+					long writePosition = 0;
+					for(uint i = 0; i < chunksCount; i++) {
+						if(this.cancelationObject.IsCancelationRequested) {
+							break;
+						}
+						fs.Read(buffer, 0, (int)chunkSize);
+						sourceAccess.Write(buffer, writePosition, chunkSize);
+						writePosition += chunkSize;
+						double doubleValue = ((double)sourceAccess.GetPosition() / fs.Length);
+						Device.UpdateInstalledItemUI(doubleValue, deviceDestinationPath, source);
+						OnWriteProgressed(Device.DeviceId, new UploadProgressEventArgs() {
+							WritedBytesPortion = chunkSize
+						});
+					}
+					if(!this.cancelationObject.IsCancelationRequested) {
+						fs.Read(buffer, 0, (int)(fs.Length - writePosition));
+						sourceAccess.Write(buffer, writePosition, (uint)buffer.Length);
+						double doubleValue = ((double)sourceAccess.GetPosition() / fs.Length);
+						Device.UpdateInstalledItemUI(doubleValue, deviceDestinationPath, source);
+						OnWriteProgressed(Device.DeviceId, new UploadProgressEventArgs() {
+							WritedBytesPortion = (ulong)(fs.Length - writePosition)
+						});
+						sourceAccess.Flush((ulong)fs.Length);
+					}
+					sourceAccess.Commit();
+					fs.Flush();
+					fs.Close();
+				}
+				return (sourceAccess.GetSize() > 0);
+			}
+			return false;
+		}
+
+		public bool SeekStream(DeviceFileStream fileStream, long offset, SeekOrigin origin, long length, string source, string deviceDestinationPath) {
+			return fileStream.Seek(offset, origin);
+		}
+
+		public bool FlushStream(DeviceFileStream fileStream, string source, string deviceDestinationPath) {
+            bool flushed = (fileStream.Flush((ulong)fileStream.GetSize()) && fileStream.Commit());
+            Device.UpdateInstalledItemUI(1d, deviceDestinationPath, source);
+            return flushed;
+		}
+
+		public bool WriteBytes(DeviceFileStream fileStream, byte[] chunk, string source, string deviceDestinationPath, long length) {
+		    var bundle = Device.GetBundle(BundleId);
+			bool writed = false;
+			if(bundle != null) {
+				if(fileStream != null) {
+					if(fileStream.IsOpen) {
+						if(!this.cancelationObject.IsCancelationRequested) {
+							writed = fileStream.Write(chunk, fileStream.GetPosition(), (uint)chunk.Length);
+							
+							double doubleValue = ((double)fileStream.GetPosition() / length);
+							Device.UpdateInstalledItemUI(doubleValue, deviceDestinationPath, source);
+							OnWriteProgressed(Device.DeviceId, new UploadProgressEventArgs() {
+								WritedBytesPortion = (uint)chunk.Length
+							});
+						}
+					}
+					fileStream.Commit();
+				}
+			}
+			return writed;
+		}
+
+        /// <summary>
+		/// Try transform meta paths of tracks in result track paths
+		/// </summary>
+		/// <param name="metaDataPath">input path as metaData</param>
+		/// <param name="ms">output default device folder path of the track section</param>
+		/// <param name="fileName">output file name of metaDataPath</param>
+		/// <param name="isAudio">output param stored info about if input file name contains extension of audio file types</param>
+		/// <param name="needsTranscode"></param>
+		/// <param name="tvShowTitle"></param>
+		/// <param name="seasonNumber"></param>
+		/// <param name="serieNumber"></param>
+		private bool CreateResultTrackPath(string metaDataPath, out string ms, out string fileName, out bool isAudio,
+                                                       out bool needsTranscode, out string tvShowTitle,
+                                                       out int? seasonNumber, out int? serieNumber) { 
+            bool successed = false;
+			needsTranscode = false;
+			ms = string.Empty;
+			fileName = string.Empty;
+			seasonNumber = null;
+			serieNumber = null;
+			tvShowTitle = string.Empty;
+			isAudio = false;
+			if(!string.IsNullOrEmpty(metaDataPath)) {
+				fileName = Path.GetFileName(metaDataPath);
+				if(!string.IsNullOrEmpty(fileName)) {
+					string ext = Path.GetExtension(fileName);
+					var trackSectionType = MediaClassifier.GetDefaultTrackInfo(ext, out needsTranscode, out isAudio);
+					var newFileNameWithoutExt = Path.GetFileNameWithoutExtension(fileName);
+					if(isAudio && needsTranscode) {
+						fileName = newFileNameWithoutExt + ".m4a";
+					} else if(!isAudio) {
+						Regex nameWithTvShowExps = new Regex(@"(?<tvShowName>\S{1,})[\._,-][sS]{1}(?<seasonNumber>\d{1,})\.{0,1}[eE]{1}(?<serieNumber>\d{1,})[\._,-]{0,}\S{0,}");
+						if(newFileNameWithoutExt != null) {
+							var m = nameWithTvShowExps.Match(newFileNameWithoutExt);
+							if(m.Success) {
+								trackSectionType = TracksSectionType.TVShow;
+								tvShowTitle = m.Groups["tvShowName"].Value;
+								seasonNumber = int.Parse(m.Groups["seasonNumber"].Value);
+								serieNumber = int.Parse(m.Groups["serieNumber"].Value);
+								fileName = tvShowTitle + ".m4v";
+							} else if(needsTranscode) {
+								fileName = newFileNameWithoutExt + ".m4v";
+							}
+						}
+					}
+					if(trackSectionType != TracksSectionType.Unknown) {
+						ms = MediaFolder.GetDefaultDeviceDestinationPath(trackSectionType, false);
+						successed = true;
+					}
+				}
+			}
+			return successed;
+		}
+
+		private void OnStreamReady(Stream stream) {
+			var handler = StreamReady;
+			if(handler != null) {
+				handler(stream);
+			}
+		}
+
+		private void OnBundleChanged(string deviceId, EventArgs e) {
+			var handler = BundleChanged;
+			if(handler != null) {
+				handler(deviceId, e);
+			}
+		}
+
+		private void OnDeviceStatusChanged(string deviceId, bool connected) {
+			var handler = DeviceStatusChanged;
+			if(handler != null) {
+				handler(deviceId, connected);
+			}
+		}
+
+		private void OnFileProcessing(string deviceId, string fileName) {
+			var handler = FileProcessing;
+			if(handler != null) {
+				handler(deviceId, fileName);
+			}
+		}
+
+		private void OnTransferStarted(string deviceId, string fileName, bool value = true) {
+			var handler = TransferStarted;
+			if(handler != null) {
+				handler(deviceId, fileName, value);
+			}
+		}
+
+		private void OnWriteProgressed(string deviceId, UploadProgressEventArgs e) {
+			var handler = WriteProgressed;
+			if(handler != null) {
+				handler(deviceId, e);
+			}
+		}
+
+		private void OnTransferCompleted(bool succeeded) {
+			var handler = TransferCompleted;
+			if(handler != null) {
+				handler(succeeded);
+			}
+		}
+
+		private void OnStorageTransportStreamChanged(object sender, EventArgs e) {
+			OnDeviceStatusChanged(Device.DeviceId, true);
+		}
+	}
+}

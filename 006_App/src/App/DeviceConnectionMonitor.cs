@@ -1,0 +1,599 @@
+#pragma warning disable 1591 // Missing XML comment for publicly visible type or member
+#pragma warning disable 1573 // Missing XML comment for parameter
+using Common.Core.Logging;
+using Common.WinInterop.Helpers;
+using Common.WinInterop.ManagedProgram;
+using GoogleAnalytics.MeasurementProtocol.Measurements;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Principal;
+using System.Threading;
+
+namespace App
+{
+    internal sealed class DeviceConnectionMonitor
+    {
+        /// <summary>
+        /// Synchronization
+        /// </summary>
+        private readonly ReaderWriterLockSlim mDeviceDictionaryLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DeviceConnectionMonitor"/> class.
+        /// </summary>
+        private DeviceConnectionMonitor()
+        {
+            mValidCookies = new Dictionary<String, DeviceTrustPoller>();
+
+            TryStartHashingService();
+            RefreshAvailability();
+        }
+
+        private static readonly DeviceConnectionMonitor sSharedController = new DeviceConnectionMonitor();
+
+
+        internal Func<MobileDevice, bool> DeviceValidationCallback { get; set; }
+
+        internal event Action<bool> ListeningChanged;
+        internal event Action<String> DeviceAdded;
+        internal event Action<String> SessionClosed;
+        internal event Action<MobileDevice> DeviceDisconnected;
+        internal event Action<String> DeviceRemoved;
+
+        internal static DeviceConnectionMonitor Instance
+        {
+            get
+            {
+                return sSharedController;
+            }
+        }
+
+
+        /// <summary>
+        /// True, if device connection notifications are subscribed
+        /// </summary>
+        internal Boolean IsSubscribed
+        {
+            get
+            {
+                return mIsAppSubscribed;
+            }
+        }
+
+        /// <summary>
+        /// True, if at least one waltr supporting devices is connected
+        /// </summary>
+        internal bool IsAvailable
+        {
+            get
+            {
+                return mIsTransferPossible;
+            }
+        }
+
+        internal Dictionary<String, DeviceUploader> Devices
+        {
+            get
+            {
+                return mDevicesDictionary;
+            }
+        }
+
+        /// <summary>
+        /// True, if at least one waltr supporting devices is connected
+        /// </summary>
+        private bool mIsTransferPossible;
+        /// <summary>
+        /// True, if device connection notifications are subscribed
+        /// </summary>
+        private bool mIsAppSubscribed;
+
+        private readonly Dictionary<String, DeviceTrustPoller> mValidCookies;
+        /// <summary>
+        /// UDID устройство => объект устройство
+        /// Синхронизация доступа через мьютекс DevicesDictionaryLock
+        /// </summary>
+        private readonly Dictionary<String, DeviceUploader> mDevicesDictionary = new Dictionary<String, DeviceUploader>();
+
+
+        /// <summary>
+        /// Синхронизирует состояние out-of-proc хэширующего сервиса
+        /// </summary>
+        private void TryStartHashingService()
+        {
+            var isSuccessfull = false;
+            ServicesController.Instance.Connect();
+            Thread.Sleep(200);
+            if (ServicesController.Instance.IsConnected())
+                return;
+
+            var taskThread = new Thread(delegate()
+            {
+                var animationServicePath = Path.Combine(ExecutablePaths.InstallDirectoryPath, Path.Combine("x86", "AnimationService.exe"));
+                var startInfo = new ProcessStartInfo
+                {
+                    FileName = ExecutablePaths.GetFullPath(animationServicePath),
+                    Arguments = "/Start"
+                };
+
+                if (!WindowsUsersHelper.IsCurrentUserInRole(WindowsBuiltInRole.Administrator))
+                    startInfo.Verb = "runas";
+
+                var process = new Process() { StartInfo = startInfo };
+                if (ProcessHelper.SafeStartProcess(process))
+                    isSuccessfull = true;
+
+                ProgramBase.Current.Log("Trying to start hashing service. Result : " + isSuccessfull, LogMessageLevel.Warning);
+            });
+            taskThread.Start();
+        }
+
+        /// <summary>
+        /// Получает данные из out-of-proc хеширующего процесса
+        /// </summary>
+        /// <param name="dataToMac">Данные для хеширования</param>
+        /// <returns>Хешированные данные</returns>
+        public Byte[] ComputeHash(Byte[] dataToMac, Byte[] initVector)
+        {
+
+            Boolean l = false;
+            try
+            {
+                mDeviceDictionaryLock.EnterWriteLock();
+                l = true;
+
+                if (!ServicesController.Instance.IsConnected())
+                    ServicesController.Instance.Connect();
+
+                return ServicesController.Instance.GetMacBytes(dataToMac, initVector);
+            }
+            finally
+            {
+                if (l)
+                {
+                    mDeviceDictionaryLock.ExitWriteLock();
+                }
+            }
+
+        }
+        public Byte[] ComputeChecksum(Byte[] dataToDecrypt, Byte[] initVector)
+        {
+
+            Boolean l = false;
+            try
+            {
+                mDeviceDictionaryLock.EnterWriteLock();
+                l = true;
+
+                if (!ServicesController.Instance.IsConnected())
+                    ServicesController.Instance.Connect();
+
+                return ServicesController.Instance.DecryptBytes(dataToDecrypt, initVector);
+            }
+            finally
+            {
+                if (l)
+                {
+                    mDeviceDictionaryLock.ExitWriteLock();
+                }
+            }
+
+        }
+
+
+        /// <summary>
+        /// Subscribes to device connection and disconnection notifications
+        /// </summary>
+        /// <returns>True, if subscribed</returns>
+        private Boolean ProcessAppSubscription()
+        {
+            var l = false;
+            try
+            {
+                mDeviceDictionaryLock.EnterWriteLock();
+                l = true;
+
+                if (DeviceStateCheckController.IsDriverAvailable())
+                {
+                    DeviceNotifications.DeviceConnected += OnAMDeviceConnected;
+                    DeviceNotifications.DeviceDisconnected += OnAMDeviceDisconnected;
+                    DeviceNotifications.Subscribe();
+                    mIsAppSubscribed = true;
+                }
+            }
+            catch
+            {
+                DeviceNotifications.DeviceConnected -= OnAMDeviceConnected;
+                DeviceNotifications.DeviceDisconnected -= OnAMDeviceDisconnected;
+            }
+            finally
+            {
+                if (l)
+                {
+                    mDeviceDictionaryLock.ExitWriteLock();
+                }
+            }
+            return mIsAppSubscribed;
+        }
+
+        /// <summary>
+        /// Unsubscribes from device connection and disconnection notifications
+        /// </summary>
+        /// <returns>True, if unsubscribed</returns>
+        private Boolean StopAppSubscription()
+        {
+            var l = false;
+            try
+            {
+                mDeviceDictionaryLock.EnterWriteLock();
+                l = true;
+
+                if (mIsTransferPossible)
+                {
+                    DeviceNotifications.Unsubscribe();
+                }
+                else
+                {
+                    try
+                    {
+                        DeviceNotifications.Unsubscribe();
+                    }
+                    catch
+                    {
+                    }
+                }
+
+                DeviceNotifications.DeviceConnected -= OnAMDeviceConnected;
+                DeviceNotifications.DeviceDisconnected -= OnAMDeviceDisconnected;
+                mIsAppSubscribed = false;
+                return !mIsAppSubscribed;
+            }
+            finally
+            {
+                if (l)
+                {
+                    mDeviceDictionaryLock.ExitWriteLock();
+                }
+            }
+        }
+
+        private bool IsDeviceValid(MobileDevice device)
+        {
+            var callback = DeviceValidationCallback;
+            if (callback != null)
+                return callback(device);
+            return true;
+        }
+
+        /// <summary>
+        /// Subscribes or unsubscribes from device notifications when the availability changes
+        /// </summary>
+        internal void RefreshAvailability()
+        {
+            var l = false;
+            try
+            {
+                mDeviceDictionaryLock.EnterWriteLock();
+                l = true;
+
+                var newIsTransferPossible = DeviceStateCheckController.IsDevicesSupported();
+
+                if (newIsTransferPossible == mIsTransferPossible)
+                    return;
+
+                mIsTransferPossible = newIsTransferPossible;
+
+                if (mIsTransferPossible)
+                {
+                    var isAppSubscribed = ProcessAppSubscription();
+                }
+                else
+                {
+                    var isUnsubscribed = StopAppSubscription();
+                }
+
+                InvokeListeningChanged(IsSubscribed);
+            }
+            finally
+            {
+                if (l)
+                {
+                    mDeviceDictionaryLock.ExitWriteLock();
+                }
+            }
+        }
+
+
+        /// <summary>
+        /// Вызывается, когда происходит событие AMDeviceConnect
+        /// </summary>
+        /// <param name="iOSDevice">Объект девайса, подключение которого произошло</param>
+        private void OnAMDeviceConnected(DeviceConnectionArgs iOSDevice)
+        {
+            Thread.Sleep(100);
+
+            var lockTaken = false;
+            try
+            {
+                mDeviceDictionaryLock.EnterWriteLock();
+                lockTaken = true;
+
+                var pDevice = MobileDevice.GetOrCreate(iOSDevice.AMDeviceHandle);
+
+
+                ProgramBase.Current.Log("DevicesController OnAMDeviceConnected: " + pDevice.GetHashCode(), LogMessageLevel.Debug);
+
+                if (pDevice.IsPaired() && IsDeviceValid(pDevice))
+                {
+                    PrepareDeviceUpdate(pDevice, iOSDevice);
+                }
+                else
+                    if (pDevice.IsWaltrDevice)
+                {
+                    PrepareDeviceUpdate(pDevice, iOSDevice);
+                    DeviceTrustPoller device = new DeviceTrustPoller(pDevice, this.StartServicesForDevice);
+                    mValidCookies.Add(pDevice.UdidString, device);
+                }
+                else
+                {
+                    pDevice.Release();
+                }
+
+                ProgramBase.Current.Log("DevicesController OnAMDeviceConnected finished: " + pDevice.GetHashCode(), LogMessageLevel.Debug);
+            }
+            #region catch
+            catch
+            {
+                ProgramBase.Current.Log("DevicesController OnAMDeviceConnected caught exception.", LogMessageLevel.Debug);
+            }
+            #endregion
+            finally
+            {
+                if (lockTaken)
+                {
+                    mDeviceDictionaryLock.ExitWriteLock();
+                }
+            }
+        }
+
+        private void PrepareDeviceUpdate(MobileDevice pDevice, DeviceConnectionArgs iOSDevice)
+        {
+            ProgramBase.Current.Log("DevicesController OnAMDeviceConnected device initialized", LogMessageLevel.Info);
+            var deviceUDID = pDevice.UdidString;
+            if (deviceUDID != null)
+            {
+                ProgramBase.Current.Log("DevicesController OnAMDeviceConnected UDID: " + deviceUDID);
+
+                IMeasurement measurement = new EventMeasurement("WALTR", "Actions", "Device connected", String.Format("{0};sync supported = {1}", pDevice.DeviceNameString, pDevice.IsSyncSupported), SettingsController.Instance.GetProgramVersion().ToString(3), 0);
+                var isSubmitted = WaltrApplication.CurrentApp.TrackMeasurement(measurement);
+
+                DeviceUploader dc;
+                if (mDevicesDictionary.TryGetValue(deviceUDID, out dc))
+                {
+                    dc.Device.SetActiveAMDeviceHandle(iOSDevice.AMDeviceHandle);
+                    pDevice.Release();
+                    InvokeDeviceDisconnected(dc.Device);
+                }
+                else
+                {
+                    mDevicesDictionary[deviceUDID] = new DeviceUploader(pDevice);
+                    pDevice.TemporaryDeviceFilesDirectoryPath = UpdateFolders.GetFullPath("TempDeviceFiles");
+
+                    InvokeDeviceAdded(pDevice.UdidString);
+                }
+
+            }
+            else
+            {
+                pDevice.Release();
+            }
+        }
+
+
+        /// <summary>
+        /// Вызывается, когда происходит событие AMDeviceDisconnect
+        /// </summary>
+        /// <param name="iOSDevice">Объект девайса, отключение которого произошло</param>
+        private void OnAMDeviceDisconnected(DeviceConnectionArgs iOSDevice)
+        {
+            var lockTaken = false;
+            try
+            {
+                mDeviceDictionaryLock.EnterWriteLock();
+                lockTaken = true;
+
+                var deviceHandle = iOSDevice.AMDeviceHandle.DangerousGetHandle().ToInt64();
+                ProgramBase.Current.Log("DevicesController OnAMDeviceDisconnected: " + deviceHandle, LogMessageLevel.Debug);
+
+                GoogleAnalytics.MeasurementProtocol.Measurements.EventMeasurement measurement = new EventMeasurement("WALTR", "Actions", "Device disconnected", "Device disconnected", SettingsController.Instance.GetProgramVersion().ToString(3), 0);
+                var isSubmitted = WaltrApplication.CurrentApp.TrackMeasurement(measurement);
+
+                String udid = null;
+                DeviceUploader dRef = null;
+                foreach (var d in mDevicesDictionary)
+                {
+                    if (d.Value.Device.ContainsActiveAMDeviceHandle(iOSDevice.AMDeviceHandle))
+                    {
+                        udid = d.Key;
+                        dRef = d.Value;
+                        break;
+                    }
+                }
+
+                if (udid != null && dRef != null)
+                {
+                    ProgramBase.Current.Log("DevicesController OnAMDeviceDisconnected UDID: " + udid);
+                    dRef.Device.RemoveActiveAMDeviceHandle(iOSDevice.AMDeviceHandle);
+
+                    if (!dRef.Device.IsWaltrDevice && !dRef.Device.IsUpdateMarker)
+                    {
+                        InvokeDeviceRemoved(dRef.Device.UdidString);
+                        dRef.Device.Release();
+                        var isRemoved = mDevicesDictionary.Remove(udid);
+                    }
+                    else
+                    {
+                        InvokeDeviceDisconnected(dRef.Device);
+                    }
+                }
+
+                ProgramBase.Current.Log("DevicesController OnAMDeviceDisconnected finished: " + deviceHandle, LogMessageLevel.Debug);
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    mDeviceDictionaryLock.ExitWriteLock();
+                }
+            }
+        }
+
+        private void StartServicesForDevice(String udid)
+        {
+            var waitCallback = new WaitCallback(delegate(Object state)
+            {
+                lock (mValidCookies)
+                {
+                    DeviceTrustPoller per;
+                    if (mValidCookies.TryGetValue(udid, out per))
+                    {
+                        var isRemoved = mValidCookies.Remove(udid);
+                        per.Dispose();
+                    }
+                    InvokeSessionClosed(udid);
+                }
+            });
+            var isAdded = ThreadPool.QueueUserWorkItem(waitCallback);
+        }
+
+        private void InvokeDeviceAdded(String udidstring)
+        {
+            var handler = DeviceAdded;
+            if (handler != null)
+                handler(udidstring);
+        }
+
+        private void InvokeDeviceDisconnected(MobileDevice dev)
+        {
+            var handler = DeviceDisconnected;
+            if (handler != null)
+                handler(dev);
+        }
+
+        private void InvokeSessionClosed(String udidstring)
+        {
+            var handler = SessionClosed;
+            if (handler != null)
+                handler(udidstring);
+        }
+
+        private void InvokeDeviceRemoved(String udidstring)
+        {
+            var handler = DeviceRemoved;
+            if (handler != null)
+                handler(udidstring);
+        }
+
+        private void InvokeListeningChanged(bool isListening)
+        {
+            var handler = ListeningChanged;
+            if (handler != null)
+                handler(isListening);
+        }
+
+        internal bool ContainsDevice(String udid)
+        {
+            return mDevicesDictionary.ContainsKey(udid);
+        }
+
+        internal void TryGetDeviceState(String udid, out bool isWaltrDevice, out bool isUpdateMarker)
+        {
+            var lockTaken = false;
+            try
+            {
+                mDeviceDictionaryLock.EnterReadLock();
+                lockTaken = true;
+
+                DeviceUploader device;
+                if (mDevicesDictionary.TryGetValue(udid, out device))
+                {
+                    isWaltrDevice = device.Device.IsWaltrDevice;
+                    isUpdateMarker = device.Device.IsUpdateMarker;
+                }
+                else
+                {
+                    isWaltrDevice = false;
+                    isUpdateMarker = false;
+                }
+            }
+            catch
+            {
+                isWaltrDevice = false;
+                isUpdateMarker = false;
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    mDeviceDictionaryLock.ExitReadLock();
+                }
+            }
+        }
+
+        internal DeviceUploader GetDevice(String udid)
+        {
+            var lockTaken = false;
+            try
+            {
+                mDeviceDictionaryLock.EnterReadLock();
+                lockTaken = true;
+
+                DeviceUploader device;
+                if (!mDevicesDictionary.TryGetValue(udid, out device))
+                    return null;
+
+                return device;
+            }
+            catch (ArgumentNullException)
+            {
+                return null;
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    mDeviceDictionaryLock.ExitReadLock();
+                }
+            }
+        }
+
+        protected internal DeviceFlags GetFlags(String udid)
+        {
+            return GetFlags(udid, false);
+        }
+
+        protected internal DeviceFlags GetFlags(String udid, bool isCurrent)
+        {
+            bool isWaltrDevice, isUpdateMarker;
+            Instance.TryGetDeviceState(udid, out isWaltrDevice, out isUpdateMarker);
+            return GetFlags(isWaltrDevice, isUpdateMarker, isCurrent);
+        }
+
+        protected internal DeviceFlags GetFlags(bool isWaltrDevice, bool isUpdateMarker, bool isCurrent)
+        {
+            var flags = DeviceFlags.None;
+            if (isCurrent)
+                flags |= DeviceFlags.Current;
+            if (isWaltrDevice)
+                flags |= DeviceFlags.WaltrDevice;
+            if (isUpdateMarker)
+                flags |= DeviceFlags.UpdateMarker;
+            return flags;
+        }
+    }
+}
+#pragma warning restore 1591 // Missing XML comment for publicly visible type or member
+#pragma warning restore 1573 // Missing XML comment for parameter

@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Collections.Generic;
+
+namespace App
+{
+    public sealed partial class NativeTranscoder
+    {
+        #region Public Methods
+
+        public void TranscodeFile(string filePath, bool isVideo, List<string> removableArtists = null)
+        {
+            bool lockTaken = false;
+            IntPtr ptr = IntPtr.Zero;
+            try
+            {
+                stateLock.EnterWriteLock();
+                lockTaken = true;
+
+                Sequence = 1;
+
+                var sb = new StringBuilder();
+                sb.Append(filePath);
+                var bytes = Encoding.UTF8.GetBytes(sb.ToString());
+                var inputBytes = GetBytesForedFilenameToTranscode(bytes);
+                ptr = Marshal.AllocHGlobal(inputBytes.Length);
+                Marshal.Copy(inputBytes, 0, ptr, inputBytes.Length);
+                var context = CreateSession(ptr, inputBytes.Length);
+                handle = context;
+                Prepare(context);
+                if (isVideo)
+                {
+                    Start(context);
+                    ConfigureStream(context, context, 0);
+                }
+                Finish(context);
+                Prepare(context);
+                while (TryReadResult(context, out var comtype, out var pPoint, out var tupdata))
+                {
+                    switch (comtype)
+                    {
+                        case 0:
+                            if (State == 0)
+                            {
+                                var byteArray = new byte[tupdata];
+                                Marshal.Copy(pPoint, byteArray, 0, byteArray.Length);
+                                RaiseChunkReady(byteArray);
+                                ConfirmChunk(context);
+                                continue;
+                            }
+                            else
+                            {
+                                Sequence = 0;
+                                State = 0;
+                            }
+                            break;
+                        case 1:
+                            if (State == 0)
+                            {
+                                RaiseSeekRequested(tupdata, SeekOrigin.Begin);
+                                ConfirmChunk(context);
+                                continue;
+                            }
+                            else
+                            {
+                                Sequence = 0;
+                                State = 0;
+                            }
+                            break;
+                        case 2:
+                            RaiseFinished();
+                            State = 0;
+                            break;
+                        default:
+                            continue;
+                    }
+                    break;
+                }
+                ReleaseSession(context);
+                ReleaseSession(context);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(ptr);
+                Sequence = 0;
+                State = 0;
+
+                if (lockTaken)
+                    stateLock.ExitWriteLock();
+            }
+        }
+
+        public void ClearCallbacks()
+        {
+            ChunkReady = null;
+            SeekCallback = null;
+            Finished = null;
+        }
+
+        #endregion // Public Methods
+    } // end of class
+}

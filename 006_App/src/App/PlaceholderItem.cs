@@ -1,0 +1,9 @@
+namespace App
+{
+    public sealed class PlaceholderItem : NamedItemBase
+    {
+        public PlaceholderItem() : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace App
+{
+    public sealed class SimpleNamedItem : NamedItemBase
+    {
+        public SimpleNamedItem() : base()
+        {
+        }
+    }
+}

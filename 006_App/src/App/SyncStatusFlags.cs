@@ -1,0 +1,69 @@
+namespace App
+{
+    public sealed class SyncStatusFlags : AccessGuardedBase
+    {
+        private bool isCancelled;
+        private bool hasAssetManifest;
+        private bool hasWrittenData;
+        private bool isSyncing;
+        private bool isFinished;
+        public SyncStatusFlags() : base()
+        {
+        }
+        public bool IsFinished
+        {
+            get
+            {
+                return isFinished;
+            }
+            set
+            {
+                isFinished = value;
+            }
+        }
+        public bool HasAssetManifest
+        {
+            get
+            {
+                return hasAssetManifest;
+            }
+            set
+            {
+                hasAssetManifest = value;
+            }
+        }
+        public bool IsSyncing
+        {
+            get
+            {
+                return isSyncing;
+            }
+            set
+            {
+                isSyncing = value;
+            }
+        }
+        public bool HasWrittenData
+        {
+            get
+            {
+                return hasWrittenData;
+            }
+            set
+            {
+                hasWrittenData = value;
+            }
+        }
+        public bool IsCancelled
+        {
+            get
+            {
+                return isCancelled;
+            }
+            set
+            {
+                isCancelled = value;
+            }
+        }
+    }
+}

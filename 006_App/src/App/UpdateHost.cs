@@ -1,0 +1,16 @@
+namespace App
+{
+    public sealed class UpdateHost : UpdaterEnvironmentBase
+    {
+        public override string TempDirectory => UpdateFolders.Combine("Update");
+
+        public override string TempExecutableName => "WALTRUpdateTemp.exe";
+        
+        public override void LaunchInstaller(string temporaryPath)
+        {
+            var proc = System.Diagnostics.Process.Start(temporaryPath, "/silent /norestart");
+        }
+
+        public override KeyProviderBase KeyProvider => new PublicKeyProvider2();
+    }
+}

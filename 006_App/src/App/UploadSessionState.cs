@@ -1,0 +1,215 @@
+using System.Collections.Generic;
+using AMDeviceLib.Media;
+using System.IO;
+namespace App
+{
+    internal sealed class UploadSessionState
+    {
+        private bool assetManifestReceived;
+        private uint finishedCount;
+        private uint processedFileNumber;
+        private uint totalCount;
+        private string currentProcessedFileName;
+        private ulong wrotenBytesCount;
+        private ulong totalBytesToUpload;
+        private ulong totalDeviceByteSize;
+        private ulong freeDeviceByteSize;
+        private bool canContinue;
+        private System.Collections.Generic.Dictionary<AMDeviceLib.Media.TracksSectionType, uint> uploadedItemsData;
+        private bool sessionFinished;
+        private bool preparingToUpload;
+        private SyncDataKinds syncedDataTypes;
+        private System.IO.Stream itemArtwork;
+        private bool syncTerminatedByWrongHash;
+        internal bool AssetManifestReceived
+        {
+            get
+            {
+                return assetManifestReceived;
+            }
+            set
+            {
+                assetManifestReceived = value;
+            }
+        }
+        internal uint FinishedCount
+        {
+            get
+            {
+                return finishedCount;
+            }
+            set
+            {
+                finishedCount = value;
+            }
+        }
+        internal uint ProcessedFileNumber
+        {
+            get
+            {
+                return processedFileNumber;
+            }
+            set
+            {
+                processedFileNumber = value;
+            }
+        }
+        internal uint TotalCount
+        {
+            get
+            {
+                return totalCount;
+            }
+            set
+            {
+                totalCount = value;
+            }
+        }
+        internal string CurrentProcessedFileName
+        {
+            get
+            {
+                return currentProcessedFileName;
+            }
+            set
+            {
+                currentProcessedFileName = value;
+            }
+        }
+        internal ulong WrotenBytesCount
+        {
+            get
+            {
+                return wrotenBytesCount;
+            }
+            set
+            {
+                wrotenBytesCount = value;
+            }
+        }
+        internal ulong TotalBytesToUpload
+        {
+            get
+            {
+                return totalBytesToUpload;
+            }
+            set
+            {
+                totalBytesToUpload = value;
+            }
+        }
+        internal ulong TotalDeviceByteSize
+        {
+            get
+            {
+                return totalDeviceByteSize;
+            }
+            set
+            {
+                totalDeviceByteSize = value;
+            }
+        }
+        internal ulong FreeDeviceByteSize
+        {
+            get
+            {
+                return freeDeviceByteSize;
+            }
+            set
+            {
+                freeDeviceByteSize = value;
+            }
+        }
+        internal bool CanContinue
+        {
+            get
+            {
+                return canContinue;
+            }
+            set
+            {
+                canContinue = value;
+            }
+        }
+        internal System.Collections.Generic.Dictionary<AMDeviceLib.Media.TracksSectionType, uint> UploadedItemsData
+        {
+            get
+            {
+                return uploadedItemsData;
+            }
+            set
+            {
+                uploadedItemsData = value;
+            }
+        }
+        internal bool SessionFinished
+        {
+            get
+            {
+                return sessionFinished;
+            }
+            set
+            {
+                sessionFinished = value;
+            }
+        }
+        internal bool PreparingToUpload
+        {
+            get
+            {
+                return preparingToUpload;
+            }
+            set
+            {
+                preparingToUpload = value;
+            }
+        }
+        internal SyncDataKinds SyncedDataTypes
+        {
+            get
+            {
+                return syncedDataTypes;
+            }
+            set
+            {
+                syncedDataTypes = value;
+            }
+        }
+        internal System.IO.Stream ItemArtwork
+        {
+            get
+            {
+                return itemArtwork;
+            }
+            set
+            {
+                itemArtwork = value;
+            }
+        }
+        internal bool SyncTerminatedByWrongHash
+        {
+            get
+            {
+                return syncTerminatedByWrongHash;
+            }
+            set
+            {
+                syncTerminatedByWrongHash = value;
+            }
+        }
+        internal UploadSessionState(ulong totalDeviceByteSize)
+        {
+            AssetManifestReceived = false;
+            UploadedItemsData = new System.Collections.Generic.Dictionary<TracksSectionType, uint> { { (TracksSectionType)1, 0 }, { (TracksSectionType)9, 0 }, { (TracksSectionType)4, 0 }, { (TracksSectionType)8, 0 }, { (TracksSectionType)11, 0 }, { (TracksSectionType)5, 0 }, { (TracksSectionType)10, 0 }, { (TracksSectionType)7, 0 }, { (TracksSectionType)2, 0 }, { (TracksSectionType)6, 0 }, };
+            TotalDeviceByteSize = totalDeviceByteSize;
+            SessionFinished = false;
+            ProcessedFileNumber = 1;
+            PreparingToUpload = true;
+            SyncTerminatedByWrongHash = false;
+        }
+        internal void UpdateCanContinue()
+        {
+            CanContinue = FreeDeviceByteSize > TotalBytesToUpload;
+        }
+    }
+}
