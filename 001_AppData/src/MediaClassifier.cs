@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using AMDeviceLib.Media;
 
 namespace App.Data
 {
@@ -8,6 +10,99 @@ namespace App.Data
     /// </summary>
     public static class MediaClassifier
     {
+        /// <summary>
+        /// Determines the type of track
+        /// </summary>
+        /// <param name="fileExtension">File extension</param>
+        /// <param name="needTranscode">true for the formats that the phone plays only after conversion</param>
+        /// <param name="isAudio">true for audio, audiobooks and ringtones</param>
+        public static TracksSectionType GetSectionType(string fileExtension, out bool needTranscode, out bool isAudio)
+        {
+            // fileExtension must not be null here because it is lowercased first, unlike
+            // ParseSectionType, which returns Unknown for null. The first matching group wins, so
+            // the order of the checks decides the flags for an extension listed twice.
+            fileExtension = fileExtension.ToLower();
+            if (String.Equals(fileExtension, ".mp3", StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, ".m4a", StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, ".aac", StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, ".ogg", StringComparison.OrdinalIgnoreCase))
+            {
+                needTranscode = false;
+                isAudio = true;
+                return TracksSectionType.Audio;
+            }
+
+            if (String.Equals(fileExtension, StringTable.Get(26626), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26637), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26646), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26657), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26666), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26675), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26684), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26693), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26702), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26711), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26718), StringComparison.OrdinalIgnoreCase))
+            {
+                needTranscode = true;
+                isAudio = true;
+                return TracksSectionType.Audio;
+            }
+
+            if (String.Equals(fileExtension, ".mp4", StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, ".m4v", StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, ".wmv", StringComparison.OrdinalIgnoreCase))
+            {
+                needTranscode = false;
+                isAudio = false;
+                return TracksSectionType.Video;
+            }
+
+            if (String.Equals(fileExtension, StringTable.Get(26754), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26763), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26772), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26781), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26790), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26801), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26808), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26817), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26824), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26833), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26844), StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, StringTable.Get(26855), StringComparison.OrdinalIgnoreCase))
+            {
+                needTranscode = true;
+                isAudio = false;
+                return TracksSectionType.Video;
+            }
+
+            if (String.Equals(fileExtension, ".m4b", StringComparison.OrdinalIgnoreCase))
+            {
+                needTranscode = false;
+                isAudio = true;
+                return TracksSectionType.Audiobook;
+            }
+
+            if (String.Equals(fileExtension, ".m4r", StringComparison.OrdinalIgnoreCase))
+            {
+                needTranscode = false;
+                isAudio = true;
+                return TracksSectionType.Ringtone;
+            }
+
+            if (String.Equals(fileExtension, ".pdf", StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(fileExtension, ".epub", StringComparison.OrdinalIgnoreCase))
+            {
+                needTranscode = false;
+                isAudio = false;
+                return TracksSectionType.Book;
+            }
+
+            needTranscode = false;
+            isAudio = false;
+            return TracksSectionType.Unknown;
+        }
+
         /// <summary>
         /// Tries three stages in a fixed order, and the first match wins. First an exact genre
         /// lookup, then kind together with detail, then words inside kind. Input that matches

@@ -133,7 +133,7 @@ namespace App.Data
 				if (baseInfo.sectionType == TracksSectionType.Unknown)
 				{
 					// Only the section type is kept; both parsed flags are discarded.
-					this.sectionType = (string.IsNullOrEmpty(this.extension) ? TracksSectionType.Unknown : MediaLibraryHelper.ParseSectionTypeWithFlags(this.extension, out bool flag, out bool flag2));
+					this.sectionType = (string.IsNullOrEmpty(this.extension) ? TracksSectionType.Unknown : MediaClassifier.GetSectionType(this.extension, out bool flag, out bool flag2));
 				}
 				else
 				{
@@ -586,7 +586,7 @@ namespace App.Data
 			default:
 				if (mediaTypes == MediaTypes.None)
 				{
-					TracksSectionType tracksSectionType = MediaLibraryHelper.ParseSectionTypeWithFlags(extension, out bool flag, out bool flag2);
+					TracksSectionType tracksSectionType = MediaClassifier.GetSectionType(extension, out bool flag, out bool flag2);
 					return tracksSectionType == TracksSectionType.Video;
 				}
 				return (mediaTypes & MediaTypes.Video) != MediaTypes.None;
@@ -670,7 +670,7 @@ namespace App.Data
 			{
 				bool flag;
 				bool flag2;
-				this.sectionType = MediaLibraryHelper.ParseSectionTypeWithFlags(this.extension, out flag, out flag2);
+				this.sectionType = MediaClassifier.GetSectionType(this.extension, out flag, out flag2);
 			}
 			if (!this.isVideo.HasValue)
 			{

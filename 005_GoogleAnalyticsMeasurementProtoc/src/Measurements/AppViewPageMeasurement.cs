@@ -28,7 +28,7 @@ namespace GoogleAnalytics.MeasurementProtocol.Measurements
         /// <returns></returns>
         public override string ToString()
         {
-            return string.Format("{0}&cd={1}", base.ToString(), ContentDiscription);
+            return string.Format("{0}&cd={1}", base.ToString(), Escape(ContentDiscription));
 
         }
     }

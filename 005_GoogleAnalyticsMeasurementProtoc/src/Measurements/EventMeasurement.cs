@@ -35,7 +35,7 @@ namespace GoogleAnalytics.MeasurementProtocol.Measurements
         {
             StringBuilder str = new StringBuilder(
                 string.Format("&{0}&ec={1}&ea={2}&el={3}", base.ToString(),
-                  EventCategory, EventAction, EventLabel));
+                  Escape(EventCategory), Escape(EventAction), Escape(EventLabel)));
             if (EventValue != 0)
                 str.Append(string.Format("&ev={0}", EventValue));
 

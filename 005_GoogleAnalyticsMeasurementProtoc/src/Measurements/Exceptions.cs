@@ -38,7 +38,7 @@ namespace GoogleAnalytics.MeasurementProtocol.Measurements
         {
             StringBuilder str = new StringBuilder(
                 string.Format("&{0}&exd={1}&exf={2}", base.ToString(),
-                  Description, IsFatal ? "1" : "0"));
+                  Escape(Description), IsFatal ? "1" : "0"));
             return str.ToString();
         }
     }

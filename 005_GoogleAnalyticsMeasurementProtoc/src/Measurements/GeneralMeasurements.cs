@@ -75,11 +75,11 @@ namespace GoogleAnalytics.MeasurementProtocol.Measurements
         /// <returns></returns>
         public override string ToString()
         {
-            var str = new StringBuilder(string.Format("{0}v={1}&tid={2}&cid={3}", BaseUri, ProtocolVersion, TrackingId, UserId));
+            var str = new StringBuilder(string.Format("{0}v={1}&tid={2}&cid={3}", BaseUri, Uri.EscapeDataString(ProtocolVersion ?? ""), Uri.EscapeDataString(TrackingId), Uri.EscapeDataString(UserId ?? "")));
 
 
             if (CultureInfo != null) //user language
-                str.Append(string.Format("&ul={0}", CultureInfo.CurrentCulture.Name));
+                str.Append(string.Format("&ul={0}", Uri.EscapeDataString(CultureInfo.CurrentCulture.Name)));
 
             return str.ToString();
         }

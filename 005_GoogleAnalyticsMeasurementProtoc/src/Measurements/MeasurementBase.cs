@@ -67,7 +67,15 @@ namespace GoogleAnalytics.MeasurementProtocol.Measurements
         /// <returns></returns>
         public override string ToString()
         {
-            return string.Format("t={0}&an={1}&av={2}", HitTypeDisplayName(),ApplicationName, ApplicationVersion);
+            return string.Format("t={0}&an={1}&av={2}", HitTypeDisplayName(), Escape(ApplicationName), Escape(ApplicationVersion));
+        }
+
+        /// <summary>
+        /// escapes a value for the query string (null gives an empty value)
+        /// </summary>
+        protected static string Escape(string value)
+        {
+            return Uri.EscapeDataString(value ?? string.Empty);
         }
     }
 }

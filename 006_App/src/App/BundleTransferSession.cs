@@ -444,7 +444,7 @@ namespace App {
 				fileName = Path.GetFileName(metaDataPath);
 				if(!string.IsNullOrEmpty(fileName)) {
 					string ext = Path.GetExtension(fileName);
-					var trackSectionType = MediaClassifier.GetDefaultTrackInfo(ext, out needsTranscode, out isAudio);
+					var trackSectionType = MediaClassifier.GetSectionType(ext, out needsTranscode, out isAudio);
 					var newFileNameWithoutExt = Path.GetFileNameWithoutExtension(fileName);
 					if(isAudio && needsTranscode) {
 						fileName = newFileNameWithoutExt + ".m4a";

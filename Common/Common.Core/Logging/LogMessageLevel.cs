@@ -1,0 +1,11 @@
+namespace Common.Core.Logging
+{
+    public enum LogMessageLevel
+    {
+        Trace,
+        Debug,
+        Info,
+        Warning,
+        Error
+    }
+}

@@ -1,0 +1,47 @@
+// STAND-IN: not the real services. One small server that plays the outside servers the programs call
+// (analytics collector, ...), listening on 127.0.0.1 only. The programs keep their own URLs and reach it
+// as their HTTP proxy: HTTP_PROXY=http://127.0.0.1:PORT. Each endpoint is routed by the host the URL names.
+using System;
+using System.Collections.Concurrent;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+
+namespace Stubs
+{
+    public static class StubServer
+    {
+        public const int DefaultPort = 18080;
+
+        /// <summary>The query string of every analytics hit received, in order.</summary>
+        public static readonly ConcurrentQueue<string> AnalyticsHits = new ConcurrentQueue<string>();
+
+        public static WebApplication Start(int port)
+        {
+            WebApplicationBuilder builder = WebApplication.CreateBuilder();
+            builder.WebHost.UseUrls("http://127.0.0.1:" + port);
+            builder.Logging.ClearProviders();
+            WebApplication app = builder.Build();
+
+            // Analytics collector: records each hit.
+            app.MapGet("/collect", (HttpRequest request) =>
+            {
+                AnalyticsHits.Enqueue(request.QueryString.Value);
+                return Results.Ok();
+            }).RequireHost("www.google-analytics.com");
+
+            app.Start();
+            return app;
+        }
+
+        public static void Main(string[] args)
+        {
+            int port = args.Length > 0 ? int.Parse(args[0]) : DefaultPort;
+            WebApplication app = Start(port);
+            Console.WriteLine("Stand-in server on http://127.0.0.1:{0}; set HTTP_PROXY=http://127.0.0.1:{0}", port);
+            app.WaitForShutdown();
+        }
+    }
+}
