@@ -1,0 +1,30 @@
+using System;
+using System.Diagnostics;
+
+namespace Common.WinInterop.Helpers
+{
+    /// <summary>
+    /// Starts processes without throwing.
+    /// </summary>
+    public static class ProcessHelper
+    {
+        /// <summary>Starts the process; true if it started.</summary>
+        public static bool SafeStartProcess(Process process)
+        {
+            try
+            {
+                return process.Start();
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>Opens the link in the user's browser.</summary>
+        public static bool SafeStartBrowserLink(string url)
+        {
+            return SafeStartProcess(new Process { StartInfo = new ProcessStartInfo(url) { UseShellExecute = true } });
+        }
+    }
+}
