@@ -2,21 +2,16 @@
 // (analytics collector, ...), listening on 127.0.0.1 only. The programs keep their own URLs and reach it
 // as their HTTP proxy: HTTP_PROXY=http://127.0.0.1:PORT. Each endpoint is routed by the host the URL names.
 using System;
-using System.Collections.Concurrent;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace Stubs
 {
-    public static class StubServer
+    public static partial class StubServer
     {
         public const int DefaultPort = 18080;
-
-        /// <summary>The query string of every analytics hit received, in order.</summary>
-        public static readonly ConcurrentQueue<string> AnalyticsHits = new ConcurrentQueue<string>();
 
         public static WebApplication Start(int port)
         {
@@ -25,12 +20,8 @@ namespace Stubs
             builder.Logging.ClearProviders();
             WebApplication app = builder.Build();
 
-            // Analytics collector: records each hit.
-            app.MapGet("/collect", (HttpRequest request) =>
-            {
-                AnalyticsHits.Enqueue(request.QueryString.Value);
-                return Results.Ok();
-            }).RequireHost("www.google-analytics.com");
+            // one service a file (StubServer.<Service>.cs), each mapped here
+            MapAnalytics(app);
 
             app.Start();
             return app;
