@@ -2,11 +2,11 @@ using System;
 using System.IO;
 using System.Reflection;
 
-namespace DriversInstaller
+namespace Common.WinInterop.Helpers
 {
-    public sealed class InstallDirHelper
+    public sealed class ExecutablePaths
     {
-        static InstallDirHelper()
+        static ExecutablePaths()
         {
             // Computed once per application domain, from the location of the assembly holding this
             // class.
