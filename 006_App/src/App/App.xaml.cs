@@ -52,11 +52,20 @@ namespace App
             TypeRegistry.RegisterSingleton<ILogSink, ViewModelTypeMapper>();
             TypeRegistry.Register<IAppSettings, AppSettings>();
 
-            CurrentTracker = new Tracker(new GeneralMeasurements("UA-XXXXXXXX-X", "1", @"SOFTWARE\Dratedex\WALTR"));
+            try
+            {
+                CurrentTracker = new Tracker(new GeneralMeasurements("UA-XXXXXXXX-X", "1", @"SOFTWARE\Dratedex\WALTR"));
+            }
+            catch (ArgumentException ex)
+            {
+                // The tracking id in this source is a placeholder, which the analytics library refuses: no tracking.
+                Logger.Log("Analytics tracker not created: " + ex.Message);
+            }
 
-            InitializeAnalyticsTrackingAvailability();
+            if (CurrentTracker != null)
+                InitializeAnalyticsTrackingAvailability();
 
-            StartupHandler.HandleArguments(e.Args);
+            StartupHandler.HandleStartupArguments(e.Args);
         }
 
         private void InitializeAnalyticsTrackingAvailability()

@@ -24,7 +24,7 @@ namespace App
 
         private void CloseItunes()
         {
-            ItunesHelper.CloseItunes();
+            ItunesHelper.KillITunes();
             this.ClosePopup();
         }
 

@@ -78,7 +78,7 @@ namespace App
 
         public override void OnExternalArgumentsArrived(String[] args)
         {
-            ArgumentHandler.HandleArguments(args);
+            StartupHandler.HandleStartupArguments(args);
         }
 
         public override int RunSecondInstance(System.Collections.Generic.List<String> argsList)
@@ -88,7 +88,7 @@ namespace App
                 
         public override WCFUriBase GetSingleInstanceWcfUri(Int32 processId)
         {
-            var uri = ProcessEndpoint.Create(processId.ToString());
+            var uri = SingleInstanceUri.Create(processId.ToString());
             return uri;
         }
         

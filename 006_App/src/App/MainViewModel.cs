@@ -126,21 +126,17 @@ namespace App
                         break;
                     case "register":
                         ActivationWindow.Current.ShowDialog();
-                        ActivationWindow.Current.Activate();
                         break;
                     case "wsRegister":
                         WSState = WSStates.None;
                         ActivationWindow.Current.ShowDialog();
-                        ActivationWindow.Current.Activate();
                         break;
                     case "trial":
                         RequestTrialWindow.Current.ShowDialog();
-                        ActivationWindow.Current.Activate();
                         break;
                     case "wsTrial":
                         WSState = WSStates.None;
                         RequestTrialWindow.Current.ShowDialog();
-                        ActivationWindow.Current.Activate();
                         break;
                     case "about":
                         var about = AboutWindow.Current;
@@ -359,7 +355,7 @@ namespace App
                     Common.Core.Action work = null;
 
                     Process itunesProcess;
-                    ItunesHelper.TryGetItunesProcess(out itunesProcess);
+                    ItunesHelper.TryGetITunesProcess(out itunesProcess);
                     bool itunesLoaded = itunesProcess != null;
 
                     var deviceViewModel = new DeviceSyncViewModel(udid)
@@ -406,7 +402,8 @@ namespace App
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, work);
             }
 
-            MainWindow.Current.NotConnectedView.DisconnectDevices();
+            if (MainWindow.Current != null && MainWindow.Current.NotConnectedView != null)
+                MainWindow.Current.NotConnectedView.DisconnectDevices();
         }
 
         #region DragDrop
@@ -435,7 +432,7 @@ namespace App
                         collectedFilesInfo.Add(new FileInfo(item));
                     else if (Directory.Exists(item))
                     {
-                        var files = FileFilter.GetSupportedFiles(new DirectoryInfo(item));
+                        var files = FileFilter.GetAllFiles(new DirectoryInfo(item)).FilterMediaFiles();
 
                         if (files.Any())
                             collectedFilesInfo.AddRange(files);
@@ -464,7 +461,7 @@ namespace App
         {
             ProcessStartInfo startInfo = new ProcessStartInfo
             {
-                FileName = ExecutablePaths.GetPath("CompatibilityManager.exe")
+                FileName = ExecutablePaths.GetFullPath("CompatibilityManager.exe")
             };
 
             if (!WindowsUsersHelper.IsCurrentUserInRole(WindowsBuiltInRole.Administrator))

@@ -36,7 +36,7 @@ namespace App
             else
             {
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal,
-                    new Action(mainWindow.Activate));
+                    new Action(() => mainWindow.Activate()));
             }
 
             // User Experience Improvement Program
@@ -66,10 +66,10 @@ namespace App
                 activationKey = activationKey.Substring(11);
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
-                    ActivationWindow.Current.ShowDialog();
+                    // ShowDialog blocks until the window closes, so the key is put in and activated first.
                     ActivationWindow.Current.activationKey.Text = activationKey;
-                    ActivationWindow.Current.Activate();
                     MainViewModel.Current.Activation.ActivateCommand.Execute(activationKey);
+                    ActivationWindow.Current.ShowDialog();
                 }));
             }
         }

@@ -33,5 +33,13 @@ namespace App
                 handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
+
+        /// <summary>
+        /// Invokes changes notification (the other name of <see cref="OnPropertyChanged"/>)
+        /// </summary>
+        protected void NotifyPropertyChanged(string propertyName)
+        {
+            OnPropertyChanged(propertyName);
+        }
     }
 }

@@ -6,10 +6,8 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Common.Core;
 using Common.WinInterop.Helpers;
-using GA;
 using WALTR.Enums;
 using App;
-using WALTR.Widgets;
 using Timer = System.Threading.Timer;
 using Action = Common.Core.Action;
 

@@ -6,9 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Common.Core;
 using Common.WinInterop.Helpers;
-using GA;
 using App;
-using WALTR.Widgets;
 using Timer = System.Threading.Timer;
 using Action = Common.Core.Action;
 

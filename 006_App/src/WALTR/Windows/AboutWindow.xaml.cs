@@ -40,7 +40,7 @@ namespace WALTR.Windows
 			var licenseText = string.Empty;
 			switch (state)
 			{
-				case ActivationState.Actived:
+				case ActivationState.Activated:
 					licenseText = string.Format("Activated ({0})", restore);
 					break;
 				case ActivationState.Trial when daysLeft != -1:
@@ -52,7 +52,7 @@ namespace WALTR.Windows
 				case ActivationState.NotActivated:
 					licenseText = "Not activated";
 					break;
-				case ActivationState.Locked:
+				case ActivationState.TrialRunLimitReached:
 					licenseText = "Exceeded the permitted amount of offline launches";
 					break;
 				default:
@@ -74,7 +74,7 @@ namespace WALTR.Windows
 			var eargs = args as RequestNavigateEventArgs;
 			if (eargs != null)
 			{
-				var proc = System.Diagnostics.Process.Start(eargs.Uri.ToString());
+				ProcessHelper.SafeStartBrowserLink(eargs.Uri.ToString());
 			}
 		}
 		#endregion

@@ -47,7 +47,7 @@ namespace WALTR.Windows
 			InitializeComponent();
 			DataContext = MainViewModel.Current.Activation;
 
-			if (SystemInfo.OsVersion >= Version.Windows8)
+			if (SystemInfo.OsVersion >= OsVersion.Windows8)
 				try
 				{
 					Icon = BitmapFrame.Create(new Uri("pack://application:,,,/WALTR;component/WALTR.ico", UriKind.RelativeOrAbsolute));

@@ -27,7 +27,7 @@ namespace WALTR.Windows
 			// Set data context
 			this.DataContext = MainViewModel.Current.Activation;
 
-			if (Common.WinInterop.Helpers.SystemInfo.OsVersion >= OSVersion.Seven)
+			if (Common.WinInterop.Helpers.SystemInfo.OsVersion >= Common.WinInterop.Helpers.OsVersion.Seven)
 			{
 				try
 				{

@@ -1,0 +1,15 @@
+namespace App
+{
+    /// <summary>
+    /// The state of the uploads to one device.
+    /// </summary>
+    public enum SyncState
+    {
+        Stopped,
+        Preparing,
+        Started,
+        Syncing,
+        Completed,
+        NotEnoughSpace
+    }
+}
