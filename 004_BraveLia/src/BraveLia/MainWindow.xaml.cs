@@ -131,6 +131,8 @@ namespace BraveLia
             }
 
             Utilities.CleanLog(PathBuilder.GetPath(AppName));
+
+            base.OnClosed(e);
         }
 
         private void HandleSendBtnClick()
@@ -144,8 +146,6 @@ namespace BraveLia
             ih.RequestCompleted += OnReportSend;
 
             string strTemplate = @"param1={0}&param2={1}&type=osVersion&subject={3}&serial={2}&name={4}&version={5}&comment={6}&additional={7}&additional1={8}&additional2={9}&additional3={10}";
-
-            strTemplate = strTemplate.Replace("&additional=0", string.Empty).Replace("&additional1=0", string.Empty).Replace("&additional2=0", string.Empty);
 
             string[] stringData = new[] { HttpUtility.UrlEncode(AppName),
                                           HttpUtility.UrlEncode(AppName),
@@ -171,6 +171,7 @@ namespace BraveLia
             string combinedComment = "==Comment Start==\r\n";
             combinedComment += CustomerName;
             combinedComment += "\r\nEmail:\r\n";
+            combinedComment += Email + "\r\n";
             combinedComment += Comment;
             combinedComment += "\r\n==Comment End==\r\n";
             combinedComment += crashTextBox.Text;

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using System.Windows.Threading;
@@ -6,31 +5,15 @@ using BraveLia;
 
 namespace Support
 {
-    public class Launcher
+    public partial class Launcher
     {
         private static bool ShowMainWindow = true;
         private static string AllPassedLogs = "";
 
         public static void RunCrashReport(string[] args)
         {
-            var startupArgs = new List<string>(args);
-
-            var silentMode = false;
-
-            string crashLogPath = null;
-            if (startupArgs != null)
-            {
-                if (startupArgs.Contains(@"--silent"))
-                    silentMode = true;
-
-                int pathIndex = startupArgs.IndexOf(@"--path");
-
-                if (pathIndex >= 0)
-                {
-                    if (startupArgs.Count >= pathIndex + 2)
-                        crashLogPath = startupArgs[pathIndex + 1];
-                }
-            }
+            bool silentMode;
+            string crashLogPath = ReadArguments(args, out silentMode);
 
             bool pathExists = false;
 
@@ -85,7 +68,7 @@ namespace Support
                 {
                 }
 
-                mainWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(mainWindow.Activate));
+                mainWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(() => mainWindow.Activate()));
             }
 
             ShowMainWindow = false;

@@ -12,6 +12,9 @@ namespace WALTRCrashReporter
         {
             base.OnStartup(e);
 
+            MainWindow = new BraveLia.MainWindow();
+            MainWindow.Show();
+
             Launcher.RunCrashReport(e.Args);
         }
     }
