@@ -95,8 +95,8 @@ namespace App
         public override Boolean OnUnhandledException(Exception ex)
         {
             IMeasurement measurement;
-            measurement = new Exceptions(ex.Message, true, "WALTR", SettingsController.Instance.GetProgramVersion().ToString(3));
-            bool dataSent = App.WaltrApplication.CurrentApp.TrackMeasurement(measurement);
+            measurement = new Exceptions(ex.Message, true, "WALTR", SettingsController.Instance.GetProgramVersion()?.ToString(3));
+            bool dataSent = App.WaltrApplication.CurrentApp?.TrackMeasurement(measurement) ?? false;
 
             string directoryPath = Path.Combine(Workspace.WorkDirectoryPath, "Crash");
             if (!Directory.Exists(directoryPath))
@@ -111,7 +111,7 @@ namespace App
             {
                 bool success = ProcessHelper.SafeStartProcess(new Process
                 {
-                    StartInfo = new ProcessStartInfo(ExecutablePaths.GetExecutablePath("WALTRCrashReporter.exe"), String.Format("{0} \"{1}\"", "/ErrorLocation", crashFileName))
+                    StartInfo = new ProcessStartInfo(ExecutablePaths.GetFullPath("WALTRCrashReporter.exe"), String.Format("{0} \"{1}\"", "--path", crashFileName))
 
                 });
                 return !success;
