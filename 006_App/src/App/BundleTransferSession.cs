@@ -289,7 +289,7 @@ namespace App {
 								succeeded = FlushStream(deviceFile, remotePath, displayName);
 							};
 							Thread thread = new Thread(delegate() {
-								NativeTranscoder.Instance.TranscodeFile(track.FileInfo.FullName, track.MetaData.IsAudio, null);
+								NativeTranscoder.Instance.TranscodeFile(track.FileInfo.FullName, !track.MetaData.IsAudio, null);
 							});
 							thread.IsBackground = true;
 							thread.Start();

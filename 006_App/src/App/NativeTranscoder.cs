@@ -79,7 +79,6 @@ namespace App
                     break;
                 }
                 ReleaseSession(context);
-                ReleaseSession(context);
             }
             finally
             {
@@ -100,5 +99,17 @@ namespace App
         }
 
         #endregion // Public Methods
+
+        #region Private Methods
+
+        private static byte[] GetBytesForedFilenameToTranscode(byte[] bytes)
+        {
+            // the native side reads the name as a zero-terminated UTF-8 string
+            var result = new byte[bytes.Length + 1];
+            Buffer.BlockCopy(bytes, 0, result, 0, bytes.Length);
+            return result;
+        }
+
+        #endregion // Private Methods
     } // end of class
 }

@@ -8,8 +8,6 @@ namespace App
     using System.Text;
     using System.Threading;
 
-    using Common.WinInterop.Win32;
-
     /// <summary>
     ///     Managed-to-native callback bridge for the native transcoder component.
     /// </summary>
@@ -21,8 +19,6 @@ namespace App
         private IntPtr handle;
         private int stateValue;
         private int sequenceValue;
-        private static NativeLibraryLoader nativeLibraryLoader;
-        private static Microsoft.WinAny.Interop.DynamicNativeLibrary dynamicLibrary;
         private NativeTranscoder()
         {
             this.Sequence = 0;
