@@ -15,9 +15,9 @@ namespace App.Tests
         public void TrackerHitReachesCollectorWithFieldsEscaped()
         {
             // as DeviceConnectionMonitor sends it: the label holds spaces, ';' and '='
-            var tracker = new Tracker(new GeneralMeasurements("UA-12345-6", "1", @"SOFTWARE\Dratedex\WALTR"));
+            var tracker = new Tracker(new GeneralMeasurements("UA-12345-6", "1", @"SOFTWARE\Vendor\App"));
             string label = "iPhone X;sync supported = True&more";
-            Assert.True(tracker.AddMeasurement(new EventMeasurement("WALTR", "Actions", "Device connected", label, "1.2.3", 0)));
+            Assert.True(tracker.AddMeasurement(new EventMeasurement("App", "Actions", "Device connected", label, "1.2.3", 0)));
 
             Assert.True(tracker.Track());
 
@@ -34,7 +34,7 @@ namespace App.Tests
         public void ExceptionHitCarriesMessageWhole()
         {
             var tracker = new Tracker(new GeneralMeasurements("UA-1-1", "1", "none"));
-            tracker.AddMeasurement(new Exceptions("Bad & wrong: a=b?", true, "WALTR", "1.0.0"));
+            tracker.AddMeasurement(new Exceptions("Bad & wrong: a=b?", true, "App", "1.0.0"));
             tracker.Track();
 
             string hit = WaitForHit(h => h.Contains("t=exception"));

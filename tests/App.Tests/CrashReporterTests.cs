@@ -45,7 +45,7 @@ namespace App.Tests
         public void LogsOfTheLogFolderAreCollectedSizedAndCleaned()
         {
             // the reporter reads and cleans the folder the main program's Logger writes into
-            Assert.Equal(Logger.LogDirectory, PathBuilder.GetPath("WALTRWin"));
+            Assert.Equal(Logger.LogDirectory, PathBuilder.GetPath("MainApp"));
 
             string dir = Directory.CreateTempSubdirectory().FullName;
             File.WriteAllText(Path.Combine(dir, "log.txt"), "started");
@@ -74,7 +74,7 @@ namespace App.Tests
             // the form as BraveLia.MainWindow.HandleSendBtnClick builds it from its text boxes: each value
             // url-encoded, the whole sent as UTF-8
             string comment = "==Comment Start==\r\nJosé\r\nEmail:\r\nj@example.org\r\nit closed & said a=b?\r\n==Comment End==";
-            string[] values = { "WALTRWin", "WALTRWin", SystemInfoData.Current.OsVersion, "j@example.org", "WindowsVCrach", "1.0", comment, "", "WindowsVCrach", "", "" };
+            string[] values = { "MainApp", "MainApp", SystemInfoData.Current.OsVersion, "j@example.org", "Crash", "1.0", comment, "", "Crash", "", "" };
             string form = string.Format(@"param1={0}&param2={1}&type=osVersion&subject={3}&serial={2}&name={4}&version={5}&comment={6}&additional={7}&additional1={8}&additional2={9}&additional3={10}",
                                         values.Select(HttpUtility.UrlEncode).ToArray());
 
@@ -91,7 +91,7 @@ namespace App.Tests
             Assert.Equal("j@example.org", fields["subject"]);
             Assert.Equal(SystemInfoData.Current.OsVersion, fields["serial"]);
             Assert.Equal("osVersion", fields["type"]);
-            Assert.Equal("WindowsVCrach", fields["additional1"]);
+            Assert.Equal("Crash", fields["additional1"]);
         }
     }
 }
