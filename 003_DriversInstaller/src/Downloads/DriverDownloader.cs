@@ -7,7 +7,7 @@ using DriversInstaller;
 
 namespace Downloads
 {
-    internal sealed class DriverDownloader : InstallStepBase
+    internal sealed class DriverDownloader : InstallJobBase
     {
         #region Fields
 
@@ -24,7 +24,7 @@ namespace Downloads
 
         #region Constructors
 
-        internal DriverDownloader(InstallContext context) : base(context)
+        internal DriverDownloader(InstallJobContext context) : base(context)
         {
             _helper = new InternetHelper();
         }
@@ -69,9 +69,9 @@ namespace Downloads
             {
                 if ((e.Error != null ) || !e.Successful)
                 {
-                    var errors = new List<Error> { InstallConfig.ErrorsHolder[0] };
+                    var errors = new List<Error> { InstallerSettings.ErrorsHolder[0] };
                     // This method switch the state to the ERROR
-                    CallErrorHandler(errors, null, false, true); 
+                    HandleException(errors, null, false, true); 
                 }
                 else
                 {
@@ -85,7 +85,7 @@ namespace Downloads
                     }
 
                     // Move loaded file to its new destination
-                    File.Move(InstallConfig.TempDriverName, InstallConfig.LoadedDriverName);
+                    File.Move(InstallerSettings.TempDriverName, InstallerSettings.LoadedDriverName);
 
                     // Raise notification of success
                     OnCompleted();
@@ -93,9 +93,9 @@ namespace Downloads
             }
             catch (Exception exc)
             {
-                var errors = new List<Error> { InstallConfig.ErrorsHolder[1] };
+                var errors = new List<Error> { InstallerSettings.ErrorsHolder[1] };
                 // This method switch the state to the ERROR                
-                CallErrorHandler(errors, exc, true, false); // Restart
+                HandleException(errors, exc, true, false); // Restart
             }
         }
 
@@ -141,7 +141,7 @@ namespace Downloads
                 // Note that we need here FileMode.Create because some other 
                 // older file can exist at this path
                 fileStream = new FileStream(
-                    Path.Combine(InstallConfig.DriversInstallCacheDir, InstallConfig.TempDriverName), 
+                    Path.Combine(InstallerSettings.DriversInstallCacheDir, InstallerSettings.TempDriverName), 
                     FileMode.Create, 
                     FileAccess.Write,
                     FileShare.ReadWrite
@@ -155,9 +155,9 @@ namespace Downloads
                 // Close stream is something happened to complete
                 if (fileStream != null) fileStream.Close();
 
-                var errors = new List<Error> { InstallConfig.ErrorsHolder[0] };
+                var errors = new List<Error> { InstallerSettings.ErrorsHolder[0] };
                 // This method switch the state to the ERROR                
-                CallErrorHandler(errors, exc, false, true); // Don't restart, but run;
+                HandleException(errors, exc, false, true); // Don't restart, but run;
             }
             finally
             {                

@@ -137,11 +137,12 @@ namespace Downloads
 					installerProcess.StartInfo = new ProcessStartInfo()
 					{
 						FileName = "msiexec",
-						Arguments = String.Format("{0} {1} {2}", installerPath, (isMsi ? "/i" : "/a"), silent ? String.Empty : "/quiet"),
+						Arguments = String.Format("{0} \"{1}\" {2}", (isMsi ? "/i" : "/a"), installerPath, silent ? "/quiet" : String.Empty),
+						UseShellExecute = true,
 					};
 
-					// Verb is honoured only with shell execute, which ProcessStartInfo uses by
-					// default on .NET Framework, so non-administrators get an elevation prompt.
+					// Verb is honoured only with shell execute, so non-administrators get an
+					// elevation prompt.
 					if (!WindowsUsersHelper.IsCurrentUserInRole(WindowsBuiltInRole.Administrator))
 					{
 						installerProcess.StartInfo.Verb = "runas";

@@ -1,14 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Common.WinInterop.ExceptionHandling;
-using Common.WinInterop.WinApi.Consts;
-using Common.WinInterop.WinApi.WinApiWrappers;
-using Common.WinInterop.WinApiWrappers;
-using CustomProgressDialog;
-using CustomProgressDialog.UI;
-using DriversInstaller.CustomInstaller;
-using DriversInstaller.DriversInstaller;
 using Downloads;
 
 namespace DriversInstaller
@@ -24,7 +16,7 @@ namespace DriversInstaller
         private readonly DriverDownloader _downloadProcessingExecutor;
         private readonly DriverInstallJob _driversProcessingExecutor;
         private ShellItemKind _driversInstallationProcessState;
-        private readonly Common.WinInterop.Synchronization.ReaderWriterLockSlim _classOperationLock = new Common.WinInterop.Synchronization.ReaderWriterLockSlim();
+        private readonly System.Threading.ReaderWriterLockSlim _classOperationLock = new System.Threading.ReaderWriterLockSlim();
 
         #region Events
         public event Action<List<Error>, Exception, bool, bool> ExceptionOccurs;
@@ -59,6 +51,7 @@ namespace DriversInstaller
             _downloadProcessingExecutor.ProgressChanged += _downloadProcessingExecutor_ProgressChanged;
             _downloadProcessingExecutor.ExceptionOccurs += _driversProcessingExecutor_ExceptionOccurs;
             _downloadProcessingExecutor.Completed += _downloadProcessingExecutor_Completed;
+            _downloadProcessingExecutor.DownloadCanceled += (sender, args) => DownloadCanceled?.Invoke(sender, args);
             _driversProcessingExecutor = new DriverInstallJob(_driversInstallationData);
             _driversProcessingExecutor.ExceptionOccurs += _driversProcessingExecutor_ExceptionOccurs;
             // The job's status and log strings are relayed unchanged as the started and finished

@@ -9,11 +9,8 @@ using System.Windows.Threading;
 using Common.Core.Helpers;
 using Common.UI.Controls;
 using Common.UI.Helpers;
-using Common.UI.UIUpdateManager;
 using Common.WinInterop.Helpers;
 using Downloads;
-using DriversInstaller.Win7;
-using DriversInstaller.Win7.UI;
 
 namespace DriversInstaller
 {
@@ -123,7 +120,7 @@ namespace DriversInstaller
                 }
             }));
 
-            var pi = new ProcessStartInfo { FileName = InstallDirHelper.GetFullPath(ConfigurationHelper.GetValue("RestartAppName")) };
+            var pi = new ProcessStartInfo { FileName = ExecutablePaths.GetFullPath(ConfigurationHelper.GetValue("RestartAppName")) };
             var process = new Process { StartInfo = pi };
             var sp = ProcessHelper.SafeStartProcess(process);
 
@@ -150,6 +147,8 @@ namespace DriversInstaller
                 (downloadedSize, totalSize) =>
                 {
                     // On chunk downloaded Event has been raised
+                    // an unknown length (0) shows no percentage
+                    if (totalSize == 0) return;
                     var percentage = (float)downloadedSize / totalSize * 100;
 
                     Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
@@ -254,8 +253,7 @@ namespace DriversInstaller
 
         public void InitializeItunesInstaller(string programDataProductName)
         {
-            _itunesInstallationManager = new DriversInstallationManager(programDataProductName,
-                                                                        Globals.WorkDirectoryPath);
+            _itunesInstallationManager = new DriversInstallationManager(programDataProductName);
         }
 
         public void InstallItunes(string uriStr)
@@ -274,14 +272,14 @@ namespace DriversInstaller
                     Directory.CreateDirectory(reportFolder);
                 }
 
-                var filePath = FileHelper.CreateErrorReportFile(reportFolder, string.Empty);
+                var filePath = CrashReportWriter.WriteReport(reportFolder, _lastException.ToString());
 
                 if (filePath != null)
                 {
                     var reportProccess = new Process
                     {
-                        StartInfo = new ProcessStartInfo(InstallDirHelper.GetFullPath(Globals.ReportExecutablePath),
-                            string.Format("ProductName:{0} ReportPath:{1}", Globals.ProductName, filePath))
+                        StartInfo = new ProcessStartInfo(ExecutablePaths.GetFullPath(Globals.ReportExecutablePath),
+                            string.Format("--path \"{0}\"", filePath))
                     };
 
                     var sp = ProcessHelper.SafeStartProcess(reportProccess);
@@ -310,7 +308,7 @@ namespace DriversInstaller
 
         private static void OnClosing(object s, CancelEventArgs e)
         {
-            if (ItunesInstallationManager.NeedShowAsterisk())
+            if (ItunesInstallationManager != null && ItunesInstallationManager.NeedShowAsterisk())
             {
                 if (MessageBox.Show("Setup is not complete. If you close now, the program will not be installed. You may run Setup again later to complete the installation. Exit Setup?",
                     string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
