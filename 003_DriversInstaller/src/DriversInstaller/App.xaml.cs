@@ -7,5 +7,12 @@ namespace DriversInstaller
     /// </summary>
     public partial class App : Application
     {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            // the first window becomes Application.MainWindow, which MainWindow's handlers use
+            new MainWindow().Show();
+        }
     }
 }
