@@ -23,6 +23,7 @@ namespace Stubs
             // one service a file (StubServer.<Service>.cs), each mapped here
             MapAnalytics(app);
             MapCrashReports(app);
+            MapDrivers(app);
 
             app.Start();
             return app;
