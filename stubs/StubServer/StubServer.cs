@@ -22,6 +22,8 @@ namespace Stubs
 
             // one service a file (StubServer.<Service>.cs), each mapped here
             MapAnalytics(app);
+            MapCrashReports(app);
+            MapDrivers(app);
 
             app.Start();
             return app;
