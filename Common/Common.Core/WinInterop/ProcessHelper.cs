@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 
 namespace Common.WinInterop.Helpers
 {
@@ -25,6 +26,18 @@ namespace Common.WinInterop.Helpers
         public static bool SafeStartBrowserLink(string url)
         {
             return SafeStartProcess(new Process { StartInfo = new ProcessStartInfo(url) { UseShellExecute = true } });
+        }
+
+        /// <summary>True if a process of that name (without ".exe") runs.</summary>
+        public static bool ProcessExists(string processName)
+        {
+            return GetProcessByName(processName) != null;
+        }
+
+        /// <summary>A running process of that name (without ".exe"), or null.</summary>
+        public static Process GetProcessByName(string processName)
+        {
+            return Process.GetProcessesByName(processName).FirstOrDefault();
         }
     }
 }

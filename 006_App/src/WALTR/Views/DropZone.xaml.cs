@@ -5,7 +5,7 @@ using System.Windows.Threading;
 using Common.Core;
 using Common.UI.Animations;
 using Common.UI.Animations.Easing;
-using Common.WinInterop.Synchronization;
+using System.Threading;
 using App;
 
 namespace WALTR.Views

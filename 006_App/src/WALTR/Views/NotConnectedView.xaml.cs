@@ -3,7 +3,7 @@ using App;
 using Common.Core;
 using Common.UI.Animations;
 using Common.UI.Animations.Easing;
-using Common.WinInterop.Synchronization;
+using System.Threading;
 
 namespace WALTR.Views
 {
