@@ -1,6 +1,6 @@
 namespace WALTR.Localization
 {
-    public sealed class WALTRLocalizedResources
+    public sealed class WALTRLocalizedResources : Common.Core.ConverterPrimitives.IBytesCountResources
     {
         private static readonly WALTRLocalizedResources _current = new WALTRLocalizedResources();
         public static WALTRLocalizedResources Current
