@@ -20,7 +20,7 @@ namespace App
                     // Settings are written in binary form and encrypted with the default cryptor.
                     return new XmlFileSettingsSaver
                     {
-                        PathToSettingsFile = UpdateFolders.GetFilePath(fileName),
+                        PathToSettingsFile = UpdateFolders.GetFullPath(fileName),
                         UseBinarySerialization = true,
                         SecureSave = true,
                         CurrentCryptor = EnhancedRijndaelCryptor.DefaultCryptor

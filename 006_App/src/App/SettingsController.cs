@@ -13,7 +13,7 @@ namespace App
 
 		private SettingsController()
 		{
-			var settingsHolder = UserSettings.Load(PathResolver.GetFullPath("Settings.dat"));
+			var settingsHolder = UserSettings.Load(PathResolver.CreateSettingsSaver("Settings.dat"));
 			if (settingsHolder == null)
 			{
 				settingsHolder = new UserSettings();
@@ -255,14 +255,14 @@ namespace App
 
 		public bool SetProgramVersion(Version value)
 		{
-			Logger.Log("SettingsController SetProgramVersion started", LogMessageLevel.INFO);
+			Logger.Log("SettingsController SetProgramVersion started", LogMessageLevel.Info);
 			var result = false;
 			lock (this)
 			{
 				var settingsHolder = UserSettings.Load(null);
 				if (settingsHolder != null)
 				{
-					Logger.Log("SettingsController SetProgramVersion settings not null", LogMessageLevel.TRACE);
+					Logger.Log("SettingsController SetProgramVersion settings not null", LogMessageLevel.Trace);
 					if (settingsHolder.ProgramVersionInfo != value)
 					{
 						settingsHolder.ProgramVersionInfo = value;
@@ -272,7 +272,7 @@ namespace App
 					result = true;
 				}
 			}
-			Logger.Log("SettingsController SetProgramVersion finished, result = " + result, LogMessageLevel.INFO);
+			Logger.Log("SettingsController SetProgramVersion finished, result = " + result, LogMessageLevel.Info);
 			return result;
 		}
 
@@ -306,18 +306,18 @@ namespace App
 
 		public bool Save()
 		{
-			Logger.Log("SettingsController Save started", LogMessageLevel.INFO);
+			Logger.Log("SettingsController Save started", LogMessageLevel.Info);
 			var result = false;
 			lock (this)
 			{
 				var settingsHolder = UserSettings.Load(null);
 				if (settingsHolder != null)
 				{
-					Logger.Log("SettingsController Save settings not null", LogMessageLevel.TRACE);
+					Logger.Log("SettingsController Save settings not null", LogMessageLevel.Trace);
 					result = settingsHolder.Save(null);
 				}
 			}
-			Logger.Log("SettingsController Save finished, result = " + result, LogMessageLevel.INFO);
+			Logger.Log("SettingsController Save finished, result = " + result, LogMessageLevel.Info);
 			return result;
 		}
 

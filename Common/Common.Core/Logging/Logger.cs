@@ -13,10 +13,9 @@ namespace Common.Core.Logging
         #endregion
 
         /// <summary>
-        /// The folder the log files are written into.
+        /// The folder the log files are written into; fixed, so that the crash reporter finds them.
         /// </summary>
-        public static string LogDirectory { get; set; } =
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Dratedex", "Logs");
+        public static string LogDirectory { get; } = Path.Combine(Workspace.WorkDirectoryPath, "Logs");
 
         public static string LogFilePath
         {
