@@ -192,7 +192,7 @@ namespace App
         private void OnActivationCompleted(ActivationKeyFormatter formatter, ActivationResult result)
         {
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Common.Core.Action(ActivationViewModel.ResetWsState));
-            bool activated = result.Succeeded || result.AlreadyActivated;
+            bool activated = result.IsActivated || result.IsAlreadyActivated;
             if (activated)
             {
                 this.UpdateActivationState();
@@ -202,7 +202,7 @@ namespace App
                     SettingsController.Instance.SetLastActivatedKey(result.ActivationKey);
                     SettingsController.Instance.Save();
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Common.Core.Action(ActivationViewModel.ShowActivationSuccess));
-                    EventMeasurement measurement = new EventMeasurement("WALTR", "Registration", LicenseManager.Instance.GetLicenseLabel(false), string.Empty, SettingsController.Instance.GetProgramVersion().ToString(3), 0u);
+                    EventMeasurement measurement = new EventMeasurement("WALTR", "Registration", LicenseManager.Instance.GetLicenseLabel(false), string.Empty, (SettingsController.Instance.GetProgramVersion() ?? new Version(0, 0, 0)).ToString(3), 0u);
                     WaltrApplication.CurrentApp.TrackMeasurement(measurement);
                     return;
                 }
@@ -281,8 +281,8 @@ namespace App
                     case LicenseKind.Trial:
                         if (!this.Status.MaxRunCountWithoutConnectionReached)
                         {
-                            this.ViewModel.CurrentActivationState = this.Status.HasAlreadyExpiredByTime ? ActivationState.TrialExpired : ActivationState.Trial;
                             this.ViewModel.TrialDaysLeft = this.Status.DaysLeft;
+                            this.ViewModel.CurrentActivationState = this.Status.HasAlreadyExpiredByTime ? ActivationState.TrialExpired : ActivationState.Trial;
                             return;
                         }
                         this.ViewModel.CurrentActivationState = ActivationState.TrialRunLimitReached;
@@ -307,8 +307,8 @@ namespace App
 
             public void ShowErrorCode()
             {
-                ActivationWindow.Current.CurrentState = ActivationWindow.ActivationWindowState.ErrorCode;
                 this.ViewModel.ErrorCode = this.ErrorCode2;
+                ActivationWindow.Current.CurrentState = ActivationWindow.ActivationWindowState.ErrorCode;
             }
         }
 
@@ -324,7 +324,7 @@ namespace App
 
             public void ApplyTrialResult()
             {
-                RequestTrialWindow.Current.CurrentState = this.HasFailed ? RequestTrialWindow.TrialWindowState.InsupportCode : RequestTrialWindow.TrialWindowState.ErrorCode;
+                RequestTrialWindow.Current.CurrentState = this.HasFailed ? RequestTrialWindow.TrialWindowState.ErrorCode : RequestTrialWindow.TrialWindowState.SuccessCode;
                 this.ViewModel.TrialErrorCode = this.ErrorCode3;
             }
         }

@@ -38,7 +38,7 @@ namespace App
 
         public override Version AppVersion  { get { return SettingsController.Instance.GetProgramVersion(); } }
 
-        private void CheckExpiration(DateTime expirationDate, out bool isExpired, out int daysRemaining, out bool tooManyOfflineLaunches)
+        protected override void CheckExpiration(DateTime expirationDate, out bool isExpired, out int daysRemaining, out bool tooManyOfflineLaunches)
         {
             tooManyOfflineLaunches = false;
             daysRemaining = -1;
@@ -84,7 +84,7 @@ namespace App
             OnStatusChanged(isValid);
         }
 
-        private LicenseKind GetLicenseKind(string productId)
+        protected override LicenseKind GetLicenseKind(string productId)
         {
             LicenseKind result = LicenseKind.None2;
             if (string.IsNullOrEmpty(productId))

@@ -9,16 +9,17 @@ namespace App
 
 		private static readonly Dictionary<Int32, string> ErrorCodes = new Dictionary<int, string>
 		{
-			{0, "Product has been successfully registered."},
-			{1, "Registration code has incorrect format."},
-			{2, "Internet connection is required for registration."},
-			{3, "Error occurred while communicating with the server."},
-			{4, "Registration server does not respond. Try again later or contact support."},
-			{5, "Registration server response has invalid format."},
+			// the codes of LicenseManager.EncodeActivationResult, and the program's own 20
+			{1, "Product has been successfully registered."},
+			{2, "Product has already been registered with this code."},
+			{3, "Registration code is invalid."},
+			{4, "Registration code has expired."},
+			{5, "Registration code has been blocked."},
 			{6, "Registration server failed to process the request."},
-			{7, "License data cannot be parsed."},
-			{8, "License data integrity violated."},
-			{9, "License data cannot be saved."},
+			{7, "Maximum users for this serial number reached"},
+			{8, "Registration code is for another product."},
+			{9, "Registration server does not respond. Try again later or contact support."},
+			{10, "Registration was cancelled."},
 			{20, "Key was already used"}
 		};
 

@@ -31,5 +31,32 @@ namespace Common.WinInterop.Helpers
                 return defaultValue;
             }
         }
+
+        public static RegistryKey SafeCreateSubKey(RegistryKey root, string path)
+        {
+            try
+            {
+                return root == null ? null : root.CreateSubKey(path);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        public static bool SafeSetValue(RegistryKey key, string name, object value)
+        {
+            try
+            {
+                if (key == null)
+                    return false;
+                key.SetValue(name, value);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
     }
 }
