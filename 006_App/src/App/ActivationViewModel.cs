@@ -202,7 +202,7 @@ namespace App
                     SettingsController.Instance.SetLastActivatedKey(result.ActivationKey);
                     SettingsController.Instance.Save();
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Common.Core.Action(ActivationViewModel.ShowActivationSuccess));
-                    EventMeasurement measurement = new EventMeasurement("WALTR", "Registration", LicenseManager.Instance.GetLicenseLabel(false), string.Empty, (SettingsController.Instance.GetProgramVersion() ?? new Version(0, 0, 0)).ToString(3), 0u);
+                    EventMeasurement measurement = new EventMeasurement("WALTR", "Registration", LicenseManager.Instance.GetLicenseLabel(false), string.Empty, SettingsController.Instance.GetProgramVersion()?.ToString(3), 0u);
                     WaltrApplication.CurrentApp.TrackMeasurement(measurement);
                     return;
                 }
