@@ -22,6 +22,7 @@ namespace Stubs
 
             // one service a file (StubServer.<Service>.cs), each mapped here
             MapAnalytics(app);
+            MapUpdates(app);
 
             app.Start();
             return app;

@@ -52,11 +52,11 @@ namespace App
             _waltrUpdateBridge = new UpdateHost();
             var remoteProxy = new AppcastSource();
             _updateProxy = new UpdateCore(remoteProxy, _waltrUpdateBridge, ProgramBase.Current.CurrentLogger);
-            _updateProxy.Progress += Progress;
+            _updateProxy.Progress += (s, e) => Progress?.Invoke(s, e);
             _updateProxy.DownloadCompleted += OnUpdateProxyDownloadCompleted;
             _updateProxy.UpdateFound += OnUpdateProxyUpdateFound;
             _updateProxy.CheckCompleted += OnUpdateProxyCheckCompleted;
-            _updateProxy.Available += Available;
+            _updateProxy.Available += (s, e) => Available?.Invoke(s, e);
             _updateProxy.BusyChanged += OnUpdateProxyBusyChanged;
         }
 
@@ -164,8 +164,9 @@ namespace App
             Exception error = null;
             try
             {
-                if (File.Exists(_waltrUpdateBridge.TempExecutableName))
-                    File.Delete(_waltrUpdateBridge.TempExecutableName);
+                string tempPath = Path.Combine(_waltrUpdateBridge.TempDirectory, _waltrUpdateBridge.TempExecutableName);
+                if (File.Exists(tempPath))
+                    File.Delete(tempPath);
                 error = e.Error;
             }
             catch (Exception ex)
@@ -174,7 +175,8 @@ namespace App
             }
             finally
             {
-                Forward(error, ErrorSource.DownloadFailed);
+                if (error != null)
+                    Forward(error, ErrorSource.DownloadFailed);
             }
         }
 

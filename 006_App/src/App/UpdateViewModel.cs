@@ -168,7 +168,7 @@ public sealed class UpdateViewModel : ViewModelBase
         Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
             new Action(() =>
             {
-                if (CheckForUpdatesWindow.Current == null)
+                if (CheckForUpdatesWindow.Current == null || CheckForUpdatesWindow.Current.IsClosed)
                     CheckForUpdatesWindow.Current = new CheckForUpdatesWindow();
 
                 CheckForUpdatesWindow.Current.CurrentState = CheckingWindowsStates.NeedUpdate;
@@ -183,7 +183,7 @@ public sealed class UpdateViewModel : ViewModelBase
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                 new Action(() =>
                 {
-                    if (CheckForUpdatesWindow.Current == null)
+                    if (CheckForUpdatesWindow.Current == null || CheckForUpdatesWindow.Current.IsClosed)
                         CheckForUpdatesWindow.Current = new CheckForUpdatesWindow();
                     CheckForUpdatesWindow.Current.CurrentState = CheckingWindowsStates.NoUpdate;
                     CheckForUpdatesWindow.Current.Show();
@@ -279,7 +279,7 @@ public sealed class UpdateViewModel : ViewModelBase
 
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
-                if (CheckForUpdatesWindow.Current == null)
+                if (CheckForUpdatesWindow.Current == null || CheckForUpdatesWindow.Current.IsClosed)
                     CheckForUpdatesWindow.Current = new CheckForUpdatesWindow();
             }));
             owner._updateManager.CheckForUpdates();
