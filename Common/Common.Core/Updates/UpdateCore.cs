@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Common.Core.Helpers;
@@ -27,6 +28,8 @@ namespace App
     /// </code>
     /// The signature is the base64 DER DSA signature of the installer with SHA-1
     /// (<c>openssl dgst -sha1 -sign key.pem setup.exe | openssl base64 -A</c>).
+    /// The events are raised, in order, on the synchronization context of the thread that created the core
+    /// (the UI thread in the program), or on the worker when there is none.
     /// </summary>
     public sealed class UpdateCore : EventSource
     {
@@ -37,6 +40,7 @@ namespace App
         private readonly UpdaterEnvironmentBase _environment;
         private readonly Action<string, LogMessageLevel> _log;
         private readonly object _syncRoot = new object();
+        private readonly SynchronizationContext _context = SynchronizationContext.Current;
 
         /// <summary>The enclosure of the update that the last check found, until it is downloaded or dropped.</summary>
         private XElement _update;
@@ -138,8 +142,8 @@ namespace App
             if (args.Error != null)
                 _log("Update check failed: " + args.Error.Message, LogMessageLevel.Warning);
             if (args.FinalUpdateRss != null)
-                Available?.Invoke(this, EventArgs.Empty);
-            CheckCompleted?.Invoke(this, args);
+                Raise(() => Available?.Invoke(this, EventArgs.Empty));
+            Raise(() => CheckCompleted?.Invoke(this, args));
         }
 
         private void RunDownload(XElement enclosure)
@@ -149,7 +153,7 @@ namespace App
             http.DownloadProgressChanged += (s, e) =>
             {
                 if (e.TotalSize > 0)
-                    UpdateFound?.Invoke(this, new DownloadProgressEventArgs((double)e.DownloadedSize / e.TotalSize));
+                    Raise(() => UpdateFound?.Invoke(this, new DownloadProgressEventArgs((double)e.DownloadedSize / e.TotalSize)));
             };
             lock (_syncRoot)
                 _download = http;
@@ -157,12 +161,15 @@ namespace App
             Exception error;
             try
             {
-                Progress?.Invoke(this, new DownloadStartedEventArgs());
+                Raise(() => Progress?.Invoke(this, new DownloadStartedEventArgs()));
                 Directory.CreateDirectory(_environment.TempDirectory);
                 using (FileStream file = File.Create(path))
                     error = Get(http, (string)enclosure.Attribute("url"), file);
                 if (error == null && !http.IsDownloadCanceled)
-                    BusyChanged?.Invoke(this, new UpdateAvailableArgs(Verify(path, (string)enclosure.Attribute(Sparkle + "dsaSignature"))));
+                {
+                    bool verified = Verify(path, (string)enclosure.Attribute(Sparkle + "dsaSignature"));
+                    Raise(() => BusyChanged?.Invoke(this, new UpdateAvailableArgs(verified)));
+                }
             }
             catch (Exception ex)
             {
@@ -173,7 +180,15 @@ namespace App
                 _download = null;
             if (error != null)
                 _log("Update download failed: " + error.Message, LogMessageLevel.Warning);
-            DownloadCompleted?.Invoke(this, new DownloadCompletedArgs(error));
+            Raise(() => DownloadCompleted?.Invoke(this, new DownloadCompletedArgs(error)));
+        }
+
+        private void Raise(Action raise)
+        {
+            if (_context != null)
+                _context.Post(_ => raise(), null);
+            else
+                raise();
         }
 
         /// <summary>

@@ -27,12 +27,4 @@ namespace App
 
         public abstract KeyProviderBase KeyProvider { get; }
     }
-
-    /// <summary>
-    /// A public key as base64 DER (SubjectPublicKeyInfo), line breaks allowed.
-    /// </summary>
-    public abstract class KeyProviderBase
-    {
-        public abstract string PublicKey { get; }
-    }
 }
