@@ -25,6 +25,7 @@ namespace Stubs
             MapCrashReports(app);
             MapDrivers(app);
             MapUpdates(app);
+            MapLicense(app);
 
             app.Start();
             return app;
