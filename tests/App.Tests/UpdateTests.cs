@@ -70,8 +70,8 @@ namespace App.Tests
 
         private static void Serve(string version, string signature)
         {
-            SettingsController.Instance.SetProgramVersion(Installed);
-            string folder = Directory.CreateTempSubdirectory().FullName;
+            Assert.True(SettingsController.Instance.SetProgramVersion(Installed));
+            string folder = Directory.CreateDirectory(UpdateFolders.GetFullPath("UpdateServer")).FullName;
             File.WriteAllBytes(Path.Combine(folder, "setup.exe"), Installer);
             File.WriteAllText(Path.Combine(folder, "appcast.xml"),
                 "<rss version=\"2.0\" xmlns:sparkle=\"http://www.andymatuschak.org/xml-namespaces/sparkle\"><channel>" +
