@@ -24,6 +24,7 @@ namespace Stubs
             MapAnalytics(app);
             MapCrashReports(app);
             MapDrivers(app);
+            MapUpdates(app);
             MapLicense(app);
 
             app.Start();
