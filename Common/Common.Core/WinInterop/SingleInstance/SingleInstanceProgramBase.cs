@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Common.Core.WCFHelpers;
+using Common.WinInterop.ManagedProgram;
 
 namespace Common.WinInterop.SingleInstance
 {
@@ -23,7 +24,7 @@ namespace Common.WinInterop.SingleInstance
     /// (<see cref="RunSecondInstance"/>). The channel is a named pipe open to the current user only. The start
     /// check runs under a named lock so that two starts at once do not both become first.
     /// </summary>
-    public abstract class SingleInstanceProgramBase
+    public abstract class SingleInstanceProgramBase : ProgramBase
     {
         #region Fields
         private const int ConnectTimeoutMilliseconds = 1000;
