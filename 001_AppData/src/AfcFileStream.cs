@@ -543,7 +543,7 @@ namespace App.Data
                         // The memory cache gets no more writes after this, so its current length
                         // is the full extent of the copy.
                         this.migratedLength = this.memoryCache.Length;
-                        string fileName = Path.Combine(directory.FullName, Guid.NewGuid().ToString());
+                        string fileName = System.IO.Path.Combine(directory.FullName, Guid.NewGuid().ToString());
                         var fileStream = File.Open(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
                         fileStream.SetLength(this.migratedLength);
                         this.cacheStream = fileStream;

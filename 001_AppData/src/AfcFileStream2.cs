@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.IO;
 namespace App.Data {
     using Common.Core;
-    public class AfcFileStream2 {
+    public class AfcFileStream2 : FinalizableFile {
         private AfcClient connection;
         private string path;
         private bool canRead;
@@ -136,9 +136,8 @@ namespace App.Data {
                 case FileMode.Open:
                     if (access == FileAccess.Read) {
                         openMode = AfcFileStream2.OpenMode.Read;
-                    } else if (access == FileAccess.Write) {
-                        openMode = AfcFileStream2.OpenMode.Write;
-                    } else if (access == FileAccess.ReadWrite) {
+                    } else if (access == FileAccess.Write || access == FileAccess.ReadWrite) {
+                        // Write (5) appends; an open file is written in place, as ReadWrite.
                         openMode = AfcFileStream2.OpenMode.ReadWrite;
                     }
                     break;
@@ -317,7 +316,7 @@ namespace App.Data {
             }
             return result;
         }
-        internal virtual void Close() {
+        internal override void Close() {
             if (!disposed) {
                 // Errors from the worker are swallowed so that closing never throws, including
                 // when it is reached from the finalizer.

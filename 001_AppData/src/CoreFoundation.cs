@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
-using Common.Core.Logger;
 using Common.WinInterop;
 
 namespace App.Data
@@ -81,6 +80,7 @@ namespace App.Data
         #region externs
 
         [DllImport(CoreFoundationDll, EntryPoint = "CFDictionaryContainsKey", CallingConvention=CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         internal extern static bool DictionaryContainsKey(IntPtr dict, IntPtr key);
 
         [DllImport(CoreFoundationDll, EntryPoint = "CFDictionaryGetValue", CallingConvention=CallingConvention.Cdecl)]
@@ -99,10 +99,11 @@ namespace App.Data
         extern static int CFStringGetLength(IntPtr str);
 
         [DllImport(CoreFoundationDll, CallingConvention=CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         extern static bool CFStringGetCString(IntPtr hString, IntPtr buff, int bufferSize, StringEncoding encoding);
 
         [DllImport(CoreFoundationDll, CallingConvention=CallingConvention.Cdecl)]
-        extern static int CFStringGetBytes(IntPtr theString, LongRange range, StringEncoding encoding, byte lossByte, bool isExternalRepresentation, IntPtr buffer, int maxBufLen, out int usedBufLen);
+        extern static long CFStringGetBytes(IntPtr theString, LongRange range, StringEncoding encoding, byte lossByte, bool isExternalRepresentation, IntPtr buffer, long maxBufLen, out long usedBufLen);
 
         [DllImport(CoreFoundationDll, CallingConvention=CallingConvention.Cdecl)]
         extern static int CFStringGetBytes(IntPtr theString, IntRange range, StringEncoding encoding, byte lossByte, bool isExternalRepresentation, IntPtr buffer, int maxBufLen, out int usedBufLen);
@@ -123,12 +124,14 @@ namespace App.Data
         extern static IntPtr CFDictionaryCreate(IntPtr allocator, IntPtr[] keys, IntPtr[] values, int count, IntPtr keyCallbacks, IntPtr valueCallbacks);
 
         [DllImport(CoreFoundationDll, CallingConvention=CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         extern static bool CFBooleanGetValue(IntPtr boolean);
 
         [DllImport(CoreFoundationDll, CallingConvention=CallingConvention.Cdecl)]
         extern static NumberType CFNumberGetType(IntPtr number);
 
         [DllImport(CoreFoundationDll, CallingConvention=CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         extern static bool CFNumberGetValue(IntPtr number, NumberType type, IntPtr valuePtr);
 
         [DllImport(CoreFoundationDll, CallingConvention=CallingConvention.Cdecl)]
@@ -248,29 +251,28 @@ namespace App.Data
                 // UTF-8 output: a length of 5 gives 21 bytes.
                 buffer = Marshal.AllocHGlobal((bufferSize * 4) + 1);
 
-                // The range struct has to match the native index width. MacOSX takes the 64-bit
-                // LongRange and Win32NT takes the 32-bit IntRange. On any other platform no
-                // conversion runs and the result stays empty.
-                if (DeviceSupportLocator.CurrentPlatform == Helpers.Platform.MacOSX)
+                // The range struct has to match the native index width: a 64-bit process takes the
+                // 64-bit LongRange and a 32-bit one the 32-bit IntRange.
+                if (IntPtr.Size == 8)
                 {
                     LongRange range = new LongRange
                     {
                         Location = 0,
                         Length = bufferSize
                     };
-                    int usedBufLen;
+                    long usedBufLen;
                     // Characters that cannot be converted come out as '_' instead of failing the
                     // call. A zero return, as for an empty string, leaves the result as "".
-                    int converted = CFStringGetBytes(strPtr, range, StringEncoding.UTF8, (byte)'_', false, buffer, (bufferSize * 4) + 1, out usedBufLen);
+                    long converted = CFStringGetBytes(strPtr, range, StringEncoding.UTF8, (byte)'_', false, buffer, (bufferSize * 4) + 1, out usedBufLen);
 
                     if (converted > 0)
                     {
                         byte[] byteArray = new byte[usedBufLen];
-                        Marshal.Copy(buffer, byteArray, 0, usedBufLen);
+                        Marshal.Copy(buffer, byteArray, 0, (int)usedBufLen);
                         retvalue = Encoding.UTF8.GetString(byteArray);
                     }
                 }
-                else if (DeviceSupportLocator.CurrentPlatform == Helpers.Platform.Win32NT)
+                else if (IntPtr.Size == 4)
                 {
                     IntRange range = new IntRange
                     {
@@ -565,11 +567,11 @@ namespace App.Data
                 vals.Add(valPtr);
             }
 
-            // The count argument follows the same width split as the ranges: long on MacOSX, int
-            // on Win32NT.
-            if (DeviceSupportLocator.CurrentPlatform == Helpers.Platform.MacOSX)
+            // The count argument follows the same width split as the ranges: long in a 64-bit
+            // process, int in a 32-bit one.
+            if (IntPtr.Size == 8)
                 retVal = CFDictionaryCreate (IntPtr.Zero, keys.ToArray (), vals.ToArray (), (long)keys.Count, GetConstantString(StringTable.GetString(28671)), GetConstantString(StringTable.GetString(28730)));
-            else if (DeviceSupportLocator.CurrentPlatform == Helpers.Platform.Win32NT)
+            else if (IntPtr.Size == 4)
                 retVal = CFDictionaryCreate (IntPtr.Zero, keys.ToArray (), vals.ToArray (), keys.Count, GetConstantString(StringTable.GetString(28671)), GetConstantString(StringTable.GetString(28730)));
 
             return retVal;
@@ -660,9 +662,9 @@ namespace App.Data
 
             var valPtrs = new IntPtr[count];
 
-            if(DeviceSupportLocator.CurrentPlatform.Equals(Helpers.Platform.MacOSX))
+            if(IntPtr.Size == 8)
                 CFArrayGetValues(arrayPtr, cfRange, valPtrs);
-            else if(DeviceSupportLocator.CurrentPlatform.Equals(Helpers.Platform.Win32NT))
+            else if(IntPtr.Size == 4)
                 CFArrayGetValues(arrayPtr, cfRangeInt, valPtrs);
 
             // Elements of unhandled types stay as null entries, so indices match the native array.
@@ -1029,9 +1031,9 @@ namespace App.Data
         /// </summary>
         static IntPtr GetConstantString(string constantString)
         {
-            var hModCF = Win32.NativeCode.GetModuleHandle(StringTable.GetString(28216));
+            var hModCF = Common.WinInterop.Win32.NativeCode.GetModuleHandle(StringTable.GetString(28216));
             if (hModCF != IntPtr.Zero)
-                return Win32.NativeCode.GetProcAddress(hModCF, constantString);
+                return Common.WinInterop.Win32.NativeCode.GetProcAddress(hModCF, constantString);
 
             return IntPtr.Zero;
         }

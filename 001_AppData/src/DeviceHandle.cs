@@ -47,6 +47,14 @@ namespace App.Data {
             return true;
         }
 
+        /// <summary>
+        /// Wraps a pointer the native side lends to a callback: retained here, released by this handle.
+        /// </summary>
+        public static DeviceHandle Retain(IntPtr device) {
+            AMDeviceRetain(device);
+            return new DeviceHandle(device);
+        }
+
         public bool IsValid => !IsInvalid && !IsClosed;
     }
 }

@@ -522,13 +522,5 @@ namespace App.Data
 			}
 			return originalFileName;
 		}
-
-		public string ProcessPath
-		{
-			get
-			{
-				return Invoke<string>(new Common.Core.Func<string>(ReadDeviceValue00));
-			}
-		}
 	}
 }

@@ -6,17 +6,15 @@ namespace App.Data {
 		private int retryCount;
 		private bool isConnected;
 		private bool isDisposed;
-		private DeviceEventHandler pendingHandler;
-		private DeviceEventHandler completedHandler;
 		private int deviceId;
-		private ConnectionState currentState;
-		private ConnectionState indexFile;
+		private AfcFileStream2 currentState;
+		private AfcFileStream2 indexFile;
 		private Common.Core.Action connectedHandlers;
 		private Common.Core.Action disconnectedHandlers;
 		private Common.Core.Action onPaired;
-		private System.Collections.Generic.Dictionary<string, ProgressInfo> appCache;
-		private Common.Core.Action<DeviceInfo, ProgressInfo> onItemChanged;
-		private Common.Core.Action<DeviceInfo, ProgressInfo> onItemRemoved;
+		private System.Collections.Generic.Dictionary<string, AppInfo> appCache;
+		private Common.Core.Action<DeviceInfo, AppInfo> onItemChanged;
+		private Common.Core.Action<DeviceInfo, AppInfo> onItemRemoved;
 		private DeviceMonitor monitor;
 		private bool? pairingResult;
 		private System.Action<System.Exception> errorCallback;
@@ -56,7 +54,6 @@ namespace App.Data {
 		private string deviceValue22;
 		private string deviceValue23;
 		private string errorText;
-		private ErrorInfo errorInfo;
 		private string infoText00;
 		private string infoText01;
 		private string infoText02;
@@ -126,8 +123,6 @@ namespace App.Data {
 		private bool? primaryPaired = default(System.Nullable<bool>);
 		private bool? secondaryPaired = default(System.Nullable<bool>);
 		private bool isEnabled = true;
-		private System.Collections.Generic.Dictionary<string, ApplicationInfo> applicationsByBundle = new System.Collections.Generic.Dictionary<string, ApplicationInfo>();
-		private System.Collections.Generic.Dictionary<string, ApplicationInfo> applicationsById = new System.Collections.Generic.Dictionary<string, ApplicationInfo>();
 		/// <summary>
 		/// Holds no owner yet, and a weak reference never keeps an owner alive.
 		/// </summary>

@@ -200,11 +200,11 @@ namespace App.Data
                     switch (info.Code)
                     {
                         case NotificationCode.Connected:
-                            RaiseDeviceConnected(new DeviceHandle(info.Handle), cookie);
+                            RaiseDeviceConnected(DeviceHandle.Retain(info.Handle), (uint)info.Code);
                             break;
 
                         case NotificationCode.Disconnected:
-                            RaiseDeviceDisconnected(new DeviceHandle(info.Handle), cookie);
+                            RaiseDeviceDisconnected(DeviceHandle.Retain(info.Handle), (uint)info.Code);
                             break;
 
                         case NotificationCode.Unknown:

@@ -27,12 +27,12 @@ namespace App.Data
             int size = IntPtr.Size;
             if (size == 4)
             {
-                CurrentPlatform = Platform.Win32;
+                CurrentPlatform = Platform.X86;
                 return;
             }
             if (size == 8)
             {
-                CurrentPlatform = Platform.x64;
+                CurrentPlatform = Platform.X64;
             }
         }
         /// <summary>
@@ -240,33 +240,6 @@ namespace App.Data
                 flag = procAddress != IntPtr.Zero;
             }
             return flag;
-        }
-        /// <summary>
-        /// Gets the app data dir.
-        /// </summary>
-        /// <param name="sessionId">The session id.</param>
-        public static string GetUserAppDataPath(int sessionId = -1)
-        {
-            // The identity is disposed once the path has been built from it.
-            using (WindowsIdentity windowsIdentityForSessionId = WindowsUsersHelper.GetIdentityForSessionId(sessionId))
-            {
-                return GetUserAppDataPath(windowsIdentityForSessionId);
-            }
-        }
-        /// <summary>
-        /// Gets the app data dir.
-        /// </summary>
-        /// <param name="windowsUserAccountIdentity">The windows user account identity.</param>
-        public static string GetUserAppDataPath(WindowsIdentity windowsUserAccountIdentity)
-        {
-            string folderPath = ShellPathsHelper.GetFolderPath(Environment.SpecialFolder.ApplicationData, ShellPathsHelper.SpecialFolderOption.None, windowsUserAccountIdentity);
-            if (!string.IsNullOrEmpty(folderPath))
-            {
-                // The result ends with a backslash; null is returned when the user's roaming
-                // folder cannot be resolved.
-                return Path.Combine(folderPath, @"Apple Computer\MobileSync\Backup\");
-            }
-            return null;
         }
         /// <summary>
         /// Reads a binary property list file.

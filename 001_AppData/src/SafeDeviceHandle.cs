@@ -28,7 +28,7 @@ public sealed class SafeDeviceHandle : DeviceServiceBase
         {
             throw new ArgumentNullException(StringTable.GetString(21536));
         }
-        if (device.IsAvailable2)
+        if (!device.IsAvailable2)
         {
             throw new ArgumentException(StringTable.GetString(21549), StringTable.GetString(21536));
         }

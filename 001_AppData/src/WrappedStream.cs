@@ -13,6 +13,13 @@ namespace App.Data;
 /// </summary>
 public sealed class WrappedStream : AfcFileStream2
 {
+    public WrappedStream(Stream stream, bool leaveOpen = false)
+        : base(null, null, IntPtr.Zero, stream.CanRead, stream.CanWrite, FileShare.None)
+    {
+        this.stream = stream;
+        this.leaveOpen = leaveOpen;
+    }
+
     public Stream BaseStream => stream;
 
     public override bool IsClosed => disposed;

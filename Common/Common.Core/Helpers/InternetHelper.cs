@@ -61,7 +61,7 @@ namespace Common.Core.Helpers
             Start(() => SendAsync(request, new MemoryStream()), inBackground);
         }
 
-        private static void Start(Func<Task> send, bool inBackground)
+        private static void Start(System.Func<Task> send, bool inBackground)
         {
             Task task = Task.Run(send);
             if (!inBackground)

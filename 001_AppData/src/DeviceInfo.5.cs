@@ -1,0 +1,282 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+namespace App.Data
+{
+	/// <summary>
+	/// Creating a device, its connection and session, and the services it hands out.
+	/// </summary>
+	public sealed partial class DeviceInfo
+	{
+		private static readonly List<DeviceInfo> instances = new List<DeviceInfo>();
+		private readonly Dictionary<string, AfcClient> entries = new Dictionary<string, AfcClient>();
+		private NotificationProxy watcher;
+		private string udid;
+		private string machineName, productName, productVersion, companyName, fileVersion;
+		private string copyright, trademark, description, internalName, originalFileName;
+
+		[DllImport("iTunesMobileDevice.dll", EntryPoint = "AMDeviceCopyDeviceIdentifier", CallingConvention = CallingConvention.Cdecl)]
+		private static extern IntPtr AMDeviceCopyDeviceIdentifier(DeviceHandle device);
+
+		/// <summary>
+		/// The device that owns the handle, or a new one for it.
+		/// </summary>
+		public static DeviceInfo GetOrCreate(DeviceHandle handle)
+		{
+			lock (instances)
+			{
+				foreach (DeviceInfo device in instances)
+				{
+					if (!device.IsDisposed && device.IsHandleOwned(handle))
+						return device;
+				}
+				DeviceInfo created = new DeviceInfo(handle);
+				instances.Add(created);
+				return created;
+			}
+		}
+
+		/// <summary>
+		/// The first handle fills the primary slot, a later one the secondary slot.
+		/// </summary>
+		private void AssignHandleCore(DeviceHandle handle)
+		{
+			if (!primaryHandle.IsValid)
+				primaryHandle = handle;
+			else
+				secondaryHandle = handle;
+			ComputeHash();
+			isConnected = Connection2.IsValid;
+		}
+
+		public void SetActiveAMDeviceHandle(DeviceHandle handle)
+		{
+			Invoke(new Action<DeviceHandle>(AssignHandleCore), handle);
+		}
+
+		public void RemoveActiveAMDeviceHandle(DeviceHandle handle)
+		{
+			Invoke(new Action<DeviceHandle>(RemoveHandleCore), handle);
+		}
+
+		private void RemoveHandleCore(DeviceHandle handle)
+		{
+			IntPtr p = handle.DangerousGetHandle();
+			if (primaryHandle.DangerousGetHandle() == p)
+			{
+				primaryHandle.Dispose();
+				primaryHandle = new DeviceHandle();
+			}
+			if (secondaryHandle.DangerousGetHandle() == p)
+			{
+				secondaryHandle.Dispose();
+				secondaryHandle = new DeviceHandle();
+			}
+			ComputeHash();
+			isConnected = Connection2.IsValid;
+		}
+
+		/// <summary>
+		/// Connects, checks the pairing and starts a session; RefreshCore undoes it.
+		/// </summary>
+		private bool TryVerifyCore()
+		{
+			DeviceHandle handle = Connection2;
+			if (!handle.IsValid || AMDeviceConnect(handle) != 0)
+				return false;
+			pairingResult = AMDeviceIsPaired(handle) && AMDeviceValidatePairing(handle) == 0;
+			if (pairingResult == true && AMDeviceStartSession(handle) == 0)
+				return true;
+			AMDeviceDisconnect(handle);
+			return false;
+		}
+
+		private void RefreshCore()
+		{
+			DeviceHandle handle = Connection2;
+			if (handle.IsValid)
+			{
+				AMDeviceStopSession(handle);
+				AMDeviceDisconnect(handle);
+			}
+		}
+
+		public bool IsPaired()
+		{
+			return Invoke<bool>(new Common.Core.Func<bool>(IsPairedCore));
+		}
+
+		private bool IsPairedCore()
+		{
+			DeviceHandle handle = Connection2;
+			if (!handle.IsValid || AMDeviceConnect(handle) != 0)
+				return false;
+			pairingResult = AMDeviceIsPaired(handle);
+			AMDeviceDisconnect(handle);
+			return pairingResult.Value;
+		}
+
+		/// <summary>
+		/// True once the user has trusted this computer on the device.
+		/// </summary>
+		public bool ValidatePairing()
+		{
+			return Invoke<bool>(new Common.Core.Func<bool>(ValidatePairingCore));
+		}
+
+		private bool ValidatePairingCore()
+		{
+			bool valid = TryVerifyCore();
+			if (valid)
+				RefreshCore();
+			return valid;
+		}
+
+		/// <summary>
+		/// A device seen untrusted that has not been trusted since: it is waited for, also while it reconnects.
+		/// </summary>
+		public bool IsWaltrDevice => pairingResult == false;
+
+		/// <summary>
+		/// Nothing in this source marks a device as being updated.
+		/// </summary>
+		public bool IsUpdateMarker => false;
+
+		/// <summary>
+		/// The device's unique identifier; it also names the device's cache folder.
+		/// </summary>
+		public string Udid => Invoke<string>(new Common.Core.Func<string>(ReadUdid));
+
+		private string CacheVersion => ReadUdid();
+
+		private string ReadUdid()
+		{
+			if (udid == null && Connection2.IsValid)
+			{
+				try
+				{
+					udid = CoreFoundation.CFStringToString(AMDeviceCopyDeviceIdentifier(Connection2), true);
+				} catch { }
+			}
+			return udid;
+		}
+
+		private bool? IsVersionAboveFive => CheckVersionAboveFive();
+
+		/// <summary>
+		/// Null while the device's version cannot be read.
+		/// </summary>
+		private bool? CheckVersionAboveFive()
+		{
+			string version = ReadProductVersion();
+			int dot;
+			int major;
+			if (version == null)
+				return null;
+			dot = version.IndexOf('.');
+			if (!int.TryParse(dot < 0 ? version : version.Substring(0, dot), out major))
+				return null;
+			return major > 5;
+		}
+
+		private NotificationProxy GetWatcher()
+		{
+			if (watcher == null)
+			{
+				watcher = NotificationProxy.Create(this);
+				if (watcher != null)
+					watcher.NotificationReceived += HandleStateChange;
+			}
+			return watcher;
+		}
+
+		private AfcClient FindEntry(string id)
+		{
+			AfcClient client;
+			return entries.TryGetValue(id, out client) ? client : null;
+		}
+
+		/// <summary>
+		/// The open AFC client for the service or app id, opened within a session when there is none yet.
+		/// </summary>
+		public AfcClient ResolveEntry(string id)
+		{
+			return Invoke<AfcClient, string>(new Common.Core.Func<AfcClient, string>(ResolveEntryCore), id);
+		}
+
+		private AfcClient ResolveEntryCore(string id)
+		{
+			AfcClient client = FindEntry(id);
+			if (client == null && TryVerifyCore())
+			{
+				try
+				{
+					client = AfcClient.Open(this, id);
+				} catch { }
+				RefreshCore();
+				if (client != null)
+					entries[id] = client;
+			}
+			return client;
+		}
+
+		/// <summary>
+		/// The AFC volume's information (sizes in bytes under FSTotalBytes and FSFreeBytes); null on failure.
+		/// </summary>
+		public Dictionary<string, string> GetDiskUsage()
+		{
+			AfcClient client = ResolveEntry(AfcClient.AfcServiceName);
+			return client == null ? null : client.GetDeviceInfo();
+		}
+
+		public static long GetTotalDiskCapacity(Dictionary<string, string> diskUsage)
+		{
+			return ReadSize(diskUsage, "FSTotalBytes");
+		}
+
+		public static long GetFreeDiskSpace(Dictionary<string, string> diskUsage)
+		{
+			return ReadSize(diskUsage, "FSFreeBytes");
+		}
+
+		private static long ReadSize(Dictionary<string, string> diskUsage, string key)
+		{
+			string text;
+			long size;
+			if (diskUsage != null && diskUsage.TryGetValue(key, out text) && long.TryParse(text, out size))
+				return size;
+			return -1;
+		}
+
+		/// <summary>
+		/// Ends the device: its handles are released and its worker stops.
+		/// </summary>
+		public void Release()
+		{
+			lock (instances)
+			{
+				instances.Remove(this);
+			}
+			if (isDisposed)
+				return;
+			try
+			{
+				Invoke(new Common.Core.Action(ReleaseCore));
+			} catch { }
+			isDisposed = true;
+			uiDispatcher.InvokeShutdown();
+		}
+
+		private void ReleaseCore()
+		{
+			if (watcher != null)
+				watcher.Shutdown();
+			watcher = null;
+			entries.Clear();
+			primaryHandle.Dispose();
+			secondaryHandle.Dispose();
+			isConnected = false;
+		}
+	}
+}
