@@ -63,16 +63,12 @@ namespace App.Data
 		private void RemoveHandleCore(DeviceHandle handle)
 		{
 			IntPtr p = handle.DangerousGetHandle();
+			// A handle is dropped, not closed: the same handle object may be held by another device
+			// (a reconnect hands it over), and it releases the device once nothing holds it.
 			if (primaryHandle.DangerousGetHandle() == p)
-			{
-				primaryHandle.Dispose();
 				primaryHandle = new DeviceHandle();
-			}
 			if (secondaryHandle.DangerousGetHandle() == p)
-			{
-				secondaryHandle.Dispose();
 				secondaryHandle = new DeviceHandle();
-			}
 			ComputeHash();
 			isConnected = Connection2.IsValid;
 		}
@@ -274,8 +270,8 @@ namespace App.Data
 				watcher.Shutdown();
 			watcher = null;
 			entries.Clear();
-			primaryHandle.Dispose();
-			secondaryHandle.Dispose();
+			primaryHandle = new DeviceHandle();
+			secondaryHandle = new DeviceHandle();
 			isConnected = false;
 		}
 	}

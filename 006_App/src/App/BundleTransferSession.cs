@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using AMDeviceLib.Media;
+using App.Data;
 using Common.Core.Synchronization;
 
 namespace App {
@@ -68,7 +69,7 @@ namespace App {
 		internal string BundleId { get; set; }
 		internal MediaConversionSettings CurrentFileCreateFileParams { get; set; }
 
-		internal MobileDevice Device {
+		internal DeviceInfo Device {
 			get;
 			set;
 		}
@@ -93,13 +94,12 @@ namespace App {
         internal event EventHandler<EventArgs> BundleChanged;
         internal event Action<Stream> StreamReady;
 
-		internal void AttachDevice(MobileDevice amDevice) {
+		internal void AttachDevice(DeviceInfo amDevice) {
 			if(amDevice == null) {
 				return;
 			}
 			Device = amDevice;
 			this.Storage = Device.GetStorage();
-			Device.IsItunesDB();
 			TracksWithSources = new List<TrackWithSource>();
 		}
 
@@ -121,7 +121,7 @@ namespace App {
 				NativeTranscoder.Instance.ClearCallbacks();
 			}
 			cancelationObject.RequestCancelation();
-			var result = Storage.RemoveBundle(this.Device.GetBundle(BundleId));
+			var result = Storage.RemoveBundle(this.Device.ResolveEntry(BundleId));
 			return result;
 		}
 
@@ -134,21 +134,20 @@ namespace App {
 
 		internal bool SendBundle(Common.Core.Func<bool, string, string, string> inputFileStreamOpenRoutine,
 			int howTimesToRetryOnFail = 0) {
-			OnBundleChanged(Device.DeviceId, EventArgs.Empty);
-			DeviceBundle bundle = Device.GetBundle(BundleId);
-			Device.IsSshConnected();
+			OnBundleChanged(Device.Udid, EventArgs.Empty);
+			AfcClient bundle = Device.ResolveEntry(BundleId);
 			Storage.TransportStreamChanged += OnStorageTransportStreamChanged;
 			Storage.TransferCompleted += OnTransferCompleted;
-			Device.EnsureConnection();
+			Device.BeginSession();
 			bool success = Storage.SendFileAndReceiveFileDescriptor(bundle, inputFileStreamOpenRoutine,
 				DeviceConnectionMonitor.Instance.ComputeHash, DeviceConnectionMonitor.Instance.ComputeChecksum,
 				ReceiveInputStream, cancelationObject, howTimesToRetryOnFail);
 			if(!success) {
 				this.TracksWithSources.RemoveAll(track => track != null);
 			}
-			Device.ReleaseAFCConnection();
+			Device.EndSession();
 			Storage.TransferCompleted -= OnTransferCompleted;
-			OnDeviceStatusChanged(Device.DeviceId, false);
+			OnDeviceStatusChanged(Device.Udid, false);
 			return success;
 		}
 
@@ -228,7 +227,7 @@ namespace App {
 				if(!this.cancelationObject.IsCancelationRequested) {
 					MediaTrack trackSourceView = MediaTrack.LinkTrack(parameter.ResultFileName, parentNode);
 					if(trackSourceView != null) {
-						DeviceBundle bundle = this.Device.GetBundle(BundleId);
+						AfcClient bundle = this.Device.ResolveEntry(BundleId);
 						if(bundle != null) {
 							this.TracksWithSources.Add(new TrackWithSource() {
 								Track = trackSourceView,
@@ -266,15 +265,15 @@ namespace App {
 				TrackWithSource track = null;
 				try {
 					try {
-						DeviceBundle bundle = Device.GetBundle(BundleId);
+						AfcClient bundle = Device.ResolveEntry(BundleId);
 						track = TracksWithSources.First(item => item.Track.DevicePath.Equals(sourcePath));
 						if(track.MetaData.NeedTranscode) {
-							OnFileProcessing(Device.DeviceId, track.FileInfo.Name);
+							OnFileProcessing(Device.Udid, track.FileInfo.Name);
 							long totalLength = 0;
 							using(var fileStream = new FileStream(track.FileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
 								totalLength = fileStream.Length;
 							}
-							DeviceFileStream deviceFile = bundle.CreateAccess(sourcePath,
+							AfcFileStream2 deviceFile = bundle.OpenFile(sourcePath,
 								FileAccess.ReadWrite, FileShare.ReadWrite, FileMode.Open);
 							NativeTranscoder.Instance.ClearCallbacks();
 							NativeTranscoder.Instance.ChunkReady += chunk => {
@@ -289,12 +288,12 @@ namespace App {
 								succeeded = FlushStream(deviceFile, remotePath, displayName);
 							};
 							Thread thread = new Thread(delegate() {
-								NativeTranscoder.Instance.TranscodeFile(track.FileInfo.FullName, track.MetaData.IsAudio, null);
+								NativeTranscoder.Instance.TranscodeFile(track.FileInfo.FullName, !track.MetaData.IsAudio, null);
 							});
 							thread.IsBackground = true;
 							thread.Start();
 							thread.Join();
-							OnTransferStarted(Device.DeviceId, sourcePath, true);
+							OnTransferStarted(Device.Udid, sourcePath, true);
 							if(succeeded) {
 								track.Track.CreateTrackContext();
 								if(deviceFile != null) {
@@ -306,12 +305,12 @@ namespace App {
 								finalizableFile.Complete();
 							}
 						} else {
-							OnFileProcessing(Device.DeviceId, track.FileInfo.Name);
-							var outputFileSourceAccess = bundle.CreateAccess(sourcePath, FileAccess.ReadWrite, FileShare.ReadWrite, FileMode.Open);
+							OnFileProcessing(Device.Udid, track.FileInfo.Name);
+							var outputFileSourceAccess = bundle.OpenFile(sourcePath, FileAccess.ReadWrite, FileShare.ReadWrite, FileMode.Open);
 							using(var fileStream = new FileStream(track.FileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
 								fileStream.Seek(0, SeekOrigin.Begin);
 								succeeded = SourceAccessed(outputFileSourceAccess, fileStream, remotePath, displayName, 1024 * 1024 * 2);
-								OnTransferStarted(Device.DeviceId, sourcePath, true);
+								OnTransferStarted(Device.Udid, sourcePath, true);
 								if(succeeded) {
 									track.Track.CreateTrackContext();
 									if(outputFileSourceAccess != null) {
@@ -319,7 +318,6 @@ namespace App {
 									}
 								}
 								fileStream.Close();
-								outputFileSourceAccess.Commit();
 								var finalizableFile = outputFileSourceAccess as FinalizableFile;
 								if(finalizableFile != null) {
 									finalizableFile.Complete();
@@ -343,13 +341,13 @@ namespace App {
             trackSourceView.ProgressTrackFilled();
         }
 
-        private bool SourceAccessed(DeviceFileStream sourceAccess, Stream fs, string source, string deviceDestinationPath, uint chunkSize = 1024 * 1024 * 2) {
-			var bundle = Device.GetBundle(BundleId);
+        private bool SourceAccessed(AfcFileStream2 sourceAccess, Stream fs, string source, string deviceDestinationPath, uint chunkSize = 1024 * 1024 * 2) {
+			var bundle = Device.ResolveEntry(BundleId);
 			if(bundle == null) {
 				return false;
 			}
 			if(sourceAccess != null) {
-				if(sourceAccess.IsOpen) {
+				if(!sourceAccess.IsClosed) {
 					this.Storage.DoesSendFileAndReceiveFileDescriptorCallbacksCalled = true;
 					byte[] buffer = new byte[chunkSize];
 					uint chunksCount = (uint)fs.Length / chunkSize;
@@ -359,25 +357,24 @@ namespace App {
 							break;
 						}
 						fs.Read(buffer, 0, (int)chunkSize);
-						sourceAccess.Write(buffer, writePosition, chunkSize);
+						sourceAccess.WriteBlock(buffer, writePosition, chunkSize);
 						writePosition += chunkSize;
 						double doubleValue = ((double)sourceAccess.GetPosition() / fs.Length);
-						Device.UpdateInstalledItemUI(doubleValue, deviceDestinationPath, source);
-						OnWriteProgressed(Device.DeviceId, new UploadProgressEventArgs() {
+						Device.TryInvokeBackend(doubleValue, deviceDestinationPath, source);
+						OnWriteProgressed(Device.Udid, new UploadProgressEventArgs() {
 							WritedBytesPortion = chunkSize
 						});
 					}
 					if(!this.cancelationObject.IsCancelationRequested) {
 						fs.Read(buffer, 0, (int)(fs.Length - writePosition));
-						sourceAccess.Write(buffer, writePosition, (uint)buffer.Length);
+						sourceAccess.WriteBlock(buffer, writePosition, (uint)(fs.Length - writePosition));
 						double doubleValue = ((double)sourceAccess.GetPosition() / fs.Length);
-						Device.UpdateInstalledItemUI(doubleValue, deviceDestinationPath, source);
-						OnWriteProgressed(Device.DeviceId, new UploadProgressEventArgs() {
+						Device.TryInvokeBackend(doubleValue, deviceDestinationPath, source);
+						OnWriteProgressed(Device.Udid, new UploadProgressEventArgs() {
 							WritedBytesPortion = (ulong)(fs.Length - writePosition)
 						});
-						sourceAccess.Flush((ulong)fs.Length);
+						sourceAccess.SetSize((ulong)fs.Length);
 					}
-					sourceAccess.Commit();
 					fs.Flush();
 					fs.Close();
 				}
@@ -386,33 +383,32 @@ namespace App {
 			return false;
 		}
 
-		public bool SeekStream(DeviceFileStream fileStream, long offset, SeekOrigin origin, long length, string source, string deviceDestinationPath) {
+		public bool SeekStream(AfcFileStream2 fileStream, long offset, SeekOrigin origin, long length, string source, string deviceDestinationPath) {
 			return fileStream.Seek(offset, origin);
 		}
 
-		public bool FlushStream(DeviceFileStream fileStream, string source, string deviceDestinationPath) {
-            bool flushed = (fileStream.Flush((ulong)fileStream.GetSize()) && fileStream.Commit());
-            Device.UpdateInstalledItemUI(1d, deviceDestinationPath, source);
+		public bool FlushStream(AfcFileStream2 fileStream, string source, string deviceDestinationPath) {
+            bool flushed = fileStream.SetSize((ulong)fileStream.GetSize());
+            Device.TryInvokeBackend(1d, deviceDestinationPath, source);
             return flushed;
 		}
 
-		public bool WriteBytes(DeviceFileStream fileStream, byte[] chunk, string source, string deviceDestinationPath, long length) {
-		    var bundle = Device.GetBundle(BundleId);
+		public bool WriteBytes(AfcFileStream2 fileStream, byte[] chunk, string source, string deviceDestinationPath, long length) {
+		    var bundle = Device.ResolveEntry(BundleId);
 			bool writed = false;
 			if(bundle != null) {
 				if(fileStream != null) {
-					if(fileStream.IsOpen) {
+					if(!fileStream.IsClosed) {
 						if(!this.cancelationObject.IsCancelationRequested) {
-							writed = fileStream.Write(chunk, fileStream.GetPosition(), (uint)chunk.Length);
+							writed = fileStream.WriteBlock(chunk, fileStream.GetPosition(), (uint)chunk.Length);
 							
 							double doubleValue = ((double)fileStream.GetPosition() / length);
-							Device.UpdateInstalledItemUI(doubleValue, deviceDestinationPath, source);
-							OnWriteProgressed(Device.DeviceId, new UploadProgressEventArgs() {
+							Device.TryInvokeBackend(doubleValue, deviceDestinationPath, source);
+							OnWriteProgressed(Device.Udid, new UploadProgressEventArgs() {
 								WritedBytesPortion = (uint)chunk.Length
 							});
 						}
 					}
-					fileStream.Commit();
 				}
 			}
 			return writed;
@@ -522,7 +518,7 @@ namespace App {
 		}
 
 		private void OnStorageTransportStreamChanged(object sender, EventArgs e) {
-			OnDeviceStatusChanged(Device.DeviceId, true);
+			OnDeviceStatusChanged(Device.Udid, true);
 		}
 	}
 }

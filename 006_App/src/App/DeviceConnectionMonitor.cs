@@ -1,5 +1,6 @@
 #pragma warning disable 1591 // Missing XML comment for publicly visible type or member
 #pragma warning disable 1573 // Missing XML comment for parameter
+using App.Data;
 using Common.Core.Logging;
 using Common.WinInterop.Helpers;
 using Common.WinInterop.ManagedProgram;
@@ -35,12 +36,12 @@ namespace App
         private static readonly DeviceConnectionMonitor sSharedController = new DeviceConnectionMonitor();
 
 
-        internal Func<MobileDevice, bool> DeviceValidationCallback { get; set; }
+        internal Func<DeviceInfo, bool> DeviceValidationCallback { get; set; }
 
         internal event Action<bool> ListeningChanged;
         internal event Action<String> DeviceAdded;
         internal event Action<String> SessionClosed;
-        internal event Action<MobileDevice> DeviceDisconnected;
+        internal event Action<DeviceInfo> DeviceDisconnected;
         internal event Action<String> DeviceRemoved;
 
         internal static DeviceConnectionMonitor Instance
@@ -196,18 +197,18 @@ namespace App
                 mDeviceDictionaryLock.EnterWriteLock();
                 l = true;
 
-                if (DeviceStateCheckController.IsDriverAvailable())
+                if (DeviceSupportLocator.IsAppleSupportInstalled())
                 {
-                    DeviceNotifications.DeviceConnected += OnAMDeviceConnected;
-                    DeviceNotifications.DeviceDisconnected += OnAMDeviceDisconnected;
-                    DeviceNotifications.Subscribe();
+                    DeviceNotifier.DeviceConnected += OnAMDeviceConnected;
+                    DeviceNotifier.DeviceDisconnected += OnAMDeviceDisconnected;
+                    DeviceNotifier.Start();
                     mIsAppSubscribed = true;
                 }
             }
             catch
             {
-                DeviceNotifications.DeviceConnected -= OnAMDeviceConnected;
-                DeviceNotifications.DeviceDisconnected -= OnAMDeviceDisconnected;
+                DeviceNotifier.DeviceConnected -= OnAMDeviceConnected;
+                DeviceNotifier.DeviceDisconnected -= OnAMDeviceDisconnected;
             }
             finally
             {
@@ -233,21 +234,21 @@ namespace App
 
                 if (mIsTransferPossible)
                 {
-                    DeviceNotifications.Unsubscribe();
+                    DeviceNotifier.Stop();
                 }
                 else
                 {
                     try
                     {
-                        DeviceNotifications.Unsubscribe();
+                        DeviceNotifier.Stop();
                     }
                     catch
                     {
                     }
                 }
 
-                DeviceNotifications.DeviceConnected -= OnAMDeviceConnected;
-                DeviceNotifications.DeviceDisconnected -= OnAMDeviceDisconnected;
+                DeviceNotifier.DeviceConnected -= OnAMDeviceConnected;
+                DeviceNotifier.DeviceDisconnected -= OnAMDeviceDisconnected;
                 mIsAppSubscribed = false;
                 return !mIsAppSubscribed;
             }
@@ -260,7 +261,7 @@ namespace App
             }
         }
 
-        private bool IsDeviceValid(MobileDevice device)
+        private bool IsDeviceValid(DeviceInfo device)
         {
             var callback = DeviceValidationCallback;
             if (callback != null)
@@ -279,7 +280,7 @@ namespace App
                 mDeviceDictionaryLock.EnterWriteLock();
                 l = true;
 
-                var newIsTransferPossible = DeviceStateCheckController.IsDevicesSupported();
+                var newIsTransferPossible = DeviceSupportLocator.IsAppleSupportInstalled();
 
                 if (newIsTransferPossible == mIsTransferPossible)
                     return;
@@ -311,7 +312,7 @@ namespace App
         /// Вызывается, когда происходит событие AMDeviceConnect
         /// </summary>
         /// <param name="iOSDevice">Объект девайса, подключение которого произошло</param>
-        private void OnAMDeviceConnected(DeviceConnectionArgs iOSDevice)
+        private void OnAMDeviceConnected(DeviceNotification iOSDevice)
         {
             Thread.Sleep(100);
 
@@ -321,7 +322,7 @@ namespace App
                 mDeviceDictionaryLock.EnterWriteLock();
                 lockTaken = true;
 
-                var pDevice = MobileDevice.GetOrCreate(iOSDevice.AMDeviceHandle);
+                var pDevice = DeviceInfo.GetOrCreate(iOSDevice.AMDeviceHandle);
 
 
                 ProgramBase.Current.Log("DevicesController OnAMDeviceConnected: " + pDevice.GetHashCode(), LogMessageLevel.Debug);
@@ -335,7 +336,7 @@ namespace App
                 {
                     PrepareDeviceUpdate(pDevice, iOSDevice);
                     DeviceTrustPoller device = new DeviceTrustPoller(pDevice, this.StartServicesForDevice);
-                    mValidCookies.Add(pDevice.UdidString, device);
+                    mValidCookies[pDevice.Udid] = device;
                 }
                 else
                 {
@@ -359,15 +360,15 @@ namespace App
             }
         }
 
-        private void PrepareDeviceUpdate(MobileDevice pDevice, DeviceConnectionArgs iOSDevice)
+        private void PrepareDeviceUpdate(DeviceInfo pDevice, DeviceNotification iOSDevice)
         {
             ProgramBase.Current.Log("DevicesController OnAMDeviceConnected device initialized", LogMessageLevel.Info);
-            var deviceUDID = pDevice.UdidString;
+            var deviceUDID = pDevice.Udid;
             if (deviceUDID != null)
             {
                 ProgramBase.Current.Log("DevicesController OnAMDeviceConnected UDID: " + deviceUDID);
 
-                IMeasurement measurement = new EventMeasurement("WALTR", "Actions", "Device connected", String.Format("{0};sync supported = {1}", pDevice.DeviceNameString, pDevice.IsSyncSupported), SettingsController.Instance.GetProgramVersion().ToString(3), 0);
+                IMeasurement measurement = new EventMeasurement("WALTR", "Actions", "Device connected", String.Format("{0};sync supported = {1}", pDevice.MachineName, pDevice.IsEnabled), SettingsController.Instance.GetProgramVersion().ToString(3), 0);
                 var isSubmitted = WaltrApplication.CurrentApp.TrackMeasurement(measurement);
 
                 DeviceUploader dc;
@@ -380,9 +381,9 @@ namespace App
                 else
                 {
                     mDevicesDictionary[deviceUDID] = new DeviceUploader(pDevice);
-                    pDevice.TemporaryDeviceFilesDirectoryPath = UpdateFolders.GetFullPath("TempDeviceFiles");
+                    pDevice.Label = UpdateFolders.GetFullPath("TempDeviceFiles");
 
-                    InvokeDeviceAdded(pDevice.UdidString);
+                    InvokeDeviceAdded(pDevice.Udid);
                 }
 
             }
@@ -397,7 +398,7 @@ namespace App
         /// Вызывается, когда происходит событие AMDeviceDisconnect
         /// </summary>
         /// <param name="iOSDevice">Объект девайса, отключение которого произошло</param>
-        private void OnAMDeviceDisconnected(DeviceConnectionArgs iOSDevice)
+        private void OnAMDeviceDisconnected(DeviceNotification iOSDevice)
         {
             var lockTaken = false;
             try
@@ -415,7 +416,7 @@ namespace App
                 DeviceUploader dRef = null;
                 foreach (var d in mDevicesDictionary)
                 {
-                    if (d.Value.Device.ContainsActiveAMDeviceHandle(iOSDevice.AMDeviceHandle))
+                    if (d.Value.Device.IsHandleOwned(iOSDevice.AMDeviceHandle))
                     {
                         udid = d.Key;
                         dRef = d.Value;
@@ -430,7 +431,7 @@ namespace App
 
                     if (!dRef.Device.IsWaltrDevice && !dRef.Device.IsUpdateMarker)
                     {
-                        InvokeDeviceRemoved(dRef.Device.UdidString);
+                        InvokeDeviceRemoved(dRef.Device.Udid);
                         dRef.Device.Release();
                         var isRemoved = mDevicesDictionary.Remove(udid);
                     }
@@ -476,7 +477,7 @@ namespace App
                 handler(udidstring);
         }
 
-        private void InvokeDeviceDisconnected(MobileDevice dev)
+        private void InvokeDeviceDisconnected(DeviceInfo dev)
         {
             var handler = DeviceDisconnected;
             if (handler != null)

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Threading;
 using AMDeviceLib.Media;
+using App.Data;
 using Common.Core.ConverterPrimitives;
 using Common.WinInterop.Helpers;
 using WALTR.CommonTypes;
@@ -369,6 +370,7 @@ namespace App
             {
                 _freeSpace = value;
                 OnPropertyChanged("FreeSpace");
+                OnPropertyChanged("FormatedFreeSpace");
             }
         }
        
@@ -468,8 +470,8 @@ namespace App
                 return;
             }
 
-            device.SetProgressHandler(OnUploadProgress);
-            var supportedFiles = FileFilter.FilterSupported(files);
+            device.SetStateChangedCallback(OnUploadProgress);
+            var supportedFiles = files.FilterMediaFiles();
             var mediaItems = CreateMediaItems(supportedFiles);
             WriteItemsToDevice(device, mediaItems);
         }
@@ -519,7 +521,7 @@ namespace App
                 return;
             }
 
-            var cancelled = device.CancelUploads();
+            device.CancelUploads();
         }
 
         /// <summary>
@@ -610,7 +612,7 @@ namespace App
                         TotalUploadsCountPerSession = progress.TotalCount;
                         FinishedUploadCountPerSession = progress.ProcessedFileNumber;
 
-                        ProgressPercent = Convert.ToDouble(progress.WrotenBytesCount) / progress.TotalBytesToUpload * 100;
+                        ProgressPercent = progress.TotalBytesToUpload == 0 ? 0 : Convert.ToDouble(progress.WrotenBytesCount) / progress.TotalBytesToUpload * 100;
                         var uploadedItemsData = progress.UploadedItemsData;
                         var uploadedCounts = uploadedItemsData.ToDictionary(pair => pair.Key, pair => pair.Value);
                         UpdateUploadedItemsData(uploadedCounts);

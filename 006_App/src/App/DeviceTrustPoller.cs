@@ -1,13 +1,14 @@
 using System;
+using App.Data;
 using System.Threading;
 namespace App
 {
     internal sealed class DeviceTrustPoller : IDisposable
     {
-        private MobileDevice device;
+        private DeviceInfo device;
         private System.Threading.Timer timer;
         private Action<string> trustTappedCallback;
-        private MobileDevice Device
+        private DeviceInfo Device
         {
             get
             {
@@ -40,7 +41,7 @@ namespace App
                 trustTappedCallback = value;
             }
         }
-        internal DeviceTrustPoller(MobileDevice device, System.Action<string> trustTappedCallback)
+        internal DeviceTrustPoller(DeviceInfo device, System.Action<string> trustTappedCallback)
         {
             Device = device;
             Timer = new System.Threading.Timer(OnTimerElapsed, null, 2000, -1);
@@ -59,7 +60,7 @@ namespace App
         }
         private void CheckTrust(object state)
         {
-            if (Device == null || Device.IsDisconnected)
+            if (Device == null || Device.IsDisposed || !Device.IsAvailable2)
             {
                 return;
             }
@@ -67,7 +68,7 @@ namespace App
             {
                 if (TrustTappedCallback != null)
                 {
-                    TrustTappedCallback.Invoke(Device.DeviceId);
+                    TrustTappedCallback.Invoke(Device.Udid);
                 }
             }
             else

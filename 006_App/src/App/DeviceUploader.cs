@@ -1,4 +1,5 @@
 using System;
+using App.Data;
 using System.Linq;
 using System.Threading;
 using System.Collections.Generic;
@@ -40,7 +41,7 @@ namespace App
 
         private string udid;
 
-        private MobileDevice device;
+        private DeviceInfo device;
 
         // items processing queue, where are placed all items needed to be copied to the Device.
         private Common.Core.Collections.ObservableList<MediaFileItem> itemsQueue;
@@ -53,7 +54,7 @@ namespace App
 
         #region Public
 
-        internal DeviceUploader(MobileDevice mobileDevice)
+        internal DeviceUploader(DeviceInfo mobileDevice)
         {
             this.Device = mobileDevice;
             this.Udid = this.Device.Udid;
@@ -86,7 +87,7 @@ namespace App
         }
 
         // Device instance to perform direct device connections.
-        internal MobileDevice Device
+        internal DeviceInfo Device
         {
             get { return device; }
             set { device = value; }
@@ -120,15 +121,21 @@ namespace App
                 this.queueLock.EnterWriteLock();
                 lockTaken = true;
                 var dictionary = this.Device.GetDiskUsage();
-                totalSpace = MobileDevice.GetTotalDiskCapacity(dictionary);
-                freeSpace = MobileDevice.GetFreeDiskSpace(dictionary);
+                totalSpace = DeviceInfo.GetTotalDiskCapacity(dictionary);
+                freeSpace = DeviceInfo.GetFreeDiskSpace(dictionary);
+                // An unread size (-1) counts as none, so that an upload is not let through blind.
+                result = totalSpace >= 0 && freeSpace >= 0;
+                if (!result)
+                {
+                    totalSpace = 0L;
+                    freeSpace = 0L;
+                }
                 this.freeDeviceBytes = (ulong)freeSpace;
-                result = true;
             }
             catch
             {
-                totalSpace = -1L;
-                freeSpace = -1L;
+                totalSpace = 0L;
+                freeSpace = 0L;
                 result = false;
             }
             finally
@@ -212,7 +219,7 @@ namespace App
                         }
                         else
                         {
-                            this.queueTasks.Add(this.queueTaskFactory.StartNew(new Action(this.UploadQueuedFiles), this.cancellationSource.Token));
+                            this.queueTasks.Add(this.queueTaskFactory.StartNew(new System.Action(this.UploadQueuedFiles), this.cancellationSource.Token));
                         }
                     }
                 }
@@ -273,81 +280,8 @@ namespace App
             return result;
         }
 
-        internal bool GetDeviceFlag(string deviceUdid)
+        internal void CancelUploads()
         {
-            bool result;
-            try
-            {
-                bool value = this.Device.DeviceFlag.GetValueOrDefault();
-                result = value;
-            }
-            catch
-            {
-                result = false;
-            }
-            return result;
-        }
-
-        internal bool IsDeviceAvailable(string deviceUdid)
-        {
-            bool result;
-            try
-            {
-                result = this.Device.Connect();
-            }
-            catch
-            {
-                result = false;
-            }
-            return result;
-        }
-
-        internal bool SafeQueryDevice(string deviceUdid)
-        {
-            bool result;
-            try
-            {
-                result = this.Device.QueryDevice();
-            }
-            catch
-            {
-                result = false;
-            }
-            return result;
-        }
-
-        internal bool TryCallDevice(string deviceUdid)
-        {
-            bool result;
-            try
-            {
-                this.Device.CallDevice();
-                result = true;
-            }
-            catch
-            {
-                result = false;
-            }
-            return result;
-        }
-
-        internal bool GetDeviceProperty(string deviceUdid)
-        {
-            bool result;
-            try
-            {
-                result = this.Device.DeviceProperty;
-            }
-            catch
-            {
-                result = false;
-            }
-            return result;
-        }
-
-        internal bool CancelUploads()
-        {
-            var value = false;
             ThreadPool.QueueUserWorkItem(delegate(object state)
             {
                 if (!this.cancellationSource.IsCancellationRequested)
@@ -355,12 +289,14 @@ namespace App
                     this.cancellationSource.Cancel(false);
                     this.sessionState.SessionFinished = true;
                     Thread.Sleep(200);
-                    value = this.bundleSession.RemoveBundle();
+                    if (this.bundleSession != null)
+                    {
+                        this.bundleSession.RemoveBundle();
+                    }
                     this.queueTasks.Clear();
                     this.ItemsQueue.RemoveAll((MediaFileItem queuedItem) => queuedItem != null);
                 }
             });
-            return value;
         }
 
         public bool SendAssetManifest(string firstPath, string secondPath, string thirdPath)
@@ -411,7 +347,14 @@ namespace App
                         MediaFileItem item = this.ItemsQueue[i];
                         if (item != null)
                         {
-                            this.bundleSession.CurrentFileCreateFileParams.OriginalName = item.FileInfo.FullName;
+                            // Each file gets its own settings: the session keeps them with the file's track.
+                            this.bundleSession.CurrentFileCreateFileParams = new MediaConversionSettings()
+                            {
+                                Access = System.IO.FileAccess.Write,
+                                Mode = System.IO.FileMode.Create,
+                                Share = System.IO.FileShare.ReadWrite,
+                                OriginalName = item.FileInfo.FullName
+                            };
                             SyncStatusFlags status = this.bundleSession.PrepareFile(this.bundleSession.CurrentFileCreateFileParams);
                             if (status.IsEnabled)
                             {
@@ -437,12 +380,12 @@ namespace App
                         bundleSent = connection.SendBundle((string firstPath, string secondPath, string thirdPath) => this.SendAssetManifest(firstPath, secondPath, thirdPath), 0);
                         this.sessionState.PreparingToUpload = false;
                         connection.TransferCompleted -= this.OnTransferCompleted;
-                        foreach (MediaFileItem current in queuedItems)
-                        {
-                            this.ItemsQueue.Remove(current);
-                        }
-                        queuedItems.Clear();
                     }
+                    foreach (MediaFileItem current in queuedItems)
+                    {
+                        this.ItemsQueue.Remove(current);
+                    }
+                    queuedItems.Clear();
                     if (!this.sessionState.SessionFinished)
                     {
                         this.sessionState.SessionFinished = (this.sessionState.TotalCount == this.sessionState.FinishedCount);
