@@ -472,32 +472,8 @@ namespace App
 
             device.SetStateChangedCallback(OnUploadProgress);
             var supportedFiles = files.FilterMediaFiles();
-            var mediaItems = CreateMediaItems(supportedFiles);
+            var mediaItems = MediaFileItem.CreateMediaItems(supportedFiles);
             WriteItemsToDevice(device, mediaItems);
-        }
-
-        /// <summary>
-        ///     Creates the media items.
-        /// </summary>
-        /// <param name="files">The files.</param>
-        private static IEnumerable<MediaFileItem> CreateMediaItems(IEnumerable<FileInfo> files)
-        {
-            var items = new List<MediaFileItem>();
-            foreach (var file in files)
-            {
-                bool needTranscode;
-                bool isAudio;
-                var sectionType = MediaClassifier.GetSectionType(file.Extension, out needTranscode, out isAudio);
-                var item = new MediaFileItem(file, sectionType, null)
-                {
-                    NeedTranscode = needTranscode,
-                    IsAudio = isAudio
-                };
-
-                items.Add(item);
-            }
-
-            return items;
         }
 
         /// <summary>

@@ -470,13 +470,7 @@ namespace App
             }
             if (countUploaded)
             {
-                bool firstHint;
-                bool secondHint;
-                AMDeviceLib.Media.TracksSectionType sectionType = MediaClassifier.GetSectionType(System.IO.Path.GetExtension(fileName), out firstHint, out secondHint);
-                if (this.sessionState.UploadedItemsData.ContainsKey(sectionType))
-                {
-                    this.sessionState.UploadedItemsData[sectionType] += 1u;
-                }
+                this.sessionState.CountUploaded(fileName);
             }
             this.NotifyStateChanged(this.sessionState);
         }

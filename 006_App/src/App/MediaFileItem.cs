@@ -1,6 +1,7 @@
 using System.IO;
 using System.Collections.Generic;
 using AMDeviceLib.Media;
+using App.Data;
 
 namespace App
 {
@@ -73,5 +74,27 @@ namespace App
 			set { isAudio = value; }
 		}
 
+		/// <summary>
+		/// One queue item a file, classified by its extension (moved from DeviceSyncViewModel).
+		/// </summary>
+		internal static IEnumerable<MediaFileItem> CreateMediaItems(IEnumerable<FileInfo> files)
+		{
+			var items = new List<MediaFileItem>();
+			foreach (var file in files)
+			{
+				bool needTranscode;
+				bool isAudio;
+				var sectionType = MediaClassifier.GetSectionType(file.Extension, out needTranscode, out isAudio);
+				var item = new MediaFileItem(file, sectionType, null)
+				{
+					NeedTranscode = needTranscode,
+					IsAudio = isAudio
+				};
+
+				items.Add(item);
+			}
+
+			return items;
+		}
 	}
 }

@@ -207,6 +207,20 @@ namespace App
             PreparingToUpload = true;
             SyncTerminatedByWrongHash = false;
         }
+        /// <summary>
+        /// Counts an uploaded file under its kind; kinds without a count are not counted (moved from DeviceUploader).
+        /// </summary>
+        internal void CountUploaded(string fileName)
+        {
+            bool firstHint;
+            bool secondHint;
+            AMDeviceLib.Media.TracksSectionType sectionType = App.Data.MediaClassifier.GetSectionType(System.IO.Path.GetExtension(fileName), out firstHint, out secondHint);
+            if (this.UploadedItemsData.ContainsKey(sectionType))
+            {
+                this.UploadedItemsData[sectionType] += 1u;
+            }
+        }
+
         internal void UpdateCanContinue()
         {
             CanContinue = FreeDeviceByteSize > TotalBytesToUpload;
