@@ -26,5 +26,18 @@ namespace Common.WinInterop.Helpers
         {
             return SafeStartProcess(new Process { StartInfo = new ProcessStartInfo(url) { UseShellExecute = true } });
         }
+
+        /// <summary>True if a process of that name runs.</summary>
+        public static bool ProcessExists(string name)
+        {
+            return GetProcessByName(name) != null;
+        }
+
+        /// <summary>The first process of that name, or null.</summary>
+        public static Process GetProcessByName(string name)
+        {
+            Process[] processes = Process.GetProcessesByName(name);
+            return processes.Length > 0 ? processes[0] : null;
+        }
     }
 }
