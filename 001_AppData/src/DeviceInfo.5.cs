@@ -178,9 +178,13 @@ namespace App.Data
 
 		private NotificationProxy GetWatcher()
 		{
-			if (watcher == null)
+			if (watcher == null && TryVerifyCore())
 			{
-				watcher = NotificationProxy.Create(this);
+				try
+				{
+					watcher = NotificationProxy.Create(this);
+				} catch { }
+				RefreshCore();
 				if (watcher != null)
 					watcher.NotificationReceived += HandleStateChange;
 			}
