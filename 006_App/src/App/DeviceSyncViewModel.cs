@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Threading;
 using AMDeviceLib.Media;
+using App.Data;
 using Common.Core.ConverterPrimitives;
 using Common.WinInterop.Helpers;
 using WALTR.CommonTypes;
@@ -369,6 +370,7 @@ namespace App
             {
                 _freeSpace = value;
                 OnPropertyChanged("FreeSpace");
+                OnPropertyChanged("FormatedFreeSpace");
             }
         }
        
@@ -468,34 +470,10 @@ namespace App
                 return;
             }
 
-            device.SetProgressHandler(OnUploadProgress);
-            var supportedFiles = FileFilter.FilterSupported(files);
-            var mediaItems = CreateMediaItems(supportedFiles);
+            device.SetStateChangedCallback(OnUploadProgress);
+            var supportedFiles = files.FilterMediaFiles();
+            var mediaItems = MediaFileItem.CreateMediaItems(supportedFiles);
             WriteItemsToDevice(device, mediaItems);
-        }
-
-        /// <summary>
-        ///     Creates the media items.
-        /// </summary>
-        /// <param name="files">The files.</param>
-        private static IEnumerable<MediaFileItem> CreateMediaItems(IEnumerable<FileInfo> files)
-        {
-            var items = new List<MediaFileItem>();
-            foreach (var file in files)
-            {
-                bool needTranscode;
-                bool isAudio;
-                var sectionType = MediaClassifier.GetSectionType(file.Extension, out needTranscode, out isAudio);
-                var item = new MediaFileItem(file, sectionType, null)
-                {
-                    NeedTranscode = needTranscode,
-                    IsAudio = isAudio
-                };
-
-                items.Add(item);
-            }
-
-            return items;
         }
 
         /// <summary>
@@ -519,7 +497,7 @@ namespace App
                 return;
             }
 
-            var cancelled = device.CancelUploads();
+            device.CancelUploads();
         }
 
         /// <summary>
@@ -610,7 +588,7 @@ namespace App
                         TotalUploadsCountPerSession = progress.TotalCount;
                         FinishedUploadCountPerSession = progress.ProcessedFileNumber;
 
-                        ProgressPercent = Convert.ToDouble(progress.WrotenBytesCount) / progress.TotalBytesToUpload * 100;
+                        ProgressPercent = progress.TotalBytesToUpload == 0 ? 0 : Convert.ToDouble(progress.WrotenBytesCount) / progress.TotalBytesToUpload * 100;
                         var uploadedItemsData = progress.UploadedItemsData;
                         var uploadedCounts = uploadedItemsData.ToDictionary(pair => pair.Key, pair => pair.Value);
                         UpdateUploadedItemsData(uploadedCounts);

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Linq;
 
 namespace Common.WinInterop.Helpers
 {
@@ -28,16 +27,17 @@ namespace Common.WinInterop.Helpers
             return SafeStartProcess(new Process { StartInfo = new ProcessStartInfo(url) { UseShellExecute = true } });
         }
 
-        /// <summary>True if a process of that name (without ".exe") runs.</summary>
-        public static bool ProcessExists(string processName)
+        /// <summary>True if a process of that name runs.</summary>
+        public static bool ProcessExists(string name)
         {
-            return GetProcessByName(processName) != null;
+            return GetProcessByName(name) != null;
         }
 
-        /// <summary>A running process of that name (without ".exe"), or null.</summary>
-        public static Process GetProcessByName(string processName)
+        /// <summary>The first process of that name, or null.</summary>
+        public static Process GetProcessByName(string name)
         {
-            return Process.GetProcessesByName(processName).FirstOrDefault();
+            Process[] processes = Process.GetProcessesByName(name);
+            return processes.Length > 0 ? processes[0] : null;
         }
     }
 }
