@@ -335,7 +335,7 @@ namespace App
             DevicesDetectionState = state;
         }
 
-        private bool DeviceValidationCallback(MobileDevice mobileDevice)
+        private bool DeviceValidationCallback(DeviceInfo mobileDevice)
         {
             return true;
         }
