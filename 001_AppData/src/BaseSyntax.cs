@@ -241,11 +241,11 @@ namespace App.Data
         /// Checks this folder first, then walks up through Parent. Returns null if no archive is
         /// found before the root.
         /// </summary>
-        internal virtual ArchiveNode FindArchiveAncestor()
+        internal virtual DeviceStorage FindArchiveAncestor()
         {
-            ArchiveNode archive;
+            DeviceStorage archive;
             FolderNode node = this;
-            while ((archive = node as ArchiveNode) ==
+            while ((archive = node as DeviceStorage) ==
                    null && node != null)
             {
                 node = node.Parent;

@@ -46,7 +46,7 @@ namespace App.Data
 
 		private bool isManaged;
 
-		private WelteVio.Media.TracksSectionType sectionType;
+		private AMDeviceLib.Media.TracksSectionType sectionType;
 
 		private string filePath;
 
@@ -82,7 +82,7 @@ namespace App.Data
 
 		private Common.Core.Action<MediaEntry, uint, uint> trackNumberChangedHandler;
 
-		private Common.Core.Action<MediaEntry, WelteVio.Media.TracksSectionType, WelteVio.Media.TracksSectionType> sectionTypeChangedHandler;
+		private Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> sectionTypeChangedHandler;
 
 		public string Name
 		{
@@ -416,7 +416,7 @@ namespace App.Data
 			}
 		}
 
-		public WelteVio.Media.TracksSectionType SectionType
+		public AMDeviceLib.Media.TracksSectionType SectionType
 		{
 			get
 			{
@@ -426,7 +426,7 @@ namespace App.Data
 			{
 				if (this.sectionType != value)
 				{
-					WelteVio.Media.TracksSectionType oldValue = this.sectionType;
+					AMDeviceLib.Media.TracksSectionType oldValue = this.sectionType;
 					this.sectionType = value;
 					this.OnSectionTypeChanged(value, oldValue);
 				}
@@ -619,7 +619,7 @@ namespace App.Data
 			// to now in local time.
 			this.duration = 0L;
 			this.lastAccessed = DateTime.Now;
-			this.SectionType = WelteVio.Media.TracksSectionType.Unknown;
+			this.SectionType = AMDeviceLib.Media.TracksSectionType.Unknown;
 			this.Name = null;
 			this.Title = null;
 			this.ArtistName = null;
@@ -693,14 +693,14 @@ namespace App.Data
 			MediaEntry entry;
 			try
 			{
-				ArchiveNode archive = parentFolder.FindArchiveAncestor();
+				DeviceStorage archive = parentFolder.FindArchiveAncestor();
 				if (archive != null)
 				{
 					DirectoryNode directory = parentFolder as DirectoryNode;
 					TracksSection projectSection = (directory != null) ? directory.FindProjectAncestor() : null;
 					TracksSection section = projectSection;
-					WelteVio.Media.TracksSectionType tracksSectionType = (section != null) ? section.SectionType : WelteVio.Media.TracksSectionType.Unknown;
-					List<WelteVio.Media.TracksSectionType> excludedSectionTypes = archive.ExcludedSectionTypes;
+					AMDeviceLib.Media.TracksSectionType tracksSectionType = (section != null) ? section.SectionType : AMDeviceLib.Media.TracksSectionType.Unknown;
+					List<AMDeviceLib.Media.TracksSectionType> excludedSectionTypes = archive.ExcludedSectionTypes;
 					if (!excludedSectionTypes.Contains(tracksSectionType) && MediaLibraryHelper.IsExtensionSupported(fileName, tracksSectionType))
 					{
 						// "Song.mp3" gives the name "Song". The path is a generated temp name, so
@@ -709,6 +709,7 @@ namespace App.Data
 						string tempPath = MediaLibraryHelper.GenerateTempFileName(fileName, tracksSectionType);
 						entry = new MediaEntry(entryName, tempPath);
 						entry.SectionType = tracksSectionType;
+						entry.parent = parentFolder;
 						DeviceServiceException folderNode = parentFolder as DeviceServiceException;
 						NamedItem playlistNode = parentFolder as NamedItem;
 						SecondaryStoreException albumNode = parentFolder as SecondaryStoreException;
@@ -780,6 +781,45 @@ namespace App.Data
 			return entry;
 		}
 
+		private FolderNode parent;
+		private TrackInfo record;
+
+		/// <summary>
+		/// The folder the entry was loaded under.
+		/// </summary>
+		public FolderNode Parent
+		{
+			get
+			{
+				return this.parent;
+			}
+		}
+
+		internal TrackInfo Record
+		{
+			get
+			{
+				return this.record;
+			}
+		}
+
+		/// <summary>
+		/// Reads the entry's tag record (from its stream while it is open); a later call without a
+		/// record keeps the one read before.
+		/// </summary>
+		public void CreateTrackContext()
+		{
+			this.record = this.ReadTagRecord() ?? this.record;
+		}
+
+		/// <summary>
+		/// Takes the read record's values into the entry, which refiles it in its section.
+		/// </summary>
+		public void ProgressTrackFilled()
+		{
+			this.ApplyRecord(this.record != null, this.record);
+		}
+
 		/// <summary>
 		/// Only a deleted entry gives up its stream and reports true. Otherwise nothing is touched
 		/// and it returns false. Closed handlers run before the stream is closed.
@@ -805,10 +845,7 @@ namespace App.Data
 					{
 						this.stream.Close();
 					}
-					else
-					{
-						this.stream = null;
-					}
+					this.stream = null;
 				}
 				released = true;
 			}
@@ -871,11 +908,11 @@ namespace App.Data
 							result = new TrackInfo(fallback, tagFile);
 							if (this.track != null && !this.track.IsNameGenerated)
 							{
-								if (string.IsNullOrEmpty(this.title))
+								if (!string.IsNullOrEmpty(this.title))
 								{
 									result.SetAlbum(this.title);
 								}
-								if (string.IsNullOrEmpty(this.subtitle))
+								if (!string.IsNullOrEmpty(this.subtitle))
 								{
 									result.SetAlbumArtist(this.subtitle);
 									result.SetPerformer(this.subtitle);
@@ -1367,16 +1404,16 @@ namespace App.Data
 			}
 		}
 
-		internal event Common.Core.Action<MediaEntry, WelteVio.Media.TracksSectionType, WelteVio.Media.TracksSectionType> SectionTypeChanged
+		internal event Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> SectionTypeChanged
 		{
 			add
 			{
-				Common.Core.Action<MediaEntry, WelteVio.Media.TracksSectionType, WelteVio.Media.TracksSectionType> action = this.sectionTypeChangedHandler;
+				Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> action = this.sectionTypeChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, WelteVio.Media.TracksSectionType, WelteVio.Media.TracksSectionType> action2 = action;
-					Common.Core.Action<MediaEntry, WelteVio.Media.TracksSectionType, WelteVio.Media.TracksSectionType> value2 = (Common.Core.Action<MediaEntry, WelteVio.Media.TracksSectionType, WelteVio.Media.TracksSectionType>)Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, WelteVio.Media.TracksSectionType, WelteVio.Media.TracksSectionType>>(ref this.sectionTypeChangedHandler, value2, action2);
+					Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> action2 = action;
+					Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> value2 = (Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType>)Delegate.Combine(action2, value);
+					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType>>(ref this.sectionTypeChangedHandler, value2, action2);
 					if ((object)action == (object)action2)
 					{
 						break;
@@ -1385,12 +1422,12 @@ namespace App.Data
 			}
 			remove
 			{
-				Common.Core.Action<MediaEntry, WelteVio.Media.TracksSectionType, WelteVio.Media.TracksSectionType> action = this.sectionTypeChangedHandler;
+				Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> action = this.sectionTypeChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, WelteVio.Media.TracksSectionType, WelteVio.Media.TracksSectionType> action2 = action;
-					Common.Core.Action<MediaEntry, WelteVio.Media.TracksSectionType, WelteVio.Media.TracksSectionType> value2 = (Common.Core.Action<MediaEntry, WelteVio.Media.TracksSectionType, WelteVio.Media.TracksSectionType>)Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, WelteVio.Media.TracksSectionType, WelteVio.Media.TracksSectionType>>(ref this.sectionTypeChangedHandler, value2, action2);
+					Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> action2 = action;
+					Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> value2 = (Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType>)Delegate.Remove(action2, value);
+					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType>>(ref this.sectionTypeChangedHandler, value2, action2);
 					if ((object)action == (object)action2)
 					{
 						break;
@@ -1399,9 +1436,9 @@ namespace App.Data
 			}
 		}
 
-		private void OnSectionTypeChanged(WelteVio.Media.TracksSectionType newValue, WelteVio.Media.TracksSectionType oldValue)
+		private void OnSectionTypeChanged(AMDeviceLib.Media.TracksSectionType newValue, AMDeviceLib.Media.TracksSectionType oldValue)
 		{
-			Common.Core.Action<MediaEntry, WelteVio.Media.TracksSectionType, WelteVio.Media.TracksSectionType> action = this.sectionTypeChangedHandler;
+			Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> action = this.sectionTypeChangedHandler;
 			if (action != null)
 			{
 				action(this, newValue, oldValue);

@@ -26,6 +26,18 @@ namespace App.Data {
             get { return this.SectionKind; }
         }
 
+        /// <summary>
+        /// True when the storage above the section excludes its type, so no file may be put there.
+        /// </summary>
+        public bool IsLocked
+        {
+            get
+            {
+                DeviceStorage storage = this.FindArchiveAncestor();
+                return storage != null && storage.ExcludedSectionTypes.Contains(this.SectionKind);
+            }
+        }
+
         public CaseInsensitiveKeyedCollection<DeviceServiceException> Artists
         {
             get { return this._artists; }

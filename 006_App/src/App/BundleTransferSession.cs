@@ -11,10 +11,10 @@ using Common.Core.Synchronization;
 namespace App {
     internal sealed class BundleTransferSession {
         public sealed class TrackWithSource {
-            private MediaTrack track;
+            private MediaEntry track;
             private FileInfo fileInfo;
             private MediaConversionSettings metaData;
-            public MediaTrack Track {
+            public MediaEntry Track {
                 get {
                     return track;
                 }
@@ -104,13 +104,13 @@ namespace App {
 		}
 
 		internal long ComputeRequiredSpace() {
-			long currentUsedSpace = Storage.TotalSpace;
-			MediaFolder item2 = null;
+			long currentUsedSpace = Storage.TotalSize;
+			TracksSection item2 = null;
 			foreach(var section in this.dummyNotAcceptedTracksSectionTypes) {
 				if(!Storage.TryGetTracksSection(section, ref item2)) {
 					continue;
 				}
-				currentUsedSpace = currentUsedSpace - item2.TotalSpace;
+				currentUsedSpace = currentUsedSpace - item2.TotalSize;
 			}
 			return currentUsedSpace;
 		}
@@ -186,13 +186,13 @@ namespace App {
 					IsFinished = true
 				};
 			}
-			MediaTrack existingTrack = null;
+			MediaEntry existingTrack = null;
 			if(!string.IsNullOrEmpty(fileName)) {
-				MediaTrack trackByName = Storage.FindTrack(item => item.FileName == fileName);
-				MediaTrack trackByTitle = Storage.FindTrack(item => fileName.Contains(item.Title));
+				MediaEntry trackByName = Storage.FindFile(item => item.FileName == fileName);
+				MediaEntry trackByTitle = Storage.FindFile(item => fileName.Contains(item.Title));
 				existingTrack = trackByName ?? trackByTitle;
 			}
-			MediaFolder folder;
+			TracksSection folder;
 			if(!Storage.Folders.TryGetValue(resultPath, out folder) || folder.IsLocked ||
 				!dummyTracksSectionTypes.Contains(folder.SectionType)) {
 				return new SyncStatusFlags() {
@@ -200,18 +200,18 @@ namespace App {
 					IsEnabled = false
 				};
 			}
-			MediaNode showNode = null;
+			FolderNode showNode = null;
 			if(folder.SectionType == TracksSectionType.TVShow) {
 				existingTrack = null;
 				parameter.IsTvShow = true;
-				SeasonNode season;
-				if(folder.Seasons.TryGetValue(string.Format("{0} season {1}", parameter.TvShowTitle, parameter.SeasonNumber), out season)) {
+				NamedItem season;
+				if(folder.Albums.TryGetValue(string.Format("{0} season {1}", parameter.TvShowTitle, parameter.SeasonNumber), out season)) {
 					showNode = season;
 				} else {
-					showNode = folder.GetOrCreateShow(parameter.TvShowTitle);
+					showNode = folder.GetOrAddAlbum(parameter.TvShowTitle);
 				}
 			}
-			MediaNode parentNode = existingTrack != null ? existingTrack.Parent : (showNode ?? folder);
+			FolderNode parentNode = existingTrack != null ? existingTrack.Parent : (showNode ?? folder);
 			return WriteToFileSystem(parameter.Mode, parentNode, parameter);
 		}
 
@@ -221,11 +221,11 @@ namespace App {
 			}
 		}
 
-		private SyncStatusFlags WriteToFileSystem(FileMode mode, MediaNode parentNode, MediaConversionSettings parameter) {
+		private SyncStatusFlags WriteToFileSystem(FileMode mode, FolderNode parentNode, MediaConversionSettings parameter) {
 			if(mode == FileMode.Create || mode == FileMode.CreateNew || mode == FileMode.OpenOrCreate ||
 				mode == FileMode.Append) {
 				if(!this.cancelationObject.IsCancelationRequested) {
-					MediaTrack trackSourceView = MediaTrack.LinkTrack(parameter.ResultFileName, parentNode);
+					MediaEntry trackSourceView = MediaEntry.Load(parameter.ResultFileName, parentNode);
 					if(trackSourceView != null) {
 						AfcClient bundle = this.Device.ResolveEntry(BundleId);
 						if(bundle != null) {
@@ -235,12 +235,12 @@ namespace App {
                                 MetaData = parameter
 							});
 							if(parameter.IsAudio) {
-								trackSourceView.OriginalFileStream = new FileStream(parameter.OriginalName,
+								trackSourceView.Stream = new FileStream(parameter.OriginalName,
 									FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                             } else if(parameter.IsTvShow) {
-                                trackSourceView.TvShowTitle = parameter.TvShowTitle;
-                                trackSourceView.SeasonNumber = parameter.SeasonNumber;
-                                trackSourceView.SerieNumber = parameter.SerieNumber;
+                                trackSourceView.TvShowName = parameter.TvShowTitle;
+                                trackSourceView.TvShowSeason = parameter.SeasonNumber;
+                                trackSourceView.TvShowSeries = parameter.SerieNumber;
                             }
 							trackSourceView.CreateTrackContext();
 							ResetTracksList(trackSourceView);
@@ -266,7 +266,7 @@ namespace App {
 				try {
 					try {
 						AfcClient bundle = Device.ResolveEntry(BundleId);
-						track = TracksWithSources.First(item => item.Track.DevicePath.Equals(sourcePath));
+						track = TracksWithSources.First(item => item.Track.FilePath.Equals(sourcePath));
 						if(track.MetaData.NeedTranscode) {
 							OnFileProcessing(Device.Udid, track.FileInfo.Name);
 							long totalLength = 0;
@@ -297,7 +297,7 @@ namespace App {
 							if(succeeded) {
 								track.Track.CreateTrackContext();
 								if(deviceFile != null) {
-									track.Track.FileSize = deviceFile.GetSize();
+									track.Track.Duration = (long)deviceFile.GetSize();
 								}
 							}
 							var finalizableFile = deviceFile as FinalizableFile;
@@ -314,7 +314,7 @@ namespace App {
 								if(succeeded) {
 									track.Track.CreateTrackContext();
 									if(outputFileSourceAccess != null) {
-										track.Track.FileSize = outputFileSourceAccess.GetSize();
+										track.Track.Duration = (long)outputFileSourceAccess.GetSize();
 									}
 								}
 								fileStream.Close();
@@ -335,7 +335,7 @@ namespace App {
 			return succeeded;
 		}
 
-        private void ResetTracksList(MediaTrack trackSourceView) {
+        private void ResetTracksList(MediaEntry trackSourceView) {
             Thread.Sleep(100);
             Storage.DoesSendFileAndReceiveFileDescriptorCallbacksCalled = false;
             trackSourceView.ProgressTrackFilled();
@@ -460,7 +460,7 @@ namespace App {
 						}
 					}
 					if(trackSectionType != TracksSectionType.Unknown) {
-						ms = MediaFolder.GetDefaultDeviceDestinationPath(trackSectionType, false);
+						ms = TracksSection.GetSectionTypeName(trackSectionType, false);
 						successed = true;
 					}
 				}
