@@ -189,7 +189,7 @@ namespace App {
 			MediaEntry existingTrack = null;
 			if(!string.IsNullOrEmpty(fileName)) {
 				MediaEntry trackByName = Storage.FindFile(item => item.FileName == fileName);
-				MediaEntry trackByTitle = Storage.FindFile(item => fileName.Contains(item.Title));
+				MediaEntry trackByTitle = Storage.FindFile(item => fileName.Contains(item.Name));
 				existingTrack = trackByName ?? trackByTitle;
 			}
 			TracksSection folder;
