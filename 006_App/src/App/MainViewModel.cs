@@ -360,7 +360,7 @@ namespace App
 
                     var deviceViewModel = new DeviceSyncViewModel(udid)
                     {
-                        DeviceName = foundMobileDevice.Device.MobileDeviceName
+                        DeviceName = foundMobileDevice.Device.MachineName
                     };
 
                     if (itunesLoaded)
@@ -380,7 +380,7 @@ namespace App
 
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Common.Core.Action(() =>
                     {
-                        deviceViewModel.TrustedDevice = foundMobileDevice.Device.IsDeviceRecognized();
+                        deviceViewModel.TrustedDevice = foundMobileDevice.Device.IsPaired();
 
                         if (DeviceViewModels.Count == 0)
                             CurrentDeviceViewModel = deviceViewModel;
