@@ -15,8 +15,9 @@ namespace App.Tests
     {
         private static readonly string LockName = "i8-start-" + Guid.NewGuid().ToString("N");
 
-        static SingleInstanceTests()
+        public SingleInstanceTests()
         {
+            // A channel of its own for each test, so that no listener of an earlier test answers.
             SingleInstanceUri.UserNameHash = Guid.NewGuid().ToString("N");
         }
 
