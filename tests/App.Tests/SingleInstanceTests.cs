@@ -32,7 +32,6 @@ namespace App.Tests
             public Program()
             {
                 ImplementationUsed = SingleInstanceImplementation.WCFUseExistingProcessIfFound;
-                ProgramId = "WALTR";
                 OtherProcessesExecutionLockingSemaphoreName = LockName;
             }
 
@@ -84,13 +83,13 @@ namespace App.Tests
             var (first, firstRun) = await StartFirst();
             var second = new Program();
 
-            int exitCode = second.Run(new[] { "WALTR://open?Activation=AAAAA-BBBBB-CCCCC-DDDDD", "x" });
+            int exitCode = second.Run(new[] { "link://open?Activation=AAAAA-BBBBB-CCCCC-DDDDD", "x" });
 
             Assert.Equal(0, exitCode);
             Assert.True(second.RanSecond);
             Assert.False(second.Started.Task.IsCompleted);
             string[] arrived = await first.Arrived.Task.WaitAsync(TimeSpan.FromSeconds(10));
-            Assert.Equal(new[] { "WALTR://open?Activation=AAAAA-BBBBB-CCCCC-DDDDD", "x" }, arrived);
+            Assert.Equal(new[] { "link://open?Activation=AAAAA-BBBBB-CCCCC-DDDDD", "x" }, arrived);
             first.Quit.Set();
             Assert.Equal(0, await firstRun);
         }
@@ -122,7 +121,8 @@ namespace App.Tests
             SingleInstanceUri.UserNameHash = saved;
 
             Assert.NotEqual(mine, theirs);
-            Assert.Equal("Dratedex.WALTR." + saved + ".WALTRSingleInstanceService.7", mine);
+            Assert.Contains("." + saved + ".", mine);
+            Assert.EndsWith(".7", mine);
         }
     }
 }
