@@ -32,11 +32,6 @@ namespace App
             return Path.Combine(Workspace.WorkDirectoryPath, relativePath);
         }
 
-        public static string Combine(string relativePath)
-        {
-            return GetFullPath(relativePath);
-        }
-
         /// <summary>Creates the sub-folder (and, with <paramref name="create"/>, the data folder); null if it cannot.</summary>
         public static DirectoryInfo CreateSubDirectory(string name, bool create)
         {

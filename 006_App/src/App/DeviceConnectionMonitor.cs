@@ -368,7 +368,7 @@ namespace App
             {
                 ProgramBase.Current.Log("DevicesController OnAMDeviceConnected UDID: " + deviceUDID);
 
-                IMeasurement measurement = new EventMeasurement("WALTR", "Actions", "Device connected", String.Format("{0};sync supported = {1}", pDevice.MachineName, pDevice.IsEnabled), SettingsController.Instance.GetProgramVersion().ToString(3), 0);
+                IMeasurement measurement = new EventMeasurement("WALTR", "Actions", "Device connected", String.Format("{0};sync supported = {1}", pDevice.MachineName, pDevice.IsEnabled), SettingsController.Instance.GetProgramVersion()?.ToString(3), 0);
                 var isSubmitted = WaltrApplication.CurrentApp.TrackMeasurement(measurement);
 
                 DeviceUploader dc;
@@ -409,7 +409,7 @@ namespace App
                 var deviceHandle = iOSDevice.AMDeviceHandle.DangerousGetHandle().ToInt64();
                 ProgramBase.Current.Log("DevicesController OnAMDeviceDisconnected: " + deviceHandle, LogMessageLevel.Debug);
 
-                GoogleAnalytics.MeasurementProtocol.Measurements.EventMeasurement measurement = new EventMeasurement("WALTR", "Actions", "Device disconnected", "Device disconnected", SettingsController.Instance.GetProgramVersion().ToString(3), 0);
+                GoogleAnalytics.MeasurementProtocol.Measurements.EventMeasurement measurement = new EventMeasurement("WALTR", "Actions", "Device disconnected", "Device disconnected", SettingsController.Instance.GetProgramVersion()?.ToString(3), 0);
                 var isSubmitted = WaltrApplication.CurrentApp.TrackMeasurement(measurement);
 
                 String udid = null;

@@ -2,7 +2,7 @@ namespace App
 {
     public sealed class UpdateHost : UpdaterEnvironmentBase
     {
-        public override string TempDirectory => UpdateFolders.Combine("Update");
+        public override string TempDirectory => UpdateFolders.GetFullPath("Update");
 
         public override string TempExecutableName => "WALTRUpdateTemp.exe";
         

@@ -59,7 +59,7 @@ namespace WALTR.Windows
 					break;
 			}
 			LicenseData.Text = licenseText;
-			Version.Text = SettingsController.Instance.GetProgramVersion().ToString(3);
+			Version.Text = SettingsController.Instance.GetProgramVersion()?.ToString(3);
 
 			Discription.AddHandler(Hyperlink.RequestNavigateEvent, new RoutedEventHandler(HandleRequestNavigate));
 
