@@ -140,7 +140,7 @@ namespace WALTR.Windows
 				case TrialWindowState.EnteringEmail:
 					return oldVal == TrialWindowState.Processing || oldVal == TrialWindowState.ErrorCode;
 				case TrialWindowState.Processing:
-					return oldVal == TrialWindowState.Processing || oldVal == TrialWindowState.ErrorCode;
+					return oldVal == TrialWindowState.EnteringEmail || oldVal == TrialWindowState.ErrorCode;
 				case TrialWindowState.ErrorCode:
 					return oldVal == TrialWindowState.Processing || oldVal == TrialWindowState.EnteringEmail;
 				case TrialWindowState.SuccessCode:
