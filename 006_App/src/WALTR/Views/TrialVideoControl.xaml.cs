@@ -19,7 +19,7 @@ namespace WALTR.Views
         private Timer _timer;
 
 
-        public static readonly DependencyProperty StateProperty = DependencyProperty.Register("State", typeof(WSStates), typeof(UserControl), new UIPropertyMetadata(OnStatePropertyChanged));
+        public static readonly DependencyProperty StateProperty = DependencyProperty.Register("State", typeof(WSStates), typeof(TrialVideoControl), new UIPropertyMetadata(OnStatePropertyChanged));
         public WSStates State
         {
             get
