@@ -119,9 +119,8 @@ namespace WALTR.Views
 
         private void GoToStore(object sender, RoutedEventArgs args)
         {
-            lock (_timer)
-                if (_timer != null)
-                    _timer.Dispose();
+            if (_timer != null)
+                _timer.Dispose();
             ProcessHelper.SafeStartBrowserLink("http://store.example/store");
             var asyncDelegate = System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                                                                                new Action(() =>
