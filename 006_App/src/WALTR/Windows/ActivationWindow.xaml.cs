@@ -120,6 +120,8 @@ namespace WALTR.Windows
 			switch ((ActivationWindowState)e.NewValue)
 			{
 				case ActivationWindowState.EnteringNumber:
+					wnd.infoText.Foreground = (Brush)new BrushConverter().ConvertFromString("#333333");
+					wnd.infoText.Text = "Enter your activation key";
 					wnd.activationKey.BorderBrush = (Brush)new BrushConverter().ConvertFromString("#5e5e5e");
 					wnd.activationKey.RealTextForeground = (Brush)new BrushConverter().ConvertFromString("#333333");
 					wnd.activationKey.IsEnabled = true;
