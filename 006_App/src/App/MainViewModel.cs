@@ -397,7 +397,12 @@ namespace App
 
             if (foundDevice != null)
             {
-                Common.Core.Action work = () => DeviceViewModels.Remove(foundDevice);
+                Common.Core.Action work = () =>
+                {
+                    DeviceViewModels.Remove(foundDevice);
+                    if (CurrentDeviceViewModel == foundDevice)
+                        CurrentDeviceViewModel = DeviceViewModels.FirstOrDefault();
+                };
 
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, work);
             }
