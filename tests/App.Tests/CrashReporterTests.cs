@@ -30,6 +30,8 @@ namespace App.Tests
                 Assert.Equal(crashFile, path);
                 Assert.False(silent);
                 Assert.Equal("Object reference not set", Utilities.LoadTextFromFile(path));
+                // a folder that cannot be made gives no report
+                Assert.Null(CrashReportWriter.WriteReport(Path.Combine(crashFile, "sub"), "x"));
 
                 // a --path with nothing after it names no file
                 Assert.Null(Launcher.ReadArguments(new[] { "--silent", "--path" }, out silent));

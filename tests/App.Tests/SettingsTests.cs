@@ -59,17 +59,5 @@ namespace App.Tests
                 new UserSettings().Save(null);
             }
         }
-
-        [Fact]
-        public void CrashReportIsWrittenUnderWorkFolder()
-        {
-            string directory = Path.Combine(Workspace.WorkDirectoryPath, "Crash");
-            string path = CrashReportWriter.WriteReport(directory, "Object reference not set");
-
-            Assert.Equal(directory, Path.GetDirectoryName(path));
-            Assert.Equal("Object reference not set", File.ReadAllText(path));
-            // a folder that cannot be made gives no report
-            Assert.Null(CrashReportWriter.WriteReport(Path.Combine(path, "sub"), "x"));
-        }
     }
 }

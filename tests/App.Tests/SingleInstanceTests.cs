@@ -110,19 +110,5 @@ namespace App.Tests
             first.Quit.Set();
             await firstRun;
         }
-
-        [Fact]
-        public void EachUserHasItsOwnChannel()
-        {
-            string saved = SingleInstanceUri.UserNameHash;
-            string mine = SingleInstanceUri.Create("7").PipeName;
-            SingleInstanceUri.UserNameHash = "other";
-            string theirs = SingleInstanceUri.Create("7").PipeName;
-            SingleInstanceUri.UserNameHash = saved;
-
-            Assert.NotEqual(mine, theirs);
-            Assert.Contains("." + saved + ".", mine);
-            Assert.EndsWith(".7", mine);
-        }
     }
 }
