@@ -12,12 +12,12 @@ namespace Common.WinInterop.Cryptography
     {
         #region Fields
         private const int IvLength = 16;
-        private static readonly byte[] Salt = Encoding.ASCII.GetBytes("Dratedex.Settings");
+        private static readonly byte[] Salt = Encoding.ASCII.GetBytes("Settings.Salt");
         private readonly byte[] _key;
         #endregion
 
         /// <summary>The cryptor the programs keep their own files with.</summary>
-        public static EnhancedRijndaelCryptor DefaultCryptor { get; } = new EnhancedRijndaelCryptor("Dratedex settings store");
+        public static EnhancedRijndaelCryptor DefaultCryptor { get; } = new EnhancedRijndaelCryptor("settings store");
 
         public EnhancedRijndaelCryptor(string passPhrase)
         {
