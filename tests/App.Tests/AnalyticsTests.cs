@@ -43,6 +43,13 @@ namespace App.Tests
             Assert.Equal("1", query["exf"]);
         }
 
+        [Fact]
+        public void IllFormedTrackingIdIsRefused()
+        {
+            // the placeholder id that the main program passes
+            Assert.Throws<ArgumentException>(() => new GeneralMeasurements("UA-XXXXXXXX-X", "1", "none"));
+        }
+
         private static string WaitForHit(Func<string, bool> match)
         {
             for (int i = 0; i < 100; i++)
