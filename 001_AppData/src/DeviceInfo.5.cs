@@ -74,14 +74,15 @@ namespace App.Data
 		}
 
 		/// <summary>
-		/// Connects, checks the pairing and starts a session; RefreshCore undoes it.
+		/// Connects, checks the pairing and starts a session; RefreshCore undoes it. With askToPair, a
+		/// device not paired yet is asked to pair, so that it shows its trust prompt.
 		/// </summary>
-		private bool TryVerifyCore()
+		private bool TryVerifyCore(bool askToPair = false)
 		{
 			DeviceHandle handle = Connection2;
 			if (!handle.IsValid || AMDeviceConnect(handle) != 0)
 				return false;
-			pairingResult = AMDeviceIsPaired(handle) && AMDeviceValidatePairing(handle) == 0;
+			pairingResult = (AMDeviceIsPaired(handle) || askToPair && AMDevicePair(handle) == 0) && AMDeviceValidatePairing(handle) == 0;
 			if (pairingResult == true && AMDeviceStartSession(handle) == 0)
 				return true;
 			AMDeviceDisconnect(handle);
@@ -114,7 +115,7 @@ namespace App.Data
 		}
 
 		/// <summary>
-		/// True once the user has trusted this computer on the device.
+		/// True once the user has trusted this computer on the device; one not paired yet is asked to pair.
 		/// </summary>
 		public bool ValidatePairing()
 		{
@@ -123,7 +124,7 @@ namespace App.Data
 
 		private bool ValidatePairingCore()
 		{
-			bool valid = TryVerifyCore();
+			bool valid = TryVerifyCore(true);
 			if (valid)
 				RefreshCore();
 			return valid;

@@ -80,10 +80,12 @@ namespace App.Data
         /// <summary>
         /// Each linked track not sent yet gets its file created on the phone and is then written by
         /// the routine (device path, name, file name), tried again up to retries times; its cover
-        /// pictures go to the artwork callback. Stops at a cancelation.
+        /// pictures go to the artwork callback. A track that is not sent is dropped as RemoveBundle
+        /// drops one, so that a later send does not try it again. Stops at a cancelation.
         /// The phone lists the files in its library only once the library database is rewritten
         /// and signed with the hash and checksum functions (MediaLibraryHelper.AddTrackToLibrary,
-        /// TryWriteHexPayload); that database class is not in the source, so this step is not done.
+        /// TryWriteHexPayload); that database class is not in the source, so this step is not done,
+        /// and TransportStreamChanged (the phone refusing that signature) is not raised.
         /// </summary>
         public bool SendFileAndReceiveFileDescriptor(AfcClient bundle, Common.Core.Func<bool, string, string, string> routine,
             Common.Core.Func<byte[], byte[], byte[]> hash, Common.Core.Func<byte[], byte[], byte[]> checksum,
@@ -91,7 +93,6 @@ namespace App.Data
         {
             if (bundle == null)
                 return false;
-            TransportStreamChanged?.Invoke(this, EventArgs.Empty);
             bool succeeded = true;
             foreach (MediaEntry entry in new List<MediaEntry>(files))
             {
@@ -120,6 +121,8 @@ namespace App.Data
                             artwork(picture);
                     }
                 }
+                else
+                    Drop(bundle, entry);
                 succeeded &= sent;
             }
             TransferCompleted?.Invoke(succeeded);
@@ -133,14 +136,18 @@ namespace App.Data
         {
             foreach (MediaEntry entry in new List<MediaEntry>(files))
             {
-                if (sentFiles.Contains(entry))
-                    continue;
-                if (bundle != null)
-                    bundle.DeleteEntry(entry.FilePath);
-                entry.MarkDeleted();
-                RemoveFile(entry);
+                if (!sentFiles.Contains(entry))
+                    Drop(bundle, entry);
             }
             return bundle != null;
+        }
+
+        private void Drop(AfcClient bundle, MediaEntry entry)
+        {
+            if (bundle != null)
+                bundle.DeleteEntry(entry.FilePath);
+            entry.MarkDeleted();
+            RemoveFile(entry);
         }
     }
 

@@ -61,7 +61,8 @@ namespace App {
                 TracksSectionType.TVShow,
                 TracksSectionType.Audio,
                 TracksSectionType.Memo,
-                TracksSectionType.SpokenContentMedia
+                TracksSectionType.SpokenContentMedia,
+                TracksSectionType.Ringtone
         };
         private readonly List<TracksSectionType> dummyNotAcceptedTracksSectionTypes = new List<TracksSectionType>();
         private CancelationObject cancelationObject = new CancelationObject();
