@@ -117,7 +117,8 @@ namespace App
                 var startInfo = new ProcessStartInfo
                 {
                     FileName = ExecutablePaths.GetFullPath(animationServicePath),
-                    Arguments = "/Start"
+                    Arguments = "/Start",
+                    UseShellExecute = true
                 };
 
                 if (!WindowsUsersHelper.IsCurrentUserInRole(WindowsBuiltInRole.Administrator))

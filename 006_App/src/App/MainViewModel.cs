@@ -466,7 +466,8 @@ namespace App
         {
             ProcessStartInfo startInfo = new ProcessStartInfo
             {
-                FileName = ExecutablePaths.GetFullPath("CompatibilityManager.exe")
+                FileName = ExecutablePaths.GetFullPath("CompatibilityManager.exe"),
+                UseShellExecute = true
             };
 
             if (!WindowsUsersHelper.IsCurrentUserInRole(WindowsBuiltInRole.Administrator))
