@@ -94,6 +94,7 @@ void lTNt22SLozr4chO3p831(session *s)
     char *audio[] = { "ffmpeg", "-nostdin", "-v", "error", "-y", "-i", s->input,
                       "-vn", "-c:a", "aac", path, NULL };
     char *video[] = { "ffmpeg", "-nostdin", "-v", "error", "-y", "-i", s->input,
+                      "-vf", "scale=trunc(iw/2)*2:trunc(ih/2)*2", /* libx264 with yuv420p takes even sizes only */
                       "-c:v", "libx264", "-pix_fmt", "yuv420p", "-c:a", "aac", path, NULL };
     pid_t pid;
     int wstatus = 0;

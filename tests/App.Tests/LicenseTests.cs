@@ -15,7 +15,7 @@ namespace App.Tests
         public void NoStoredLicenceIsNotActivated()
         {
             File.Delete(UpdateFolders.GetFullPath("license.dat"));
-            Assert.Equal(LicenseKind.None2, Manager.GetLicense(false).LicenseType);
+            Assert.Equal(LicenseKind.None2, Manager.GetLicense(true).LicenseType);
         }
 
         [Fact]
@@ -25,7 +25,7 @@ namespace App.Tests
             Assert.Equal(7, Assert.IsType<ErrorCodeException>(refused.Error).ErrorCode);
             Assert.Equal("Registration server failed to process the request.\r\nWrong serial number",
                 RegistrationMessages.GetErrorMessage(Manager.EncodeActivationResult(refused)));
-            Assert.Equal(LicenseKind.None2, Manager.GetLicense(false).LicenseType);
+            Assert.Equal(LicenseKind.None2, Manager.GetLicense(true).LicenseType);
 
             // an ill-formed key is not sent
             ActivationResult illFormed = Activate("ABCDE-12345");
@@ -57,13 +57,13 @@ namespace App.Tests
         {
             var forged = new StoredLicense { Key = "ABCDE-12345-FGHIJ-67890", ProductId = "WLTRWIN-SINGLE", Signature = Convert.ToBase64String(new byte[256]) };
             Assert.True(Manager.SettingsSaver.SaveSettings(forged, null));
-            Assert.Equal(LicenseKind.None2, Manager.GetLicense(false).LicenseType);
+            Assert.Equal(LicenseKind.None2, Manager.GetLicense(true).LicenseType);
 
             string path = UpdateFolders.GetFullPath("license.dat");
             byte[] data = File.ReadAllBytes(path);
             data[data.Length / 2] ^= 0xFF;
             File.WriteAllBytes(path, data);
-            Assert.Equal(LicenseKind.None2, Manager.GetLicense(false).LicenseType);
+            Assert.Equal(LicenseKind.None2, Manager.GetLicense(true).LicenseType);
         }
 
         [Fact]

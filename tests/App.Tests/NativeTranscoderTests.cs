@@ -12,28 +12,11 @@ namespace App.Tests
         public void WavConvertsToAacInM4a()
         {
             string wav = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wav");
-            string m4a = Path.ChangeExtension(wav, ".m4a");
             WriteSineWav(wav, 44100, 10);
-            var output = new MemoryStream();
-            bool finished = false;
-            var transcoder = NativeTranscoder.Instance;
-            transcoder.ClearCallbacks();
-            transcoder.ChunkReady += chunk => output.Write(chunk, 0, chunk.Length);
-            transcoder.SeekCallback += (offset, origin) => output.Seek(offset, origin);
-            transcoder.Finished += () => finished = true;
             try
             {
-                transcoder.TranscodeFile(wav, false);
+                string info = TranscodeAndProbe(wav, false, "stream=codec_type,codec_name:format=duration");
 
-                Assert.True(finished);
-                File.WriteAllBytes(m4a, output.ToArray());
-                var probe = new ProcessStartInfo("ffprobe") { RedirectStandardOutput = true };
-                foreach (var arg in new[] { "-v", "error", "-show_entries", "stream=codec_type,codec_name:format=duration", "-of", "default=nw=1", m4a })
-                    probe.ArgumentList.Add(arg);
-                using var process = Process.Start(probe);
-                string info = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                Assert.Equal(0, process.ExitCode);
                 Assert.Contains("codec_name=aac\ncodec_type=audio\n", info);
                 Assert.DoesNotContain("codec_type=video", info);
                 string duration = info.Substring(info.IndexOf("duration=") + 9).Trim();
@@ -41,9 +24,25 @@ namespace App.Tests
             }
             finally
             {
-                transcoder.ClearCallbacks();
                 File.Delete(wav);
-                File.Delete(m4a);
+            }
+        }
+
+        // issue 15: H.264 in yuv420p takes even sizes only; an odd-sized picture is scaled to the nearest even size.
+        [Fact]
+        public void OddSizedVideoConvertsToH264()
+        {
+            string avi = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".avi");
+            Run("ffmpeg", "-nostdin", "-v", "error", "-f", "lavfi", "-i", "testsrc=size=321x241:rate=10:duration=1", avi);
+            try
+            {
+                string info = TranscodeAndProbe(avi, true, "stream=codec_name,width,height");
+
+                Assert.Equal("codec_name=h264\nwidth=320\nheight=240\n", info);
+            }
+            finally
+            {
+                File.Delete(avi);
             }
         }
 
@@ -61,6 +60,45 @@ namespace App.Tests
 
             transcoder.ClearCallbacks();
             Assert.Equal(0, calls);
+        }
+
+        /// <summary>Converts the file through the transcoder, which must finish, and gives ffprobe's entries of the result.</summary>
+        private static string TranscodeAndProbe(string input, bool isVideo, string entries)
+        {
+            string result = Path.ChangeExtension(input, isVideo ? ".m4v" : ".m4a");
+            var output = new MemoryStream();
+            bool finished = false;
+            var transcoder = NativeTranscoder.Instance;
+            transcoder.ClearCallbacks();
+            transcoder.ChunkReady += chunk => output.Write(chunk, 0, chunk.Length);
+            transcoder.SeekCallback += (offset, origin) => output.Seek(offset, origin);
+            transcoder.Finished += () => finished = true;
+            try
+            {
+                transcoder.TranscodeFile(input, isVideo);
+
+                Assert.True(finished);
+                File.WriteAllBytes(result, output.ToArray());
+                return Run("ffprobe", "-v", "error", "-show_entries", entries, "-of", "default=nw=1", result);
+            }
+            finally
+            {
+                transcoder.ClearCallbacks();
+                File.Delete(result);
+            }
+        }
+
+        /// <summary>Runs the program, which must succeed, and gives what it wrote.</summary>
+        private static string Run(string program, params string[] args)
+        {
+            var start = new ProcessStartInfo(program) { RedirectStandardOutput = true };
+            foreach (var arg in args)
+                start.ArgumentList.Add(arg);
+            using var process = Process.Start(start);
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            Assert.Equal(0, process.ExitCode);
+            return output;
         }
 
         private static void WriteSineWav(string path, int rate, int seconds)

@@ -18,13 +18,14 @@ namespace App
     /// <c>result=sent</c> (trial), <c>result=invalid|expired|blocked|limit|wrongproduct</c> or
     /// <c>result=error&amp;code=N</c>. A licence is accepted, and stored through <see cref="SettingsSaver"/>, only if
     /// its signature (RSA, PKCS#1, SHA-256 over <c>key|product|expires|host</c>) verifies with <see cref="KeyProvider"/>;
-    /// the stored licence is checked again on every read.
+    /// the stored licence is read and checked once a run, and again on a refresh or once a licence is stored.
     /// </summary>
     public abstract class ActivationKeyFormatter
     {
         #region Fields
         private const int KeyGroupLength = 5;
         private const int KeyGroupCount = 4;
+        private LicenseInfo licenseInfo;
         #endregion
 
         public abstract PublicKeyProviderBase KeyProvider { get; }
@@ -99,6 +100,8 @@ namespace App
                     default: result.Error = new FormatException("The licence server's answer cannot be read."); break;
                 }
             }
+            if (result.IsActivated || result.IsAlreadyActivated)
+                licenseInfo = null;
             ActivationCompleted?.Invoke(this, result);
         }
 
@@ -111,14 +114,17 @@ namespace App
         }
 
         /// <summary>
-        /// The stored licence, read and checked on every call; a missing or altered one gives <see cref="LicenseKind.None2"/>.
+        /// The stored licence; a missing or altered one gives <see cref="LicenseKind.None2"/>. It is read and its
+        /// expiration checked at the first call, and again only with <paramref name="refresh"/> or once a licence is stored.
         /// </summary>
         public LicenseInfo GetLicense(bool refresh)
         {
+            if (!refresh && licenseInfo != null)
+                return licenseInfo;
             var info = new LicenseInfo { LicenseType = LicenseKind.None2 };
             var license = SettingsSaver == null ? null : SettingsSaver.LoadSettings(typeof(StoredLicense), null) as StoredLicense;
             if (license == null || !IsGenuine(license))
-                return info;
+                return licenseInfo = info;
 
             info.RawLicenseType = license.ProductId;
             info.LicenseType = GetLicenseKind(license.ProductId);
@@ -133,7 +139,7 @@ namespace App
                 info.DaysLeft = daysRemaining;
                 info.MaxRunCountWithoutConnectionReached = tooManyOfflineLaunches;
             }
-            return info;
+            return licenseInfo = info;
         }
 
         public string GetLicenseLabel(bool refresh)

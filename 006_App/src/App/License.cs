@@ -79,7 +79,10 @@ namespace App
             _licenseChecker.CheckCompleted -= new Action<bool>(OnLicenseChecked);
 
             if (isValid)
+            {
                 _licenseChecker.Stop();
+                GetLicense(true); // online again: the kept licence read is checked anew before the state is shown
+            }
 
             OnStatusChanged(isValid);
         }

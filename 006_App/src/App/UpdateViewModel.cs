@@ -264,6 +264,8 @@ public sealed class UpdateViewModel : ViewModelBase
     private void CancelationExecuted()
     {
         _updateManager.Resume();
+        if (CheckForUpdatesWindow.Current != null && !CheckForUpdatesWindow.Current.IsClosed)
+            CheckForUpdatesWindow.Current.Close();
     }
 
     #endregion
