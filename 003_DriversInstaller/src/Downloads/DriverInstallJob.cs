@@ -17,7 +17,7 @@ namespace Downloads
 	internal sealed class DriverInstallJob : InstallJobBase
 	{
 		private const int MAX_PATH = 260;
-		private const int CSIDL_COMMON_DESKTOPDIRECTORY = 0x0019;
+		private const int CSIDL_COMMON_APPDATA = 0x0023;
 
 		[DllImport("shfolder.dll", CharSet = CharSet.Auto)]
 		private static extern int SHGetFolderPath(
@@ -32,7 +32,7 @@ namespace Downloads
 			// MAX_PATH characters is the buffer size SHGetFolderPath writes into.
 			StringBuilder lpszPath = new StringBuilder(MAX_PATH);
 
-			SHGetFolderPath(IntPtr.Zero, CSIDL_COMMON_DESKTOPDIRECTORY, IntPtr.Zero, 0, lpszPath);
+			SHGetFolderPath(IntPtr.Zero, CSIDL_COMMON_APPDATA, IntPtr.Zero, 0, lpszPath);
 
 			return lpszPath.ToString();
 		}
@@ -42,6 +42,11 @@ namespace Downloads
 		/// once, and InstallAll resets it after every wait, so only one installer runs at a time.
 		/// </summary>
 		private readonly ManualResetEvent _driversInstallerCompleted = new ManualResetEvent(false);
+
+		/// <summary>
+		/// Set by a worker whose installer could not be started, before it sets the event; InstallAll then stops.
+		/// </summary>
+		private bool _installerFailed;
 
 		internal DriverInstallJob(InstallJobContext context): base(context)
 		{
@@ -86,6 +91,9 @@ namespace Downloads
 				transcript.Add(InstallerSettings.ErrorsHolder[1]);
 
 				HandleException(transcript, exception, isCritical: true, hasRecovery: false);
+
+				_installerFailed = true;
+				_driversInstallerCompleted.Set();
 			}
 			finally
 			{
@@ -163,6 +171,9 @@ namespace Downloads
 
 					HandleException(transcript, exception, isCritical: true, hasRecovery: false);
 
+					_installerFailed = true;
+					_driversInstallerCompleted.Set();
+
 					return false;
 				}
 				finally 
@@ -199,6 +210,8 @@ namespace Downloads
 			// for the next installer instead of passing straight through.
 			bool toWait = _driversInstallerCompleted.WaitOne();
 			bool toReset = _driversInstallerCompleted.Reset();
+			if (_installerFailed)
+				return;
 
 			// Application support packages all finish before any mobile device support package
 			// starts.
@@ -208,6 +221,8 @@ namespace Downloads
 
 				toWait = _driversInstallerCompleted.WaitOne();
 				toReset = _driversInstallerCompleted.Reset();
+				if (_installerFailed)
+					return;
 			}
 
 			foreach (var mobileDeviceSupportName in FindFileNamesInCacheThreadSafe(InstallerSettings.MobileDeviceSupportNames))
@@ -216,6 +231,8 @@ namespace Downloads
 
 				toWait = _driversInstallerCompleted.WaitOne();
 				toReset = _driversInstallerCompleted.Reset();
+				if (_installerFailed)
+					return;
 			}
 
 			// Posted to the WPF dispatcher so BusyChanged handlers run on the UI thread.

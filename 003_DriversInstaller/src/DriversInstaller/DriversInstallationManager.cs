@@ -17,6 +17,8 @@ namespace DriversInstaller
         private readonly DriverInstallJob _driversProcessingExecutor;
         private ShellItemKind _driversInstallationProcessState;
         private readonly System.Threading.ReaderWriterLockSlim _classOperationLock = new System.Threading.ReaderWriterLockSlim();
+        // Why the cache folder could not be set up; reported when the process starts, as nothing listens yet.
+        private Exception _cacheFolderException;
 
         #region Events
         public event Action<List<Error>, Exception, bool, bool> ExceptionOccurs;
@@ -84,8 +86,9 @@ namespace DriversInstaller
                 _driversInstallationData.LoadedDriverName = Path.Combine(_driversInstallationData.DriversInstallCacheDir,
                                                                        ConstStrings.LoadedDriverName);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                _cacheFolderException = exception;
             }
         }
 
@@ -176,6 +179,12 @@ namespace DriversInstaller
         }
         public void StartDriverInstallationProcess(Uri uri)
         {
+            if (_cacheFolderException != null)
+            {
+                _driversProcessingExecutor_ExceptionOccurs(new List<Error> { _driversInstallationData.ErrorsHolder[1] }, _cacheFolderException, true, false);
+                return;
+            }
+
             // The URI is stored even when the cached package is used and no download follows.
             _downloadProcessingExecutor.DownloadUri = uri;
             var dirInf = new DirectoryInfo(_driversInstallationData.DriversInstallCacheDir);
