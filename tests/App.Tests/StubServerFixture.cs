@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using Microsoft.AspNetCore.Builder;
 using Stubs;
 using Xunit;
@@ -7,8 +8,8 @@ using Xunit;
 namespace App.Tests
 {
     /// <summary>
-    /// Starts the stand-in server once for all tests and points the standard proxy setting at it,
-    /// so that the code's own URLs reach it.
+    /// Starts the stand-in server once for all tests and points the standard proxy settings at it,
+    /// so that the code's own URLs reach it, and trusts its HTTPS certificate.
     /// </summary>
     public sealed class StubServerFixture
     {
@@ -19,12 +20,18 @@ namespace App.Tests
         internal static void UseProxy()
         {
             Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + Port);
+            Environment.SetEnvironmentVariable("HTTPS_PROXY", "http://127.0.0.1:" + (Port + 1));
+            // TLS reads the trusted certificates once, through the C library's environment: before the server starts
+            setenv("SSL_CERT_FILE", StubServer.CertificateFile(Port), 1);
         }
 
         public StubServerFixture()
         {
             _ = _server.Value;
         }
+
+        [DllImport("libc")]
+        private static extern int setenv(string name, string value, int overwrite);
     }
 
     [CollectionDefinition("stub server")]

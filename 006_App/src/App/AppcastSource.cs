@@ -4,9 +4,9 @@ namespace App
 {
     public sealed class AppcastSource : AppcastSettingsBase
     {
-        public override string FeedUrl => "http://updates.example/waw/appcast.xml";
+        public override string FeedUrl => "https://updates.example/waw/appcast.xml";
 
-        public override string TestFeedUrl => "http://updates.example/waw/appcast.xml?status=test";
+        public override string TestFeedUrl => "https://updates.example/waw/appcast.xml?status=test";
 
         public static Version CurrentVersion => SettingsController.Instance.GetProgramVersion();
 
