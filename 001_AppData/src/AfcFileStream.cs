@@ -207,7 +207,9 @@ namespace App.Data
 
                     long bufferOffset = start - requested.From;
                     // For requested [100,200) and range [150,300): the gap [100,150) comes from
-                    // the device, bufferOffset is 50, and count is min(150, 50) = 50.
+                    // the device, bufferOffset is 50, and count is min(150, 50) = 50. A file range
+                    // may start below the position the memory ranges reached, so position moves
+                    // to the range's end only when that lies further on.
                     long count = Math.Min(range.To - requested.From - bufferOffset, requested.Length - bufferOffset);
 
                     if (stream.Position != start)
@@ -216,7 +218,7 @@ namespace App.Data
                     }
 
                     stream.Read(buffer, (int)bufferOffset, (int)count);
-                    position += count;
+                    position = Math.Max(position, start + count);
                 }
             }
 
@@ -265,9 +267,13 @@ namespace App.Data
 
             long start = block.Range.From;
 
-            if (this.cacheStream.Length < start)
+            // The migration thread may be writing the file, so the resize holds its lock.
+            lock (this.cacheStream)
             {
-                this.cacheStream.SetLength(start);
+                if (this.cacheStream.Length < start)
+                {
+                    this.cacheStream.SetLength(start);
+                }
             }
 
             // Migration copies the whole memory cache up to migratedLength into the file. A block
@@ -465,6 +471,7 @@ namespace App.Data
             long length = this.GetSize();
             Int64Range whole = new Int64Range(0, length);
             long position = 0;
+            var fetched = new List<CacheBlock>();
 
             // Walks the merged ranges and reads every uncovered gap from the device into the
             // cache. For length 1000 with [0,200) and [500,600), [200,500) is read here and
@@ -488,7 +495,7 @@ namespace App.Data
 
                         if (base.ReadBlock(position, (uint)(start - position), out gap))
                         {
-                            this.AddToCache(new CacheBlock(position, gap, gap.LongLength));
+                            fetched.Add(new CacheBlock(position, gap, gap.LongLength));
                         }
                         else
                         {
@@ -502,6 +509,13 @@ namespace App.Data
                     long count = Math.Min(range.To - whole.From - relativeStart, whole.Length - relativeStart);
                     position += count;
                 }
+            }
+
+            // Gaps are cached only after the walk, outside the lock: AddToCache may switch to the
+            // file cache and wait for the migration, which takes that lock.
+            for (int index = 0; index < fetched.Count; ++index)
+            {
+                this.AddToCache(fetched[index]);
             }
 
             if (position < whole.To)
@@ -574,39 +588,49 @@ namespace App.Data
             int read = 0;
             int position = 0;
 
-            while (!this.migration.IsCancelationRequested)
+            try
             {
-                // Lock order is memoryCache, then cacheStream. The stream is re-seeked each pass
-                // because readers on the device thread move Position between chunks.
-                lock (this.memoryCache)
+                while (!this.migration.IsCancelationRequested)
                 {
-                    if (this.memoryCache.Position != position)
+                    // Lock order is memoryCache, then cacheStream. The stream is re-seeked each
+                    // pass because readers on the device thread move Position between chunks.
+                    lock (this.memoryCache)
                     {
-                        this.memoryCache.Position = position;
-                    }
-
-                    read = this.memoryCache.Read(buffer, 0, bufferSize);
-
-                    if (read > 0)
-                    {
-                        lock (this.cacheStream)
+                        if (this.memoryCache.Position != position)
                         {
-                            if (this.cacheStream.Position != position)
-                            {
-                                this.cacheStream.Position = position;
-                            }
+                            this.memoryCache.Position = position;
+                        }
 
-                            this.cacheStream.Write(buffer, 0, read);
+                        read = this.memoryCache.Read(buffer, 0, bufferSize);
+
+                        if (read > 0)
+                        {
+                            lock (this.cacheStream)
+                            {
+                                if (this.cacheStream.Position != position)
+                                {
+                                    this.cacheStream.Position = position;
+                                }
+
+                                this.cacheStream.Write(buffer, 0, read);
+                            }
                         }
                     }
-                }
 
-                position += read;
+                    position += read;
 
-                if (read <= 0)
-                {
-                    break;
+                    if (read <= 0)
+                    {
+                        break;
+                    }
                 }
+            }
+            catch (IOException)
+            {
+                // A failed file write (a full disk) ends the copy unfinished. The migrated ranges
+                // stay in memoryRanges, which reads still serve first, and waiters are released.
+                this.migration.SetFinished();
+                return;
             }
 
             // Marks the copy finished before dispatching, so callers blocked in WaitForFinished

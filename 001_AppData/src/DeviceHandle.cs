@@ -35,7 +35,8 @@ namespace App.Data {
         /// never reported as a release error.
         /// </summary>
         protected override bool ReleaseHandle() {
-            if (!IsInvalid && !IsClosed) {
+            // The runtime marks the handle closed before it calls this, so IsClosed is not checked.
+            if (!IsInvalid) {
                 try {
                     AMDeviceRelease(handle);
                 } catch {

@@ -83,7 +83,7 @@ namespace App.Data
 								AfcFileStream2 stateFile = client.OpenFile(stateFileName, FileAccess.ReadWrite, FileShare.None, FileMode.Create);
 								// The state file must be created and locked before the second file
 								// is opened. A failure at either step leaves flag false, so the
-								// counter is not raised.
+								// counter is not raised; the files already opened are closed.
 								flag = stateFile != null && stateFile.Lock(true);
 								if (flag)
 								{
@@ -97,6 +97,14 @@ namespace App.Data
 										this.currentState = stateFile;
 										this.indexFile = lockFile;
 									}
+									else if (lockFile != null)
+									{
+										client.CloseFile(lockFile);
+									}
+								}
+								if (!flag && stateFile != null)
+								{
+									client.CloseFile(stateFile);
 								}
 							}
 							proxy.PostNotification(NotificationProxy.PostNotification2.Post02);

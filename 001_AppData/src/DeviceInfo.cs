@@ -158,9 +158,9 @@ namespace App.Data {
 			if (isDisposed) {
 				throw new System.ObjectDisposedException(StringTable.GetString(46) + this.GetHashCode() + StringTable.GetString(67));
 			}
-			// Only a missing dispatcher or one whose shutdown has finished is rejected; one still
-			// shutting down is passed on to Dispatcher.Invoke.
-			if (uiDispatcher == null || uiDispatcher.HasShutdownStarted && uiDispatcher.HasShutdownFinished) {
+			// A missing dispatcher or one whose shutdown has started is rejected: Dispatcher.Invoke
+			// would return null without running the delegate.
+			if (uiDispatcher == null || uiDispatcher.HasShutdownStarted) {
 				throw new System.InvalidOperationException(StringTable.GetString(70));
 			}
 			// On the dispatcher thread itself the delegate runs inline instead of being queued,

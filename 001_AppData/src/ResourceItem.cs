@@ -423,11 +423,11 @@ namespace App.Data
                 }
                 ok = processors[i](this, processor);
             }
-            // The dirty flag is cleared only when every step succeeded, so a failed item stays
-            // dirty and is stored again on the next run.
+            // The dirty flag is cleared and the item marked complete only when every step
+            // succeeded, so a failed item stays dirty and is stored again on the next run.
             if (ok) {
                 isDirty = false;
-                isComplete = false;
+                isComplete = true;
             }
 
             OnFinished (ok);

@@ -78,8 +78,8 @@ namespace App.Data
 				string encoded10 = this.CleanTagString(file.Tag.FirstComposerSort, stringEncoding);
 				string encoded11 = this.CleanTagString(file.Tag.FirstGenre, stringEncoding);
 				string encoded12 = this.CleanTagString(file.Tag.Comment, stringEncoding);
-				// Title is the exception: any non-empty raw tag title replaces the base title.
-				this.title = ((!string.IsNullOrEmpty(file.Tag.Title)) ? encoded : baseInfo.title);
+				// Title is the exception: any tag title the cleaning keeps replaces the base title.
+				this.title = ((!string.IsNullOrEmpty(encoded)) ? encoded : baseInfo.title);
 				// Each sort name is resolved from the raw base values, before the performer and
 				// album artist fallback below copies anything.
 				this.titleSort = this.ResolveSortName(baseInfo.title, baseInfo.titleSort, encoded, encoded2);

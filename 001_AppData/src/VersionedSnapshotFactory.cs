@@ -23,25 +23,25 @@ namespace App.Data
             {
                 try
                 {
-                    // Version compares component by component. Values such as 4.10, 5.10 or 5.9.1
-                    // fall between the ranges and reach the final else, which gives null.
-                    if (version <= new Version(4, 9))
+                    // Version compares component by component, so each reader takes a whole major
+                    // version: 5.10 and 5.9.1 go to the major-5 reader. Nine and later give null.
+                    if (version < new Version(5, 0))
                     {
                         cache = ReferenceDataCache.Open(path);
                     }
-                    else if (version >= new Version(5, 0) && version <= new Version(5, 9))
+                    else if (version >= new Version(5, 0) && version < new Version(6, 0))
                     {
                         cache = PageCatalog.Open(path);
                     }
-                    else if (version >= new Version(6, 0) && version <= new Version(6, 9))
+                    else if (version >= new Version(6, 0) && version < new Version(7, 0))
                     {
                         cache = CacheLoader.Open(path);
                     }
-                    else if (version >= new Version(7, 0) && version <= new Version(7, 9))
+                    else if (version >= new Version(7, 0) && version < new Version(8, 0))
                     {
                         cache = ForumLoader.Open(path);
                     }
-                    else if (version >= new Version(8, 0) && version <= new Version(8, 9))
+                    else if (version >= new Version(8, 0) && version < new Version(9, 0))
                     {
                         cache = TopicLoader.Open(path);
                     }
