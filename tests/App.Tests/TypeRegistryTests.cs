@@ -29,5 +29,16 @@ namespace App.Tests
             Assert.Same(TypeRegistry.Resolve<IDetector>(), first.Detector);
             Assert.Same(first.Detector, second.Detector);
         }
+
+        public sealed class Store { }
+
+        // issue 19: a type registered under itself was resolved through its own registration without end
+        [Fact]
+        public void TypeRegisteredUnderItselfIsCreated()
+        {
+            TypeRegistry.RegisterSingleton<Store, Store>();
+
+            Assert.Same(TypeRegistry.Resolve<Store>(), TypeRegistry.Resolve<Store>());
+        }
     }
 }

@@ -118,8 +118,6 @@ namespace App
                     }
                 }
             }
-            catch
-            {            }
             finally
             {
                 if (stream != null)

@@ -351,7 +351,7 @@ namespace App {
 				if(!sourceAccess.IsClosed) {
 					this.Storage.DoesSendFileAndReceiveFileDescriptorCallbacksCalled = true;
 					byte[] buffer = new byte[chunkSize];
-					uint chunksCount = (uint)fs.Length / chunkSize;
+					uint chunksCount = (uint)(fs.Length / chunkSize);
 					long writePosition = 0;
 					for(uint i = 0; i < chunksCount; i++) {
 						if(this.cancelationObject.IsCancelationRequested) {

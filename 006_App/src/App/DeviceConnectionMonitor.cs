@@ -335,9 +335,18 @@ namespace App
                 else
                     if (pDevice.IsWaltrDevice)
                 {
+                    // PrepareDeviceUpdate releases pDevice when its phone is known already: poll the device kept for it
+                    var udid = pDevice.Udid;
                     PrepareDeviceUpdate(pDevice, iOSDevice);
-                    DeviceTrustPoller device = new DeviceTrustPoller(pDevice, this.StartServicesForDevice);
-                    mValidCookies[pDevice.Udid] = device;
+                    DeviceUploader known;
+                    if (udid != null && mDevicesDictionary.TryGetValue(udid, out known))
+                    {
+                        DeviceTrustPoller stale;
+                        if (mValidCookies.TryGetValue(udid, out stale))
+                            stale.Dispose();
+                        DeviceTrustPoller device = new DeviceTrustPoller(known.Device, this.StartServicesForDevice);
+                        mValidCookies[udid] = device;
+                    }
                 }
                 else
                 {
@@ -457,16 +466,28 @@ namespace App
         {
             var waitCallback = new WaitCallback(delegate(Object state)
             {
-                lock (mValidCookies)
+                // the same lock as OnAMDeviceConnected, which adds the pollers
+                var lockTaken = false;
+                try
                 {
+                    mDeviceDictionaryLock.EnterWriteLock();
+                    lockTaken = true;
+
                     DeviceTrustPoller per;
                     if (mValidCookies.TryGetValue(udid, out per))
                     {
                         var isRemoved = mValidCookies.Remove(udid);
                         per.Dispose();
                     }
-                    InvokeSessionClosed(udid);
                 }
+                finally
+                {
+                    if (lockTaken)
+                    {
+                        mDeviceDictionaryLock.ExitWriteLock();
+                    }
+                }
+                InvokeSessionClosed(udid);
             });
             var isAdded = ThreadPool.QueueUserWorkItem(waitCallback);
         }

@@ -53,27 +53,36 @@ namespace App
         }
         public void Dispose()
         {
-            Timer.Dispose();
-            Timer = null;
+            lock (this)
+            {
+                Timer.Dispose();
+                Timer = null;
+            }
             Device = null;
             TrustTappedCallback = null;
         }
         private void CheckTrust(object state)
         {
-            if (Device == null || Device.IsDisposed || !Device.IsAvailable2)
+            // Dispose may run on another thread meanwhile: the check works on what it read first.
+            var polledDevice = Device;
+            var callback = TrustTappedCallback;
+            if (polledDevice == null || polledDevice.IsDisposed || !polledDevice.IsAvailable2)
             {
                 return;
             }
-            if (Device.ValidatePairing())
+            if (polledDevice.ValidatePairing())
             {
-                if (TrustTappedCallback != null)
+                if (callback != null)
                 {
-                    TrustTappedCallback.Invoke(Device.Udid);
+                    callback.Invoke(polledDevice.Udid);
                 }
             }
             else
             {
-                Timer.Change(200, -1);
+                lock (this)
+                {
+                    Timer?.Change(200, -1);
+                }
             }
         }
     }

@@ -3,7 +3,7 @@ namespace App;
 using System;
 
 /// <summary>
-/// Maps a view-model type to the type of the view that shows it.
+/// Maps a view type to the type of the view model that it shows.
 /// </summary>
 public interface ILogSink
 {

@@ -63,16 +63,17 @@ internal static class TypeRegistry
             {
                 if (_delayLoad)
                 {
-                    return _instanceCache ??= CreateInstance(_type);
+                    return _instanceCache ??= CreateInstance(_type, this);
                 }
 
-                return CreateInstance(_type);
+                return CreateInstance(_type, this);
             }
         }
 
-        private static object CreateInstance(Type type)
+        private static object CreateInstance(Type type, Registration owner = null)
         {
-            if (_registrations.ContainsKey(type))
+            // a type registered under itself is built here, not resolved through its own registration again
+            if (_registrations.ContainsKey(type) && _registrations[type] != owner)
                 return _registrations[type].Instance;
 
             ConstructorInfo constructorInfo = type.GetConstructors().First();

@@ -2,6 +2,7 @@ namespace App;
 
 using System;
 using System.Collections.Generic;
+using WALTR.Windows;
 
 public sealed class ViewModelTypeMapper : ILogSink
 {
@@ -11,7 +12,7 @@ public sealed class ViewModelTypeMapper : ILogSink
     {
         _viewModelTypes = new Dictionary<Type, Type>
         {
-            { typeof(MainViewModel), typeof(string) }
+            { typeof(MainWindow), typeof(MainViewModel) }
         };
     }
 
