@@ -55,7 +55,7 @@ namespace App.Data {
             System.Collections.Generic.Dictionary<long, KeyedBlobRecord> result = new System.Collections.Generic.Dictionary<long, KeyedBlobRecord>();
             System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(19770), connection, transaction);
             try {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 // Column positions are looked up once, before the loop, so each row is read by
                 // ordinal without a name lookup.
                 int idOrdinal = reader.GetOrdinal(StringTable.Get(19819));
@@ -154,7 +154,7 @@ namespace App.Data {
             System.Collections.Generic.Dictionary<long, NullableKeyRecord> result = new System.Collections.Generic.Dictionary<long, NullableKeyRecord>();
             System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(19866), connection, transaction);
             try {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.Get(17873));
                 int nameOrdinal = reader.GetOrdinal(StringTable.Get(19919));
                 int parentIdOrdinal = reader.GetOrdinal(StringTable.Get(19932));
@@ -332,7 +332,7 @@ namespace App.Data {
             System.Collections.Generic.Dictionary<long, DetailRecord> result = new System.Collections.Generic.Dictionary<long, DetailRecord>();
             System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(19958), connection, transaction);
             try {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 int idOrdinal = reader.GetOrdinal(StringTable.Get(17864));
                 int firstOptionalOrdinal = reader.GetOrdinal(StringTable.Get(17873));
                 int secondOptionalOrdinal = reader.GetOrdinal(StringTable.Get(17884));
@@ -459,7 +459,7 @@ namespace App.Data {
             System.Collections.Generic.List<PairRecord> result = new System.Collections.Generic.List<PairRecord>();
             System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(20307), connection, transaction);
             try {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 int firstKeyOrdinal = reader.GetOrdinal(StringTable.Get(20364));
                 int secondKeyOrdinal = reader.GetOrdinal(StringTable.Get(17613));
                 int optionalValueOrdinal = reader.GetOrdinal(StringTable.Get(20385));
@@ -540,7 +540,7 @@ namespace App.Data {
             System.Collections.Generic.List<LinkRecord3> result = new System.Collections.Generic.List<LinkRecord3>();
             System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(20414), connection, transaction);
             try {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 int firstKeyOrdinal = reader.GetOrdinal(StringTable.Get(20463));
                 int secondKeyOrdinal = reader.GetOrdinal(StringTable.Get(20484));
                 int optionalValueOrdinal = reader.GetOrdinal(StringTable.Get(20505));

@@ -55,7 +55,7 @@ namespace App.Data {
 			// If the query returns no rows, the caller gets an empty dictionary, never null.
 			var result = new Dictionary<long, global::App.Data.SummaryRecord>();
 			using (DbCommand command = database.CreateCommand(StringTable.Get(18637), connection, transaction)) {
-				var reader = command.ExecuteReader();
+				using var reader = command.ExecuteReader();
 				// Ordinals are looked up once per query, before the loop. A negative ordinal means
 				// the column is not in the result, and the matching field keeps its default for
 				// every row.
@@ -172,7 +172,7 @@ namespace App.Data {
 		internal static Dictionary<long, global::App.Data.DetailRecord3> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = default (DbTransaction)) {
 			var result = new Dictionary<long, global::App.Data.DetailRecord3>();
 			using (DbCommand command = database.CreateCommand(StringTable.Get(18723), connection, transaction)) {
-				var reader = command.ExecuteReader();
+				using var reader = command.ExecuteReader();
 				// The id and the first three optional columns use the same name keys as in
 				// SummaryRecord.LoadAll.
 				var idOrdinal = reader.GetOrdinal(StringTable.Get(17864));
@@ -352,7 +352,7 @@ namespace App.Data {
 		internal static Dictionary<long, global::App.Data.FullRecord> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = default (DbTransaction)) {
 			var result = new Dictionary<long, global::App.Data.FullRecord>();
 			using (DbCommand command = database.CreateCommand(StringTable.Get(18820), connection, transaction)) {
-				var reader = command.ExecuteReader();
+				using var reader = command.ExecuteReader();
 				// The name keys for the id and the first two optional columns are shared with the
 				// other two loaders.
 				var idOrdinal = reader.GetOrdinal(StringTable.Get(17864));

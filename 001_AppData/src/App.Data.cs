@@ -50,7 +50,7 @@ namespace App.Data {
                 "SELECT Id, Name "
                 + "FROM Albums;", cnnMusicDB, transMusicDB)) {
                 // Get the Reader to Read the Items.
-                DbDataReader reader = cmd.ExecuteReader();
+                using DbDataReader reader = cmd.ExecuteReader();
                 // Get the Column Ordinals.
                 int colOrdinalId = reader.GetOrdinal("Id");
                 int colOrdinalName = reader.GetOrdinal("Name");
@@ -59,12 +59,12 @@ namespace App.Data {
                 while (reader.Read()) { // Only one row at a time.
                     // Create a new entry using the data from the Reader.
                     NameEntry entry = new NameEntry();
-                    // The "as string" cast yields null for NULL or non-string cells rather than
-                    // throwing.
+                    // The name comes from the Name column ("as string" yields null for a NULL or
+                    // non-string cell rather than throwing); the value is the numeric Id as text.
                     if (colOrdinalId >= 0)
-                        entry._name = reader.GetValue(colOrdinalId) as string;
+                        entry._value = System.Convert.ToString(reader.GetValue(colOrdinalId));
                     if (colOrdinalName >= 0)
-                        entry._value = reader.GetValue(colOrdinalName) as string;
+                        entry._name = reader.GetValue(colOrdinalName) as string;
 
                     // Add it to the return Dictionary.
                     retValue[entry._name] = entry;
@@ -123,7 +123,7 @@ namespace App.Data {
             using (DbCommand cmd = pDb.CreateCommand(
                 StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17333), cnnMusicDB, transMusicDB)) {
                 // Get the Reader to Read the Items.
-                DbDataReader reader = cmd.ExecuteReader();
+                using DbDataReader reader = cmd.ExecuteReader();
                 // Get the Column Ordinals.
                 int colOrdinalId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(11822));
                 int colOrdinalLabel = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17382));

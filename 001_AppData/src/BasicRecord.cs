@@ -40,7 +40,7 @@ string Category { get { return category; } }
             Dictionary<long, BasicRecord> objects = new Dictionary<long, BasicRecord>();
             using (IDbCommand com = database.CreateCommand("SELECT * FROM [DataplanAM_AM_Playlist_Track_Large_Override]", connection, transaction))
             {
-                IDataReader r = com.ExecuteReader();
+                using IDataReader r = com.ExecuteReader();
                 int idOrdinal = r.GetOrdinal("Handle");
                 int parentIdOrdinal = r.GetOrdinal("Artwork_PID");
                 int ownerIdOrdinal = r.GetOrdinal("Asset_Flavor_ID");

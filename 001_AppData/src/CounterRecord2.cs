@@ -67,8 +67,8 @@ namespace App.Data
 
 		internal static Dictionary<Int64, CounterRecord2> LoadAll(SqliteDatabase2 database, DbConnection connection, DbTransaction transaction = null)
 		{
-			// The map is keyed by playlistid (Alpha), not by a separate row id. Through the
-			// indexer, a later row with the same playlistid replaces the earlier one.
+			// The map is keyed by row order, not by playlistid (Alpha): a playlist links many
+			// tracks, and every row of the link table is kept.
 			Dictionary<Int64, CounterRecord2> result = new Dictionary<Int64, CounterRecord2>();
 			#region Command Setup
 			DbCommand command =database.CreateCommand(@"SELECT * FROM PlaylistTrack;", connection, transaction);
@@ -78,8 +78,7 @@ namespace App.Data
 			{
 				
 				#region Read Results
-				DbDataReader reader;
-				reader = command.ExecuteReader();
+				using DbDataReader reader = command.ExecuteReader();
 				int alphaOrdinal = reader.GetOrdinal("playlistid");
 				int betaOrdinal = reader.GetOrdinal("trackid");
 				int gammaOrdinal = reader.GetOrdinal("playlistsortorder");
@@ -109,7 +108,7 @@ namespace App.Data
 					{
 						record.delta = (Int64) reader.GetValue(deltaOrdinal);
 					}	
-					result[record.alpha] = record;
+					result[result.Count] = record;
 				}
 				#endregion Read Results
 			}

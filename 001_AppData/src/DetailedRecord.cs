@@ -56,7 +56,7 @@ namespace App.Data
                 database.CreateCommand(StringTable.Get(18486), connection, transaction);
             try
             {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 // A negative ordinal makes the loop below skip that column, so the matching field
                 // keeps its default: 0 for the id, null for the rest.
                 var idOrdinal = reader.GetOrdinal(StringTable.Get(17864));
@@ -207,7 +207,7 @@ namespace App.Data
                 database.CreateCommand(StringTable.Get(17783), connection, transaction);
             try
             {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 // The id, Number01 and Number02 look up the same name keys as in SummaryRecord2,
                 // so renaming one of these columns affects both loaders.
                 var idOrdinal = reader.GetOrdinal(StringTable.Get(17864));

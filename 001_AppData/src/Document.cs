@@ -67,7 +67,7 @@ namespace App.Data
             var command = database.CreateCommand(StringTable.Get(9824), connection, transaction);
             try
             {
-                var reader = command.ExecuteReader();
+                using var reader = command.ExecuteReader();
                 // Ordinals are resolved once before the loop, so each row is read by position
                 // rather than by name.
                 var idOrdinal = reader.GetOrdinal(StringTable.Get(9879));

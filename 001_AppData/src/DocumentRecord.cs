@@ -134,7 +134,7 @@ namespace App.Data {
             System.Collections.Generic.Dictionary<long, DocumentRecord> result = new System.Collections.Generic.Dictionary<long, DocumentRecord>();
             System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(18820), connection, transaction);
             try {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 // All sixteen ordinals are resolved once before reading, not for each row.
                 int keyOrdinal = reader.GetOrdinal(StringTable.Get(17864));
                 int firstOrdinal = reader.GetOrdinal(StringTable.Get(17873));

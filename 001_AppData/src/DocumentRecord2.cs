@@ -82,7 +82,7 @@ namespace App.Data
 			Dictionary<long, DocumentRecord2> result = new Dictionary<long, DocumentRecord2>();
 			using (DbCommand command = database.CreateCommand(StringTable.Get(10568), connection, transaction))
 			{
-				DbDataReader reader = command.ExecuteReader();
+				using DbDataReader reader = command.ExecuteReader();
 				int idOrdinal = reader.GetOrdinal(StringTable.Get(10611));
 				int parentIdOrdinal = reader.GetOrdinal(StringTable.Get(10624));
 				int titleOrdinal = reader.GetOrdinal(StringTable.Get(10667));

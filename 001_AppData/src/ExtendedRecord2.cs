@@ -44,7 +44,7 @@ namespace App.Data {
 			System.Collections.Generic.Dictionary<long, ExtendedRecord2> records = new System.Collections.Generic.Dictionary<long, ExtendedRecord2>();
 			System.Data.Common.DbCommand command = database.CreateCommand(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(21340), connection, transaction);
 			try {
-				System.Data.Common.DbDataReader reader = command.ExecuteReader();
+				using System.Data.Common.DbDataReader reader = command.ExecuteReader();
 				int idOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(20844));
 				int parentIdOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(21391));
 				int ownerIdOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(21412));

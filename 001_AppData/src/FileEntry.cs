@@ -93,7 +93,7 @@ namespace App.Data
             var command = database.CreateCommand(StringTable.Get(9978), connection, transaction);
             try
             {
-                var reader = command.ExecuteReader();
+                using var reader = command.ExecuteReader();
                 var idOrdinal = reader.GetOrdinal(StringTable.Get(10029));
                 var titleOrdinal = reader.GetOrdinal(StringTable.Get(10060));
                 var pathOrdinal = reader.GetOrdinal(StringTable.Get(10083));

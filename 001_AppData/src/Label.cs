@@ -35,7 +35,7 @@ namespace App.Data
             var command = database.CreateCommand(StringTable.Get(10357), connection, transaction);
             try
             {
-                var reader = command.ExecuteReader();
+                using var reader = command.ExecuteReader();
                 var idOrdinal = reader.GetOrdinal(StringTable.Get(10412));
                 var textOrdinal = reader.GetOrdinal(StringTable.Get(10445));
                 while (reader.Read())

@@ -27,7 +27,7 @@ namespace App.Data {
 			System.Collections.Generic.Dictionary<long, LabeledRecord> records = new System.Collections.Generic.Dictionary<long, LabeledRecord>();
 			System.Data.Common.DbCommand command = database.CreateCommand(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(21493), connection, transaction);
 			try {
-				System.Data.Common.DbDataReader reader = command.ExecuteReader();
+				using System.Data.Common.DbDataReader reader = command.ExecuteReader();
 				int idOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(20844));
 				int titleOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(21412));
 				int payloadOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17322));

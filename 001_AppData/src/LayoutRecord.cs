@@ -117,7 +117,7 @@ namespace App.Data
 			Dictionary<long, LayoutRecord> result = new Dictionary<long, LayoutRecord>();
 			using (DbCommand command = database.CreateCommand(StringTable.Get(10890), connection, transaction))
 			{
-				DbDataReader reader = command.ExecuteReader();
+				using DbDataReader reader = command.ExecuteReader();
 				int idOrdinal = reader.GetOrdinal(StringTable.Get(10929));
 				int captionOrdinal = reader.GetOrdinal(StringTable.Get(10948));
 				int slugOrdinal = reader.GetOrdinal(StringTable.Get(10959));

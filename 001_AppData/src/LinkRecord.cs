@@ -40,7 +40,7 @@ namespace App.Data { using System;
             System.Collections.Generic.Dictionary<long, LinkRecord> ret = new System.Collections.Generic.Dictionary<long, LinkRecord>();
 
             using (System.Data.Common.DbCommand cmd = database.CreateCommand(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18637), connection, transaction)) {
-                System.Data.Common.DbDataReader reader = cmd.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = cmd.ExecuteReader();
                 int id = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17864));
                 int parentId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17873));
                 int previousId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17884));

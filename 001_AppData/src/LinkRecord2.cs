@@ -56,7 +56,7 @@ namespace App.Data {
             System.Collections.Generic.Dictionary<long, LinkRecord2> result = new System.Collections.Generic.Dictionary<long, LinkRecord2>();
             System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(18637), connection, transaction);
             try {
-                System.Data.Common.DbDataReader reader = command.ExecuteReader();
+                using System.Data.Common.DbDataReader reader = command.ExecuteReader();
                 // Ordinals are looked up once, before the first row, because they hold for the
                 // whole result.
                 int keyOrdinal = reader.GetOrdinal(StringTable.Get(17864));

@@ -151,8 +151,7 @@ namespace App.Data
 			{
 				
 				#region Read Results
-				DbDataReader reader;
-				reader = command.ExecuteReader();
+				using DbDataReader reader = command.ExecuteReader();
 				// Columns are looked up by name once before the loop, so their order in the table
 				// does not matter. Property names do not follow column names; the comment on each
 				// field below gives its column.

@@ -228,7 +228,7 @@ namespace App.Data
 
             using (DbCommand command = database.CreateCommand(StringTable.Get(11146), connection, transaction))
             {
-                DbDataReader reader = command.ExecuteReader();
+                using DbDataReader reader = command.ExecuteReader();
 
                 // Column positions are resolved once, before the loop, so each row does no name
                 // lookup.

@@ -131,18 +131,19 @@ namespace App.Data {
 				reserved = new byte[3];
 			}
 
-			uint seconds = (uint)(creationTime - new DateTime(1904, 1, 1)).TotalSeconds;
+			uint seconds = (uint)Math.Max(0, (creationTime - new DateTime(1904, 1, 1)).TotalSeconds);
 
 			if (unknown2 == null) {
 				unknown2 = new byte[4];
 			}
 
-			// Zero or negative values are treated as unset and written as 1.
+			// Zero or negative values are treated as unset and written as 1; the podcast flag keeps
+			// 0, which marks a normal playlist.
 			if (unknown3 <= 0) {
 				unknown3 = 1;
 			}
 
-			if (podcastFlag <= 0) {
+			if (podcastFlag < 0) {
 				podcastFlag = 1;
 			}
 

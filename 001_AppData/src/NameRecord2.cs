@@ -59,8 +59,7 @@ namespace App.Data
 			{
 				
 				#region Read Results
-				DbDataReader reader;
-				reader = command.ExecuteReader();
+				using DbDataReader reader = command.ExecuteReader();
 				int recordIdOrdinal = reader.GetOrdinal("playlistid");
 				int titleOrdinal = reader.GetOrdinal("name");
 				while (reader.Read())

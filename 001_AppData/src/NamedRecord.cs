@@ -22,7 +22,7 @@ namespace App.Data {
 			System.Collections.Generic.Dictionary<long, NamedRecord> records = new System.Collections.Generic.Dictionary<long, NamedRecord>();
 			System.Data.Common.DbCommand command = database.CreateCommand(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(21450), connection, transaction);
 			try {
-				System.Data.Common.DbDataReader reader = command.ExecuteReader();
+				using System.Data.Common.DbDataReader reader = command.ExecuteReader();
 				int idOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(20844));
 				int nameOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(14587));
 				while (reader.Read()) {

@@ -44,7 +44,7 @@ namespace App.Data
             var command = database.CreateCommand(StringTable.Get(10269), connection, transaction);
             try
             {
-                var reader = command.ExecuteReader();
+                using var reader = command.ExecuteReader();
                 var idOrdinal = reader.GetOrdinal(StringTable.Get(10310));
                 var rankOrdinal = reader.GetOrdinal(StringTable.Get(10327));
                 var textOrdinal = reader.GetOrdinal(StringTable.Get(10344));

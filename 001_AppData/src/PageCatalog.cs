@@ -138,9 +138,9 @@ namespace App.Data
             }
             public string GetDisplayName()
             {
-                // The record id follows the extension directly: Summary "a" with id 42 gives
-                // "a.mp342". A null Summary yields ".mp342".
-                return string.Concat(_Track.Summary, ".mp3", _Track.RecordId);
+                // The record id comes before the extension: Summary "a" with id 42 gives
+                // "a42.mp3". A null Summary yields "42.mp3".
+                return string.Concat(_Track.Summary, _Track.RecordId, ".mp3");
             }
             public long GetParentFolderId()
             {

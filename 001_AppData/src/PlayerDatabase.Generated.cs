@@ -217,7 +217,7 @@ namespace App.Data
 			DbCommand command = database.CreateCommand(StringTable.Get(19190), connection, transaction);
 			try
 			{
-				System.Data.Common.DbDataReader reader = command.ExecuteReader();
+				using System.Data.Common.DbDataReader reader = command.ExecuteReader();
 				// Ordinals are looked up once per result, not per row. A negative ordinal leaves
 				// the matching field at its initial value for every row.
 				int idOrdinal = reader.GetOrdinal(StringTable.Get(17864));

@@ -56,7 +56,7 @@ namespace App.Data
 			DbCommand command = database.CreateCommand(StringTable.Get(19725), connection, transaction);
 			try
 			{
-				System.Data.Common.DbDataReader reader = command.ExecuteReader();
+				using System.Data.Common.DbDataReader reader = command.ExecuteReader();
 				int idOrdinal = reader.GetOrdinal(StringTable.Get(17864));
 				int number1Ordinal = reader.GetOrdinal(StringTable.Get(17873));
 				int number2Ordinal = reader.GetOrdinal(StringTable.Get(17884));

@@ -58,10 +58,10 @@ namespace App.Data
        internal static System.Collections.Generic.Dictionary<long, RecordSummary> LoadAll(SqliteDatabase db, DbConnection connection, DbTransaction transaction = null) 
        {
           var ret = new System.Collections.Generic.Dictionary<long, RecordSummary>();
-          // Only the command is in a using block; the reader is created inside it.
+          // The reader is disposed with the command, also when a row throws.
           using (var cmd = db.CreateCommand(StringTable.Get(19725), connection, transaction))
           {
-             var reader = cmd.ExecuteReader();
+             using var reader = cmd.ExecuteReader();
              // A negative ordinal means the column is treated as absent. The matching field then
              // keeps its default: 0 for the id, null for the others.
              var ordinalRecordId = reader.GetOrdinal(StringTable.Get(17864));
@@ -228,7 +228,7 @@ namespace App.Data
           var ret = new System.Collections.Generic.Dictionary<long, RecordDetail2>();
           using (var cmd = db.CreateCommand(StringTable.Get(19958), connection, transaction))
           {
-             var reader = cmd.ExecuteReader();
+             using var reader = cmd.ExecuteReader();
              var ordinalRecordId = reader.GetOrdinal(StringTable.Get(17864));
              var ordinalParentId = reader.GetOrdinal(StringTable.Get(17873));
              var ordinalOwnerId = reader.GetOrdinal(StringTable.Get(17884));
@@ -355,7 +355,7 @@ namespace App.Data
           var ret = new System.Collections.Generic.Dictionary<long, RecordLink>();
           using (var cmd = db.CreateCommand(StringTable.Get(19866), connection, transaction))
           {
-             var reader = cmd.ExecuteReader();
+             using var reader = cmd.ExecuteReader();
              var ordinalLinkId = reader.GetOrdinal(StringTable.Get(17873));
              var ordinalTarget = reader.GetOrdinal(StringTable.Get(19919));
              var ordinalScore = reader.GetOrdinal(StringTable.Get(19932));
@@ -433,7 +433,7 @@ namespace App.Data
           var ret = new System.Collections.Generic.Dictionary<long, RecordBlob>();
           using (var cmd = db.CreateCommand(StringTable.Get(19770), connection, transaction))
           {
-             var reader = cmd.ExecuteReader();
+             using var reader = cmd.ExecuteReader();
              var ordinalBlobId = reader.GetOrdinal(StringTable.Get(19819));
              var ordinalName = reader.GetOrdinal(StringTable.Get(19838));
              var ordinalContent = reader.GetOrdinal(StringTable.Get(19851));

@@ -84,7 +84,7 @@ internal sealed class TopicLoader : ICacheProvider {
             detail = null;
          }
       }
-      private static List<long> allowedKinds = new List<long>(){1501L, 1503L, 1552L, 1600L, 1601L, 1602L, 3571L, 3572L, 3573L};
+      private static List<long> allowedKinds = new List<long>(){1000L, 1500L, 1501L, 1503L, 1552L, 1600L, 1601L, 1602L, 3571L, 3572L, 3573L};
       private void ResolveDocuments() {
          // Linear scan of all links for each page.
          var mfm = owner.links.FindAll((LinkRecord3 link) => {return link.SecondKey == record.Id;});

@@ -427,13 +427,13 @@
              char[] chars = this.TypeCode.ToCharArray();
              Array.Reverse(chars);
              TimeSpan createdSpan = this.CreatedDate - new DateTime(1904, 1, 1);
-             // The cast drops fractional seconds.
-             uint createdSeconds = (uint)createdSpan.TotalSeconds;
+             // The cast drops fractional seconds. A date before 1904 (e.g. never set) is written as 0.
+             uint createdSeconds = (uint)Math.Max(0, createdSpan.TotalSeconds);
              // Missing blocks are zero-filled at their fixed sizes so the field offsets after them
              // do not shift.
              if (this.Data28 == null) 
              this.Data28 = new byte[0x1c] ;
-             uint modifiedSeconds = (uint)(this.modifiedDate - new DateTime(1904, 1, 1)).TotalSeconds;
+             uint modifiedSeconds = (uint)Math.Max(0, (this.modifiedDate - new DateTime(1904, 1, 1)).TotalSeconds);
              if (this.Data38 == null) 
              this.Data38 = new byte[0x26] ;
              if (this.Data30 == null) 
