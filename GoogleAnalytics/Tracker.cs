@@ -92,8 +92,7 @@ namespace GoogleAnalytics.MeasurementProtocol
 
             lock (_measurements)
             {
-                var measure = _measurements.Dequeue();
-                return measure;
+                return _measurements.Dequeue();
             }
         }
 
@@ -114,9 +113,9 @@ namespace GoogleAnalytics.MeasurementProtocol
                 // add the query strings.
                 while (_measurements.Count > 0)
                 {
-                    var kvp = _measurements.Dequeue();
-                    if (kvp != null)
-                        queryString.Append(kvp);
+                    var measurement = _measurements.Dequeue();
+                    if (measurement != null)
+                        queryString.Append(measurement);
                 }
                 Logger.Log(string.Format("builded URI : {0}", queryString));
 

@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 
 namespace GoogleAnalytics.MeasurementProtocol.Measurements
 {
@@ -36,10 +35,8 @@ namespace GoogleAnalytics.MeasurementProtocol.Measurements
         /// <returns></returns>
         public override string ToString()
         {
-            StringBuilder str = new StringBuilder(
-                string.Format("&{0}&exd={1}&exf={2}", base.ToString(),
-                  Escape(Description), IsFatal ? "1" : "0"));
-            return str.ToString();
+            return string.Format("&{0}&exd={1}&exf={2}", base.ToString(),
+                  Escape(Description), IsFatal ? "1" : "0");
         }
     }
 }

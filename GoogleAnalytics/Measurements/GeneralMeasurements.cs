@@ -94,8 +94,7 @@ namespace GoogleAnalytics.MeasurementProtocol.Measurements
                 RegistryKey app = RegistryHelper.SafeOpenSubKey(Microsoft.Win32.Registry.LocalMachine, InstallKeyPath, false);
                 if (app != null)
                 {
-                    string installationKey = Convert.ToString(RegistryHelper.SafeGetValue(app, "InstallKey", null, RegistryValueOptions.None));
-                    return installationKey;
+                    return Convert.ToString(RegistryHelper.SafeGetValue(app, "InstallKey", null, RegistryValueOptions.None));
                 }
             }
             catch (Exception e)
