@@ -7,7 +7,7 @@ namespace Support
 {
     public partial class Launcher
     {
-        private static bool ShowMainWindow = true;
+        private static bool IsFirstRun = true;
         private static string AllPassedLogs = "";
 
         public static void RunCrashReport(string[] args)
@@ -21,7 +21,7 @@ namespace Support
             {
                 pathExists = crashLogPath != null && File.Exists(crashLogPath);
 
-                if (silentMode && ShowMainWindow && !pathExists && Utilities.GetFileSizeInMBytesApprox(PathBuilder.GetPath(@"WALTRWin")) <= 0)
+                if (silentMode && IsFirstRun && !pathExists && Utilities.GetFileSizeInMBytesApprox(PathBuilder.GetPath(@"WALTRWin")) <= 0)
                 {
                     Application.Current.Shutdown();
                     return;
@@ -57,7 +57,7 @@ namespace Support
                         mainWindow.CrashText = crashText;
                         mainWindow.LogsText = logsText;
 
-                        if (ShowMainWindow)
+                        if (IsFirstRun)
                             mainWindow.SysInfoText = Utilities.GetSystemInfoText();
 
                         if (pathExists)
@@ -71,7 +71,7 @@ namespace Support
                 mainWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(() => mainWindow.Activate()));
             }
 
-            ShowMainWindow = false;
+            IsFirstRun = false;
         }
     }
 }
