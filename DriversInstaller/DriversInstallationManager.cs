@@ -6,8 +6,8 @@ using Downloads;
 namespace DriversInstaller
 {
     /// <summary>
-    /// Tracks one driver job through the phases Unknown (idle), Folder (downloading), File
-    /// (installing) and Link (finished or failed), and relays the downloader's and install job's
+    /// Tracks one driver job through the phases Idle, Downloading, Installing and Ended
+    /// (finished or failed), and relays the downloader's and install job's
     /// events to subscribers.
     /// </summary>
     public sealed class DriversInstallationManager : IDriverManager
@@ -15,7 +15,7 @@ namespace DriversInstaller
         private readonly InstallJobContext _driversInstallationData;
         private readonly DriverDownloader _downloadProcessingExecutor;
         private readonly DriverInstallJob _driversProcessingExecutor;
-        private ShellItemKind _driversInstallationProcessState;
+        private DriverJobPhase _driversInstallationProcessState;
         private readonly System.Threading.ReaderWriterLockSlim _classOperationLock = new System.Threading.ReaderWriterLockSlim();
         // Why the cache folder could not be set up; reported when the process starts, as nothing listens yet.
         private Exception _cacheFolderException;
@@ -107,13 +107,13 @@ namespace DriversInstaller
                 // True only while a download or an installation is running.
                 switch (_driversInstallationProcessState)
                 {
-                    case ShellItemKind.Unknown:
+                    case DriverJobPhase.Idle:
                         return false;
-                    case ShellItemKind.Folder:
+                    case DriverJobPhase.Downloading:
                         return true;
-                    case ShellItemKind.File:
+                    case DriverJobPhase.Installing:
                         return true;
-                    case ShellItemKind.Link:
+                    case DriverJobPhase.Ended:
                         return false;    
                     default:
                         return false;
@@ -139,15 +139,15 @@ namespace DriversInstaller
                 // nothing.
                 switch (_driversInstallationProcessState)
                 {
-                    case ShellItemKind.Unknown:
+                    case DriverJobPhase.Idle:
                         
                         return;
-                    case ShellItemKind.Folder:
+                    case DriverJobPhase.Downloading:
                         _downloadProcessingExecutor.StopDownload();
                         return;
-                    case ShellItemKind.File:
+                    case DriverJobPhase.Installing:
                         return;
-                    case ShellItemKind.Link:
+                    case DriverJobPhase.Ended:
                         return;
                     default:
                         return;
@@ -162,7 +162,7 @@ namespace DriversInstaller
             }
         }
 
-        void DrvManChangeStateHandler(ShellItemKind driversInstallationProcessState)
+        void ChangeProcessState(DriverJobPhase driversInstallationProcessState)
         {
             _classOperationLock.EnterWriteLock();
             try
@@ -201,7 +201,7 @@ namespace DriversInstaller
             {
                 // The phase is set before the work starts, so a cancel or query arriving during
                 // the call sees it.
-                DrvManChangeStateHandler(ShellItemKind.File);
+                ChangeProcessState(DriverJobPhase.Installing);
                 _driversProcessingExecutor.InstallAll();
                 return;
             }
@@ -210,7 +210,7 @@ namespace DriversInstaller
             // was.
             if (_downloadProcessingExecutor.IsDownloadUriValid())
             {
-                DrvManChangeStateHandler(ShellItemKind.Folder);
+                ChangeProcessState(DriverJobPhase.Downloading);
                 _downloadProcessingExecutor.StartDownload();
             }
         }
@@ -220,7 +220,7 @@ namespace DriversInstaller
         /// </summary>
         private void _downloadProcessingExecutor_Completed(object sender, EventArgs e)
         {
-            DrvManChangeStateHandler(ShellItemKind.File);
+            ChangeProcessState(DriverJobPhase.Installing);
             _driversProcessingExecutor.InstallAll();
         }
 
@@ -228,7 +228,7 @@ namespace DriversInstaller
         {
             // An error from either the downloader or the install job ends the process, so no
             // asterisk is shown afterwards.
-            _driversInstallationProcessState = ShellItemKind.Link;
+            _driversInstallationProcessState = DriverJobPhase.Ended;
             ExceptionOccurs?.Invoke(errors, exception, showCustomUi, serious);
         }
 
@@ -242,7 +242,7 @@ namespace DriversInstaller
         /// </summary>
         private void _driversProcessingExecutor_DriversInstallationProcessFinished(bool isLoadedDriver)
         {
-            DrvManChangeStateHandler(ShellItemKind.Link);
+            ChangeProcessState(DriverJobPhase.Ended);
             DriversInstallationProcessFinished?.Invoke(isLoadedDriver);
         }
 
