@@ -24,8 +24,8 @@ namespace DriversInstaller
         public event Action<List<Error>, Exception, bool, bool> ExceptionOccurs;
         public event Action<UInt64, UInt64> DownloadProgressChanged;
         public event EventHandler DownloadCanceled;
-        public event Action<String> MsIinstallinStarted;
-        public event Action<String> MsIinstallinFinished;
+        public event Action<String> MsiInstallStarted;
+        public event Action<String> MsiInstallFinished;
         public event Action<Boolean> DriversInstallationProcessFinished;
         public event Action<Boolean> DriversExtractingFinished;
         public event EventHandler DriversExtractingStarted;
@@ -56,13 +56,13 @@ namespace DriversInstaller
             _downloadProcessingExecutor.DownloadCanceled += (sender, args) => DownloadCanceled?.Invoke(sender, args);
             _driversProcessingExecutor = new DriverInstallJob(_driversInstallationData);
             _driversProcessingExecutor.ExceptionOccurs += _driversProcessingExecutor_ExceptionOccurs;
-            // The job's status and log strings are relayed unchanged as the started and finished
-            // notifications.
-            _driversProcessingExecutor.StatusChanged += inifPath => MsIinstallinStarted?.Invoke(inifPath);
-            _driversProcessingExecutor.MessageLogged += inifPath => MsIinstallinFinished?.Invoke(inifPath);
-            _driversProcessingExecutor.BusyChanged += _driversProcessingExecutor_DriversInstallationProcessFinished;
-            _driversProcessingExecutor.InstallCompleted += b => DriversExtractingFinished?.Invoke(b);
-            _driversProcessingExecutor.InstallStarting += (sender, args) => DriversExtractingStarted?.Invoke(sender, args);
+            // The file names of the job's non-driver installers are relayed unchanged as the
+            // started and finished notifications.
+            _driversProcessingExecutor.NonDriverInstallerStarting += fileName => MsiInstallStarted?.Invoke(fileName);
+            _driversProcessingExecutor.NonDriverInstallerCompleted += fileName => MsiInstallFinished?.Invoke(fileName);
+            _driversProcessingExecutor.InstallationCompleted += _driversProcessingExecutor_DriversInstallationProcessFinished;
+            _driversProcessingExecutor.DriversInstallerCompleted += b => DriversExtractingFinished?.Invoke(b);
+            _driversProcessingExecutor.DriversInstallerStarting += (sender, args) => DriversExtractingStarted?.Invoke(sender, args);
             
 
             try
@@ -224,12 +224,12 @@ namespace DriversInstaller
             _driversProcessingExecutor.InstallAll();
         }
 
-        private void _driversProcessingExecutor_ExceptionOccurs(List<Error> errors, Exception exception, bool showCustomUi, bool serious)
+        private void _driversProcessingExecutor_ExceptionOccurs(List<Error> errors, Exception exception, bool showSendReport, bool showTryAgain)
         {
             // An error from either the downloader or the install job ends the process, so no
             // asterisk is shown afterwards.
             _driversInstallationProcessState = DriverJobPhase.Ended;
-            ExceptionOccurs?.Invoke(errors, exception, showCustomUi, serious);
+            ExceptionOccurs?.Invoke(errors, exception, showSendReport, showTryAgain);
         }
 
         private void _downloadProcessingExecutor_ProgressChanged(ulong received, ulong total)
@@ -238,12 +238,12 @@ namespace DriversInstaller
         }
 
         /// <summary>
-        /// Every BusyChanged from the install job ends the process, whatever the flag's value.
+        /// Every InstallationCompleted from the install job ends the process, whatever the flag's value.
         /// </summary>
-        private void _driversProcessingExecutor_DriversInstallationProcessFinished(bool isLoadedDriver)
+        private void _driversProcessingExecutor_DriversInstallationProcessFinished(bool success)
         {
             ChangeProcessState(DriverJobPhase.Ended);
-            DriversInstallationProcessFinished?.Invoke(isLoadedDriver);
+            DriversInstallationProcessFinished?.Invoke(success);
         }
 
         #endregion

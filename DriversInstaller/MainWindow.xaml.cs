@@ -239,13 +239,13 @@ namespace DriversInstaller
                         );
                 };
 
-            ItunesInstallationManager.MsIinstallinStarted += name => Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+            ItunesInstallationManager.MsiInstallStarted += name => Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                     {
                         StatusText.Text = string.Format(Globals.GetString("InstallingProduct"), name.Contains("QuickTime") ? Globals.GetString("QuickTimeProductName") : name);
 
                     }));
 
-            ItunesInstallationManager.MsIinstallinFinished += name => Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+            ItunesInstallationManager.MsiInstallFinished += name => Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
                 StatusText.Text = string.Format(Globals.GetString("ProductInstalled"), name.Contains("QuickTime") ? Globals.GetString("QuickTimeProductName") : name);
             }));

@@ -235,10 +235,10 @@ namespace Downloads
 					return;
 			}
 
-			// Posted to the WPF dispatcher so BusyChanged handlers run on the UI thread.
+			// Posted to the WPF dispatcher so InstallationCompleted handlers run on the UI thread.
 			System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
 			{
-				OnBusyChanged(success: true);
+				OnInstallationCompleted(success: true);
 			}));
 		}
 
@@ -276,11 +276,11 @@ namespace Downloads
 		#endregion [.run installer in cache.]
 
 		#region [.event: installer starting.]
-		public event Action<string> StatusChanged;
+		public event Action<string> NonDriverInstallerStarting;
 
 		private void OnNonDriverInstallerStarting(string fileName)
 		{
-			var evt = StatusChanged;
+			var evt = NonDriverInstallerStarting;
 			if (evt != null)
 			{
 				evt(fileName);
@@ -289,11 +289,11 @@ namespace Downloads
 		#endregion [.event: installer starting.]
 
 		#region [.event: installer completion.]
-		public event Action<string> MessageLogged;
+		public event Action<string> NonDriverInstallerCompleted;
 
 		private void OnNonDriverInstallerCompleted(string fileName)
 		{
-			var evt = MessageLogged;
+			var evt = NonDriverInstallerCompleted;
 			if (evt != null)
 			{
 				evt(fileName);
@@ -302,11 +302,11 @@ namespace Downloads
 		#endregion [.event: installer completion.]
 
 		#region [.event: installation completion.]
-		public event Action<bool> BusyChanged;
+		public event Action<bool> InstallationCompleted;
 
-		private void OnBusyChanged(bool success)
+		private void OnInstallationCompleted(bool success)
 		{
-			var evt = BusyChanged;
+			var evt = InstallationCompleted;
 			if (evt != null)
 			{
 				evt(success);
@@ -315,11 +315,11 @@ namespace Downloads
 		#endregion [.event: installation completion.]
 
 		#region [.event: driver installer completion.]
-		public event Action<bool> InstallCompleted;
+		public event Action<bool> DriversInstallerCompleted;
 
 		private void OnDriversInstallerCompleted(bool success)
 		{
-			var evt = InstallCompleted;
+			var evt = DriversInstallerCompleted;
 			if (evt != null)
 			{
 				evt(success);
@@ -328,11 +328,11 @@ namespace Downloads
 		#endregion [.event: driver installer completion.]
 
 		#region [.event: driver installer starting.]
-		public event EventHandler InstallStarting;
+		public event EventHandler DriversInstallerStarting;
 
 		private void OnDriversInstallerStarting(object sender, EventArgs e)
 		{
-			var evt = InstallStarting;
+			var evt = DriversInstallerStarting;
 			if (evt != null)
 			{
 				evt(sender, e);
