@@ -108,7 +108,7 @@ namespace Downloads
         internal void StartDownload()
         {
             // Just queue work for our worker to do
-            ThreadPool.QueueUserWorkItem(self => { DownloadToFile(); });
+            ThreadPool.QueueUserWorkItem(state => { DownloadToFile(); });
         }
 
         #endregion

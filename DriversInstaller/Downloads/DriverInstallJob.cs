@@ -59,7 +59,7 @@ namespace Downloads
 
 		private void StartDriversInstallerThread(object state)
 		{
-			bool toResetEvent = true;
+			bool toSetEvent = true;
 			Process driversInstallerProcess = null;
 
 			try
@@ -84,20 +84,20 @@ namespace Downloads
 			}
 			catch (Exception exception)
 			{
-				toResetEvent = false;
+				toSetEvent = false;
 
-				var transcript = new List<Error>();
+				var errors = new List<Error>();
 
-				transcript.Add(InstallerSettings.ErrorsHolder[1]);
+				errors.Add(InstallerSettings.ErrorsHolder[1]);
 
-				HandleException(transcript, exception, isCritical: true, hasRecovery: false);
+				HandleException(errors, exception, isCritical: true, hasRecovery: false);
 
 				_installerFailed = true;
 				_driversInstallerCompleted.Set();
 			}
 			finally
 			{
-				if (toResetEvent)
+				if (toSetEvent)
 				{
 					bool isSet = _driversInstallerCompleted.Set();
 
@@ -121,8 +121,8 @@ namespace Downloads
 		{
 			var request = new InstallRequest();
 			request.FilePath = installerPath;
-			request.Unattended = isMsi;
-			request.ForceReinstall = silent;
+			request.IsMsi = isMsi;
+			request.Silent = silent;
 			request.Owner = this;
 
 			ThreadPool.QueueUserWorkItem(request.Run);
@@ -165,11 +165,11 @@ namespace Downloads
 				{
 					success = false;
 
-					var transcript = new List<Error>();
+					var errors = new List<Error>();
 
-					transcript.Add(InstallerSettings.ErrorsHolder[1]);
+					errors.Add(InstallerSettings.ErrorsHolder[1]);
 
-					HandleException(transcript, exception, isCritical: true, hasRecovery: false);
+					HandleException(errors, exception, isCritical: true, hasRecovery: false);
 
 					_installerFailed = true;
 					_driversInstallerCompleted.Set();
@@ -242,11 +242,11 @@ namespace Downloads
 			}));
 		}
 
-		private IEnumerable<string> FindFileNamesInCacheThreadSafe(IEnumerable<string> pattern)
+		private IEnumerable<string> FindFileNamesInCacheThreadSafe(IEnumerable<string> patterns)
 		{
 			// ToList forces the directory scans to run once, here, rather than each time the
 			// result is enumerated.
-			var matches = pattern.Select(FindFileNameInCache);
+			var matches = patterns.Select(FindFileNameInCache);
 			return matches.Where(IsNotEmptyString).ToList();
 		}
 
@@ -348,12 +348,12 @@ namespace Downloads
 		{
 			public DriverInstallJob Owner;
 			public string FilePath;
-			public bool Unattended;
-			public bool ForceReinstall;
+			public bool IsMsi;
+			public bool Silent;
 
 			public void Run(object state)
 			{
-				bool success = Owner.StartAndWaitNonDriverInstallerThread(FilePath, Unattended, ForceReinstall);
+				bool success = Owner.StartAndWaitNonDriverInstallerThread(FilePath, IsMsi, Silent);
 			}
 		}
 	}
