@@ -78,7 +78,7 @@ namespace DriversInstaller
                                                                          ConstStrings.DriversCacheDataDirName));
                 if (!Directory.Exists(_driversInstallationData.DriversInstallCacheDir))
                 {
-                    DirectoryInfo dirInf = Directory.CreateDirectory(_driversInstallationData.DriversInstallCacheDir);
+                    Directory.CreateDirectory(_driversInstallationData.DriversInstallCacheDir);
                 }
 
                 _driversInstallationData.TempDriverName = Path.Combine(_driversInstallationData.DriversInstallCacheDir,
@@ -101,7 +101,7 @@ namespace DriversInstaller
         {
             // If the lock isn't obtained within one second the state is still read; the finally
             // block releases only a lock actually held.
-            bool lockTakenMsg = _classOperationLock.TryEnterWriteLock(1000);
+            _classOperationLock.TryEnterWriteLock(1000);
             try
             {
                 // True only while a download or an installation is running.
@@ -132,7 +132,7 @@ namespace DriversInstaller
         {
             // Same one-second lock attempt as above; the state is acted on whether or not the lock
             // was taken.
-            bool lockTakenMsg = _classOperationLock.TryEnterWriteLock(1000);
+            _classOperationLock.TryEnterWriteLock(1000);
             try 
             {
                 // Only a download can be stopped; once installation has begun a cancel does
@@ -193,7 +193,7 @@ namespace DriversInstaller
             // package check; its result is not used.
             if (files.Length > 1)
             {
-                var result = _downloadProcessingExecutor.CleanDriversFolder();
+                _downloadProcessingExecutor.CleanDriversFolder();
             }
 
             // A package already in the cache is installed straight away, without downloading.

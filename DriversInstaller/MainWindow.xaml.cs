@@ -122,7 +122,7 @@ namespace DriversInstaller
 
             var pi = new ProcessStartInfo { FileName = ExecutablePaths.GetFullPath(ConfigurationHelper.GetValue("RestartAppName")) };
             var process = new Process { StartInfo = pi };
-            var sp = ProcessHelper.SafeStartProcess(process);
+            ProcessHelper.SafeStartProcess(process);
 
             Application.Current.Shutdown();
         }
@@ -282,7 +282,7 @@ namespace DriversInstaller
                             string.Format("--path \"{0}\"", filePath))
                     };
 
-                    var sp = ProcessHelper.SafeStartProcess(reportProccess);
+                    ProcessHelper.SafeStartProcess(reportProccess);
                 }
             }
 

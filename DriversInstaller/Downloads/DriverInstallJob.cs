@@ -79,7 +79,7 @@ namespace Downloads
 					driversInstallerProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 				}
 
-				bool success = driversInstallerProcess.Start();
+				driversInstallerProcess.Start();
 				driversInstallerProcess.WaitForExit();
 			}
 			catch (Exception exception)
@@ -99,7 +99,7 @@ namespace Downloads
 			{
 				if (toSetEvent)
 				{
-					bool isSet = _driversInstallerCompleted.Set();
+					_driversInstallerCompleted.Set();
 
 					// Success here means the process started and exited without throwing; the exit
 					// code is not read.
@@ -156,7 +156,7 @@ namespace Downloads
 						installerProcess.StartInfo.Verb = "runas";
 					}
 
-					bool result = installerProcess.Start();
+					installerProcess.Start();
 					installerProcess.WaitForExit();
 
 					return true;
@@ -184,7 +184,7 @@ namespace Downloads
 					{
 						OnNonDriverInstallerCompleted(Path.GetFileName(installerPath));
 
-						bool toSignal = _driversInstallerCompleted.Set();
+						_driversInstallerCompleted.Set();
 					}
 
 					if (installerProcess != null)
@@ -208,8 +208,8 @@ namespace Downloads
 
 			// Blocks until the helper run signals; the Reset must follow so the next WaitOne waits
 			// for the next installer instead of passing straight through.
-			bool toWait = _driversInstallerCompleted.WaitOne();
-			bool toReset = _driversInstallerCompleted.Reset();
+			_driversInstallerCompleted.WaitOne();
+			_driversInstallerCompleted.Reset();
 			if (_installerFailed)
 				return;
 
@@ -219,8 +219,8 @@ namespace Downloads
 			{
 				StartAndWaitNonDriverInstaller(Path.Combine(InstallerSettings.DriversInstallCacheDir, applicationSupportName), true, true);
 
-				toWait = _driversInstallerCompleted.WaitOne();
-				toReset = _driversInstallerCompleted.Reset();
+				_driversInstallerCompleted.WaitOne();
+				_driversInstallerCompleted.Reset();
 				if (_installerFailed)
 					return;
 			}
@@ -229,8 +229,8 @@ namespace Downloads
 			{
 				StartAndWaitNonDriverInstaller(Path.Combine(InstallerSettings.DriversInstallCacheDir, mobileDeviceSupportName), true, true);
 
-				toWait = _driversInstallerCompleted.WaitOne();
-				toReset = _driversInstallerCompleted.Reset();
+				_driversInstallerCompleted.WaitOne();
+				_driversInstallerCompleted.Reset();
 				if (_installerFailed)
 					return;
 			}
@@ -353,7 +353,7 @@ namespace Downloads
 
 			public void Run(object state)
 			{
-				bool success = Owner.StartAndWaitNonDriverInstallerThread(FilePath, IsMsi, Silent);
+				Owner.StartAndWaitNonDriverInstallerThread(FilePath, IsMsi, Silent);
 			}
 		}
 	}
