@@ -6,8 +6,8 @@ using Downloads;
 namespace DriversInstaller
 {
     /// <summary>
-    /// Tracks one driver job through the phases Unknown (idle), Folder (downloading), File
-    /// (installing) and Link (finished or failed), and relays the downloader's and install job's
+    /// Tracks one driver job through the phases Idle, Downloading, Installing and Ended
+    /// (finished or failed), and relays the downloader's and install job's
     /// events to subscribers.
     /// </summary>
     public sealed class DriversInstallationManager : IDriverManager
@@ -15,7 +15,7 @@ namespace DriversInstaller
         private readonly InstallJobContext _driversInstallationData;
         private readonly DriverDownloader _downloadProcessingExecutor;
         private readonly DriverInstallJob _driversProcessingExecutor;
-        private ShellItemKind _driversInstallationProcessState;
+        private DriverJobPhase _driversInstallationProcessState;
         private readonly System.Threading.ReaderWriterLockSlim _classOperationLock = new System.Threading.ReaderWriterLockSlim();
         // Why the cache folder could not be set up; reported when the process starts, as nothing listens yet.
         private Exception _cacheFolderException;
@@ -24,8 +24,8 @@ namespace DriversInstaller
         public event Action<List<Error>, Exception, bool, bool> ExceptionOccurs;
         public event Action<UInt64, UInt64> DownloadProgressChanged;
         public event EventHandler DownloadCanceled;
-        public event Action<String> MsIinstallinStarted;
-        public event Action<String> MsIinstallinFinished;
+        public event Action<String> MsiInstallStarted;
+        public event Action<String> MsiInstallFinished;
         public event Action<Boolean> DriversInstallationProcessFinished;
         public event Action<Boolean> DriversExtractingFinished;
         public event EventHandler DriversExtractingStarted;
@@ -56,13 +56,13 @@ namespace DriversInstaller
             _downloadProcessingExecutor.DownloadCanceled += (sender, args) => DownloadCanceled?.Invoke(sender, args);
             _driversProcessingExecutor = new DriverInstallJob(_driversInstallationData);
             _driversProcessingExecutor.ExceptionOccurs += _driversProcessingExecutor_ExceptionOccurs;
-            // The job's status and log strings are relayed unchanged as the started and finished
-            // notifications.
-            _driversProcessingExecutor.StatusChanged += inifPath => MsIinstallinStarted?.Invoke(inifPath);
-            _driversProcessingExecutor.MessageLogged += inifPath => MsIinstallinFinished?.Invoke(inifPath);
-            _driversProcessingExecutor.BusyChanged += _driversProcessingExecutor_DriversInstallationProcessFinished;
-            _driversProcessingExecutor.InstallCompleted += b => DriversExtractingFinished?.Invoke(b);
-            _driversProcessingExecutor.InstallStarting += (sender, args) => DriversExtractingStarted?.Invoke(sender, args);
+            // The file names of the job's non-driver installers are relayed unchanged as the
+            // started and finished notifications.
+            _driversProcessingExecutor.NonDriverInstallerStarting += fileName => MsiInstallStarted?.Invoke(fileName);
+            _driversProcessingExecutor.NonDriverInstallerCompleted += fileName => MsiInstallFinished?.Invoke(fileName);
+            _driversProcessingExecutor.InstallationCompleted += _driversProcessingExecutor_DriversInstallationProcessFinished;
+            _driversProcessingExecutor.DriversInstallerCompleted += b => DriversExtractingFinished?.Invoke(b);
+            _driversProcessingExecutor.DriversInstallerStarting += (sender, args) => DriversExtractingStarted?.Invoke(sender, args);
             
 
             try
@@ -78,7 +78,7 @@ namespace DriversInstaller
                                                                          ConstStrings.DriversCacheDataDirName));
                 if (!Directory.Exists(_driversInstallationData.DriversInstallCacheDir))
                 {
-                    DirectoryInfo dirInf = Directory.CreateDirectory(_driversInstallationData.DriversInstallCacheDir);
+                    Directory.CreateDirectory(_driversInstallationData.DriversInstallCacheDir);
                 }
 
                 _driversInstallationData.TempDriverName = Path.Combine(_driversInstallationData.DriversInstallCacheDir,
@@ -101,19 +101,19 @@ namespace DriversInstaller
         {
             // If the lock isn't obtained within one second the state is still read; the finally
             // block releases only a lock actually held.
-            bool lockTakenMsg = _classOperationLock.TryEnterWriteLock(1000);
+            _classOperationLock.TryEnterWriteLock(1000);
             try
             {
                 // True only while a download or an installation is running.
                 switch (_driversInstallationProcessState)
                 {
-                    case ShellItemKind.Unknown:
+                    case DriverJobPhase.Idle:
                         return false;
-                    case ShellItemKind.Folder:
+                    case DriverJobPhase.Downloading:
                         return true;
-                    case ShellItemKind.File:
+                    case DriverJobPhase.Installing:
                         return true;
-                    case ShellItemKind.Link:
+                    case DriverJobPhase.Ended:
                         return false;    
                     default:
                         return false;
@@ -132,22 +132,22 @@ namespace DriversInstaller
         {
             // Same one-second lock attempt as above; the state is acted on whether or not the lock
             // was taken.
-            bool lockTakenMsg = _classOperationLock.TryEnterWriteLock(1000);
+            _classOperationLock.TryEnterWriteLock(1000);
             try 
             {
                 // Only a download can be stopped; once installation has begun a cancel does
                 // nothing.
                 switch (_driversInstallationProcessState)
                 {
-                    case ShellItemKind.Unknown:
+                    case DriverJobPhase.Idle:
                         
                         return;
-                    case ShellItemKind.Folder:
+                    case DriverJobPhase.Downloading:
                         _downloadProcessingExecutor.StopDownload();
                         return;
-                    case ShellItemKind.File:
+                    case DriverJobPhase.Installing:
                         return;
-                    case ShellItemKind.Link:
+                    case DriverJobPhase.Ended:
                         return;
                     default:
                         return;
@@ -162,7 +162,7 @@ namespace DriversInstaller
             }
         }
 
-        void DrvManChangeStateHandler(ShellItemKind driversInstallationProcessState)
+        void ChangeProcessState(DriverJobPhase driversInstallationProcessState)
         {
             _classOperationLock.EnterWriteLock();
             try
@@ -193,7 +193,7 @@ namespace DriversInstaller
             // package check; its result is not used.
             if (files.Length > 1)
             {
-                var result = _downloadProcessingExecutor.CleanDriversFolder();
+                _downloadProcessingExecutor.CleanDriversFolder();
             }
 
             // A package already in the cache is installed straight away, without downloading.
@@ -201,7 +201,7 @@ namespace DriversInstaller
             {
                 // The phase is set before the work starts, so a cancel or query arriving during
                 // the call sees it.
-                DrvManChangeStateHandler(ShellItemKind.File);
+                ChangeProcessState(DriverJobPhase.Installing);
                 _driversProcessingExecutor.InstallAll();
                 return;
             }
@@ -210,7 +210,7 @@ namespace DriversInstaller
             // was.
             if (_downloadProcessingExecutor.IsDownloadUriValid())
             {
-                DrvManChangeStateHandler(ShellItemKind.Folder);
+                ChangeProcessState(DriverJobPhase.Downloading);
                 _downloadProcessingExecutor.StartDownload();
             }
         }
@@ -220,16 +220,16 @@ namespace DriversInstaller
         /// </summary>
         private void _downloadProcessingExecutor_Completed(object sender, EventArgs e)
         {
-            DrvManChangeStateHandler(ShellItemKind.File);
+            ChangeProcessState(DriverJobPhase.Installing);
             _driversProcessingExecutor.InstallAll();
         }
 
-        private void _driversProcessingExecutor_ExceptionOccurs(List<Error> errors, Exception exception, bool showCustomUi, bool serious)
+        private void _driversProcessingExecutor_ExceptionOccurs(List<Error> errors, Exception exception, bool showSendReport, bool showTryAgain)
         {
             // An error from either the downloader or the install job ends the process, so no
             // asterisk is shown afterwards.
-            _driversInstallationProcessState = ShellItemKind.Link;
-            ExceptionOccurs?.Invoke(errors, exception, showCustomUi, serious);
+            _driversInstallationProcessState = DriverJobPhase.Ended;
+            ExceptionOccurs?.Invoke(errors, exception, showSendReport, showTryAgain);
         }
 
         private void _downloadProcessingExecutor_ProgressChanged(ulong received, ulong total)
@@ -238,12 +238,12 @@ namespace DriversInstaller
         }
 
         /// <summary>
-        /// Every BusyChanged from the install job ends the process, whatever the flag's value.
+        /// Every InstallationCompleted from the install job ends the process, whatever the flag's value.
         /// </summary>
-        private void _driversProcessingExecutor_DriversInstallationProcessFinished(bool isLoadedDriver)
+        private void _driversProcessingExecutor_DriversInstallationProcessFinished(bool success)
         {
-            DrvManChangeStateHandler(ShellItemKind.Link);
-            DriversInstallationProcessFinished?.Invoke(isLoadedDriver);
+            ChangeProcessState(DriverJobPhase.Ended);
+            DriversInstallationProcessFinished?.Invoke(success);
         }
 
         #endregion

@@ -122,7 +122,7 @@ namespace DriversInstaller
 
             var pi = new ProcessStartInfo { FileName = ExecutablePaths.GetFullPath(ConfigurationHelper.GetValue("RestartAppName")) };
             var process = new Process { StartInfo = pi };
-            var sp = ProcessHelper.SafeStartProcess(process);
+            ProcessHelper.SafeStartProcess(process);
 
             Application.Current.Shutdown();
         }
@@ -239,13 +239,13 @@ namespace DriversInstaller
                         );
                 };
 
-            ItunesInstallationManager.MsIinstallinStarted += name => Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+            ItunesInstallationManager.MsiInstallStarted += name => Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                     {
                         StatusText.Text = string.Format(Globals.GetString("InstallingProduct"), name.Contains("QuickTime") ? Globals.GetString("QuickTimeProductName") : name);
 
                     }));
 
-            ItunesInstallationManager.MsIinstallinFinished += name => Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+            ItunesInstallationManager.MsiInstallFinished += name => Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
                 StatusText.Text = string.Format(Globals.GetString("ProductInstalled"), name.Contains("QuickTime") ? Globals.GetString("QuickTimeProductName") : name);
             }));
@@ -282,7 +282,7 @@ namespace DriversInstaller
                             string.Format("--path \"{0}\"", filePath))
                     };
 
-                    var sp = ProcessHelper.SafeStartProcess(reportProccess);
+                    ProcessHelper.SafeStartProcess(reportProccess);
                 }
             }
 

@@ -59,7 +59,7 @@ namespace Downloads
 
 		private void StartDriversInstallerThread(object state)
 		{
-			bool toResetEvent = true;
+			bool toSetEvent = true;
 			Process driversInstallerProcess = null;
 
 			try
@@ -79,27 +79,27 @@ namespace Downloads
 					driversInstallerProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 				}
 
-				bool success = driversInstallerProcess.Start();
+				driversInstallerProcess.Start();
 				driversInstallerProcess.WaitForExit();
 			}
 			catch (Exception exception)
 			{
-				toResetEvent = false;
+				toSetEvent = false;
 
-				var transcript = new List<Error>();
+				var errors = new List<Error>();
 
-				transcript.Add(InstallerSettings.ErrorsHolder[1]);
+				errors.Add(InstallerSettings.ErrorsHolder[1]);
 
-				HandleException(transcript, exception, isCritical: true, hasRecovery: false);
+				HandleException(errors, exception, isCritical: true, hasRecovery: false);
 
 				_installerFailed = true;
 				_driversInstallerCompleted.Set();
 			}
 			finally
 			{
-				if (toResetEvent)
+				if (toSetEvent)
 				{
-					bool isSet = _driversInstallerCompleted.Set();
+					_driversInstallerCompleted.Set();
 
 					// Success here means the process started and exited without throwing; the exit
 					// code is not read.
@@ -121,8 +121,8 @@ namespace Downloads
 		{
 			var request = new InstallRequest();
 			request.FilePath = installerPath;
-			request.Unattended = isMsi;
-			request.ForceReinstall = silent;
+			request.IsMsi = isMsi;
+			request.Silent = silent;
 			request.Owner = this;
 
 			ThreadPool.QueueUserWorkItem(request.Run);
@@ -156,7 +156,7 @@ namespace Downloads
 						installerProcess.StartInfo.Verb = "runas";
 					}
 
-					bool result = installerProcess.Start();
+					installerProcess.Start();
 					installerProcess.WaitForExit();
 
 					return true;
@@ -165,11 +165,11 @@ namespace Downloads
 				{
 					success = false;
 
-					var transcript = new List<Error>();
+					var errors = new List<Error>();
 
-					transcript.Add(InstallerSettings.ErrorsHolder[1]);
+					errors.Add(InstallerSettings.ErrorsHolder[1]);
 
-					HandleException(transcript, exception, isCritical: true, hasRecovery: false);
+					HandleException(errors, exception, isCritical: true, hasRecovery: false);
 
 					_installerFailed = true;
 					_driversInstallerCompleted.Set();
@@ -184,7 +184,7 @@ namespace Downloads
 					{
 						OnNonDriverInstallerCompleted(Path.GetFileName(installerPath));
 
-						bool toSignal = _driversInstallerCompleted.Set();
+						_driversInstallerCompleted.Set();
 					}
 
 					if (installerProcess != null)
@@ -208,8 +208,8 @@ namespace Downloads
 
 			// Blocks until the helper run signals; the Reset must follow so the next WaitOne waits
 			// for the next installer instead of passing straight through.
-			bool toWait = _driversInstallerCompleted.WaitOne();
-			bool toReset = _driversInstallerCompleted.Reset();
+			_driversInstallerCompleted.WaitOne();
+			_driversInstallerCompleted.Reset();
 			if (_installerFailed)
 				return;
 
@@ -219,8 +219,8 @@ namespace Downloads
 			{
 				StartAndWaitNonDriverInstaller(Path.Combine(InstallerSettings.DriversInstallCacheDir, applicationSupportName), true, true);
 
-				toWait = _driversInstallerCompleted.WaitOne();
-				toReset = _driversInstallerCompleted.Reset();
+				_driversInstallerCompleted.WaitOne();
+				_driversInstallerCompleted.Reset();
 				if (_installerFailed)
 					return;
 			}
@@ -229,24 +229,24 @@ namespace Downloads
 			{
 				StartAndWaitNonDriverInstaller(Path.Combine(InstallerSettings.DriversInstallCacheDir, mobileDeviceSupportName), true, true);
 
-				toWait = _driversInstallerCompleted.WaitOne();
-				toReset = _driversInstallerCompleted.Reset();
+				_driversInstallerCompleted.WaitOne();
+				_driversInstallerCompleted.Reset();
 				if (_installerFailed)
 					return;
 			}
 
-			// Posted to the WPF dispatcher so BusyChanged handlers run on the UI thread.
+			// Posted to the WPF dispatcher so InstallationCompleted handlers run on the UI thread.
 			System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
 			{
-				OnBusyChanged(success: true);
+				OnInstallationCompleted(success: true);
 			}));
 		}
 
-		private IEnumerable<string> FindFileNamesInCacheThreadSafe(IEnumerable<string> pattern)
+		private IEnumerable<string> FindFileNamesInCacheThreadSafe(IEnumerable<string> patterns)
 		{
 			// ToList forces the directory scans to run once, here, rather than each time the
 			// result is enumerated.
-			var matches = pattern.Select(FindFileNameInCache);
+			var matches = patterns.Select(FindFileNameInCache);
 			return matches.Where(IsNotEmptyString).ToList();
 		}
 
@@ -276,11 +276,11 @@ namespace Downloads
 		#endregion [.run installer in cache.]
 
 		#region [.event: installer starting.]
-		public event Action<string> StatusChanged;
+		public event Action<string> NonDriverInstallerStarting;
 
 		private void OnNonDriverInstallerStarting(string fileName)
 		{
-			var evt = StatusChanged;
+			var evt = NonDriverInstallerStarting;
 			if (evt != null)
 			{
 				evt(fileName);
@@ -289,11 +289,11 @@ namespace Downloads
 		#endregion [.event: installer starting.]
 
 		#region [.event: installer completion.]
-		public event Action<string> MessageLogged;
+		public event Action<string> NonDriverInstallerCompleted;
 
 		private void OnNonDriverInstallerCompleted(string fileName)
 		{
-			var evt = MessageLogged;
+			var evt = NonDriverInstallerCompleted;
 			if (evt != null)
 			{
 				evt(fileName);
@@ -302,11 +302,11 @@ namespace Downloads
 		#endregion [.event: installer completion.]
 
 		#region [.event: installation completion.]
-		public event Action<bool> BusyChanged;
+		public event Action<bool> InstallationCompleted;
 
-		private void OnBusyChanged(bool success)
+		private void OnInstallationCompleted(bool success)
 		{
-			var evt = BusyChanged;
+			var evt = InstallationCompleted;
 			if (evt != null)
 			{
 				evt(success);
@@ -315,11 +315,11 @@ namespace Downloads
 		#endregion [.event: installation completion.]
 
 		#region [.event: driver installer completion.]
-		public event Action<bool> InstallCompleted;
+		public event Action<bool> DriversInstallerCompleted;
 
 		private void OnDriversInstallerCompleted(bool success)
 		{
-			var evt = InstallCompleted;
+			var evt = DriversInstallerCompleted;
 			if (evt != null)
 			{
 				evt(success);
@@ -328,11 +328,11 @@ namespace Downloads
 		#endregion [.event: driver installer completion.]
 
 		#region [.event: driver installer starting.]
-		public event EventHandler InstallStarting;
+		public event EventHandler DriversInstallerStarting;
 
 		private void OnDriversInstallerStarting(object sender, EventArgs e)
 		{
-			var evt = InstallStarting;
+			var evt = DriversInstallerStarting;
 			if (evt != null)
 			{
 				evt(sender, e);
@@ -348,12 +348,12 @@ namespace Downloads
 		{
 			public DriverInstallJob Owner;
 			public string FilePath;
-			public bool Unattended;
-			public bool ForceReinstall;
+			public bool IsMsi;
+			public bool Silent;
 
 			public void Run(object state)
 			{
-				bool success = Owner.StartAndWaitNonDriverInstallerThread(FilePath, Unattended, ForceReinstall);
+				Owner.StartAndWaitNonDriverInstallerThread(FilePath, IsMsi, Silent);
 			}
 		}
 	}
