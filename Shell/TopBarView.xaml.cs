@@ -4,8 +4,8 @@ using System.Windows.Input;
 using Common.Core;
 
 namespace Shell {
-    public sealed partial class WindowChrome : UserControl {
-        public WindowChrome() {
+    public sealed partial class TopBarView : UserControl {
+        public TopBarView() {
             InitializeComponent();
         }
 
@@ -15,8 +15,8 @@ namespace Shell {
         /// <summary>
         /// Both default to false, meaning the minimize button is off and white buttons are off.
         /// </summary>
-        public static readonly DependencyProperty ShowMinimizeButtonProperty = DependencyProperty.Register("ShowMinimizeButton", typeof(bool), typeof(WindowChrome), new UIPropertyMetadata(false));
-        public static readonly DependencyProperty UseWhiteButtonsProperty = DependencyProperty.Register("UseWhiteButtons", typeof(bool), typeof(WindowChrome), new UIPropertyMetadata(false));
+        public static readonly DependencyProperty ShowMinimizeButtonProperty = DependencyProperty.Register("ShowMinimizeButton", typeof(bool), typeof(TopBarView), new UIPropertyMetadata(false));
+        public static readonly DependencyProperty UseWhiteButtonsProperty = DependencyProperty.Register("UseWhiteButtons", typeof(bool), typeof(TopBarView), new UIPropertyMetadata(false));
 
         public void RaiseMinimizeInvoked() {
             // With no subscribers the event field is null, so invoking it without the check would
