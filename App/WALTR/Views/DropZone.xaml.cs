@@ -40,20 +40,20 @@ namespace WALTR.Views
 				  DispatcherPriority.Normal,
 				  new Common.Core.Action(() =>
 				  {
-					  var sb = lapki_left_top.CreateAnimationList(this).EasingMarginSlideTo(200,
+					  lapki_left_top.CreateAnimationList(this).EasingMarginSlideTo(200,
 						  15, 15, 0, 0, new CircleEase(),
 						  System.Windows.Media.Animation.FillBehavior.HoldEnd).BeginSequential();
 				  })
 				  );
 
 
-				var slb = lapki_left_bottom.CreateAnimationList(this).EasingMarginSlideTo(200,
+				lapki_left_bottom.CreateAnimationList(this).EasingMarginSlideTo(200,
 				  15, 0, 0, 15, new CircleEase(),
 				  System.Windows.Media.Animation.FillBehavior.HoldEnd).BeginSequential();
-				var srtop = lapki_right_top.CreateAnimationList(this).EasingMarginSlideTo(200,
+				lapki_right_top.CreateAnimationList(this).EasingMarginSlideTo(200,
 				  0, 15, 15, 0, new CircleEase(),
 				  System.Windows.Media.Animation.FillBehavior.HoldEnd).BeginSequential();
-				var srb = lapki_right_bottom.CreateAnimationList(this).EasingMarginSlideTo(200,
+				lapki_right_bottom.CreateAnimationList(this).EasingMarginSlideTo(200,
 				  0, 0, 15, 15, new CircleEase(),
 				  System.Windows.Media.Animation.FillBehavior.HoldEnd).Wait(500, System.Windows.Media.Animation.FillBehavior.HoldEnd).BeginSequential();
 
@@ -76,20 +76,20 @@ namespace WALTR.Views
 				  DispatcherPriority.Normal,
 				  new Common.Core.Action(() =>
 				  {
-					  var sb = lapki_left_top.CreateAnimationList(this).EasingMarginSlideTo(200,
+					  lapki_left_top.CreateAnimationList(this).EasingMarginSlideTo(200,
 						  30, 30, 0, 0, new CircleEase(),
 						  System.Windows.Media.Animation.FillBehavior.HoldEnd).BeginSequential();
 				  })
 				  );
 
 
-				var slb = lapki_left_bottom.CreateAnimationList(this).EasingMarginSlideTo(200,
+				lapki_left_bottom.CreateAnimationList(this).EasingMarginSlideTo(200,
 				  30, 0, 0, 30, new CircleEase(),
 				  System.Windows.Media.Animation.FillBehavior.HoldEnd).BeginSequential();
-				var srtop = lapki_right_top.CreateAnimationList(this).EasingMarginSlideTo(200,
+				lapki_right_top.CreateAnimationList(this).EasingMarginSlideTo(200,
 				  0, 30, 30, 0, new CircleEase(),
 				  System.Windows.Media.Animation.FillBehavior.HoldEnd).BeginSequential();
-				var movefiles = lapki_right_bottom.CreateAnimationList(this).EasingMarginSlideTo(200,
+				lapki_right_bottom.CreateAnimationList(this).EasingMarginSlideTo(200,
 				  0, 0, 30, 30, new CircleEase(),
 				  System.Windows.Media.Animation.FillBehavior.HoldEnd).BeginSequential();
 

@@ -22,7 +22,7 @@ namespace WALTR.Views
 
 		private void Animation()
 		{
-			var asyncDelegate = Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
+			Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
 			                                                                new Action(() => Arrow.CreateAnimationList()
 				                                                                               .EasingMarginSlideTo(300, 83.2, 225, 0, 0, new SineEase())
 				                                                                               .EasingMarginSlideTo(300, 83.2, 212.5, 0, 0, new SineEase())

@@ -31,7 +31,7 @@ namespace WALTR.Views
         {
             if (_timer != null)
                 _timer.Dispose();
-            var asyncDelegate = System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                                                                                new Action(() =>
             {
                 finPanel.Visibility = Visibility.Visible;
@@ -40,7 +40,7 @@ namespace WALTR.Views
 
         private void OnMediaEnded(object sender, RoutedEventArgs args)
         {
-            var asyncOp = System.Windows.Application.Current.Dispatcher.Invoke((DispatcherPriority.Normal),
+            System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal,
                          new Action(() =>
                          {
                              MediaPlayer.Position = new TimeSpan(0, 0, 0, 47);
@@ -50,7 +50,7 @@ namespace WALTR.Views
 
         private void btnPlay_Click(object sender, RoutedEventArgs e)
         {
-            var asyncDelegate = System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                                                                                new Action(() =>
                                                                               {
                                                                                   startSkipBtns.Visibility = Visibility.Collapsed;
@@ -62,22 +62,22 @@ namespace WALTR.Views
 
         private void btnSkip_Click(object sender, RoutedEventArgs args)
         {
-            var asyncDelegate = System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                                                                               new Action(() =>
                                                                               {
                                                                                   startSkipBtns.Visibility = Visibility.Collapsed;
                                                                               }));
             OnMediaEnded(this, new RoutedEventArgs());
-            var asyncOp = System.Windows.Application.Current.Dispatcher.BeginInvoke((DispatcherPriority.Normal),
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                          new Action(() =>
                          {
-                             finPanel.Visibility = (Visibility.Visible);
+                             finPanel.Visibility = Visibility.Visible;
                          }));
         }
 
         private void ClosePlayer(object sender, RoutedEventArgs args)
         {
-            var asyncDelegate = System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                                                                               new Action(() =>
                                                                               {
                                                                                   MediaPlayer.Stop();
