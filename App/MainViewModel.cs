@@ -345,7 +345,7 @@ namespace App
             ThreadPool.QueueUserWorkItem(state =>
             {
                 if (MainWindow.Current != null && MainWindow.Current.NotConnectedView != null)
-                    MainWindow.Current.NotConnectedView.ConnectDevices();
+                    MainWindow.Current.NotConnectedView.AnimateDeviceConnected();
 
                 Thread.Sleep(500);
                 var foundMobileDevice = DeviceConnectionMonitor.Instance.GetDevice(udid);
@@ -408,7 +408,7 @@ namespace App
             }
 
             if (MainWindow.Current != null && MainWindow.Current.NotConnectedView != null)
-                MainWindow.Current.NotConnectedView.DisconnectDevices();
+                MainWindow.Current.NotConnectedView.AnimateDeviceDisconnected();
         }
 
         #region DragDrop

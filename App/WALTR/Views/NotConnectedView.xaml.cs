@@ -21,11 +21,11 @@ namespace WALTR.Views
 
         private void ShakeCable()
         {
-            bool lightLocked = false;
+            bool lockTaken = false;
             try
             {
                 _dataLocker.EnterWriteLock();
-                lightLocked = true;
+                lockTaken = true;
                 System.Windows.Application.Current.Dispatcher.Invoke(
                     System.Windows.Threading.DispatcherPriority.Normal, new Action(() => Cable
                         .CreateAnimationList(this)
@@ -37,20 +37,20 @@ namespace WALTR.Views
             }
             finally
             {
-                if (lightLocked)
+                if (lockTaken)
                 {
                     _dataLocker.ExitWriteLock();
                 }
             }
         }
 
-        public void ConnectDevices()
+        public void AnimateDeviceConnected()
         {
-            bool lightLocked = false;
+            bool lockTaken = false;
             try
             {
                 _dataLocker.EnterWriteLock();
-                lightLocked = true;
+                lockTaken = true;
                 System.Windows.Application.Current.Dispatcher.Invoke(
                     System.Windows.Threading.DispatcherPriority.Normal, new Action(() => Text
                         .CreateAnimationList(this)
@@ -71,20 +71,20 @@ namespace WALTR.Views
             }
             finally
             {
-                if (lightLocked)
+                if (lockTaken)
                 {
                     _dataLocker.ExitWriteLock();
                 }
             }
         }
 
-        public void DisconnectDevices()
+        public void AnimateDeviceDisconnected()
         {
-            bool lightLocked = false;
+            bool lockTaken = false;
             try
             {
                 _dataLocker.EnterWriteLock();
-                lightLocked = true;
+                lockTaken = true;
                 System.Windows.Application.Current.Dispatcher.Invoke(
                     System.Windows.Threading.DispatcherPriority.Normal, new Action(() => Text
                         .CreateAnimationList(this)
@@ -114,7 +114,7 @@ namespace WALTR.Views
             }
             finally
             {
-                if (lightLocked)
+                if (lockTaken)
                 {
                     _dataLocker.ExitWriteLock();
                 }
