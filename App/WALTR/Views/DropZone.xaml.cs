@@ -25,7 +25,7 @@ namespace WALTR.Views
 		{
 			InitializeComponent();
 			DataContext = MainViewModel.Current;
-			PreviewDragLeave += Animation;
+			PreviewDragLeave += DragLeaveAnimation;
 		}
 
 		/// <summary>
@@ -67,7 +67,7 @@ namespace WALTR.Views
 		/// <summary>
 		/// Установка Margin-ов лапкам dropZone при Drag&amp;Drop.
 		/// </summary>
-		public void Animation(object sender, System.Windows.DragEventArgs args)
+		public void DragLeaveAnimation(object sender, System.Windows.DragEventArgs args)
 		{
 			_dataLocker.EnterWriteLock();
 			try

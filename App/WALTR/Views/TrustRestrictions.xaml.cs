@@ -17,16 +17,16 @@ namespace WALTR.Views
 		{
 			InitializeComponent();
             DataContext = MainViewModel.Current;
-			Animation();
+			AnimateArrow();
 		}
 
-		private void Animation()
+		private void AnimateArrow()
 		{
 			Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
 			                                                                new Action(() => Arrow.CreateAnimationList()
 				                                                                               .EasingMarginSlideTo(300, 83.2, 225, 0, 0, new SineEase())
 				                                                                               .EasingMarginSlideTo(300, 83.2, 212.5, 0, 0, new SineEase())
-				                                                                               .BeginSequential((s, e) => Animation())
+				                                                                               .BeginSequential((s, e) => AnimateArrow())
 				                                                                               ));
 		}
 	}
