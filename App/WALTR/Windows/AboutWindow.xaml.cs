@@ -36,12 +36,12 @@ namespace WALTR.Windows
 			ProductName.Text = "WALTR";
 			var state = MainViewModel.Current.Activation.CurrentActivationState;
 			var daysLeft = MainViewModel.Current.Activation.TrialDaysLeft;
-			var restore = SettingsController.Instance.GetLastActivatedKey();
+			var lastActivatedKey = SettingsController.Instance.GetLastActivatedKey();
 			var licenseText = string.Empty;
 			switch (state)
 			{
 				case ActivationState.Activated:
-					licenseText = string.Format("Activated ({0})", restore);
+					licenseText = string.Format("Activated ({0})", lastActivatedKey);
 					break;
 				case ActivationState.Trial when daysLeft != -1:
 					licenseText = string.Format("Trial license ({0} days left)", daysLeft);
