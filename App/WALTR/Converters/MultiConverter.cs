@@ -68,5 +68,3 @@ namespace WALTR.Converters
         }
     }
 }
-
-;
