@@ -48,9 +48,9 @@ namespace App
         {
             base.OnStartup(e);
 
-            TypeRegistry.RegisterSingleton<IDeviceDetector, DeviceDetector>();
-            TypeRegistry.RegisterSingleton<ILogSink, ViewModelTypeMapper>();
-            TypeRegistry.Register<IAppSettings, AppSettings>();
+            TypeRegistry.RegisterSingleton<IDialogService, DialogService>();
+            TypeRegistry.RegisterSingleton<IViewModelTypeMapper, ViewModelTypeMapper>();
+            TypeRegistry.Register<IOpenFileDialogSettings, OpenFileDialogSettings>();
 
             try
             {

@@ -20,8 +20,8 @@ namespace App
     /// </summary>
     public sealed class DeviceSyncViewModel : ViewModelBase
     {
-        private readonly IDeviceDetector _deviceDetector;
-        private readonly Func<IAppSettings> _dialogFactory;
+        private readonly IDialogService _dialogService;
+        private readonly Func<IOpenFileDialogSettings> _dialogFactory;
         private readonly UploadStatistics _successViewModel;
         private readonly ItunesPopupViewModel _errorViewModel;
 
@@ -106,7 +106,7 @@ namespace App
         private bool _notEnoughtSpace;
 
 #region CONSTRUCTORS
-        public DeviceSyncViewModel(string udid) : this(TypeRegistry.Resolve<IDeviceDetector>(), TypeRegistry.Resolve<IAppSettings>)
+        public DeviceSyncViewModel(string udid) : this(TypeRegistry.Resolve<IDialogService>(), TypeRegistry.Resolve<IOpenFileDialogSettings>)
         {
             _udid = udid;
             _successViewModel = new UploadStatistics();
@@ -121,9 +121,9 @@ namespace App
             "Download WALTR For Windows To Copy Music, Videos To iOS Without iTunes Or Jailbreak!  media-sync.example/waltr"
         };
 
-        public DeviceSyncViewModel(IDeviceDetector deviceDetector, Func<IAppSettings> dialogFactory)
+        public DeviceSyncViewModel(IDialogService dialogService, Func<IOpenFileDialogSettings> dialogFactory)
         {
-            _deviceDetector = deviceDetector;
+            _dialogService = dialogService;
             _dialogFactory = dialogFactory;
         }
 #endregion
@@ -511,7 +511,7 @@ namespace App
             dialog.Title = "WALTR";
             dialog.Multiselect = true;
 
-            var dialogResult = _deviceDetector.ShowDialog(this, dialog);
+            var dialogResult = _dialogService.ShowDialog(this, dialog);
             if (dialogResult != DialogResult.OK)
             {
                 return;

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using WALTR.Windows;
 
-public sealed class ViewModelTypeMapper : ILogSink
+public sealed class ViewModelTypeMapper : IViewModelTypeMapper
 {
     private IDictionary<Type, Type> _viewModelTypes;
 

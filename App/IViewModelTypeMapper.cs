@@ -5,7 +5,7 @@ using System;
 /// <summary>
 /// Maps a view type to the type of the view model that it shows.
 /// </summary>
-public interface ILogSink
+public interface IViewModelTypeMapper
 {
     Type ResolveType(Type viewType);
 }

@@ -5,15 +5,15 @@ using System.Windows.Forms;
 /// <summary>
 /// Shows dialogs for view models.
 /// </summary>
-public interface IDeviceDetector
+public interface IDialogService
 {
     /// <summary>Shows the open-file dialog described by dialog over the active window; fills its FileNames on OK.</summary>
-    DialogResult ShowDialog(object ownerViewModel, IAppSettings dialog);
+    DialogResult ShowDialog(object ownerViewModel, IOpenFileDialogSettings dialog);
 }
 
-public sealed class DeviceDetector : IDeviceDetector
+public sealed class DialogService : IDialogService
 {
-    public DialogResult ShowDialog(object ownerViewModel, IAppSettings dialog)
+    public DialogResult ShowDialog(object ownerViewModel, IOpenFileDialogSettings dialog)
     {
         using (var fileDialog = new OpenFileDialog
         {

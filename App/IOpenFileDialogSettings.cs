@@ -3,7 +3,7 @@ namespace App;
 /// <summary>
 /// The choices and the result of an open-file dialog.
 /// </summary>
-public interface IAppSettings
+public interface IOpenFileDialogSettings
 {
     string Filter { get; set; }
 
@@ -16,7 +16,7 @@ public interface IAppSettings
     string[] FileNames { get; set; }
 }
 
-public sealed class AppSettings : IAppSettings
+public sealed class OpenFileDialogSettings : IOpenFileDialogSettings
 {
     public string Filter { get; set; }
 
