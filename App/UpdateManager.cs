@@ -19,23 +19,23 @@ namespace App
 
         public event EventHandler Failed;
 
-        public event EventHandler<DownloadProgressEventArgs> UpdateFound;
+        public event EventHandler<DownloadProgressEventArgs> DownloadProgressChanged;
 
-        public event EventHandler<DownloadStartedEventArgs> Progress;
+        public event EventHandler<DownloadStartedEventArgs> DownloadStarted;
 
         public event EventHandler<EventArgs> Available;
 
         public event Action<Exception, ErrorSource> ErrorOccurred;
 
-        public event Action<bool> BusyChanged;
+        public event Action<bool> InstallerChecked;
 
-        private static long _procesingIni = 0;
+        private static long _checkInProgress = 0;
 
         private string _tempUpdatePath;
 
-        private readonly UpdateHost _waltrUpdateBridge;
+        private readonly UpdateHost _updateHost;
 
-        private readonly UpdateCore _updateProxy;
+        private readonly UpdateCore _updateCore;
 
         /// <summary>
         /// Ensures thread-safe access to the update core
@@ -49,15 +49,15 @@ namespace App
 
         public UpdateManager()
         {
-            _waltrUpdateBridge = new UpdateHost();
-            var remoteProxy = new AppcastSource();
-            _updateProxy = new UpdateCore(remoteProxy, _waltrUpdateBridge, ProgramBase.Current.CurrentLogger);
-            _updateProxy.Progress += (s, e) => Progress?.Invoke(s, e);
-            _updateProxy.DownloadCompleted += OnUpdateProxyDownloadCompleted;
-            _updateProxy.UpdateFound += OnUpdateProxyUpdateFound;
-            _updateProxy.CheckCompleted += OnUpdateProxyCheckCompleted;
-            _updateProxy.Available += (s, e) => Available?.Invoke(s, e);
-            _updateProxy.BusyChanged += OnUpdateProxyBusyChanged;
+            _updateHost = new UpdateHost();
+            var appcastSource = new AppcastSource();
+            _updateCore = new UpdateCore(appcastSource, _updateHost, ProgramBase.Current.CurrentLogger);
+            _updateCore.Progress += (s, e) => DownloadStarted?.Invoke(s, e);
+            _updateCore.DownloadCompleted += OnUpdateCoreDownloadCompleted;
+            _updateCore.UpdateFound += OnUpdateCoreDownloadProgressChanged;
+            _updateCore.CheckCompleted += OnUpdateCoreCheckCompleted;
+            _updateCore.Available += (s, e) => Available?.Invoke(s, e);
+            _updateCore.BusyChanged += OnUpdateCoreInstallerChecked;
         }
 
 #endregion // Constructor
@@ -68,17 +68,17 @@ namespace App
         /// </summary>
         public void CheckForUpdates()
         {
-            if (Interlocked.CompareExchange(ref _procesingIni, 1, 0) != 0) return;
+            if (Interlocked.CompareExchange(ref _checkInProgress, 1, 0) != 0) return;
             CleanOldClientFiles();
-            _updateProxy.Check(false, false);
+            _updateCore.Check(false, false);
         }
         
-        public void Pause()
+        public void InstallUpdate()
         {
             _lock.EnterWriteLock();
             try
             {
-                _updateProxy.Pause();
+                _updateCore.Pause();
             }
             finally
             {
@@ -86,12 +86,12 @@ namespace App
             }
         }
 
-        public void Resume()
+        public void DismissUpdate()
         {
             _lock.EnterWriteLock();
             try
             {
-                _updateProxy.Continue();
+                _updateCore.Continue();
             }
             finally
             {
@@ -105,10 +105,10 @@ namespace App
             if (string.IsNullOrEmpty(_tempUpdatePath)) return;
             if (!File.Exists(_tempUpdatePath)) return;
 
-            _waltrUpdateBridge.LaunchInstaller(_tempUpdatePath);
+            _updateHost.LaunchInstaller(_tempUpdatePath);
         }
 
-        private void OnUpdateProxyCheckCompleted(EventSource sender, UpdateCheckArgs e)
+        private void OnUpdateCoreCheckCompleted(EventSource sender, UpdateCheckArgs e)
         {
             try
             {
@@ -122,19 +122,19 @@ namespace App
                         OnCompleted();
                         break;
                     default:
-                        Forward(e.Error, ErrorSource.ServerUnreachable);
+                        OnErrorOccurred(e.Error, ErrorSource.ServerUnreachable);
                         break;
                 }
             }
             finally
             {
-                long result = Interlocked.Exchange(ref _procesingIni, 0);
+                long result = Interlocked.Exchange(ref _checkInProgress, 0);
             }
         }
 
-        private void OnUpdateProxyBusyChanged(object sender, UpdateAvailableArgs e)
+        private void OnUpdateCoreInstallerChecked(object sender, UpdateAvailableArgs e)
         {
-            OnBusyChanged(e.IsAvailable);
+            OnInstallerChecked(e.IsAvailable);
             if (!e.IsAvailable) return;
 
             try
@@ -147,7 +147,7 @@ namespace App
                     if (File.Exists(npath))
                         File.Delete(npath);
 
-                    File.Move(Path.Combine(_waltrUpdateBridge.TempDirectory, _waltrUpdateBridge.TempExecutableName), npath);
+                    File.Move(Path.Combine(_updateHost.TempDirectory, _updateHost.TempExecutableName), npath);
                     _tempUpdatePath = npath;
                     TryAutoupdateClient();
                     Application.Current.Shutdown(0);
@@ -155,16 +155,16 @@ namespace App
             }
             catch (Exception refEx)
             {
-                Forward(refEx, ErrorSource.InstallFailed);
+                OnErrorOccurred(refEx, ErrorSource.InstallFailed);
             }
         }
 
-        private void OnUpdateProxyDownloadCompleted(object sender, DownloadCompletedArgs e)
+        private void OnUpdateCoreDownloadCompleted(object sender, DownloadCompletedArgs e)
         {
             Exception error = null;
             try
             {
-                string tempPath = Path.Combine(_waltrUpdateBridge.TempDirectory, _waltrUpdateBridge.TempExecutableName);
+                string tempPath = Path.Combine(_updateHost.TempDirectory, _updateHost.TempExecutableName);
                 if (File.Exists(tempPath))
                     File.Delete(tempPath);
                 error = e.Error;
@@ -176,7 +176,7 @@ namespace App
             finally
             {
                 if (error != null)
-                    Forward(error, ErrorSource.DownloadFailed);
+                    OnErrorOccurred(error, ErrorSource.DownloadFailed);
             }
         }
 
@@ -218,21 +218,21 @@ namespace App
             eh?.Invoke(this, EventArgs.Empty);
         }
 
-        private void Forward(Exception err, ErrorSource errType)
+        private void OnErrorOccurred(Exception err, ErrorSource errType)
         {
             var eh = ErrorOccurred;
             eh?.Invoke(err, errType);
         }
 
-        private void OnBusyChanged(bool e)
+        private void OnInstallerChecked(bool verified)
         {
-            var eh = BusyChanged;
-            eh?.Invoke(e);
+            var eh = InstallerChecked;
+            eh?.Invoke(verified);
         }
 
-        private void OnUpdateProxyUpdateFound(object sender, DownloadProgressEventArgs e)
+        private void OnUpdateCoreDownloadProgressChanged(object sender, DownloadProgressEventArgs e)
         {
-            var eh = UpdateFound;
+            var eh = DownloadProgressChanged;
             eh?.Invoke(sender, e);
         }
 

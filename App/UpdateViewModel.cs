@@ -129,17 +129,17 @@ public sealed class UpdateViewModel : ViewModelBase
         HintVisibility = Visibility.Collapsed;
 
         _updateManager = new UpdateManager();
-        _updateManager.BusyChanged += OnBusyChanged;
+        _updateManager.InstallerChecked += OnInstallerChecked;
         _updateManager.Started += OnStarted;
         _updateManager.Completed += OnCompleted;
-        _updateManager.UpdateFound += OnUpdateFound;
-        _updateManager.Progress += OnProgress;
+        _updateManager.DownloadProgressChanged += OnDownloadProgressChanged;
+        _updateManager.DownloadStarted += OnDownloadStarted;
         _updateManager.ErrorOccurred += OnErrorOccurred;
     }
 
-    void OnBusyChanged(bool busy)
+    void OnInstallerChecked(bool verified)
     {
-        if (busy)
+        if (verified)
         {
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                 new Action(() =>
@@ -191,7 +191,7 @@ public sealed class UpdateViewModel : ViewModelBase
         }
     }
 
-    void OnUpdateFound(object sender, DownloadProgressEventArgs e)
+    void OnDownloadProgressChanged(object sender, DownloadProgressEventArgs e)
     {
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                     new Action(() =>
@@ -205,7 +205,7 @@ public sealed class UpdateViewModel : ViewModelBase
                     }));
     }
 
-    void OnProgress(object sender, DownloadStartedEventArgs e)
+    void OnDownloadStarted(object sender, DownloadStartedEventArgs e)
     {
         Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
             new Action(() =>
@@ -249,21 +249,21 @@ public sealed class UpdateViewModel : ViewModelBase
 
     public void CheckForUpdates(bool userTriggered)
     {
-            UpdateCheckContext d = new UpdateCheckContext();
-            d.showWindow = userTriggered;
-            d.owner = this;
+            UpdateCheckContext context = new UpdateCheckContext();
+            context.userTriggered = userTriggered;
+            context.owner = this;
 
-            ThreadPool.QueueUserWorkItem(new WaitCallback(d.RunUpdateCheck));
+            ThreadPool.QueueUserWorkItem(new WaitCallback(context.RunUpdateCheck));
     }
 
     private void InstallUpdatesExecuted()
     {
-        _updateManager.Pause();
+        _updateManager.InstallUpdate();
     }
 
     private void CancelationExecuted()
     {
-        _updateManager.Resume();
+        _updateManager.DismissUpdate();
         if (CheckForUpdatesWindow.Current != null && !CheckForUpdatesWindow.Current.IsClosed)
             CheckForUpdatesWindow.Current.Close();
     }
@@ -273,11 +273,11 @@ public sealed class UpdateViewModel : ViewModelBase
     private sealed class UpdateCheckContext
     {
         public UpdateViewModel owner;
-        public bool showWindow;
+        public bool userTriggered;
 
         public void RunUpdateCheck(object state)
         {
-            owner._userTriggered = showWindow;
+            owner._userTriggered = userTriggered;
 
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
