@@ -170,7 +170,7 @@ namespace App
 			}
 		}
 
-		public DateTime? GetActivationDate()
+		public DateTime? GetLastLaunchDate()
 		{
 			lock (this)
 			{
@@ -179,7 +179,7 @@ namespace App
 			}
 		}
 
-		public string GetActivationCode()
+		public string GetLastLaunchTime()
 		{
 			lock (this)
 			{
@@ -188,7 +188,7 @@ namespace App
 			}
 		}
 
-		public bool SetActivationDate(DateTime? value)
+		public bool SetLastLaunchDate(DateTime? value)
 		{
 			lock (this)
 			{
@@ -207,7 +207,7 @@ namespace App
 			}
 		}
 
-		public DateTime? GetExpirationDate()
+		public DateTime? GetLastUpdateCheckDate()
 		{
 			lock (this)
 			{
@@ -216,7 +216,7 @@ namespace App
 			}
 		}
 
-		public string GetExpirationCode()
+		public string GetLastUpdateCheckTime()
 		{
 			lock (this)
 			{
@@ -225,7 +225,7 @@ namespace App
 			}
 		}
 
-		public bool SetExpirationDate(DateTime? value)
+		public bool SetLastUpdateCheckDate(DateTime? value)
 		{
 			lock (this)
 			{

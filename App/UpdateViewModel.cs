@@ -286,7 +286,7 @@ public sealed class UpdateViewModel : ViewModelBase
             }));
             owner._updateManager.CheckForUpdates();
 
-            SettingsController.Instance.SetExpirationDate(DateTime.Now);
+            SettingsController.Instance.SetLastUpdateCheckDate(DateTime.Now);
             MainViewModel.Current.UpdatingViewModel.LastUpdateCheckTime = DateTime.Now.ToString();
             SettingsController.Instance.Save();
         }
