@@ -27,7 +27,7 @@ namespace App
         /// </summary>
         private DeviceConnectionMonitor()
         {
-            mValidCookies = new Dictionary<String, DeviceTrustPoller>();
+            mTrustPollers = new Dictionary<String, DeviceTrustPoller>();
 
             TryStartHashingService();
             RefreshAvailability();
@@ -40,7 +40,7 @@ namespace App
 
         internal event Action<bool> ListeningChanged;
         internal event Action<String> DeviceAdded;
-        internal event Action<String> SessionClosed;
+        internal event Action<String> DeviceTrusted;
         internal event Action<DeviceInfo> DeviceDisconnected;
         internal event Action<String> DeviceRemoved;
 
@@ -92,7 +92,7 @@ namespace App
         /// </summary>
         private bool mIsAppSubscribed;
 
-        private readonly Dictionary<String, DeviceTrustPoller> mValidCookies;
+        private readonly Dictionary<String, DeviceTrustPoller> mTrustPollers;
         /// <summary>
         /// UDID устройство => объект устройство
         /// Синхронизация доступа через мьютекс DevicesDictionaryLock
@@ -141,11 +141,11 @@ namespace App
         public Byte[] ComputeHash(Byte[] dataToMac, Byte[] initVector)
         {
 
-            Boolean l = false;
+            Boolean lockTaken = false;
             try
             {
                 mDeviceDictionaryLock.EnterWriteLock();
-                l = true;
+                lockTaken = true;
 
                 if (!ServicesController.Instance.IsConnected())
                     ServicesController.Instance.Connect();
@@ -154,7 +154,7 @@ namespace App
             }
             finally
             {
-                if (l)
+                if (lockTaken)
                 {
                     mDeviceDictionaryLock.ExitWriteLock();
                 }
@@ -164,11 +164,11 @@ namespace App
         public Byte[] ComputeChecksum(Byte[] dataToDecrypt, Byte[] initVector)
         {
 
-            Boolean l = false;
+            Boolean lockTaken = false;
             try
             {
                 mDeviceDictionaryLock.EnterWriteLock();
-                l = true;
+                lockTaken = true;
 
                 if (!ServicesController.Instance.IsConnected())
                     ServicesController.Instance.Connect();
@@ -177,7 +177,7 @@ namespace App
             }
             finally
             {
-                if (l)
+                if (lockTaken)
                 {
                     mDeviceDictionaryLock.ExitWriteLock();
                 }
@@ -192,11 +192,11 @@ namespace App
         /// <returns>True, if subscribed</returns>
         private Boolean ProcessAppSubscription()
         {
-            var l = false;
+            var lockTaken = false;
             try
             {
                 mDeviceDictionaryLock.EnterWriteLock();
-                l = true;
+                lockTaken = true;
 
                 if (DeviceSupportLocator.IsAppleSupportInstalled())
                 {
@@ -213,7 +213,7 @@ namespace App
             }
             finally
             {
-                if (l)
+                if (lockTaken)
                 {
                     mDeviceDictionaryLock.ExitWriteLock();
                 }
@@ -227,11 +227,11 @@ namespace App
         /// <returns>True, if unsubscribed</returns>
         private Boolean StopAppSubscription()
         {
-            var l = false;
+            var lockTaken = false;
             try
             {
                 mDeviceDictionaryLock.EnterWriteLock();
-                l = true;
+                lockTaken = true;
 
                 if (mIsTransferPossible)
                 {
@@ -255,7 +255,7 @@ namespace App
             }
             finally
             {
-                if (l)
+                if (lockTaken)
                 {
                     mDeviceDictionaryLock.ExitWriteLock();
                 }
@@ -275,11 +275,11 @@ namespace App
         /// </summary>
         internal void RefreshAvailability()
         {
-            var l = false;
+            var lockTaken = false;
             try
             {
                 mDeviceDictionaryLock.EnterWriteLock();
-                l = true;
+                lockTaken = true;
 
                 var newIsTransferPossible = DeviceSupportLocator.IsAppleSupportInstalled();
 
@@ -301,7 +301,7 @@ namespace App
             }
             finally
             {
-                if (l)
+                if (lockTaken)
                 {
                     mDeviceDictionaryLock.ExitWriteLock();
                 }
@@ -342,10 +342,10 @@ namespace App
                     if (udid != null && mDevicesDictionary.TryGetValue(udid, out known))
                     {
                         DeviceTrustPoller stale;
-                        if (mValidCookies.TryGetValue(udid, out stale))
+                        if (mTrustPollers.TryGetValue(udid, out stale))
                             stale.Dispose();
-                        DeviceTrustPoller device = new DeviceTrustPoller(known.Device, this.StartServicesForDevice);
-                        mValidCookies[udid] = device;
+                        DeviceTrustPoller poller = new DeviceTrustPoller(known.Device, this.OnDeviceTrusted);
+                        mTrustPollers[udid] = poller;
                     }
                 }
                 else
@@ -381,12 +381,12 @@ namespace App
                 IMeasurement measurement = new EventMeasurement("WALTR", "Actions", "Device connected", String.Format("{0};sync supported = {1}", pDevice.MachineName, pDevice.IsEnabled), SettingsController.Instance.GetProgramVersion()?.ToString(3), 0);
                 var isSubmitted = WaltrApplication.CurrentApp.TrackMeasurement(measurement);
 
-                DeviceUploader dc;
-                if (mDevicesDictionary.TryGetValue(deviceUDID, out dc))
+                DeviceUploader uploader;
+                if (mDevicesDictionary.TryGetValue(deviceUDID, out uploader))
                 {
-                    dc.Device.SetActiveAMDeviceHandle(iOSDevice.AMDeviceHandle);
+                    uploader.Device.SetActiveAMDeviceHandle(iOSDevice.AMDeviceHandle);
                     pDevice.Release();
-                    InvokeDeviceDisconnected(dc.Device);
+                    InvokeDeviceDisconnected(uploader.Device);
                 }
                 else
                 {
@@ -423,31 +423,31 @@ namespace App
                 var isSubmitted = WaltrApplication.CurrentApp.TrackMeasurement(measurement);
 
                 String udid = null;
-                DeviceUploader dRef = null;
-                foreach (var d in mDevicesDictionary)
+                DeviceUploader uploader = null;
+                foreach (var entry in mDevicesDictionary)
                 {
-                    if (d.Value.Device.IsHandleOwned(iOSDevice.AMDeviceHandle))
+                    if (entry.Value.Device.IsHandleOwned(iOSDevice.AMDeviceHandle))
                     {
-                        udid = d.Key;
-                        dRef = d.Value;
+                        udid = entry.Key;
+                        uploader = entry.Value;
                         break;
                     }
                 }
 
-                if (udid != null && dRef != null)
+                if (udid != null && uploader != null)
                 {
                     ProgramBase.Current.Log("DevicesController OnAMDeviceDisconnected UDID: " + udid);
-                    dRef.Device.RemoveActiveAMDeviceHandle(iOSDevice.AMDeviceHandle);
+                    uploader.Device.RemoveActiveAMDeviceHandle(iOSDevice.AMDeviceHandle);
 
-                    if (!dRef.Device.IsWaltrDevice && !dRef.Device.IsUpdateMarker)
+                    if (!uploader.Device.IsWaltrDevice && !uploader.Device.IsUpdateMarker)
                     {
-                        InvokeDeviceRemoved(dRef.Device.Udid);
-                        dRef.Device.Release();
+                        InvokeDeviceRemoved(uploader.Device.Udid);
+                        uploader.Device.Release();
                         var isRemoved = mDevicesDictionary.Remove(udid);
                     }
                     else
                     {
-                        InvokeDeviceDisconnected(dRef.Device);
+                        InvokeDeviceDisconnected(uploader.Device);
                     }
                 }
 
@@ -462,7 +462,7 @@ namespace App
             }
         }
 
-        private void StartServicesForDevice(String udid)
+        private void OnDeviceTrusted(String udid)
         {
             var waitCallback = new WaitCallback(delegate(Object state)
             {
@@ -473,11 +473,11 @@ namespace App
                     mDeviceDictionaryLock.EnterWriteLock();
                     lockTaken = true;
 
-                    DeviceTrustPoller per;
-                    if (mValidCookies.TryGetValue(udid, out per))
+                    DeviceTrustPoller poller;
+                    if (mTrustPollers.TryGetValue(udid, out poller))
                     {
-                        var isRemoved = mValidCookies.Remove(udid);
-                        per.Dispose();
+                        var isRemoved = mTrustPollers.Remove(udid);
+                        poller.Dispose();
                     }
                 }
                 finally
@@ -487,16 +487,16 @@ namespace App
                         mDeviceDictionaryLock.ExitWriteLock();
                     }
                 }
-                InvokeSessionClosed(udid);
+                InvokeDeviceTrusted(udid);
             });
             var isAdded = ThreadPool.QueueUserWorkItem(waitCallback);
         }
 
-        private void InvokeDeviceAdded(String udidstring)
+        private void InvokeDeviceAdded(String udid)
         {
             var handler = DeviceAdded;
             if (handler != null)
-                handler(udidstring);
+                handler(udid);
         }
 
         private void InvokeDeviceDisconnected(DeviceInfo dev)
@@ -506,18 +506,18 @@ namespace App
                 handler(dev);
         }
 
-        private void InvokeSessionClosed(String udidstring)
+        private void InvokeDeviceTrusted(String udid)
         {
-            var handler = SessionClosed;
+            var handler = DeviceTrusted;
             if (handler != null)
-                handler(udidstring);
+                handler(udid);
         }
 
-        private void InvokeDeviceRemoved(String udidstring)
+        private void InvokeDeviceRemoved(String udid)
         {
             var handler = DeviceRemoved;
             if (handler != null)
-                handler(udidstring);
+                handler(udid);
         }
 
         private void InvokeListeningChanged(bool isListening)

@@ -87,9 +87,9 @@ namespace App
 
             DeviceConnectionMonitor.Instance.DeviceAdded += OnDeviceConnected;
             DeviceConnectionMonitor.Instance.DeviceRemoved += OnDeviceDisconnected;
-            DeviceConnectionMonitor.Instance.ListeningChanged += DeviceValidationCallback;
+            DeviceConnectionMonitor.Instance.ListeningChanged += OnListeningChanged;
             DeviceConnectionMonitor.Instance.DeviceValidationCallback += DeviceValidationCallback;
-            DeviceConnectionMonitor.Instance.SessionClosed += OnSessionClosed;
+            DeviceConnectionMonitor.Instance.DeviceTrusted += OnDeviceTrusted;
 
             DeviceConnectionMonitor.Instance.RefreshAvailability();
         }
@@ -318,9 +318,9 @@ namespace App
                 }));
             }
         }
-        private void OnSessionClosed(string obj)
+        private void OnDeviceTrusted(string udid)
         {
-            var device = DeviceViewModels.FirstOrDefault(x => x.Udid.Equals(obj));
+            var device = DeviceViewModels.FirstOrDefault(x => x.Udid.Equals(udid));
             if (device == null)
                 return;
             device.RefreshDeviceSpace();
@@ -330,9 +330,9 @@ namespace App
             }));
         }
 
-        private void DeviceValidationCallback(bool state)
+        private void OnListeningChanged(bool isListening)
         {
-            DevicesDetectionState = state;
+            DevicesDetectionState = isListening;
         }
 
         private bool DeviceValidationCallback(DeviceInfo mobileDevice)
