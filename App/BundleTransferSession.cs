@@ -51,7 +51,7 @@ namespace App {
                 Share =  FileShare.ReadWrite
             };
 		}
-        private readonly List<TracksSectionType> dummyTracksSectionTypes = new List<TracksSectionType>() {
+        private readonly List<TracksSectionType> acceptedTracksSectionTypes = new List<TracksSectionType>() {
                 TracksSectionType.Movie,
                 TracksSectionType.Music,
                 TracksSectionType.Audiobook, 
@@ -64,7 +64,7 @@ namespace App {
                 TracksSectionType.SpokenContentMedia,
                 TracksSectionType.Ringtone
         };
-        private readonly List<TracksSectionType> dummyNotAcceptedTracksSectionTypes = new List<TracksSectionType>();
+        private readonly List<TracksSectionType> notAcceptedTracksSectionTypes = new List<TracksSectionType>();
         private CancelationObject cancelationObject = new CancelationObject();
 
 		internal string BundleId { get; set; }
@@ -88,10 +88,10 @@ namespace App {
         internal event EventHandler<UploadProgressEventArgs> WriteProgressed;
         internal event EventHandler<EventArgs> Started;
         internal event EventHandler<EventArgs> Finished;
-        internal event Action<string, string, bool> TransferStarted;
+        internal event Action<string, string, bool> FileTransferred;
         internal event Action<string, string> FileProcessing;
         internal event Action<bool> TransferCompleted;
-        internal event Action<string, bool> DeviceStatusChanged;
+        internal event Action<string, bool> SyncEnded;
         internal event EventHandler<EventArgs> BundleChanged;
         internal event Action<Stream> StreamReady;
 
@@ -106,12 +106,12 @@ namespace App {
 
 		internal long ComputeRequiredSpace() {
 			long currentUsedSpace = Storage.TotalSize;
-			TracksSection item2 = null;
-			foreach(var section in this.dummyNotAcceptedTracksSectionTypes) {
-				if(!Storage.TryGetTracksSection(section, ref item2)) {
+			TracksSection tracksSection = null;
+			foreach(var section in this.notAcceptedTracksSectionTypes) {
+				if(!Storage.TryGetTracksSection(section, ref tracksSection)) {
 					continue;
 				}
-				currentUsedSpace = currentUsedSpace - item2.TotalSize;
+				currentUsedSpace = currentUsedSpace - tracksSection.TotalSize;
 			}
 			return currentUsedSpace;
 		}
@@ -148,7 +148,7 @@ namespace App {
 			}
 			Device.EndSession();
 			Storage.TransferCompleted -= OnTransferCompleted;
-			OnDeviceStatusChanged(Device.Udid, false);
+			OnSyncEnded(Device.Udid, false);
 			return success;
 		}
 
@@ -166,7 +166,7 @@ namespace App {
 			if(!CreateResultTrackPath(parameter.OriginalName, out resultPath, out resultFileName, out isAudio,
 					out needsTranscode, out tvShowTitle, out seasonNumber, out serieNumber)) {
 				return new SyncStatusFlags() {
-					HasAssetManifest = true,
+					IsRejected = true,
 					IsEnabled = false
 				};
 			}
@@ -195,9 +195,9 @@ namespace App {
 			}
 			TracksSection folder;
 			if(!Storage.Folders.TryGetValue(resultPath, out folder) || folder.IsLocked ||
-				!dummyTracksSectionTypes.Contains(folder.SectionType)) {
+				!acceptedTracksSectionTypes.Contains(folder.SectionType)) {
 				return new SyncStatusFlags() {
-					HasAssetManifest = true,
+					IsRejected = true,
 					IsEnabled = false
 				};
 			}
@@ -216,9 +216,9 @@ namespace App {
 			return WriteToFileSystem(parameter.Mode, parentNode, parameter);
 		}
 
-		private void ReceiveInputStream(Stream front) {
-			if(front != null && front.CanRead && front.Length > 0) {
-				OnStreamReady(front);
+		private void ReceiveInputStream(Stream artworkStream) {
+			if(artworkStream != null && artworkStream.CanRead && artworkStream.Length > 0) {
+				OnStreamReady(artworkStream);
 			}
 		}
 
@@ -255,7 +255,7 @@ namespace App {
 				}
 			}
 			return new SyncStatusFlags() {
-				HasAssetManifest = true,
+				IsRejected = true,
 				IsEnabled = false
 			};
 		}
@@ -294,7 +294,7 @@ namespace App {
 							thread.IsBackground = true;
 							thread.Start();
 							thread.Join();
-							OnTransferStarted(Device.Udid, sourcePath, true);
+							OnFileTransferred(Device.Udid, sourcePath, true);
 							if(succeeded) {
 								track.Track.CreateTrackContext();
 								if(deviceFile != null) {
@@ -311,7 +311,7 @@ namespace App {
 							using(var fileStream = new FileStream(track.FileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
 								fileStream.Seek(0, SeekOrigin.Begin);
 								succeeded = SourceAccessed(outputFileSourceAccess, fileStream, remotePath, displayName, 1024 * 1024 * 2);
-								OnTransferStarted(Device.Udid, sourcePath, true);
+								OnFileTransferred(Device.Udid, sourcePath, true);
 								if(succeeded) {
 									track.Track.CreateTrackContext();
 									if(outputFileSourceAccess != null) {
@@ -360,8 +360,8 @@ namespace App {
 						fs.Read(buffer, 0, (int)chunkSize);
 						sourceAccess.WriteBlock(buffer, writePosition, chunkSize);
 						writePosition += chunkSize;
-						double doubleValue = ((double)sourceAccess.GetPosition() / fs.Length);
-						Device.TryInvokeBackend(doubleValue, deviceDestinationPath, source);
+						double progress = ((double)sourceAccess.GetPosition() / fs.Length);
+						Device.TryInvokeBackend(progress, deviceDestinationPath, source);
 						OnWriteProgressed(Device.Udid, new UploadProgressEventArgs() {
 							WritedBytesPortion = chunkSize
 						});
@@ -369,8 +369,8 @@ namespace App {
 					if(!this.cancelationObject.IsCancelationRequested) {
 						fs.Read(buffer, 0, (int)(fs.Length - writePosition));
 						sourceAccess.WriteBlock(buffer, writePosition, (uint)(fs.Length - writePosition));
-						double doubleValue = ((double)sourceAccess.GetPosition() / fs.Length);
-						Device.TryInvokeBackend(doubleValue, deviceDestinationPath, source);
+						double progress = ((double)sourceAccess.GetPosition() / fs.Length);
+						Device.TryInvokeBackend(progress, deviceDestinationPath, source);
 						OnWriteProgressed(Device.Udid, new UploadProgressEventArgs() {
 							WritedBytesPortion = (ulong)(fs.Length - writePosition)
 						});
@@ -403,8 +403,8 @@ namespace App {
 						if(!this.cancelationObject.IsCancelationRequested) {
 							writed = fileStream.WriteBlock(chunk, fileStream.GetPosition(), (uint)chunk.Length);
 							
-							double doubleValue = ((double)fileStream.GetPosition() / length);
-							Device.TryInvokeBackend(doubleValue, deviceDestinationPath, source);
+							double progress = ((double)fileStream.GetPosition() / length);
+							Device.TryInvokeBackend(progress, deviceDestinationPath, source);
 							OnWriteProgressed(Device.Udid, new UploadProgressEventArgs() {
 								WritedBytesPortion = (uint)chunk.Length
 							});
@@ -419,19 +419,19 @@ namespace App {
 		/// Try transform meta paths of tracks in result track paths
 		/// </summary>
 		/// <param name="metaDataPath">input path as metaData</param>
-		/// <param name="ms">output default device folder path of the track section</param>
+		/// <param name="resultPath">output default device folder path of the track section</param>
 		/// <param name="fileName">output file name of metaDataPath</param>
 		/// <param name="isAudio">output param stored info about if input file name contains extension of audio file types</param>
 		/// <param name="needsTranscode"></param>
 		/// <param name="tvShowTitle"></param>
 		/// <param name="seasonNumber"></param>
 		/// <param name="serieNumber"></param>
-		private bool CreateResultTrackPath(string metaDataPath, out string ms, out string fileName, out bool isAudio,
+		private bool CreateResultTrackPath(string metaDataPath, out string resultPath, out string fileName, out bool isAudio,
                                                        out bool needsTranscode, out string tvShowTitle,
                                                        out int? seasonNumber, out int? serieNumber) { 
             bool successed = false;
 			needsTranscode = false;
-			ms = string.Empty;
+			resultPath = string.Empty;
 			fileName = string.Empty;
 			seasonNumber = null;
 			serieNumber = null;
@@ -461,7 +461,7 @@ namespace App {
 						}
 					}
 					if(trackSectionType != TracksSectionType.Unknown) {
-						ms = TracksSection.GetSectionTypeName(trackSectionType, false);
+						resultPath = TracksSection.GetSectionTypeName(trackSectionType, false);
 						successed = true;
 					}
 				}
@@ -483,10 +483,10 @@ namespace App {
 			}
 		}
 
-		private void OnDeviceStatusChanged(string deviceId, bool connected) {
-			var handler = DeviceStatusChanged;
+		private void OnSyncEnded(string deviceId, bool terminatedByWrongHash) {
+			var handler = SyncEnded;
 			if(handler != null) {
-				handler(deviceId, connected);
+				handler(deviceId, terminatedByWrongHash);
 			}
 		}
 
@@ -497,10 +497,10 @@ namespace App {
 			}
 		}
 
-		private void OnTransferStarted(string deviceId, string fileName, bool value = true) {
-			var handler = TransferStarted;
+		private void OnFileTransferred(string deviceId, string fileName, bool countUploaded = true) {
+			var handler = FileTransferred;
 			if(handler != null) {
-				handler(deviceId, fileName, value);
+				handler(deviceId, fileName, countUploaded);
 			}
 		}
 
@@ -519,7 +519,7 @@ namespace App {
 		}
 
 		private void OnStorageTransportStreamChanged(object sender, EventArgs e) {
-			OnDeviceStatusChanged(Device.Udid, true);
+			OnSyncEnded(Device.Udid, true);
 		}
 	}
 }

@@ -171,9 +171,9 @@ namespace App
                                 MediaFileItem item = current as MediaFileItem;
                                 if (item != null)
                                 {
-                                    bool firstHint;
-                                    bool secondHint;
-                                    AMDeviceLib.Media.TracksSectionType sectionType = MediaClassifier.GetSectionType(item.FileInfo.Extension, out firstHint, out secondHint);
+                                    bool needTranscode;
+                                    bool isAudio;
+                                    AMDeviceLib.Media.TracksSectionType sectionType = MediaClassifier.GetSectionType(item.FileInfo.Extension, out needTranscode, out isAudio);
                                     sectionTypes.Add(sectionType);
                                     this.sessionState.TotalBytesToUpload += (ulong)item.FileInfo.Length;
                                 }
@@ -299,14 +299,14 @@ namespace App
             });
         }
 
-        public bool SendAssetManifest(string firstPath, string secondPath, string thirdPath)
+        public bool TransferFile(string sourcePath, string displayName, string remotePath)
         {
             bool result = false;
 
             if (!this.sessionState.SessionFinished)
             {
                 this.sessionState.AssetManifestReceived = true;
-                if (this.bundleSession.TransferFile(firstPath, secondPath, thirdPath))
+                if (this.bundleSession.TransferFile(sourcePath, displayName, remotePath))
                 {
                     result = true;
                 }
@@ -360,7 +360,7 @@ namespace App
                             {
                                 hasFilesToSend = true;
                             }
-                            if (status.HasWrittenData || status.HasAssetManifest || status.IsAccessDenied || status.IsCancelled || status.IsFinished)
+                            if (status.HasWrittenData || status.IsRejected || status.IsAccessDenied || status.IsCancelled || status.IsFinished)
                             {
                                 this.sessionState.PreparingToUpload = false;
                                 this.OnFileProcessing(this, item.FileInfo.Name);
@@ -377,7 +377,7 @@ namespace App
                     {
                         this.NotifyStateChanged(this.sessionState);
                         connection.TransferCompleted += this.OnTransferCompleted;
-                        bundleSent = connection.SendBundle((string firstPath, string secondPath, string thirdPath) => this.SendAssetManifest(firstPath, secondPath, thirdPath), 0);
+                        bundleSent = connection.SendBundle((string sourcePath, string displayName, string remotePath) => this.TransferFile(sourcePath, displayName, remotePath), 0);
                         this.sessionState.PreparingToUpload = false;
                         connection.TransferCompleted -= this.OnTransferCompleted;
                     }
@@ -422,19 +422,19 @@ namespace App
         private void SubscribeSessionEvents()
         {
             this.bundleSession.StreamReady += this.OnStreamReady;
-            this.bundleSession.DeviceStatusChanged += this.OnDeviceStatusChanged;
+            this.bundleSession.SyncEnded += this.OnSyncEnded;
             this.bundleSession.WriteProgressed += this.OnWriteProgressed;
             this.bundleSession.FileProcessing += this.OnFileProcessing;
-            this.bundleSession.TransferStarted += this.OnFileTransferred;
+            this.bundleSession.FileTransferred += this.OnFileTransferred;
         }
 
         private void UnsubscribeSessionEvents()
         {
             this.bundleSession.StreamReady -= this.OnStreamReady;
-            this.bundleSession.DeviceStatusChanged -= this.OnDeviceStatusChanged;
+            this.bundleSession.SyncEnded -= this.OnSyncEnded;
             this.bundleSession.WriteProgressed -= this.OnWriteProgressed;
             this.bundleSession.FileProcessing -= this.OnFileProcessing;
-            this.bundleSession.TransferStarted -= this.OnFileTransferred;
+            this.bundleSession.FileTransferred -= this.OnFileTransferred;
         }
 
         // Stores the artwork stream of the item being uploaded.
@@ -453,7 +453,7 @@ namespace App
         }
 
         // Stops listening to the session events and reports whether the sync was terminated by a wrong hash.
-        private void OnDeviceStatusChanged(object sender, bool terminatedByWrongHash)
+        private void OnSyncEnded(object sender, bool terminatedByWrongHash)
         {
             this.UnsubscribeSessionEvents();
             this.sessionState.SyncTerminatedByWrongHash = terminatedByWrongHash;

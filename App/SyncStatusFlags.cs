@@ -3,7 +3,7 @@ namespace App
     public sealed class SyncStatusFlags : AccessGuardedBase
     {
         private bool isCancelled;
-        private bool hasAssetManifest;
+        private bool isRejected;
         private bool hasWrittenData;
         private bool isSyncing;
         private bool isFinished;
@@ -21,15 +21,15 @@ namespace App
                 isFinished = value;
             }
         }
-        public bool HasAssetManifest
+        public bool IsRejected
         {
             get
             {
-                return hasAssetManifest;
+                return isRejected;
             }
             set
             {
-                hasAssetManifest = value;
+                isRejected = value;
             }
         }
         public bool IsSyncing

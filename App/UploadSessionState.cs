@@ -212,9 +212,9 @@ namespace App
         /// </summary>
         internal void CountUploaded(string fileName)
         {
-            bool firstHint;
-            bool secondHint;
-            AMDeviceLib.Media.TracksSectionType sectionType = App.Data.MediaClassifier.GetSectionType(System.IO.Path.GetExtension(fileName), out firstHint, out secondHint);
+            bool needTranscode;
+            bool isAudio;
+            AMDeviceLib.Media.TracksSectionType sectionType = App.Data.MediaClassifier.GetSectionType(System.IO.Path.GetExtension(fileName), out needTranscode, out isAudio);
             if (this.UploadedItemsData.ContainsKey(sectionType))
             {
                 this.UploadedItemsData[sectionType] += 1u;
