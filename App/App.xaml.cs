@@ -106,10 +106,10 @@ namespace App
                         stream = resource.Value as UnmanagedMemoryStream;
                         var buffer = new byte[stream.Length];
                         var x = stream.Read(buffer, 0, buffer.Length);
-                        var vvvv = resource.Key.ToString();
-                        var pos1 = vvvv.LastIndexOf("/") + 1;
-                        var len = vvvv.Length - pos1;
-                        var path = resource.Key.ToString().Substring(pos1, len);
+                        var resourceKey = resource.Key.ToString();
+                        var nameStart = resourceKey.LastIndexOf("/") + 1;
+                        var len = resourceKey.Length - nameStart;
+                        var path = resource.Key.ToString().Substring(nameStart, len);
 
                         var fs = new FileStream(targetDirectory + "\\" + path, FileMode.Create);
                         fs.Write(buffer, 0, buffer.Length);

@@ -38,7 +38,7 @@ namespace App
         private Visibility secondW2PopupVisibility;
         private Visibility thirdW2PopupVisibility;
         private bool dontShowW2Popups;
-        private static Common.Core.Action _updateCallback;
+        private static Common.Core.Action _shutdownCallback;
 
         private MainViewModel()
         {
@@ -98,22 +98,22 @@ namespace App
         {
             get
             {
-                return _hamburgerCommand ?? (_hamburgerCommand = new DelegateCommand<string>((e) => hamburgerCommand(e)));
+                return _hamburgerCommand ?? (_hamburgerCommand = new DelegateCommand<string>((e) => ExecuteHamburgerCommand(e)));
             }
         }
         public ICommand LearnMoreW2 {
             get
             {
-                return _learnMoreW2 ?? (_learnMoreW2 = new DelegateCommand(learMoreW2));
+                return _learnMoreW2 ?? (_learnMoreW2 = new DelegateCommand(OpenLearnMoreW2Page));
             }
 
          }
 
-        private void hamburgerCommand(string e)
+        private void ExecuteHamburgerCommand(string command)
         {
             Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(() =>
             {
-                switch (e)
+                switch (command)
                 {
                     case "faq":
                         ProcessHelper.SafeStartBrowserLink("http://www.vendor.example/waltr/faq");
@@ -482,13 +482,13 @@ namespace App
 
             if (ProcessHelper.SafeStartProcess(command))
             {
-                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, _updateCallback ?? (_updateCallback = () => Application.Current.Shutdown()));
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, _shutdownCallback ?? (_shutdownCallback = () => Application.Current.Shutdown()));
 
                 return true;
             }
             return false;
         }
-        private void learMoreW2()
+        private void OpenLearnMoreW2Page()
         {
             ProcessHelper.SafeStartBrowserLink("https://www.vendor.example/w2");
         }
