@@ -24,7 +24,7 @@ namespace App
                 var sb = new StringBuilder();
                 sb.Append(filePath);
                 var bytes = Encoding.UTF8.GetBytes(sb.ToString());
-                var inputBytes = GetBytesForedFilenameToTranscode(bytes);
+                var inputBytes = GetZeroTerminatedBytes(bytes);
                 ptr = Marshal.AllocHGlobal(inputBytes.Length);
                 Marshal.Copy(inputBytes, 0, ptr, inputBytes.Length);
                 var context = CreateSession(ptr, inputBytes.Length);
@@ -37,15 +37,15 @@ namespace App
                 }
                 Finish(context);
                 Prepare(context);
-                while (TryReadResult(context, out var comtype, out var pPoint, out var tupdata))
+                while (TryReadResult(context, out var kind, out var buffer, out var value))
                 {
-                    switch (comtype)
+                    switch (kind)
                     {
                         case 0:
                             if (State == 0)
                             {
-                                var byteArray = new byte[tupdata];
-                                Marshal.Copy(pPoint, byteArray, 0, byteArray.Length);
+                                var byteArray = new byte[value];
+                                Marshal.Copy(buffer, byteArray, 0, byteArray.Length);
                                 RaiseChunkReady(byteArray);
                                 ConfirmChunk(context);
                                 continue;
@@ -59,7 +59,7 @@ namespace App
                         case 1:
                             if (State == 0)
                             {
-                                RaiseSeekRequested(tupdata, SeekOrigin.Begin);
+                                RaiseSeekRequested(value, SeekOrigin.Begin);
                                 ConfirmChunk(context);
                                 continue;
                             }
@@ -102,7 +102,7 @@ namespace App
 
         #region Private Methods
 
-        private static byte[] GetBytesForedFilenameToTranscode(byte[] bytes)
+        private static byte[] GetZeroTerminatedBytes(byte[] bytes)
         {
             // the native side reads the name as a zero-terminated UTF-8 string
             var result = new byte[bytes.Length + 1];
