@@ -30,7 +30,7 @@ namespace App
             bool result = false;
             if (AllowAnalyticsTracking)
             {
-                var send = CurrentTracker.AddMeasurement(measurement);
+                CurrentTracker.AddMeasurement(measurement);
                 result = CurrentTracker.Track();
                 if (!result)
                     Logger.Log("Application crashes track is not sent");
@@ -105,7 +105,7 @@ namespace App
                     {
                         stream = resource.Value as UnmanagedMemoryStream;
                         var buffer = new byte[stream.Length];
-                        var x = stream.Read(buffer, 0, buffer.Length);
+                        stream.Read(buffer, 0, buffer.Length);
                         var resourceKey = resource.Key.ToString();
                         var nameStart = resourceKey.LastIndexOf("/") + 1;
                         var len = resourceKey.Length - nameStart;
@@ -128,8 +128,7 @@ namespace App
 
         public static string GetFileVersion()
         {
-            var fileinfo = new Assembly[] {Assembly.GetExecutingAssembly()};
-            var assembly = fileinfo[0];
+            var assembly = Assembly.GetExecutingAssembly();
             var myFileVersionInfo = FileVersionInfo.GetVersionInfo(assembly.Location);
             return myFileVersionInfo.FileVersion;
         }

@@ -122,8 +122,7 @@ namespace App {
 				NativeTranscoder.Instance.ClearCallbacks();
 			}
 			cancelationObject.RequestCancelation();
-			var result = Storage.RemoveBundle(this.Device.ResolveEntry(BundleId));
-			return result;
+			return Storage.RemoveBundle(this.Device.ResolveEntry(BundleId));
 		}
 
 		/// <summary>

@@ -290,11 +290,11 @@ namespace App
 
                 if (mIsTransferPossible)
                 {
-                    var isAppSubscribed = ProcessAppSubscription();
+                    ProcessAppSubscription();
                 }
                 else
                 {
-                    var isUnsubscribed = StopAppSubscription();
+                    StopAppSubscription();
                 }
 
                 InvokeListeningChanged(IsSubscribed);
@@ -379,7 +379,7 @@ namespace App
                 ProgramBase.Current.Log("DevicesController OnAMDeviceConnected UDID: " + deviceUDID);
 
                 IMeasurement measurement = new EventMeasurement("WALTR", "Actions", "Device connected", String.Format("{0};sync supported = {1}", pDevice.MachineName, pDevice.IsEnabled), SettingsController.Instance.GetProgramVersion()?.ToString(3), 0);
-                var isSubmitted = WaltrApplication.CurrentApp.TrackMeasurement(measurement);
+                WaltrApplication.CurrentApp.TrackMeasurement(measurement);
 
                 DeviceUploader uploader;
                 if (mDevicesDictionary.TryGetValue(deviceUDID, out uploader))
@@ -420,7 +420,7 @@ namespace App
                 ProgramBase.Current.Log("DevicesController OnAMDeviceDisconnected: " + deviceHandle, LogMessageLevel.Debug);
 
                 GoogleAnalytics.MeasurementProtocol.Measurements.EventMeasurement measurement = new EventMeasurement("WALTR", "Actions", "Device disconnected", "Device disconnected", SettingsController.Instance.GetProgramVersion()?.ToString(3), 0);
-                var isSubmitted = WaltrApplication.CurrentApp.TrackMeasurement(measurement);
+                WaltrApplication.CurrentApp.TrackMeasurement(measurement);
 
                 String udid = null;
                 DeviceUploader uploader = null;
@@ -443,7 +443,7 @@ namespace App
                     {
                         InvokeDeviceRemoved(uploader.Device.Udid);
                         uploader.Device.Release();
-                        var isRemoved = mDevicesDictionary.Remove(udid);
+                        mDevicesDictionary.Remove(udid);
                     }
                     else
                     {
@@ -476,7 +476,7 @@ namespace App
                     DeviceTrustPoller poller;
                     if (mTrustPollers.TryGetValue(udid, out poller))
                     {
-                        var isRemoved = mTrustPollers.Remove(udid);
+                        mTrustPollers.Remove(udid);
                         poller.Dispose();
                     }
                 }
@@ -489,7 +489,7 @@ namespace App
                 }
                 InvokeDeviceTrusted(udid);
             });
-            var isAdded = ThreadPool.QueueUserWorkItem(waitCallback);
+            ThreadPool.QueueUserWorkItem(waitCallback);
         }
 
         private void InvokeDeviceAdded(String udid)

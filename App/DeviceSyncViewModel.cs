@@ -382,13 +382,12 @@ namespace App
         {
             get
             {
-                var formattedFreeSpace =
+                return
                     BytesCountToStringConverterPrimitive.SafeConvert(
                         (long)FreeSpace,
                         WALTRLocalizedResources.Current,
                         true,
                         false);
-                return formattedFreeSpace;
             }
         }
 
@@ -430,7 +429,7 @@ namespace App
         public void PostTweet()
         {
             var random = new Random();
-            var tweetIndex = (ushort)random.Next(0, 3);
+            var tweetIndex = random.Next(0, 3);
             ProcessHelper.SafeStartBrowserLink(string.Format("https://twitter.com/intent/tweet?text={0}",
                 _tweets[tweetIndex]));
         }
@@ -535,7 +534,7 @@ namespace App
             {
                 if (!_isSyncing)
                 {
-                    var result = System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Render, (Action)(ShowPreparingState));
+                    System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Render, (Action)(ShowPreparingState));
                 }
 
                 device.ItemsQueue.AddRange(items);

@@ -88,20 +88,19 @@ namespace App
                 
         public override WCFUriBase GetSingleInstanceWcfUri(Int32 processId)
         {
-            var uri = SingleInstanceUri.Create(processId.ToString());
-            return uri;
+            return SingleInstanceUri.Create(processId.ToString());
         }
         
         public override Boolean OnUnhandledException(Exception ex)
         {
             IMeasurement measurement;
             measurement = new Exceptions(ex.Message, true, "WALTR", SettingsController.Instance.GetProgramVersion()?.ToString(3));
-            bool dataSent = App.WaltrApplication.CurrentApp?.TrackMeasurement(measurement) ?? false;
+            App.WaltrApplication.CurrentApp?.TrackMeasurement(measurement);
 
             string directoryPath = Path.Combine(Workspace.WorkDirectoryPath, "Crash");
             if (!Directory.Exists(directoryPath))
 	        {
-                DirectoryInfo directory = Directory.CreateDirectory(directoryPath);
+                Directory.CreateDirectory(directoryPath);
             }
 
             string crashFileName = CrashReportWriter.WriteReport(directoryPath, ex.Message);

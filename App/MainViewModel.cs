@@ -139,8 +139,7 @@ namespace App
                         RequestTrialWindow.Current.ShowDialog();
                         break;
                     case "about":
-                        var about = AboutWindow.Current;
-                        about.Show();
+                        AboutWindow.Current.Show();
                         break;
                     case "updates":
                         UpdatingViewModel.CheckForUpdatesCommand.Execute(true);

@@ -125,7 +125,7 @@ namespace App
 
             private set
             {
-                var previous = Interlocked.Exchange(ref this.stateValue, value);
+                Interlocked.Exchange(ref this.stateValue, value);
             }
         }
         /// <summary>
@@ -140,7 +140,7 @@ namespace App
 
             private set
             {
-                var previous = Interlocked.Exchange(ref this.sequenceValue, value);
+                Interlocked.Exchange(ref this.sequenceValue, value);
             }
         }
 

@@ -17,7 +17,7 @@ namespace App
 			if (settingsHolder == null)
 			{
 				settingsHolder = new UserSettings();
-				var result = settingsHolder.Save(null);
+				settingsHolder.Save(null);
 			}
 			_timer = new Timer(OnTimerElapsed, null, TimeSpan.FromMinutes(2), TimeSpan.FromMilliseconds(-1));
 		}
@@ -337,8 +337,8 @@ namespace App
 
 		void OnTimerElapsed(object state)
 		{
-			var result = SaveIfDirty();
-			var res = _timer.Change(TimeSpan.FromMinutes(2), TimeSpan.FromMilliseconds(-1));
+			SaveIfDirty();
+			_timer.Change(TimeSpan.FromMinutes(2), TimeSpan.FromMilliseconds(-1));
 		}
 
 		public event Action<bool> SavedStateChanged;

@@ -8,7 +8,7 @@ namespace App
         
         public override void LaunchInstaller(string temporaryPath)
         {
-            var proc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(temporaryPath, "/silent /norestart") { UseShellExecute = true });
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(temporaryPath, "/silent /norestart") { UseShellExecute = true });
         }
 
         public override KeyProviderBase KeyProvider => new PublicKeyProvider2();

@@ -128,7 +128,7 @@ namespace App
             }
             finally
             {
-                long result = Interlocked.Exchange(ref _checkInProgress, 0);
+                Interlocked.Exchange(ref _checkInProgress, 0);
             }
         }
 
@@ -202,38 +202,32 @@ namespace App
         #region Event Trigger
         private void OnStarted()
         {
-            var eh = Started;
-            eh?.Invoke(this, EventArgs.Empty);
+            Started?.Invoke(this, EventArgs.Empty);
         }
 
         private void OnCompleted()
         {
-            var eh = Completed;
-            eh?.Invoke(this, EventArgs.Empty);
+            Completed?.Invoke(this, EventArgs.Empty);
         }
 
         private void OnFailed()
         {
-            var eh = Failed;
-            eh?.Invoke(this, EventArgs.Empty);
+            Failed?.Invoke(this, EventArgs.Empty);
         }
 
         private void OnErrorOccurred(Exception err, ErrorSource errType)
         {
-            var eh = ErrorOccurred;
-            eh?.Invoke(err, errType);
+            ErrorOccurred?.Invoke(err, errType);
         }
 
         private void OnInstallerChecked(bool verified)
         {
-            var eh = InstallerChecked;
-            eh?.Invoke(verified);
+            InstallerChecked?.Invoke(verified);
         }
 
         private void OnUpdateCoreDownloadProgressChanged(object sender, DownloadProgressEventArgs e)
         {
-            var eh = DownloadProgressChanged;
-            eh?.Invoke(sender, e);
+            DownloadProgressChanged?.Invoke(sender, e);
         }
 
 #endregion
