@@ -200,7 +200,7 @@ namespace App
         internal UploadSessionState(ulong totalDeviceByteSize)
         {
             AssetManifestReceived = false;
-            UploadedItemsData = new System.Collections.Generic.Dictionary<TracksSectionType, uint> { { (TracksSectionType)1, 0 }, { (TracksSectionType)9, 0 }, { (TracksSectionType)4, 0 }, { (TracksSectionType)8, 0 }, { (TracksSectionType)11, 0 }, { (TracksSectionType)5, 0 }, { (TracksSectionType)10, 0 }, { (TracksSectionType)7, 0 }, { (TracksSectionType)2, 0 }, { (TracksSectionType)6, 0 }, };
+            UploadedItemsData = new System.Collections.Generic.Dictionary<TracksSectionType, uint> { { TracksSectionType.Audio, 0 }, { TracksSectionType.Ringtone, 0 }, { TracksSectionType.Podcast, 0 }, { TracksSectionType.Audiobook, 0 }, { TracksSectionType.VoiceMemo, 0 }, { TracksSectionType.VideoPodcast, 0 }, { TracksSectionType.ItunesU, 0 }, { TracksSectionType.Book, 0 }, { TracksSectionType.Video, 0 }, { TracksSectionType.TVShow, 0 }, };
             TotalDeviceByteSize = totalDeviceByteSize;
             SessionFinished = false;
             ProcessedFileNumber = 1;
