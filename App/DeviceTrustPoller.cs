@@ -44,7 +44,7 @@ namespace App
         internal DeviceTrustPoller(DeviceInfo device, System.Action<string> trustTappedCallback)
         {
             Device = device;
-            Timer = new System.Threading.Timer(OnTimerElapsed, null, 2000, -1);
+            Timer = new System.Threading.Timer(OnTimerElapsed, null, 2000, Timeout.Infinite);
             TrustTappedCallback = trustTappedCallback;
         }
         private void OnTimerElapsed(object state)
@@ -81,7 +81,7 @@ namespace App
             {
                 lock (this)
                 {
-                    Timer?.Change(200, -1);
+                    Timer?.Change(200, Timeout.Infinite);
                 }
             }
         }

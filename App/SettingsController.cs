@@ -19,7 +19,7 @@ namespace App
 				settingsHolder = new UserSettings();
 				settingsHolder.Save(null);
 			}
-			_timer = new Timer(OnTimerElapsed, null, TimeSpan.FromMinutes(2), TimeSpan.FromMilliseconds(-1));
+			_timer = new Timer(OnTimerElapsed, null, TimeSpan.FromMinutes(2), Timeout.InfiniteTimeSpan);
 		}
 
 		public static SettingsController Instance
@@ -338,7 +338,7 @@ namespace App
 		void OnTimerElapsed(object state)
 		{
 			SaveIfDirty();
-			_timer.Change(TimeSpan.FromMinutes(2), TimeSpan.FromMilliseconds(-1));
+			_timer.Change(TimeSpan.FromMinutes(2), Timeout.InfiniteTimeSpan);
 		}
 
 		public event Action<bool> SavedStateChanged;
