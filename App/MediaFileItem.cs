@@ -75,7 +75,7 @@ namespace App
 		}
 
 		/// <summary>
-		/// One queue item a file, classified by its extension (moved from DeviceSyncViewModel).
+		/// One queue item a file, classified by its extension.
 		/// </summary>
 		internal static IEnumerable<MediaFileItem> CreateMediaItems(IEnumerable<FileInfo> files)
 		{

@@ -208,7 +208,7 @@ namespace App
             SyncTerminatedByWrongHash = false;
         }
         /// <summary>
-        /// Counts an uploaded file under its kind; kinds without a count are not counted (moved from DeviceUploader).
+        /// Counts an uploaded file under its kind; kinds without a count are not counted.
         /// </summary>
         internal void CountUploaded(string fileName)
         {
