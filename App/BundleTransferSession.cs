@@ -306,19 +306,19 @@ namespace App {
 							}
 						} else {
 							OnFileProcessing(Device.Udid, track.FileInfo.Name);
-							var outputFileSourceAccess = bundle.OpenFile(sourcePath, FileAccess.ReadWrite, FileShare.ReadWrite, FileMode.Open);
+							var deviceFile = bundle.OpenFile(sourcePath, FileAccess.ReadWrite, FileShare.ReadWrite, FileMode.Open);
 							using(var fileStream = new FileStream(track.FileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
 								fileStream.Seek(0, SeekOrigin.Begin);
-								succeeded = SourceAccessed(outputFileSourceAccess, fileStream, remotePath, displayName, 1024 * 1024 * 2);
+								succeeded = CopyInChunks(deviceFile, fileStream, remotePath, displayName, 1024 * 1024 * 2);
 								OnFileTransferred(Device.Udid, sourcePath, true);
 								if(succeeded) {
 									track.Track.CreateTrackContext();
-									if(outputFileSourceAccess != null) {
-										track.Track.Duration = (long)outputFileSourceAccess.GetSize();
+									if(deviceFile != null) {
+										track.Track.Duration = (long)deviceFile.GetSize();
 									}
 								}
 								fileStream.Close();
-								var finalizableFile = outputFileSourceAccess as FinalizableFile;
+								var finalizableFile = deviceFile as FinalizableFile;
 								if(finalizableFile != null) {
 									finalizableFile.Complete();
 								}
@@ -341,13 +341,13 @@ namespace App {
             trackSourceView.ProgressTrackFilled();
         }
 
-        private bool SourceAccessed(AfcFileStream2 sourceAccess, Stream fs, string source, string deviceDestinationPath, uint chunkSize = 1024 * 1024 * 2) {
+        private bool CopyInChunks(AfcFileStream2 deviceFile, Stream fs, string source, string deviceDestinationPath, uint chunkSize = 1024 * 1024 * 2) {
 			var bundle = Device.ResolveEntry(BundleId);
 			if(bundle == null) {
 				return false;
 			}
-			if(sourceAccess != null) {
-				if(!sourceAccess.IsClosed) {
+			if(deviceFile != null) {
+				if(!deviceFile.IsClosed) {
 					this.Storage.DoesSendFileAndReceiveFileDescriptorCallbacksCalled = true;
 					byte[] buffer = new byte[chunkSize];
 					uint chunksCount = (uint)(fs.Length / chunkSize);
@@ -357,9 +357,9 @@ namespace App {
 							break;
 						}
 						fs.Read(buffer, 0, (int)chunkSize);
-						sourceAccess.WriteBlock(buffer, writePosition, chunkSize);
+						deviceFile.WriteBlock(buffer, writePosition, chunkSize);
 						writePosition += chunkSize;
-						double progress = ((double)sourceAccess.GetPosition() / fs.Length);
+						double progress = ((double)deviceFile.GetPosition() / fs.Length);
 						Device.TryInvokeBackend(progress, deviceDestinationPath, source);
 						OnWriteProgressed(Device.Udid, new UploadProgressEventArgs() {
 							WritedBytesPortion = chunkSize
@@ -367,18 +367,18 @@ namespace App {
 					}
 					if(!this.cancelationObject.IsCancelationRequested) {
 						fs.Read(buffer, 0, (int)(fs.Length - writePosition));
-						sourceAccess.WriteBlock(buffer, writePosition, (uint)(fs.Length - writePosition));
-						double progress = ((double)sourceAccess.GetPosition() / fs.Length);
+						deviceFile.WriteBlock(buffer, writePosition, (uint)(fs.Length - writePosition));
+						double progress = ((double)deviceFile.GetPosition() / fs.Length);
 						Device.TryInvokeBackend(progress, deviceDestinationPath, source);
 						OnWriteProgressed(Device.Udid, new UploadProgressEventArgs() {
 							WritedBytesPortion = (ulong)(fs.Length - writePosition)
 						});
-						sourceAccess.SetSize((ulong)fs.Length);
+						deviceFile.SetSize((ulong)fs.Length);
 					}
 					fs.Flush();
 					fs.Close();
 				}
-				return (sourceAccess.GetSize() > 0);
+				return (deviceFile.GetSize() > 0);
 			}
 			return false;
 		}

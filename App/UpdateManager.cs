@@ -143,12 +143,12 @@ namespace App
 
                 if (dir != null)
                 {
-                    string npath = Path.Combine(dir.FullName, UpdateFileName);
-                    if (File.Exists(npath))
-                        File.Delete(npath);
+                    string installerPath = Path.Combine(dir.FullName, UpdateFileName);
+                    if (File.Exists(installerPath))
+                        File.Delete(installerPath);
 
-                    File.Move(Path.Combine(_updateHost.TempDirectory, _updateHost.TempExecutableName), npath);
-                    _tempUpdatePath = npath;
+                    File.Move(Path.Combine(_updateHost.TempDirectory, _updateHost.TempExecutableName), installerPath);
+                    _tempUpdatePath = installerPath;
                     TryAutoupdateClient();
                     Application.Current.Shutdown(0);
                 }
@@ -185,12 +185,12 @@ namespace App
             var dir = UpdateFolders.CreateSubDirectory("Update", true);
             if (dir == null) return;
 
-            string npath;
-            if (!File.Exists(npath = Path.Combine(dir.FullName, UpdateFileName))) return;
+            string installerPath;
+            if (!File.Exists(installerPath = Path.Combine(dir.FullName, UpdateFileName))) return;
 
             try
             {
-                File.Delete(npath);
+                File.Delete(installerPath);
             }
             catch
             {
