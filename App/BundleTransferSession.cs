@@ -297,7 +297,7 @@ namespace App {
 							if(succeeded) {
 								track.Track.CreateTrackContext();
 								if(deviceFile != null) {
-									track.Track.Duration = (long)deviceFile.GetSize();
+									track.Track.Duration = deviceFile.GetSize();
 								}
 							}
 							var finalizableFile = deviceFile as FinalizableFile;
@@ -314,7 +314,7 @@ namespace App {
 								if(succeeded) {
 									track.Track.CreateTrackContext();
 									if(deviceFile != null) {
-										track.Track.Duration = (long)deviceFile.GetSize();
+										track.Track.Duration = deviceFile.GetSize();
 									}
 								}
 								fileStream.Close();
