@@ -472,14 +472,14 @@ namespace App
             if (!WindowsUsersHelper.IsCurrentUserInRole(WindowsBuiltInRole.Administrator))
                 startInfo.Verb = "runas";
 
-            Process command = new Process
+            Process process = new Process
             {
                 StartInfo = startInfo
             };
 
 
 
-            if (ProcessHelper.SafeStartProcess(command))
+            if (ProcessHelper.SafeStartProcess(process))
             {
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, _shutdownCallback ?? (_shutdownCallback = () => Application.Current.Shutdown()));
 

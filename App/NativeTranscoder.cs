@@ -27,17 +27,17 @@ namespace App
                 var inputBytes = GetZeroTerminatedBytes(bytes);
                 ptr = Marshal.AllocHGlobal(inputBytes.Length);
                 Marshal.Copy(inputBytes, 0, ptr, inputBytes.Length);
-                var context = CreateSession(ptr, inputBytes.Length);
-                handle = context;
-                Prepare(context);
+                var session = CreateSession(ptr, inputBytes.Length);
+                handle = session;
+                Prepare(session);
                 if (isVideo)
                 {
-                    Start(context);
-                    ConfigureStream(context, context, 0);
+                    Start(session);
+                    ConfigureStream(session, session, 0);
                 }
-                Finish(context);
-                Prepare(context);
-                while (TryReadResult(context, out var kind, out var buffer, out var value))
+                Finish(session);
+                Prepare(session);
+                while (TryReadResult(session, out var kind, out var buffer, out var value))
                 {
                     switch (kind)
                     {
@@ -47,7 +47,7 @@ namespace App
                                 var byteArray = new byte[value];
                                 Marshal.Copy(buffer, byteArray, 0, byteArray.Length);
                                 RaiseChunkReady(byteArray);
-                                ConfirmChunk(context);
+                                ConfirmChunk(session);
                                 continue;
                             }
                             else
@@ -60,7 +60,7 @@ namespace App
                             if (State == 0)
                             {
                                 RaiseSeekRequested(value, SeekOrigin.Begin);
-                                ConfirmChunk(context);
+                                ConfirmChunk(session);
                                 continue;
                             }
                             else
@@ -78,7 +78,7 @@ namespace App
                     }
                     break;
                 }
-                ReleaseSession(context);
+                ReleaseSession(session);
             }
             finally
             {
