@@ -30,7 +30,7 @@ namespace App
             bool result = false;
             if (AllowAnalyticsTracking)
             {
-                var send = CurrentTracker.AddMeasurement(measurement);
+                CurrentTracker.AddMeasurement(measurement);
                 result = CurrentTracker.Track();
                 if (!result)
                     Logger.Log("Application crashes track is not sent");
@@ -48,9 +48,9 @@ namespace App
         {
             base.OnStartup(e);
 
-            TypeRegistry.RegisterSingleton<IDeviceDetector, DeviceDetector>();
-            TypeRegistry.RegisterSingleton<ILogSink, ViewModelTypeMapper>();
-            TypeRegistry.Register<IAppSettings, AppSettings>();
+            TypeRegistry.RegisterSingleton<IDialogService, DialogService>();
+            TypeRegistry.RegisterSingleton<IViewModelTypeMapper, ViewModelTypeMapper>();
+            TypeRegistry.Register<IOpenFileDialogSettings, OpenFileDialogSettings>();
 
             try
             {
@@ -105,11 +105,11 @@ namespace App
                     {
                         stream = resource.Value as UnmanagedMemoryStream;
                         var buffer = new byte[stream.Length];
-                        var x = stream.Read(buffer, 0, buffer.Length);
-                        var vvvv = resource.Key.ToString();
-                        var pos1 = vvvv.LastIndexOf("/") + 1;
-                        var len = vvvv.Length - pos1;
-                        var path = resource.Key.ToString().Substring(pos1, len);
+                        stream.Read(buffer, 0, buffer.Length);
+                        var resourceKey = resource.Key.ToString();
+                        var nameStart = resourceKey.LastIndexOf("/") + 1;
+                        var len = resourceKey.Length - nameStart;
+                        var path = resource.Key.ToString().Substring(nameStart, len);
 
                         var fs = new FileStream(targetDirectory + "\\" + path, FileMode.Create);
                         fs.Write(buffer, 0, buffer.Length);
@@ -128,8 +128,7 @@ namespace App
 
         public static string GetFileVersion()
         {
-            var fileinfo = new Assembly[] {Assembly.GetExecutingAssembly()};
-            var assembly = fileinfo[0];
+            var assembly = Assembly.GetExecutingAssembly();
             var myFileVersionInfo = FileVersionInfo.GetVersionInfo(assembly.Location);
             return myFileVersionInfo.FileVersion;
         }

@@ -38,7 +38,7 @@ namespace App
         private Visibility secondW2PopupVisibility;
         private Visibility thirdW2PopupVisibility;
         private bool dontShowW2Popups;
-        private static Common.Core.Action _updateCallback;
+        private static Common.Core.Action _shutdownCallback;
 
         private MainViewModel()
         {
@@ -87,9 +87,9 @@ namespace App
 
             DeviceConnectionMonitor.Instance.DeviceAdded += OnDeviceConnected;
             DeviceConnectionMonitor.Instance.DeviceRemoved += OnDeviceDisconnected;
-            DeviceConnectionMonitor.Instance.ListeningChanged += DeviceValidationCallback;
+            DeviceConnectionMonitor.Instance.ListeningChanged += OnListeningChanged;
             DeviceConnectionMonitor.Instance.DeviceValidationCallback += DeviceValidationCallback;
-            DeviceConnectionMonitor.Instance.SessionClosed += OnSessionClosed;
+            DeviceConnectionMonitor.Instance.DeviceTrusted += OnDeviceTrusted;
 
             DeviceConnectionMonitor.Instance.RefreshAvailability();
         }
@@ -98,22 +98,22 @@ namespace App
         {
             get
             {
-                return _hamburgerCommand ?? (_hamburgerCommand = new DelegateCommand<string>((e) => hamburgerCommand(e)));
+                return _hamburgerCommand ?? (_hamburgerCommand = new DelegateCommand<string>((e) => ExecuteHamburgerCommand(e)));
             }
         }
         public ICommand LearnMoreW2 {
             get
             {
-                return _learnMoreW2 ?? (_learnMoreW2 = new DelegateCommand(learMoreW2));
+                return _learnMoreW2 ?? (_learnMoreW2 = new DelegateCommand(OpenLearnMoreW2Page));
             }
 
          }
 
-        private void hamburgerCommand(string e)
+        private void ExecuteHamburgerCommand(string command)
         {
             Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Normal, new Common.Core.Action(() =>
             {
-                switch (e)
+                switch (command)
                 {
                     case "faq":
                         ProcessHelper.SafeStartBrowserLink("http://www.vendor.example/waltr/faq");
@@ -139,8 +139,7 @@ namespace App
                         RequestTrialWindow.Current.ShowDialog();
                         break;
                     case "about":
-                        var about = AboutWindow.Current;
-                        about.Show();
+                        AboutWindow.Current.Show();
                         break;
                     case "updates":
                         UpdatingViewModel.CheckForUpdatesCommand.Execute(true);
@@ -318,9 +317,9 @@ namespace App
                 }));
             }
         }
-        private void OnSessionClosed(string obj)
+        private void OnDeviceTrusted(string udid)
         {
-            var device = DeviceViewModels.FirstOrDefault(x => x.Udid.Equals(obj));
+            var device = DeviceViewModels.FirstOrDefault(x => x.Udid.Equals(udid));
             if (device == null)
                 return;
             device.RefreshDeviceSpace();
@@ -330,9 +329,9 @@ namespace App
             }));
         }
 
-        private void DeviceValidationCallback(bool state)
+        private void OnListeningChanged(bool isListening)
         {
-            DevicesDetectionState = state;
+            DevicesDetectionState = isListening;
         }
 
         private bool DeviceValidationCallback(DeviceInfo mobileDevice)
@@ -473,22 +472,22 @@ namespace App
             if (!WindowsUsersHelper.IsCurrentUserInRole(WindowsBuiltInRole.Administrator))
                 startInfo.Verb = "runas";
 
-            Process command = new Process
+            Process process = new Process
             {
                 StartInfo = startInfo
             };
 
 
 
-            if (ProcessHelper.SafeStartProcess(command))
+            if (ProcessHelper.SafeStartProcess(process))
             {
-                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, _updateCallback ?? (_updateCallback = () => Application.Current.Shutdown()));
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, _shutdownCallback ?? (_shutdownCallback = () => Application.Current.Shutdown()));
 
                 return true;
             }
             return false;
         }
-        private void learMoreW2()
+        private void OpenLearnMoreW2Page()
         {
             ProcessHelper.SafeStartBrowserLink("https://www.vendor.example/w2");
         }

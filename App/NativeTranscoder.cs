@@ -24,30 +24,30 @@ namespace App
                 var sb = new StringBuilder();
                 sb.Append(filePath);
                 var bytes = Encoding.UTF8.GetBytes(sb.ToString());
-                var inputBytes = GetBytesForedFilenameToTranscode(bytes);
+                var inputBytes = GetZeroTerminatedBytes(bytes);
                 ptr = Marshal.AllocHGlobal(inputBytes.Length);
                 Marshal.Copy(inputBytes, 0, ptr, inputBytes.Length);
-                var context = CreateSession(ptr, inputBytes.Length);
-                handle = context;
-                Prepare(context);
+                var session = CreateSession(ptr, inputBytes.Length);
+                handle = session;
+                Prepare(session);
                 if (isVideo)
                 {
-                    Start(context);
-                    ConfigureStream(context, context, 0);
+                    Start(session);
+                    ConfigureStream(session, session, 0);
                 }
-                Finish(context);
-                Prepare(context);
-                while (TryReadResult(context, out var comtype, out var pPoint, out var tupdata))
+                Finish(session);
+                Prepare(session);
+                while (TryReadResult(session, out var kind, out var buffer, out var value))
                 {
-                    switch (comtype)
+                    switch (kind)
                     {
                         case 0:
                             if (State == 0)
                             {
-                                var byteArray = new byte[tupdata];
-                                Marshal.Copy(pPoint, byteArray, 0, byteArray.Length);
+                                var byteArray = new byte[value];
+                                Marshal.Copy(buffer, byteArray, 0, byteArray.Length);
                                 RaiseChunkReady(byteArray);
-                                ConfirmChunk(context);
+                                ConfirmChunk(session);
                                 continue;
                             }
                             else
@@ -59,8 +59,8 @@ namespace App
                         case 1:
                             if (State == 0)
                             {
-                                RaiseSeekRequested(tupdata, SeekOrigin.Begin);
-                                ConfirmChunk(context);
+                                RaiseSeekRequested(value, SeekOrigin.Begin);
+                                ConfirmChunk(session);
                                 continue;
                             }
                             else
@@ -78,7 +78,7 @@ namespace App
                     }
                     break;
                 }
-                ReleaseSession(context);
+                ReleaseSession(session);
             }
             finally
             {
@@ -102,7 +102,7 @@ namespace App
 
         #region Private Methods
 
-        private static byte[] GetBytesForedFilenameToTranscode(byte[] bytes)
+        private static byte[] GetZeroTerminatedBytes(byte[] bytes)
         {
             // the native side reads the name as a zero-terminated UTF-8 string
             var result = new byte[bytes.Length + 1];
