@@ -28,7 +28,7 @@ namespace App.Tests
             }
         }
 
-        // issue 15: H.264 in yuv420p takes even sizes only; an odd-sized picture is scaled to the nearest even size.
+        // H.264 in yuv420p takes even sizes only; an odd-sized picture is scaled to the nearest even size.
         [Fact]
         public void OddSizedVideoConvertsToH264()
         {

@@ -9,7 +9,7 @@ using Xunit;
 namespace App.Tests
 {
     /// <summary>
-    /// The main program's start: first start runs, a later one hands its arguments over (issue 8).
+    /// The main program's start: first start runs, a later one hands its arguments over.
     /// </summary>
     public class SingleInstanceTests
     {

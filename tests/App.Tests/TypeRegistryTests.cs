@@ -3,7 +3,7 @@ using Xunit;
 namespace App.Tests
 {
     /// <summary>
-    /// The registry through which the program's view models get their services (issue 8).
+    /// The registry through which the program's view models get their services.
     /// </summary>
     public class TypeRegistryTests
     {
@@ -32,7 +32,7 @@ namespace App.Tests
 
         public sealed class Store { }
 
-        // issue 19: a type registered under itself was resolved through its own registration without end
+        // a type registered under itself was resolved through its own registration without end
         [Fact]
         public void TypeRegisteredUnderItselfIsCreated()
         {

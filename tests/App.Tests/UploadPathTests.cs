@@ -7,7 +7,7 @@ using Xunit;
 
 namespace App.Tests
 {
-    // issue 6: the upload path's rules up to the device: folder -> supported files -> queue items -> counts.
+    // the upload path's rules up to the device: folder -> supported files -> queue items -> counts.
     public class UploadPathTests : IDisposable
     {
         private readonly DirectoryInfo root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "i6-" + Guid.NewGuid().ToString("N")));
