@@ -41,7 +41,7 @@ namespace App.Data {
         /// <param name="transMusicDB">The optional DbTransaction to the database.</param>
         /// <returns>A Dictionary of entries mapped to their names.</returns>
         internal static Dictionary<string, NameEntry> LoadByName(
-            SqliteDatabase2 pDb, DbConnection cnnMusicDB, DbTransaction transMusicDB = null) {
+            SqliteDatabase pDb, DbConnection cnnMusicDB, DbTransaction transMusicDB = null) {
             // Store the return value.
             Dictionary<string, NameEntry> retValue =
                 new Dictionary<string, NameEntry>();
@@ -115,7 +115,7 @@ namespace App.Data {
         /// <param name="transMusicDB">The optional DbTransaction to the database.</param>
         /// <returns>A Dictionary of entries mapped to their ids.</returns>
         internal static Dictionary<long, IdEntry> LoadById(
-            SqliteDatabase2 pDb, DbConnection cnnMusicDB, DbTransaction transMusicDB = null) {
+            SqliteDatabase pDb, DbConnection cnnMusicDB, DbTransaction transMusicDB = null) {
             // Store the return value.
             Dictionary<long, IdEntry> retValue =
                 new Dictionary<long, IdEntry>();

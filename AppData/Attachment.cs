@@ -69,7 +69,7 @@ namespace App.Data
         /// the command is released here; the connection and transaction are never closed, so they
         /// stay with the caller.
         /// </summary>
-        internal static Dictionary<long, Attachment> LoadAll(SqliteDatabase2 database, DbConnection connection, DbTransaction transaction = null)
+        internal static Dictionary<long, Attachment> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
         {
             var dictionary = new Dictionary<long, Attachment>();
             var command = database.CreateCommand(StringTable.Get(10454), connection, transaction);

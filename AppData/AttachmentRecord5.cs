@@ -46,7 +46,7 @@ namespace App.Data
 		/* Selects - Shared Methods */
 
 
-		internal static Dictionary<Int64, AttachmentRecord5> LoadAll(SqliteDatabase2 database, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<Int64, AttachmentRecord5> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
 		{
 			// Reads all of ArtworkStore into a map keyed by artworkstoreid. A repeated id replaces
 			// the earlier entry, and an empty table gives an empty map.

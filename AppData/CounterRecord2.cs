@@ -65,7 +65,7 @@ namespace App.Data
 		/* Selects - Shared Methods */
 
 
-		internal static Dictionary<Int64, CounterRecord2> LoadAll(SqliteDatabase2 database, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<Int64, CounterRecord2> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
 		{
 			// The map is keyed by row order, not by playlistid (Alpha): a playlist links many
 			// tracks, and every row of the link table is kept.

@@ -29,10 +29,10 @@ namespace App.Data
 		/// <summary>
 		/// Return a new <see cref="Dictionary&lt;System.Int64,BinaryRecord&gt;"/> by reading a set of <see cref="BinaryRecord"/> items using the database connection and the command created by the <paramref name="generator"/> param.
 		/// </summary>
-		/// <param name="generator">Instance of <see cref="SqliteDatabase2"/> that creates the command.</param>
+		/// <param name="generator">Instance of <see cref="SqliteDatabase"/> that creates the command.</param>
 		/// <param name="connection">Database connection to use.</param>
 		/// <param name="transaction">Optional database transaction that this operation is a part of.</param>
-		internal static Dictionary<long, BinaryRecord> Load(SqliteDatabase2 generator, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<long, BinaryRecord> Load(SqliteDatabase generator, DbConnection connection, DbTransaction transaction = null)
 		{
 			// The result is keyed by Key. It is empty when the query returns no rows.
 			var result = new Dictionary<long, BinaryRecord>();
@@ -112,10 +112,10 @@ namespace App.Data
 		/// <summary>
 		/// Return a new <see cref="Dictionary&lt;System.Int64,ItemRecord2&gt;"/> by reading a set of <see cref="ItemRecord2"/> items using the database connection and the command created by the <paramref name="generator"/> param.
 		/// </summary>
-		/// <param name="generator">Instance of <see cref="SqliteDatabase2"/> that creates the command.</param>
+		/// <param name="generator">Instance of <see cref="SqliteDatabase"/> that creates the command.</param>
 		/// <param name="connection">Database connection to use.</param>
 		/// <param name="transaction">Optional database transaction that this operation is a part of.</param>
-		internal static Dictionary<long, ItemRecord2> Load(SqliteDatabase2 generator, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<long, ItemRecord2> Load(SqliteDatabase generator, DbConnection connection, DbTransaction transaction = null)
 		{
 			var result = new Dictionary<long, ItemRecord2>();
 			using (var command = generator.CreateCommand(StringTable.Get(12689), connection, transaction))
@@ -179,10 +179,10 @@ namespace App.Data
 		/// <summary>
 		/// Return a new <see cref="Dictionary&lt;System.Int64,AttachmentRecord4&gt;"/> by reading a set of <see cref="AttachmentRecord4"/> items using the database connection and the command created by the <paramref name="generator"/> param.
 		/// </summary>
-		/// <param name="generator">Instance of <see cref="SqliteDatabase2"/> that creates the command.</param>
+		/// <param name="generator">Instance of <see cref="SqliteDatabase"/> that creates the command.</param>
 		/// <param name="connection">Database connection to use.</param>
 		/// <param name="transaction">Optional database transaction that this operation is a part of.</param>
-		internal static Dictionary<long, AttachmentRecord4> Load(SqliteDatabase2 generator, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<long, AttachmentRecord4> Load(SqliteDatabase generator, DbConnection connection, DbTransaction transaction = null)
 		{
 			var result = new Dictionary<long, AttachmentRecord4>();
 			using (var command = generator.CreateCommand(StringTable.Get(12739), connection, transaction))
@@ -233,10 +233,10 @@ namespace App.Data
 		/// <summary>
 		/// Return a new <see cref="Dictionary&lt;System.Int64,NameRecord&gt;"/> by reading a set of <see cref="NameRecord"/> items using the database connection and the command created by the <paramref name="generator"/> param.
 		/// </summary>
-		/// <param name="generator">Instance of <see cref="SqliteDatabase2"/> that creates the command.</param>
+		/// <param name="generator">Instance of <see cref="SqliteDatabase"/> that creates the command.</param>
 		/// <param name="connection">Database connection to use.</param>
 		/// <param name="transaction">Optional database transaction that this operation is a part of.</param>
-		internal static Dictionary<long, NameRecord> Load(SqliteDatabase2 generator, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<long, NameRecord> Load(SqliteDatabase generator, DbConnection connection, DbTransaction transaction = null)
 		{
 			var result = new Dictionary<long, NameRecord>();
 			using (var command = generator.CreateCommand(StringTable.Get(12852), connection, transaction))
@@ -301,10 +301,10 @@ namespace App.Data
 		/// <summary>
 		/// Return a new <see cref="List&lt;OptionalRecord&gt;"/> by reading a set of <see cref="OptionalRecord"/> items using the database connection and the command created by the <paramref name="generator"/> param.
 		/// </summary>
-		/// <param name="generator">Instance of <see cref="SqliteDatabase2"/> that creates the command.</param>
+		/// <param name="generator">Instance of <see cref="SqliteDatabase"/> that creates the command.</param>
 		/// <param name="connection">Database connection to use.</param>
 		/// <param name="transaction">Optional database transaction that this operation is a part of.</param>
-		internal static List<OptionalRecord> Load(SqliteDatabase2 generator, DbConnection connection, DbTransaction transaction = null)
+		internal static List<OptionalRecord> Load(SqliteDatabase generator, DbConnection connection, DbTransaction transaction = null)
 		{
 			var result = new List<OptionalRecord>();
 			using (var command = generator.CreateCommand(StringTable.Get(12916), connection, transaction))
@@ -371,10 +371,10 @@ namespace App.Data
 		/// <summary>
 		/// Return a new <see cref="List&lt;CounterRecord&gt;"/> by reading a set of <see cref="CounterRecord"/> items using the database connection and the command created by the <paramref name="generator"/> param.
 		/// </summary>
-		/// <param name="generator">Instance of <see cref="SqliteDatabase2"/> that creates the command.</param>
+		/// <param name="generator">Instance of <see cref="SqliteDatabase"/> that creates the command.</param>
 		/// <param name="connection">Database connection to use.</param>
 		/// <param name="transaction">Optional database transaction that this operation is a part of.</param>
-		internal static List<CounterRecord> Load(SqliteDatabase2 generator, DbConnection connection, DbTransaction transaction = null)
+		internal static List<CounterRecord> Load(SqliteDatabase generator, DbConnection connection, DbTransaction transaction = null)
 		{
 			var result = new List<CounterRecord>();
 			using (var command = generator.CreateCommand(StringTable.Get(13033), connection, transaction))
@@ -472,10 +472,10 @@ namespace App.Data
 		/// <summary>
 		/// Return a new <see cref="List&lt;ConfigRecord&gt;"/> by reading a set of <see cref="ConfigRecord"/> items using the database connection and the command created by the <paramref name="generator"/> param.
 		/// </summary>
-		/// <param name="generator">Instance of <see cref="SqliteDatabase2"/> that creates the command.</param>
+		/// <param name="generator">Instance of <see cref="SqliteDatabase"/> that creates the command.</param>
 		/// <param name="connection">Database connection to use.</param>
 		/// <param name="transaction">Optional database transaction that this operation is a part of.</param>
-		internal static List<ConfigRecord> Load(SqliteDatabase2 generator, DbConnection connection, DbTransaction transaction = null)
+		internal static List<ConfigRecord> Load(SqliteDatabase generator, DbConnection connection, DbTransaction transaction = null)
 		{
 			var result = new List<ConfigRecord>();
 			using (var command = generator.CreateCommand(StringTable.Get(13111), connection, transaction))

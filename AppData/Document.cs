@@ -61,7 +61,7 @@ namespace App.Data
         /// row read, and no rows gives an empty dictionary. The command is disposed even when
         /// reading throws.
         /// </summary>
-        internal static Dictionary<long, Document> LoadAll(SqliteDatabase2 database, DbConnection connection, DbTransaction transaction = null)
+        internal static Dictionary<long, Document> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
         {
             var dictionary = new Dictionary<long, Document>();
             var command = database.CreateCommand(StringTable.Get(9824), connection, transaction);

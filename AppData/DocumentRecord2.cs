@@ -77,7 +77,7 @@ namespace App.Data
 		/// Returns every document row keyed by id. An empty table gives an empty dictionary, never
 		/// null. The transaction may be null to read outside one.
 		/// </summary>
-		internal static Dictionary<long, DocumentRecord2> LoadDocuments(SqliteDatabase2 database, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<long, DocumentRecord2> LoadDocuments(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
 		{
 			Dictionary<long, DocumentRecord2> result = new Dictionary<long, DocumentRecord2>();
 			using (DbCommand command = database.CreateCommand(StringTable.Get(10568), connection, transaction))

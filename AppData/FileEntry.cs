@@ -87,7 +87,7 @@ namespace App.Data
         /// Follows the same rules as Document.LoadAll: one entry per Id, later duplicates overwrite
         /// earlier ones, and the command is disposed in finally.
         /// </summary>
-        internal static Dictionary<long, FileEntry> LoadAll(SqliteDatabase2 database, DbConnection connection, DbTransaction transaction = null)
+        internal static Dictionary<long, FileEntry> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
         {
             var dictionary = new Dictionary<long, FileEntry>();
             var command = database.CreateCommand(StringTable.Get(9978), connection, transaction);

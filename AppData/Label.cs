@@ -29,7 +29,7 @@ namespace App.Data
         /// Loads labels keyed by Id. An empty result gives an empty dictionary, and a repeated Id
         /// overwrites the earlier entry. The command is disposed in finally.
         /// </summary>
-        internal static Dictionary<long, Label> LoadAll(SqliteDatabase2 database, DbConnection connection, DbTransaction transaction = null)
+        internal static Dictionary<long, Label> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
         {
             var dictionary = new Dictionary<long, Label>();
             var command = database.CreateCommand(StringTable.Get(10357), connection, transaction);

@@ -112,7 +112,7 @@ namespace App.Data
 		/// Returns every layout row keyed by id, or an empty dictionary when there are none. A
 		/// repeated id keeps the last row read.
 		/// </summary>
-		internal static Dictionary<long, LayoutRecord> LoadLayouts(SqliteDatabase2 database, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<long, LayoutRecord> LoadLayouts(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
 		{
 			Dictionary<long, LayoutRecord> result = new Dictionary<long, LayoutRecord>();
 			using (DbCommand command = database.CreateCommand(StringTable.Get(10890), connection, transaction))

@@ -8,7 +8,7 @@ namespace App.Data
 {
 	internal sealed class LibraryDatabase : ILibrary
 	{
-		private SqliteDatabase2 database;
+		private SqliteDatabase database;
 
 		private DocumentRecord2 root = null;
 
@@ -34,7 +34,7 @@ namespace App.Data
 
 		private Dictionary<long, CounterRecord2> counters = new Dictionary<long, CounterRecord2>();
 
-		private LibraryDatabase(SqliteDatabase2 database)
+		private LibraryDatabase(SqliteDatabase database)
 		{
 			this.database = database;
 		}
@@ -44,7 +44,7 @@ namespace App.Data
 			// A null path returns null without touching the database.
 			if (path != null)
 			{
-				LibraryDatabase libraryDatabase = new LibraryDatabase(new SqliteDatabase2(path));
+				LibraryDatabase libraryDatabase = new LibraryDatabase(new SqliteDatabase(path));
 				if (!libraryDatabase.Read())
 				{
 					libraryDatabase = null;

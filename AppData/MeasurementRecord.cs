@@ -133,7 +133,7 @@ namespace App.Data
 		/* Selects - Shared Methods */
 
 
-		internal static Dictionary<Int64, MeasurementRecord> LoadAll(SqliteDatabase2 database, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<Int64, MeasurementRecord> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
 		{
 			// Reads every row of Track into a map keyed by songid. An empty table gives an empty
 			// map. The indexer is used rather than Add, so a later row with a songid already seen

@@ -222,7 +222,7 @@ namespace App.Data
         /// Reads every row of the track query into a new dictionary keyed by persistent id. An
         /// empty result gives an empty dictionary.
         /// </summary>
-        internal static Dictionary<long, MediaItem> LoadAll(SqliteDatabase2 database, DbConnection connection, DbTransaction transaction = null)
+        internal static Dictionary<long, MediaItem> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
         {
             Dictionary<long, MediaItem> items = new Dictionary<long, MediaItem>();
 

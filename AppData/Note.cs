@@ -38,7 +38,7 @@ namespace App.Data
         /// Loads all notes keyed by Id. With duplicate Ids the last row read wins. The command is
         /// disposed even when reading fails.
         /// </summary>
-        internal static Dictionary<long, Note> LoadAll(SqliteDatabase2 database, DbConnection connection, DbTransaction transaction = null)
+        internal static Dictionary<long, Note> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
         {
             var dictionary = new Dictionary<long, Note>();
             var command = database.CreateCommand(StringTable.Get(10269), connection, transaction);

@@ -25,7 +25,7 @@ namespace App.Data
 		/// Returns every section row keyed by id, or an empty dictionary when there are none. A
 		/// repeated id keeps the last row read.
 		/// </summary>
-		internal static Dictionary<long, SectionRecord> LoadSections(SqliteDatabase2 database, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<long, SectionRecord> LoadSections(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
 		{
 			Dictionary<long, SectionRecord> result = new Dictionary<long, SectionRecord>();
 			using (DbCommand command = database.CreateCommand(StringTable.Get(10801), connection, transaction))

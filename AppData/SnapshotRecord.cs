@@ -69,7 +69,7 @@ namespace App.Data
 		/* Selects - Shared Methods */
 
 
-		internal static Dictionary<Int64, SnapshotRecord> LoadAll(SqliteDatabase2 database, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<Int64, SnapshotRecord> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
 		{
 			// Reads all of ZArtwork into a map keyed by z_pid. A repeated z_pid replaces the
 			// earlier entry, and an empty table gives an empty map.

@@ -3,11 +3,11 @@ namespace App.Data
     using System.Data.Common;
     using System.Data.SQLite;
 
-    internal sealed class SqliteDatabase2
+    internal sealed class SqliteDatabase
     {
         private string databasePath;
 
-        internal SqliteDatabase2(string databasePath)
+        internal SqliteDatabase(string databasePath)
         {
             this.databasePath = databasePath;
         }
