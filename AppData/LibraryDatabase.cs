@@ -32,7 +32,7 @@ namespace App.Data
 
 		private List<ConfigRecord> configs = new List<ConfigRecord>();
 
-		private Dictionary<long, CounterRecord2> counters = new Dictionary<long, CounterRecord2>();
+		private Dictionary<long, PlaylistTrackRecord> playlistTracks = new Dictionary<long, PlaylistTrackRecord>();
 
 		private LibraryDatabase(SqliteDatabase database)
 		{
@@ -84,7 +84,7 @@ namespace App.Data
 					this.attachments = Attachment.LoadAll(this.database, dbConnection, dbTransaction);
 					this.catalogItems = CatalogItem.LoadDictionary(this.database, dbConnection, dbTransaction);
 					this.configs = ConfigRecord.Load(this.database, dbConnection, dbTransaction);
-					this.counters = CounterRecord2.LoadAll(this.database, dbConnection, dbTransaction);
+					this.playlistTracks = PlaylistTrackRecord.LoadAll(this.database, dbConnection, dbTransaction);
 					dbTransaction.Commit();
 					result = true;
 				}
@@ -129,10 +129,10 @@ namespace App.Data
 
 		bool ILibrary.IsTrackMarked(long trackId)
 		{
-			List<CounterRecord2> list = new List<CounterRecord2>(this.counters.Values);
-			// This scans every counter on each call. A track counts as marked when some counter
-			// has Beta equal to the id and a nonzero Gamma.
-			return list.FindIndex((CounterRecord2 counter) => counter.Beta == trackId && counter.Gamma != 0L) >= 0;
+			List<PlaylistTrackRecord> list = new List<PlaylistTrackRecord>(this.playlistTracks.Values);
+			// This scans every playlist entry on each call. A track counts as marked when some entry
+			// has TrackId equal to the id and a nonzero SortOrder.
+			return list.FindIndex((PlaylistTrackRecord playlistTrack) => playlistTrack.TrackId == trackId && playlistTrack.SortOrder != 0L) >= 0;
 		}
 
 		long ILibrary.RootId

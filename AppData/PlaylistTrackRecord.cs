@@ -8,7 +8,7 @@ namespace App.Data
 	
 	// Implementation of the Database Table
 	
-	sealed class CounterRecord2
+	sealed class PlaylistTrackRecord
 	{
 		
 		
@@ -17,39 +17,35 @@ namespace App.Data
 		#endregion
 		
 		#region Object Public Properties
-		/// <summary>
-		/// Alpha holds playlistid, Beta trackid, Gamma playlistsortorder and Delta
-		/// playlistupdatecounter, as the field comments below record.
-		/// </summary>
-		internal long Alpha
+		internal long PlaylistId
 		{
 			get
 			{
-				return this.alpha;
+				return this.playlistId;
 			}
 		}
 		
-		internal long Beta
+		internal long TrackId
 		{
 			get
 			{
-				return this.beta;
+				return this.trackId;
 			}
 		}
 		
-		internal long Gamma
+		internal long SortOrder
 		{
 			get
 			{
-				return this.gamma;
+				return this.sortOrder;
 			}
 		}
 		
-		internal long Delta
+		internal long UpdateCounter
 		{
 			get
 			{
-				return this.delta;
+				return this.updateCounter;
 			}
 		}
 		#endregion
@@ -65,11 +61,11 @@ namespace App.Data
 		/* Selects - Shared Methods */
 
 
-		internal static Dictionary<Int64, CounterRecord2> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<Int64, PlaylistTrackRecord> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
 		{
-			// The map is keyed by row order, not by playlistid (Alpha): a playlist links many
+			// The map is keyed by row order, not by playlistid: a playlist links many
 			// tracks, and every row of the link table is kept.
-			Dictionary<Int64, CounterRecord2> result = new Dictionary<Int64, CounterRecord2>();
+			Dictionary<Int64, PlaylistTrackRecord> result = new Dictionary<Int64, PlaylistTrackRecord>();
 			#region Command Setup
 			DbCommand command =database.CreateCommand(@"SELECT * FROM PlaylistTrack;", connection, transaction);
 			#endregion Command Setup
@@ -79,34 +75,34 @@ namespace App.Data
 				
 				#region Read Results
 				using DbDataReader reader = command.ExecuteReader();
-				int alphaOrdinal = reader.GetOrdinal("playlistid");
-				int betaOrdinal = reader.GetOrdinal("trackid");
-				int gammaOrdinal = reader.GetOrdinal("playlistsortorder");
-				int deltaOrdinal = reader.GetOrdinal("playlistupdatecounter");
+				int playlistIdOrdinal = reader.GetOrdinal("playlistid");
+				int trackIdOrdinal = reader.GetOrdinal("trackid");
+				int sortOrderOrdinal = reader.GetOrdinal("playlistsortorder");
+				int updateCounterOrdinal = reader.GetOrdinal("playlistupdatecounter");
 				while (reader.Read())
 				{
-					CounterRecord2 record = new CounterRecord2();
+					PlaylistTrackRecord record = new PlaylistTrackRecord();
 					
 					// All four columns are cast directly with no NULL check. A NULL or non-integer
 					// value in any of them throws InvalidCastException and ends the load.
-					if (alphaOrdinal >= 0)
+					if (playlistIdOrdinal >= 0)
 					{
-						record.alpha = (Int64) reader.GetValue(alphaOrdinal);
+						record.playlistId = (Int64) reader.GetValue(playlistIdOrdinal);
 					}	
 					
-					if (betaOrdinal >= 0)
+					if (trackIdOrdinal >= 0)
 					{
-						record.beta = (Int64) reader.GetValue(betaOrdinal);
+						record.trackId = (Int64) reader.GetValue(trackIdOrdinal);
 					}	
 					
-					if (gammaOrdinal >= 0)
+					if (sortOrderOrdinal >= 0)
 					{
-						record.gamma = (Int64) reader.GetValue(gammaOrdinal);
+						record.sortOrder = (Int64) reader.GetValue(sortOrderOrdinal);
 					}	
 					
-					if (deltaOrdinal >= 0)
+					if (updateCounterOrdinal >= 0)
 					{
-						record.delta = (Int64) reader.GetValue(deltaOrdinal);
+						record.updateCounter = (Int64) reader.GetValue(updateCounterOrdinal);
 					}	
 					result[result.Count] = record;
 				}
@@ -131,25 +127,25 @@ namespace App.Data
 		/// Database Field Name: playlistid
 		/// </summary>
 		/// <!--<FN N="T:playlistid"/>-->
-		private Int64 alpha;
+		private Int64 playlistId;
 
 		/// <summary>
 		/// Database Field Name: trackid
 		/// </summary>
 		/// <!--<FN N="T:trackid"/>-->
-		private Int64 beta;
+		private Int64 trackId;
 
 		/// <summary>
 		/// Database Field Name: playlistsortorder
 		/// </summary>
 		/// <!--<FN N="T:playlistsortorder"/>-->
-		private Int64 gamma;
+		private Int64 sortOrder;
 
 		/// <summary>
 		/// Database Field Name: playlistupdatecounter
 		/// </summary>
 		/// <!--<FN N="T:playlistupdatecounter"/>-->
-		private Int64 delta;
+		private Int64 updateCounter;
 		#endregion Table
 	}
 }
