@@ -8,7 +8,7 @@ namespace App.Data
 	
 	// Implementation of the Database Table
 	
-	sealed class NameRecord2
+	sealed class PlaylistRecord
 	{
 		
 
@@ -46,11 +46,11 @@ namespace App.Data
 		/* Selects - Shared Methods */
 
 
-		internal static Dictionary<Int64, NameRecord2> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<Int64, PlaylistRecord> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
 		{
 			// Reads all of Playlist into a map keyed by playlistid. A repeated id replaces the
 			// earlier entry, and an empty table gives an empty map.
-			Dictionary<Int64, NameRecord2> result = new Dictionary<Int64, NameRecord2>();
+			Dictionary<Int64, PlaylistRecord> result = new Dictionary<Int64, PlaylistRecord>();
 			#region Command Setup
 			DbCommand command =database.CreateCommand(@"SELECT * FROM Playlist;", connection, transaction);
 			#endregion Command Setup
@@ -64,7 +64,7 @@ namespace App.Data
 				int titleOrdinal = reader.GetOrdinal("name");
 				while (reader.Read())
 				{
-					NameRecord2 record = new NameRecord2();
+					PlaylistRecord record = new PlaylistRecord();
 					
 					if (recordIdOrdinal >= 0)
 					{
