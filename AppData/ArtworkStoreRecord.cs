@@ -8,7 +8,7 @@ namespace App.Data
 	
 	// Implementation of the Database Table
 	
-	sealed class AttachmentRecord5
+	sealed class ArtworkStoreRecord
 	{
 		
 
@@ -26,11 +26,11 @@ namespace App.Data
 			}
 		}
 		
-		internal byte[] Payload
+		internal byte[] ImageData
 		{
 			get
 			{
-				return this.payload;
+				return this.imageData;
 			}
 		}
 		#endregion
@@ -46,11 +46,11 @@ namespace App.Data
 		/* Selects - Shared Methods */
 
 
-		internal static Dictionary<Int64, AttachmentRecord5> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<Int64, ArtworkStoreRecord> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
 		{
 			// Reads all of ArtworkStore into a map keyed by artworkstoreid. A repeated id replaces
 			// the earlier entry, and an empty table gives an empty map.
-			Dictionary<Int64, AttachmentRecord5> result = new Dictionary<Int64, AttachmentRecord5>();
+			Dictionary<Int64, ArtworkStoreRecord> result = new Dictionary<Int64, ArtworkStoreRecord>();
 			#region Command Setup
 			DbCommand command =database.CreateCommand(@"SELECT * FROM ArtworkStore;", connection, transaction);
 			#endregion Command Setup
@@ -62,10 +62,10 @@ namespace App.Data
 				DbDataReader reader;
 				reader = command.ExecuteReader();
 				int recordIdOrdinal = reader.GetOrdinal("artworkstoreid");
-				int payloadOrdinal = reader.GetOrdinal("imagedata");
+				int imageDataOrdinal = reader.GetOrdinal("imagedata");
 				while (reader.Read())
 				{
-					AttachmentRecord5 record = new AttachmentRecord5();
+					ArtworkStoreRecord record = new ArtworkStoreRecord();
 					
 					if (recordIdOrdinal >= 0)
 					{
@@ -74,11 +74,11 @@ namespace App.Data
 						record.recordId = (Int64) reader.GetValue(recordIdOrdinal);
 					}	
 					
-					if (payloadOrdinal >= 0)
+					if (imageDataOrdinal >= 0)
 					{
 						// imagedata stays null both for NULL and for any value GetValue does not
 						// return as a byte array.
-						record.payload = (reader.IsDBNull(payloadOrdinal) ? (byte[]) null : reader.GetValue(payloadOrdinal) as byte[]);
+						record.imageData = (reader.IsDBNull(imageDataOrdinal) ? (byte[]) null : reader.GetValue(imageDataOrdinal) as byte[]);
 					}	
 					result[record.recordId] = record;
 				}
@@ -109,7 +109,7 @@ namespace App.Data
 		/// Database Field Name: imagedata
 		/// </summary>
 		/// <!--<FN N="T:imagedata"/>-->
-		private byte[] payload;
+		private byte[] imageData;
 		#endregion Table
 	}
 }
