@@ -8,7 +8,7 @@ namespace App.Data
 	
 	// Implementation of the Database Table
 	
-	sealed class MeasurementRecord
+	sealed class TrackTableRecord
 	{
 		
 		
@@ -25,99 +25,99 @@ namespace App.Data
 			}
 		}
 		
-		internal long? Minimum
+		internal long? TrackNumber
 		{
 			get
 			{
-				return this.minimum;
+				return this.trackNumber;
 			}
 		}
 		
-		internal long? Maximum
+		internal long? VolumeNumber
 		{
 			get
 			{
-				return this.maximum;
+				return this.volumeNumber;
 			}
 		}
 		
-		internal long? Average
+		internal long? Duration
 		{
 			get
 			{
-				return this.average;
+				return this.duration;
 			}
 		}
 		
-		internal long? Spread
+		internal long? StartTime
 		{
 			get
 			{
-				return this.spread;
+				return this.startTime;
 			}
 		}
 		
-		internal long? Median
+		internal long? EndTime
 		{
 			get
 			{
-				return this.median;
+				return this.endTime;
 			}
 		}
 		
-		internal long? Peak
+		internal long? PlayCount
 		{
 			get
 			{
-				return this.peak;
+				return this.playCount;
 			}
 		}
 		
-		internal long? Trough
+		internal long? Rating
 		{
 			get
 			{
-				return this.trough;
+				return this.rating;
 			}
 		}
 		
-		internal double? Ratio
+		internal double? RelativeVolumeAdjustment
 		{
 			get
 			{
-				return this.ratio;
+				return this.relativeVolumeAdjustment;
 			}
 		}
 		
-		internal long? Samples
+		internal long? LastPlaybackTime
 		{
 			get
 			{
-				return this.samples;
+				return this.lastPlaybackTime;
 			}
 		}
 		
-		internal long? Offset
+		internal long? TotalBytes
 		{
 			get
 			{
-				return this.offset;
+				return this.totalBytes;
 			}
 		}
 		
-		internal long Revision
+		internal long TrackId
 		{
 			get
 			{
-				return this.revision;
+				return this.trackId;
 			}
 		}
 		
-		internal string Label
+		internal string TransportPropertiesData
 		{
 			get
 			{
-				return this.label;
+				return this.transportPropertiesData;
 			}
 		}
 		#endregion
@@ -133,12 +133,12 @@ namespace App.Data
 		/* Selects - Shared Methods */
 
 
-		internal static Dictionary<Int64, MeasurementRecord> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<Int64, TrackTableRecord> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
 		{
 			// Reads every row of Track into a map keyed by songid. An empty table gives an empty
 			// map. The indexer is used rather than Add, so a later row with a songid already seen
 			// replaces the earlier entry instead of throwing.
-			Dictionary<Int64, MeasurementRecord> result = new Dictionary<Int64, MeasurementRecord>();
+			Dictionary<Int64, TrackTableRecord> result = new Dictionary<Int64, TrackTableRecord>();
 			#region Command Setup
 			// The transaction may be omitted and is then passed to CreateCommand as null.
 			DbCommand command =database.CreateCommand(@"SELECT * FROM Track;", connection, transaction);
@@ -153,26 +153,25 @@ namespace App.Data
 				#region Read Results
 				using DbDataReader reader = command.ExecuteReader();
 				// Columns are looked up by name once before the loop, so their order in the table
-				// does not matter. Property names do not follow column names; the comment on each
-				// field below gives its column.
+				// does not matter.
 				int recordIdOrdinal = reader.GetOrdinal("songid");
-				int minimumOrdinal = reader.GetOrdinal("tracknumber");
-				int maximumOrdinal = reader.GetOrdinal("volumenumber");
-				int averageOrdinal = reader.GetOrdinal("duration");
-				int spreadOrdinal = reader.GetOrdinal("starttime");
-				int medianOrdinal = reader.GetOrdinal("endtime");
-				int peakOrdinal = reader.GetOrdinal("playcount");
-				int troughOrdinal = reader.GetOrdinal("rating");
-				int ratioOrdinal = reader.GetOrdinal("relativevolumeadjustment");
-				int samplesOrdinal = reader.GetOrdinal("lastplaybacktime");
-				int offsetOrdinal = reader.GetOrdinal("totalbytes");
+				int trackNumberOrdinal = reader.GetOrdinal("tracknumber");
+				int volumeNumberOrdinal = reader.GetOrdinal("volumenumber");
+				int durationOrdinal = reader.GetOrdinal("duration");
+				int startTimeOrdinal = reader.GetOrdinal("starttime");
+				int endTimeOrdinal = reader.GetOrdinal("endtime");
+				int playCountOrdinal = reader.GetOrdinal("playcount");
+				int ratingOrdinal = reader.GetOrdinal("rating");
+				int relativeVolumeAdjustmentOrdinal = reader.GetOrdinal("relativevolumeadjustment");
+				int lastPlaybackTimeOrdinal = reader.GetOrdinal("lastplaybacktime");
+				int totalBytesOrdinal = reader.GetOrdinal("totalbytes");
 				
-				int revisionOrdinal = reader.GetOrdinal("trackid");
+				int trackIdOrdinal = reader.GetOrdinal("trackid");
 				
-				int labelOrdinal = reader.GetOrdinal("transportpropertiesdata");
+				int transportPropertiesDataOrdinal = reader.GetOrdinal("transportpropertiesdata");
 				while (reader.Read())
 				{
-					MeasurementRecord record = new MeasurementRecord();
+					TrackTableRecord record = new TrackTableRecord();
 					
 					if (recordIdOrdinal >= 0)
 					{
@@ -183,73 +182,73 @@ namespace App.Data
 					
 					
 					
-					if (minimumOrdinal >= 0)
+					if (trackNumberOrdinal >= 0)
 					{
 						// IsDBNull is checked first, so NULL becomes null. After that, "as" also
 						// gives null, not an exception, for any value that is not a boxed Int64.
-						record.minimum = (reader.IsDBNull(minimumOrdinal) ? (Int64?) null : reader.GetValue(minimumOrdinal) as Int64?);
+						record.trackNumber = (reader.IsDBNull(trackNumberOrdinal) ? (Int64?) null : reader.GetValue(trackNumberOrdinal) as Int64?);
 					}	
 					
-					if (maximumOrdinal >= 0)
+					if (volumeNumberOrdinal >= 0)
 					{
-						record.maximum = (reader.IsDBNull(maximumOrdinal) ? (Int64?) null : reader.GetValue(maximumOrdinal) as Int64?);
+						record.volumeNumber = (reader.IsDBNull(volumeNumberOrdinal) ? (Int64?) null : reader.GetValue(volumeNumberOrdinal) as Int64?);
 					}	
 					
-					if (averageOrdinal >= 0)
+					if (durationOrdinal >= 0)
 					{
-						record.average = (reader.IsDBNull(averageOrdinal) ? (Int64?) null : reader.GetValue(averageOrdinal) as Int64?);
+						record.duration = (reader.IsDBNull(durationOrdinal) ? (Int64?) null : reader.GetValue(durationOrdinal) as Int64?);
 					}	
 					
-					if (spreadOrdinal >= 0)
+					if (startTimeOrdinal >= 0)
 					{
-						record.spread = (reader.IsDBNull(spreadOrdinal) ? (Int64?) null : reader.GetValue(spreadOrdinal) as Int64?);
+						record.startTime = (reader.IsDBNull(startTimeOrdinal) ? (Int64?) null : reader.GetValue(startTimeOrdinal) as Int64?);
 					}	
 					
-					if (medianOrdinal >= 0)
+					if (endTimeOrdinal >= 0)
 					{
-						record.median = (reader.IsDBNull(medianOrdinal) ? (Int64?) null : reader.GetValue(medianOrdinal) as Int64?);
+						record.endTime = (reader.IsDBNull(endTimeOrdinal) ? (Int64?) null : reader.GetValue(endTimeOrdinal) as Int64?);
 					}	
 					
-					if (peakOrdinal >= 0)
+					if (playCountOrdinal >= 0)
 					{
-						record.peak = (reader.IsDBNull(peakOrdinal) ? (Int64?) null : reader.GetValue(peakOrdinal) as Int64?);
+						record.playCount = (reader.IsDBNull(playCountOrdinal) ? (Int64?) null : reader.GetValue(playCountOrdinal) as Int64?);
 					}	
 					
-					if (troughOrdinal >= 0)
+					if (ratingOrdinal >= 0)
 					{
-						record.trough = (reader.IsDBNull(troughOrdinal) ? (Int64?) null : reader.GetValue(troughOrdinal) as Int64?);
+						record.rating = (reader.IsDBNull(ratingOrdinal) ? (Int64?) null : reader.GetValue(ratingOrdinal) as Int64?);
 					}	
 					
-					if (ratioOrdinal >= 0)
+					if (relativeVolumeAdjustmentOrdinal >= 0)
 					{
 						// This follows the integer pattern. If GetValue returns anything other
 						// than a Double, such as a boxed Int64, the value becomes null here.
-						record.ratio = (reader.IsDBNull(ratioOrdinal) ? (double?) null : reader.GetValue(ratioOrdinal) as double?);
+						record.relativeVolumeAdjustment = (reader.IsDBNull(relativeVolumeAdjustmentOrdinal) ? (double?) null : reader.GetValue(relativeVolumeAdjustmentOrdinal) as double?);
 					}	
 					
-					if (samplesOrdinal >= 0)
+					if (lastPlaybackTimeOrdinal >= 0)
 					{
-						record.samples = (reader.IsDBNull(samplesOrdinal) ? (Int64?) null : reader.GetValue(samplesOrdinal) as Int64?);
+						record.lastPlaybackTime = (reader.IsDBNull(lastPlaybackTimeOrdinal) ? (Int64?) null : reader.GetValue(lastPlaybackTimeOrdinal) as Int64?);
 					}	
 					
-					if (offsetOrdinal >= 0)
+					if (totalBytesOrdinal >= 0)
 					{
-						record.offset = (reader.IsDBNull(offsetOrdinal) ? (Int64?) null : reader.GetValue(offsetOrdinal) as Int64?);
+						record.totalBytes = (reader.IsDBNull(totalBytesOrdinal) ? (Int64?) null : reader.GetValue(totalBytesOrdinal) as Int64?);
 					}	
 					
 					
-					if (revisionOrdinal >= 0)
+					if (trackIdOrdinal >= 0)
 					{
 						// trackid gets the same direct cast as songid, so a NULL here also aborts
 						// the load.
-						record.revision = (Int64) reader.GetValue(revisionOrdinal);
+						record.trackId = (Int64) reader.GetValue(trackIdOrdinal);
 					}	
 					
-					if (labelOrdinal >= 0)
+					if (transportPropertiesDataOrdinal >= 0)
 					{
 						// A value that GetValue does not return as a string becomes null through
 						// "as".
-						record.label = (reader.IsDBNull(labelOrdinal) ? (string) null : reader.GetValue(labelOrdinal) as string);
+						record.transportPropertiesData = (reader.IsDBNull(transportPropertiesDataOrdinal) ? (string) null : reader.GetValue(transportPropertiesDataOrdinal) as string);
 					}	
 					result[record.recordId] = record;
 				}
@@ -280,73 +279,73 @@ namespace App.Data
 		/// Database Field Name: tracknumber
 		/// </summary>
 		/// <!--<FN N="T:tracknumber"/>-->
-		private Int64? minimum = new Int64?( 0L );
+		private Int64? trackNumber = new Int64?( 0L );
 
 		/// <summary>
 		/// Database Field Name: volumenumber
 		/// </summary>
 		/// <!--<FN N="T:volumenumber"/>-->
-		private Int64? maximum = new Int64?( 0L );
+		private Int64? volumeNumber = new Int64?( 0L );
 
 		/// <summary>
 		/// Database Field Name: duration
 		/// </summary>
 		/// <!--<FN N="T:duration"/>-->
-		private Int64? average = new Int64?( 0L );
+		private Int64? duration = new Int64?( 0L );
 
 		/// <summary>
 		/// Database Field Name: starttime
 		/// </summary>
 		/// <!--<FN N="T:starttime"/>-->
-		private Int64? spread = new Int64?( 0L );
+		private Int64? startTime = new Int64?( 0L );
 
 		/// <summary>
 		/// Database Field Name: endtime
 		/// </summary>
 		/// <!--<FN N="T:endtime"/>-->
-		private Int64? median = new Int64?( 0L );
+		private Int64? endTime = new Int64?( 0L );
 
 		/// <summary>
 		/// Database Field Name: playcount
 		/// </summary>
 		/// <!--<FN N="T:playcount"/>-->
-		private Int64? peak = new Int64?( 0L );
+		private Int64? playCount = new Int64?( 0L );
 
 		/// <summary>
 		/// Database Field Name: rating
 		/// </summary>
 		/// <!--<FN N="T:rating"/>-->
-		private Int64? trough = new Int64?( 0L );
+		private Int64? rating = new Int64?( 0L );
 
 		/// <summary>
 		/// Database Field Name: relativevolumeadjustment
 		/// </summary>
 		/// <!--<FN N="T:relativevolumeadjustment"/>-->
-		private Double? ratio = default(Double?);
+		private Double? relativeVolumeAdjustment = default(Double?);
 
 		/// <summary>
 		/// Database Field Name: lastplaybacktime
 		/// </summary>
 		/// <!--<FN N="T:lastplaybacktime"/>-->
-		private Int64? samples = new Int64?( 0L );
+		private Int64? lastPlaybackTime = new Int64?( 0L );
 
 		/// <summary>
 		/// Database Field Name: totalbytes
 		/// </summary>
 		/// <!--<FN N="T:totalbytes"/>-->
-		private Int64? offset = new Int64?( 0L );
+		private Int64? totalBytes = new Int64?( 0L );
 
 		/// <summary>
 		/// Database Field Name: trackid
 		/// </summary>
 		/// <!--<FN N="T:trackid"/>-->
-		private long revision;
+		private long trackId;
 
 		/// <summary>
 		/// Database Field Name: transportpropertiesdata
 		/// </summary>
 		/// <!--<FN N="T:transportpropertiesdata"/>-->
-		private string label;
+		private string transportPropertiesData;
 		#endregion Table
 	}
 }
