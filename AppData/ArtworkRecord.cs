@@ -8,7 +8,7 @@ namespace App.Data
 	
 	// Implementation of the Database Table
 	
-	sealed class SnapshotRecord
+	sealed class ArtworkRecord
 	{
 		
 		
@@ -25,35 +25,35 @@ namespace App.Data
 			}
 		}
 		
-		internal long? LowerBound
+		internal long? ForWhat
 		{
 			get
 			{
-				return this.lowerBound;
+				return this.forWhat;
 			}
 		}
 		
-		internal long? UpperBound
+		internal long? Opt
 		{
 			get
 			{
-				return this.upperBound;
+				return this.opt;
 			}
 		}
 		
-		internal long? Threshold
+		internal long? ImageWidth
 		{
 			get
 			{
-				return this.threshold;
+				return this.imageWidth;
 			}
 		}
 		
-		internal byte[] Blob
+		internal byte[] ImageHeight
 		{
 			get
 			{
-				return this.blob;
+				return this.imageHeight;
 			}
 		}
 		#endregion
@@ -69,11 +69,11 @@ namespace App.Data
 		/* Selects - Shared Methods */
 
 
-		internal static Dictionary<Int64, SnapshotRecord> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
+		internal static Dictionary<Int64, ArtworkRecord> LoadAll(SqliteDatabase database, DbConnection connection, DbTransaction transaction = null)
 		{
 			// Reads all of ZArtwork into a map keyed by z_pid. A repeated z_pid replaces the
 			// earlier entry, and an empty table gives an empty map.
-			Dictionary<Int64, SnapshotRecord> result = new Dictionary<Int64, SnapshotRecord>();
+			Dictionary<Int64, ArtworkRecord> result = new Dictionary<Int64, ArtworkRecord>();
 			#region Command Setup
 			DbCommand command =database.CreateCommand(@"SELECT * FROM ZArtwork;", connection, transaction);
 			#endregion Command Setup
@@ -84,16 +84,14 @@ namespace App.Data
 				#region Read Results
 				DbDataReader reader;
 				reader = command.ExecuteReader();
-				// Property names do not follow the columns. LowerBound holds z_forwhat, UpperBound
-				// z_opt, Threshold artworkimagewidth and Blob artworkimageheight.
 				int recordIdOrdinal = reader.GetOrdinal("z_pid");
-				int lowerBoundOrdinal = reader.GetOrdinal("z_forwhat");
-				int upperBoundOrdinal = reader.GetOrdinal("z_opt");
-				int thresholdOrdinal = reader.GetOrdinal("artworkimagewidth");
-				int blobOrdinal = reader.GetOrdinal("artworkimageheight");
+				int forWhatOrdinal = reader.GetOrdinal("z_forwhat");
+				int optOrdinal = reader.GetOrdinal("z_opt");
+				int imageWidthOrdinal = reader.GetOrdinal("artworkimagewidth");
+				int imageHeightOrdinal = reader.GetOrdinal("artworkimageheight");
 				while (reader.Read())
 				{
-					SnapshotRecord record = new SnapshotRecord();
+					ArtworkRecord record = new ArtworkRecord();
 					
 					if (recordIdOrdinal >= 0)
 					{
@@ -102,28 +100,28 @@ namespace App.Data
 						record.recordId = (Int64) reader.GetValue(recordIdOrdinal);
 					}	
 					
-					if (lowerBoundOrdinal >= 0)
+					if (forWhatOrdinal >= 0)
 					{
 						// NULL gives null, and "as" also gives null rather than throwing for a
 						// value of any type other than Int64.
-						record.lowerBound = (reader.IsDBNull(lowerBoundOrdinal) ? (Int64?) null : reader.GetValue(lowerBoundOrdinal) as Int64?);
+						record.forWhat = (reader.IsDBNull(forWhatOrdinal) ? (Int64?) null : reader.GetValue(forWhatOrdinal) as Int64?);
 					}	
 					
-					if (upperBoundOrdinal >= 0)
+					if (optOrdinal >= 0)
 					{
-						record.upperBound = (reader.IsDBNull(upperBoundOrdinal) ? (Int64?) null : reader.GetValue(upperBoundOrdinal) as Int64?);
+						record.opt = (reader.IsDBNull(optOrdinal) ? (Int64?) null : reader.GetValue(optOrdinal) as Int64?);
 					}	
 					
-					if (thresholdOrdinal >= 0)
+					if (imageWidthOrdinal >= 0)
 					{
-						record.threshold = (reader.IsDBNull(thresholdOrdinal) ? (Int64?) null : reader.GetValue(thresholdOrdinal) as Int64?);
+						record.imageWidth = (reader.IsDBNull(imageWidthOrdinal) ? (Int64?) null : reader.GetValue(imageWidthOrdinal) as Int64?);
 					}	
 					
-					if (blobOrdinal >= 0)
+					if (imageHeightOrdinal >= 0)
 					{
-						// Blob is null both for NULL and for any value GetValue does not return as
+						// ImageHeight is null both for NULL and for any value GetValue does not return as
 						// a byte array.
-						record.blob = (reader.IsDBNull(blobOrdinal) ? (byte[]) null : reader.GetValue(blobOrdinal) as byte[]);
+						record.imageHeight = (reader.IsDBNull(imageHeightOrdinal) ? (byte[]) null : reader.GetValue(imageHeightOrdinal) as byte[]);
 					}	
 					result[record.recordId] = record;
 				}
@@ -154,25 +152,25 @@ namespace App.Data
 		/// Database Field Name: z_forwhat
 		/// </summary>
 		/// <!--<FN N="T:z_forwhat"/>-->
-		private Int64? lowerBound = default(Int64?);
+		private Int64? forWhat = default(Int64?);
 
 		/// <summary>
 		/// Database Field Name: z_opt
 		/// </summary>
 		/// <!--<FN N="T:z_opt"/>-->
-		private Int64? upperBound = default(Int64?);
+		private Int64? opt = default(Int64?);
 
 		/// <summary>
 		/// Database Field Name: artworkimagewidth
 		/// </summary>
 		/// <!--<FN N="T:artworkimagewidth"/>-->
-		private Int64? threshold = default(Int64?);
+		private Int64? imageWidth = default(Int64?);
 
 		/// <summary>
 		/// Database Field Name: artworkimageheight
 		/// </summary>
 		/// <!--<FN N="T:artworkimageheight"/>-->
-		private byte[] blob;
+		private byte[] imageHeight;
 		#endregion Table
 	}
 }
