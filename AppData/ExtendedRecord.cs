@@ -5,128 +5,128 @@ using System.Data.Common;
 namespace App.Data
 {
     /// <summary>
-    /// One row of the DataplanAM_AM_Playlist_Track table. Property names do not follow the column
-    /// names. LoadAll alone decides which column feeds each field, so change the mapping there.
-    /// Fields are set only while loading and are read-only afterwards.
+    /// One row of the DataplanAM_AM_Playlist_Track table. LoadAll alone decides which column feeds
+    /// each field, so change the mapping there. Fields are set only while loading and are
+    /// read-only afterwards.
     /// </summary>
     internal sealed class ExtendedRecord
     {
         #region Field Members
         private long id;
-        private System.Nullable<long> parentId = null;
-        private System.Nullable<long> ownerId = null;
-        private System.Nullable<long> groupId = null;
-        private System.Nullable<long> statusId = null;
-        private System.Nullable<long> versionId = null;
-        private System.Nullable<long> sourceId = null;
-        private System.Nullable<long> targetId = null;
-        private System.Nullable<long> createdBy = null;
-        private System.Nullable<long> updatedBy = null;
-        private System.Nullable<long> deletedBy = null;
-        private System.Nullable<long> archivedBy = null;
-        private System.Nullable<double> weight = null;
-        private System.Nullable<double> height = null;
-        private System.Nullable<double> price = null;
-        private string name;
-        private string code;
-        private string category;
-        private string remarks;
-        private byte[] payload;
-        private byte[] thumbnail;
-        private byte[] signature;
-        private byte[] content;
-        private byte[] checksum;
+        private System.Nullable<long> artworkPid = null;
+        private System.Nullable<long> assetFlavorId = null;
+        private System.Nullable<long> managementFlags = null;
+        private System.Nullable<long> locationKindId = null;
+        private System.Nullable<long> locationType = null;
+        private System.Nullable<long> pid = null;
+        private System.Nullable<long> playlistPersistentId = null;
+        private System.Nullable<long> hostPlaylistPersistentId = null;
+        private System.Nullable<long> childPersistentId = null;
+        private System.Nullable<long> trackId = null;
+        private System.Nullable<long> trackId2 = null;
+        private System.Nullable<double> hostTrackId = null;
+        private System.Nullable<double> hostTrackId2 = null;
+        private System.Nullable<double> persistentId = null;
+        private string title;
+        private string titleSortOrder;
+        private string allTitlesSortOrder;
+        private string albumTitle;
+        private byte[] artworkCacheId;
+        private byte[] preferredArtworkToken;
+        private byte[] preferredArtworkSourceType;
+        private byte[] hasArtwork;
+        private byte[] chapterData;
         #endregion
         #region Properties
         internal long Id { get { return id; } }
         internal
 #region Type Safe Property
-System.Nullable<long> ParentId
+System.Nullable<long> ArtworkPid
 #endregion
- { get { return parentId ; } }
+ { get { return artworkPid ; } }
         internal
 #region Type Safe Property
-System.Nullable<long> OwnerId
+System.Nullable<long> AssetFlavorId
 #endregion
- { get { return ownerId ; } }
+ { get { return assetFlavorId ; } }
         internal
 #region Type Safe Property
-System.Nullable<long> GroupId
+System.Nullable<long> ManagementFlags
 #endregion
- { get { return groupId ; } }
+ { get { return managementFlags ; } }
         internal
 #region Type Safe Property
-System.Nullable<long> StatusId
+System.Nullable<long> LocationKindId
 #endregion
- { get { return statusId ; } }
+ { get { return locationKindId ; } }
         internal
 #region Type Safe Property
-System.Nullable<long> VersionId
+System.Nullable<long> LocationType
 #endregion
- { get { return versionId ; } }
+ { get { return locationType ; } }
         internal
 #region Type Safe Property
-System.Nullable<long> SourceId
+System.Nullable<long> Pid
 #endregion
- { get { return sourceId ; } }
+ { get { return pid ; } }
         internal
 #region Type Safe Property
-System.Nullable<long> TargetId
+System.Nullable<long> PlaylistPersistentId
 #endregion
- { get { return targetId ; } }
+ { get { return playlistPersistentId ; } }
         internal
 #region Type Safe Property
-System.Nullable<long> CreatedBy
+System.Nullable<long> HostPlaylistPersistentId
 #endregion
- { get { return createdBy ; } }
+ { get { return hostPlaylistPersistentId ; } }
         internal
 #region Type Safe Property
-System.Nullable<long> UpdatedBy
+System.Nullable<long> ChildPersistentId
 #endregion
- { get { return updatedBy ; } }
+ { get { return childPersistentId ; } }
         internal
 #region Type Safe Property
-System.Nullable<long> DeletedBy
+System.Nullable<long> TrackId
 #endregion
- { get { return deletedBy ; } }
+ { get { return trackId ; } }
         internal
 #region Type Safe Property
-System.Nullable<long> ArchivedBy
+System.Nullable<long> TrackId2
 #endregion
- { get { return archivedBy ; } }
+ { get { return trackId2 ; } }
         internal
 #region Type Safe Property
-System.Nullable<double> Weight
+System.Nullable<double> HostTrackId
 #endregion
- { get { return weight ; } }
+ { get { return hostTrackId ; } }
         internal
 #region Type Safe Property
-System.Nullable<double> Height
+System.Nullable<double> HostTrackId2
 #endregion
- { get { return height ; } }
+ { get { return hostTrackId2 ; } }
         internal
 #region Type Safe Property
-System.Nullable<double> Price
+System.Nullable<double> PersistentId
 #endregion
- { get { return price ; } }
+ { get { return persistentId ; } }
         internal
-string Name { get { return name; } }
+string Title { get { return title; } }
         internal
-string Code { get { return code; } }
+string TitleSortOrder { get { return titleSortOrder; } }
         internal
-string Category { get { return category; } }
+string AllTitlesSortOrder { get { return allTitlesSortOrder; } }
         internal
-string Remarks { get { return remarks; } }
+string AlbumTitle { get { return albumTitle; } }
         internal
-byte[] Payload { get { return payload; } }
+byte[] ArtworkCacheId { get { return artworkCacheId; } }
         internal
-byte[] Thumbnail { get { return thumbnail; } }
+byte[] PreferredArtworkToken { get { return preferredArtworkToken; } }
         internal
-byte[] Signature { get { return signature; } }
+byte[] PreferredArtworkSourceType { get { return preferredArtworkSourceType; } }
         internal
-byte[] Content { get { return content; } }
+byte[] HasArtwork { get { return hasArtwork; } }
         internal
-byte[] Checksum { get { return checksum; } }
+byte[] ChapterData { get { return chapterData; } }
         #endregion
         #region Methods
         /// <summary>
@@ -143,29 +143,29 @@ byte[] Checksum { get { return checksum; } }
                 // ordinal is negative, the matching field is set to null, and id keeps its default
                 // of 0.
                 int idOrdinal = r.GetOrdinal("Handle");
-                int parentIdOrdinal = r.GetOrdinal("Artwork_PID");
-                int ownerIdOrdinal = r.GetOrdinal("Asset_Flavor_ID");
-                int groupIdOrdinal = r.GetOrdinal("Management_Flags");
-                int statusIdOrdinal = r.GetOrdinal("Location_Kind_ID");
-                int versionIdOrdinal = r.GetOrdinal("Location_Type");
-                int sourceIdOrdinal = r.GetOrdinal("PID");
-                int targetIdOrdinal = r.GetOrdinal("Playlist_Persistent_ID");
-                int createdByOrdinal = r.GetOrdinal("Host_Playlist_Persistent_ID");
-                int updatedByOrdinal = r.GetOrdinal("Child_Persistent_ID");
-                int deletedByOrdinal = r.GetOrdinal("Track_ID");
-                int archivedByOrdinal = r.GetOrdinal("Track_ID2");
-                int weightOrdinal = r.GetOrdinal("Host_Track_ID");
-                int heightOrdinal = r.GetOrdinal("Host_Track_ID2");
-                int priceOrdinal = r.GetOrdinal("Persistent_ID");
-                int nameOrdinal = r.GetOrdinal("Title");
-                int codeOrdinal = r.GetOrdinal("Title_Sort_Order");
-                int categoryOrdinal = r.GetOrdinal("xAll_Titles_Sort_Order");
-                int remarksOrdinal = r.GetOrdinal("Album_Title");
-                int payloadOrdinal = r.GetOrdinal("Artwork_Cache_ID");
-                int thumbnailOrdinal = r.GetOrdinal("Preferred_Artwork_Token");
-                int signatureOrdinal = r.GetOrdinal("Preferred_Artwork_Source_Type");
-                int contentOrdinal = r.GetOrdinal("Has_Artwork");
-                int checksumOrdinal = r.GetOrdinal("Chapter_Data");
+                int artworkPidOrdinal = r.GetOrdinal("Artwork_PID");
+                int assetFlavorIdOrdinal = r.GetOrdinal("Asset_Flavor_ID");
+                int managementFlagsOrdinal = r.GetOrdinal("Management_Flags");
+                int locationKindIdOrdinal = r.GetOrdinal("Location_Kind_ID");
+                int locationTypeOrdinal = r.GetOrdinal("Location_Type");
+                int pidOrdinal = r.GetOrdinal("PID");
+                int playlistPersistentIdOrdinal = r.GetOrdinal("Playlist_Persistent_ID");
+                int hostPlaylistPersistentIdOrdinal = r.GetOrdinal("Host_Playlist_Persistent_ID");
+                int childPersistentIdOrdinal = r.GetOrdinal("Child_Persistent_ID");
+                int trackIdOrdinal = r.GetOrdinal("Track_ID");
+                int trackId2Ordinal = r.GetOrdinal("Track_ID2");
+                int hostTrackIdOrdinal = r.GetOrdinal("Host_Track_ID");
+                int hostTrackId2Ordinal = r.GetOrdinal("Host_Track_ID2");
+                int persistentIdOrdinal = r.GetOrdinal("Persistent_ID");
+                int titleOrdinal = r.GetOrdinal("Title");
+                int titleSortOrderOrdinal = r.GetOrdinal("Title_Sort_Order");
+                int allTitlesSortOrderOrdinal = r.GetOrdinal("xAll_Titles_Sort_Order");
+                int albumTitleOrdinal = r.GetOrdinal("Album_Title");
+                int artworkCacheIdOrdinal = r.GetOrdinal("Artwork_Cache_ID");
+                int preferredArtworkTokenOrdinal = r.GetOrdinal("Preferred_Artwork_Token");
+                int preferredArtworkSourceTypeOrdinal = r.GetOrdinal("Preferred_Artwork_Source_Type");
+                int hasArtworkOrdinal = r.GetOrdinal("Has_Artwork");
+                int chapterDataOrdinal = r.GetOrdinal("Chapter_Data");
                 while (r.Read())
                 {
                     ExtendedRecord record = new ExtendedRecord();
@@ -175,60 +175,60 @@ byte[] Checksum { get { return checksum; } }
                     // The `as` operator turns DBNull into null without throwing. It also gives
                     // null when the value is boxed as any type other than long, for example an
                     // Int32. Every nullable long below follows the same rule.
-                    if (parentIdOrdinal >= 0) { record.parentId = r.GetValue(parentIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.parentId = noLong; }
-                    if (ownerIdOrdinal >= 0) { record.ownerId = r.GetValue(ownerIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.ownerId = noLong; }
-                    if (groupIdOrdinal >= 0) { record.groupId = r.GetValue(groupIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.groupId = noLong; }
-                    if (statusIdOrdinal >= 0) { record.statusId = r.GetValue(statusIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.statusId = noLong; }
-                    if (versionIdOrdinal >= 0) { record.versionId = r.GetValue(versionIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.versionId = noLong; }
-                    if (sourceIdOrdinal >= 0) { record.sourceId = r.GetValue(sourceIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.sourceId = noLong; }
-                    if (targetIdOrdinal >= 0) { record.targetId = r.GetValue(targetIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.targetId = noLong; }
-                    if (createdByOrdinal >= 0) { record.createdBy = r.GetValue(createdByOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.createdBy = noLong; }
-                    if (updatedByOrdinal >= 0) { record.updatedBy = r.GetValue(updatedByOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.updatedBy = noLong; }
-                    if (deletedByOrdinal >= 0) { record.deletedBy = r.GetValue(deletedByOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.deletedBy = noLong; }
-                    if (archivedByOrdinal >= 0) { record.archivedBy = r.GetValue(archivedByOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.archivedBy = noLong; }
+                    if (artworkPidOrdinal >= 0) { record.artworkPid = r.GetValue(artworkPidOrdinal) as System.Nullable<long>; }
+                    else { System.Nullable<long> noLong = null; record.artworkPid = noLong; }
+                    if (assetFlavorIdOrdinal >= 0) { record.assetFlavorId = r.GetValue(assetFlavorIdOrdinal) as System.Nullable<long>; }
+                    else { System.Nullable<long> noLong = null; record.assetFlavorId = noLong; }
+                    if (managementFlagsOrdinal >= 0) { record.managementFlags = r.GetValue(managementFlagsOrdinal) as System.Nullable<long>; }
+                    else { System.Nullable<long> noLong = null; record.managementFlags = noLong; }
+                    if (locationKindIdOrdinal >= 0) { record.locationKindId = r.GetValue(locationKindIdOrdinal) as System.Nullable<long>; }
+                    else { System.Nullable<long> noLong = null; record.locationKindId = noLong; }
+                    if (locationTypeOrdinal >= 0) { record.locationType = r.GetValue(locationTypeOrdinal) as System.Nullable<long>; }
+                    else { System.Nullable<long> noLong = null; record.locationType = noLong; }
+                    if (pidOrdinal >= 0) { record.pid = r.GetValue(pidOrdinal) as System.Nullable<long>; }
+                    else { System.Nullable<long> noLong = null; record.pid = noLong; }
+                    if (playlistPersistentIdOrdinal >= 0) { record.playlistPersistentId = r.GetValue(playlistPersistentIdOrdinal) as System.Nullable<long>; }
+                    else { System.Nullable<long> noLong = null; record.playlistPersistentId = noLong; }
+                    if (hostPlaylistPersistentIdOrdinal >= 0) { record.hostPlaylistPersistentId = r.GetValue(hostPlaylistPersistentIdOrdinal) as System.Nullable<long>; }
+                    else { System.Nullable<long> noLong = null; record.hostPlaylistPersistentId = noLong; }
+                    if (childPersistentIdOrdinal >= 0) { record.childPersistentId = r.GetValue(childPersistentIdOrdinal) as System.Nullable<long>; }
+                    else { System.Nullable<long> noLong = null; record.childPersistentId = noLong; }
+                    if (trackIdOrdinal >= 0) { record.trackId = r.GetValue(trackIdOrdinal) as System.Nullable<long>; }
+                    else { System.Nullable<long> noLong = null; record.trackId = noLong; }
+                    if (trackId2Ordinal >= 0) { record.trackId2 = r.GetValue(trackId2Ordinal) as System.Nullable<long>; }
+                    else { System.Nullable<long> noLong = null; record.trackId2 = noLong; }
                     // NULL is tested first because GetDouble cannot return null. A non-NULL value
                     // goes through the provider's GetDouble conversion.
-                    if (weightOrdinal >= 0) { record.weight = r.IsDBNull(weightOrdinal) ? (System.Nullable<double>)null : r.GetDouble(weightOrdinal); }
-                    else { System.Nullable<double> noDouble = null; record.weight = noDouble; }
-                    if (heightOrdinal >= 0) { record.height = r.IsDBNull(heightOrdinal) ? (System.Nullable<double>)null : r.GetDouble(heightOrdinal); }
-                    else { System.Nullable<double> noDouble = null; record.height = noDouble; }
-                    // Unlike Weight and Height, Price uses `as`. It is non-null only when the
+                    if (hostTrackIdOrdinal >= 0) { record.hostTrackId = r.IsDBNull(hostTrackIdOrdinal) ? (System.Nullable<double>)null : r.GetDouble(hostTrackIdOrdinal); }
+                    else { System.Nullable<double> noDouble = null; record.hostTrackId = noDouble; }
+                    if (hostTrackId2Ordinal >= 0) { record.hostTrackId2 = r.IsDBNull(hostTrackId2Ordinal) ? (System.Nullable<double>)null : r.GetDouble(hostTrackId2Ordinal); }
+                    else { System.Nullable<double> noDouble = null; record.hostTrackId2 = noDouble; }
+                    // Unlike HostTrackId and HostTrackId2, PersistentId uses `as`. It is non-null only when the
                     // value is boxed as double, so an integer-stored value reads as null.
-                    if (priceOrdinal >= 0) { record.price = r.GetValue(priceOrdinal) as System.Nullable<double>; }
-                    else { System.Nullable<double> noDouble = null; record.price = noDouble; }
+                    if (persistentIdOrdinal >= 0) { record.persistentId = r.GetValue(persistentIdOrdinal) as System.Nullable<double>; }
+                    else { System.Nullable<double> noDouble = null; record.persistentId = noDouble; }
                     // NULL and any non-text value read as null, never as an empty string. The same
                     // applies to the other string fields.
-                    if (nameOrdinal >= 0) { record.name = r.GetValue(nameOrdinal) as string; }
-                    else { record.name = null; }
-                    if (codeOrdinal >= 0) { record.code = r.GetValue(codeOrdinal) as string; }
-                    else { record.code = null; }
-                    if (categoryOrdinal >= 0) { record.category = r.GetValue(categoryOrdinal) as string; }
-                    else { record.category = null; }
-                    if (remarksOrdinal >= 0) { record.remarks = r.GetValue(remarksOrdinal) as string; }
-                    else { record.remarks = null; }
+                    if (titleOrdinal >= 0) { record.title = r.GetValue(titleOrdinal) as string; }
+                    else { record.title = null; }
+                    if (titleSortOrderOrdinal >= 0) { record.titleSortOrder = r.GetValue(titleSortOrderOrdinal) as string; }
+                    else { record.titleSortOrder = null; }
+                    if (allTitlesSortOrderOrdinal >= 0) { record.allTitlesSortOrder = r.GetValue(allTitlesSortOrderOrdinal) as string; }
+                    else { record.allTitlesSortOrder = null; }
+                    if (albumTitleOrdinal >= 0) { record.albumTitle = r.GetValue(albumTitleOrdinal) as string; }
+                    else { record.albumTitle = null; }
                     // The blob fields follow the same rule. Only values boxed as byte[] are kept,
                     // and NULL or a value of another type reads as null.
-                    if (payloadOrdinal >= 0) { record.payload = r.GetValue(payloadOrdinal) as byte[]; }
-                    else { record.payload = null; }
-                    if (thumbnailOrdinal >= 0) { record.thumbnail = r.GetValue(thumbnailOrdinal) as byte[]; }
-                    else { record.thumbnail = null; }
-                    if (signatureOrdinal >= 0) { record.signature = r.GetValue(signatureOrdinal) as byte[]; }
-                    else { record.signature = null; }
-                    if (contentOrdinal >= 0) { record.content = r.GetValue(contentOrdinal) as byte[]; }
-                    else { record.content = null; }
-                    if (checksumOrdinal >= 0) { record.checksum = r.GetValue(checksumOrdinal) as byte[]; }
-                    else { record.checksum = null; }
+                    if (artworkCacheIdOrdinal >= 0) { record.artworkCacheId = r.GetValue(artworkCacheIdOrdinal) as byte[]; }
+                    else { record.artworkCacheId = null; }
+                    if (preferredArtworkTokenOrdinal >= 0) { record.preferredArtworkToken = r.GetValue(preferredArtworkTokenOrdinal) as byte[]; }
+                    else { record.preferredArtworkToken = null; }
+                    if (preferredArtworkSourceTypeOrdinal >= 0) { record.preferredArtworkSourceType = r.GetValue(preferredArtworkSourceTypeOrdinal) as byte[]; }
+                    else { record.preferredArtworkSourceType = null; }
+                    if (hasArtworkOrdinal >= 0) { record.hasArtwork = r.GetValue(hasArtworkOrdinal) as byte[]; }
+                    else { record.hasArtwork = null; }
+                    if (chapterDataOrdinal >= 0) { record.chapterData = r.GetValue(chapterDataOrdinal) as byte[]; }
+                    else { record.chapterData = null; }
                     // This uses the indexer, not Add. A repeated Handle overwrites the earlier
                     // entry instead of throwing, so the last row read wins.
                     objects[record.id] = record;

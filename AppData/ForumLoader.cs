@@ -61,8 +61,8 @@ internal sealed class ForumLoader : ICacheProvider {
       Dictionary<long, ICacheEntry> result = new Dictionary<long, ICacheEntry>();
       List<ExtendedRecord> tracks = new List<ExtendedRecord>(records.Values);
       for (int i=0; i<tracks.Count; i++) {
-         // Items whose CreatedBy is 257 get no entry.
-         if (tracks[i].CreatedBy != 257L) {
+         // Items whose HostPlaylistPersistentId is 257 get no entry.
+         if (tracks[i].HostPlaylistPersistentId != 257L) {
             result[tracks[i].Id] = new ForumView(this, tracks[i]);
          }
       }
@@ -80,9 +80,9 @@ internal sealed class ForumLoader : ICacheProvider {
          ResolveDocuments();
       }
       private void ResolveDetail() {
-         // With no ArchivedBy, or no detail row for it, detail stays null and GetUserId falls back
+         // With no TrackId2, or no detail row for it, detail stays null and GetUserId falls back
          // to 0.
-         if (record.ArchivedBy != null && !owner.details.TryGetValue(record.ArchivedBy.Value, out detail)) {
+         if (record.TrackId2 != null && !owner.details.TryGetValue(record.TrackId2.Value, out detail)) {
             detail = null;
          }
       }
@@ -105,17 +105,17 @@ internal sealed class ForumLoader : ICacheProvider {
          return record.Id;
       }
       public string GetDisplayName() {
-         // Name may be empty but not null, and Code must be non-empty; otherwise there is no
+         // Title may be empty but not null, and TitleSortOrder must be non-empty; otherwise there is no
          // display name.
-         if (record.Name != null && !string.IsNullOrEmpty(record.Code)) {
-            return (record.Name + StringTable.Get(6743) + record.Code);
+         if (record.Title != null && !string.IsNullOrEmpty(record.TitleSortOrder)) {
+            return (record.Title + StringTable.Get(6743) + record.TitleSortOrder);
          }
          return null;
       }
       public string GetQualifiedName() {
-         // A null Category concatenates as empty, so the result still holds the separator and the
+         // A null AllTitlesSortOrder concatenates as empty, so the result still holds the separator and the
          // Id.
-         string _r = (record.Category + (StringTable.Get(17488) + record.Id));
+         string _r = (record.AllTitlesSortOrder + (StringTable.Get(17488) + record.Id));
          return _r;
       }
       public long GetUserId() {
@@ -128,14 +128,14 @@ internal sealed class ForumLoader : ICacheProvider {
          return nr_replicate;
       }
       public DateTime GetCreatedAt() {
-         // Seconds count from 2001-01-01 with unspecified kind, and Height takes precedence over
-         // Weight. For example, 86400 gives 2001-01-02 00:00, and with both null the base date
+         // Seconds count from 2001-01-01 with unspecified kind, and HostTrackId2 takes precedence over
+         // HostTrackId. For example, 86400 gives 2001-01-02 00:00, and with both null the base date
          // itself is returned.
          DateTime result = new DateTime(2001, 1, 1);
-         if (record.Height != null) {
-            result = (result.AddSeconds(record.Height.Value));
-         } else if (record.Weight != null) {
-            result = (result.AddSeconds(record.Weight.Value));
+         if (record.HostTrackId2 != null) {
+            result = (result.AddSeconds(record.HostTrackId2.Value));
+         } else if (record.HostTrackId != null) {
+            result = (result.AddSeconds(record.HostTrackId.Value));
          }
          return result;
       }
