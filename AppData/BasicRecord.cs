@@ -12,24 +12,24 @@ namespace App.Data
     {
         #region Field Members
         private long id;
-        private System.Nullable<long> parentId = null;
-        private System.Nullable<long> ownerId = null;
-        private string category;
+        private System.Nullable<long> artworkPid = null;
+        private System.Nullable<long> assetFlavorId = null;
+        private string persistentId;
         #endregion
         #region Properties
         internal long Id { get { return id; } }
         internal
 #region Type Safe Property
-System.Nullable<long> ParentId
+System.Nullable<long> ArtworkPid
 #endregion
- { get { return parentId ; } }
+ { get { return artworkPid ; } }
         internal
 #region Type Safe Property
-System.Nullable<long> OwnerId
+System.Nullable<long> AssetFlavorId
 #endregion
- { get { return ownerId ; } }
+ { get { return assetFlavorId ; } }
         internal
-string Category { get { return category; } }
+string PersistentId { get { return persistentId; } }
         #endregion
         #region Methods
         /// <summary>
@@ -42,21 +42,21 @@ string Category { get { return category; } }
             {
                 using IDataReader r = com.ExecuteReader();
                 int idOrdinal = r.GetOrdinal("Handle");
-                int parentIdOrdinal = r.GetOrdinal("Artwork_PID");
-                int ownerIdOrdinal = r.GetOrdinal("Asset_Flavor_ID");
-                int categoryOrdinal = r.GetOrdinal("Persistent_ID");
+                int artworkPidOrdinal = r.GetOrdinal("Artwork_PID");
+                int assetFlavorIdOrdinal = r.GetOrdinal("Asset_Flavor_ID");
+                int persistentIdOrdinal = r.GetOrdinal("Persistent_ID");
                 while (r.Read())
                 {
                     BasicRecord record = new BasicRecord();
                     if (idOrdinal >= 0) record.id = (long)r.GetValue(idOrdinal);
-                    if (parentIdOrdinal >= 0) { record.parentId = r.GetValue(parentIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.parentId = noLong; }
-                    if (ownerIdOrdinal >= 0) { record.ownerId = r.GetValue(ownerIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.ownerId = noLong; }
+                    if (artworkPidOrdinal >= 0) { record.artworkPid = r.GetValue(artworkPidOrdinal) as System.Nullable<long>; }
+                    else { System.Nullable<long> noLong = null; record.artworkPid = noLong; }
+                    if (assetFlavorIdOrdinal >= 0) { record.assetFlavorId = r.GetValue(assetFlavorIdOrdinal) as System.Nullable<long>; }
+                    else { System.Nullable<long> noLong = null; record.assetFlavorId = noLong; }
                     // Persistent_ID is read here as a string, while ExtendedRecord reads the same
                     // column name as a double. A value not boxed as string reads as null.
-                    if (categoryOrdinal >= 0) { record.category = r.GetValue(categoryOrdinal) as string; }
-                    else { record.category = null; }
+                    if (persistentIdOrdinal >= 0) { record.persistentId = r.GetValue(persistentIdOrdinal) as string; }
+                    else { record.persistentId = null; }
                     // A repeated Handle overwrites the earlier entry, so the last row read wins.
                     objects[record.id] = record;
                 }
