@@ -14,66 +14,57 @@ namespace App.Data {
         public PrimaryRecord() { }
         private long recordId;
         /// <summary>
-        /// OptionalValue1 to 13 come from FieldId, HIVEId, TsId, Tid, PilotId, PopId, TrackId,
-        /// MarkID, StateId, CellId, ConfigType, Tid and TestTime, in that order. A null means the
-        /// column was NULL or held a value that is not a 64-bit integer.
+        /// A null means the column was NULL or held a value that is not a 64-bit integer.
         /// </summary>
-        private System.Nullable<long> optionalValue1 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue2 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue3 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue4 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue5 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue6 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue7 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue8 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue9 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue10 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue11 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue12 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue13 = default(System.Nullable<long>);
+        private System.Nullable<long> fieldId = default(System.Nullable<long>);
+        private System.Nullable<long> hiveId = default(System.Nullable<long>);
+        private System.Nullable<long> tsId = default(System.Nullable<long>);
+        private System.Nullable<long> tid = default(System.Nullable<long>);
+        private System.Nullable<long> pilotId = default(System.Nullable<long>);
+        private System.Nullable<long> popId = default(System.Nullable<long>);
+        private System.Nullable<long> trackId = default(System.Nullable<long>);
+        private System.Nullable<long> markId = default(System.Nullable<long>);
+        private System.Nullable<long> stateId = default(System.Nullable<long>);
+        private System.Nullable<long> cellId = default(System.Nullable<long>);
+        private System.Nullable<long> configType = default(System.Nullable<long>);
+        private System.Nullable<long> secondTid = default(System.Nullable<long>);
+        private System.Nullable<long> testTime = default(System.Nullable<long>);
         /// <summary>
-        /// Read from TraceFrequency; null when the column is NULL or the boxed value is not a
-        /// double.
+        /// Null when the column is NULL or the boxed value is not a double.
         /// </summary>
-        private System.Nullable<double> optionalScoreValue = default(System.Nullable<double>);
-        /// <summary>
-        /// Label, description and notes come from ConfigFile, SystemInit and RfInit.
-        /// </summary>
-        private string label;
-        private string description;
-        private string notes;
-        /// <summary>
-        /// The two payloads come from SystemSettings and RfSettings.
-        /// </summary>
-        private byte[] payloadOne;
-        private byte[] payloadTwo;
+        private System.Nullable<double> traceFrequency = default(System.Nullable<double>);
+        private string configFile;
+        private string systemInit;
+        private string rfInit;
+        private byte[] systemSettings;
+        private byte[] rfSettings;
 
         internal long RecordId {
             get { return this.recordId; }
         }
-        internal System.Nullable<long> OptionalValue1 { get { return this.optionalValue1; } }
-        internal System.Nullable<long> OptionalValue2 { get { return this.optionalValue2; } }
-        internal System.Nullable<long> OptionalValue3 { get { return this.optionalValue3; } }
-        internal System.Nullable<long> OptionalValue4 { get { return this.optionalValue4; } }
-        internal System.Nullable<long> OptionalValue5 { get { return this.optionalValue5; } }
-        internal System.Nullable<long> OptionalValue6 { get { return this.optionalValue6; } }
-        internal System.Nullable<long> OptionalValue7 { get { return this.optionalValue7; } }
-        internal System.Nullable<long> OptionalValue8 { get { return this.optionalValue8; } }
-        internal System.Nullable<long> OptionalValue9 { get { return this.optionalValue9; } }
-        internal System.Nullable<long> OptionalValue10 { get { return this.optionalValue10; } }
-        internal System.Nullable<long> OptionalValue11 { get { return this.optionalValue11; } }
-        internal System.Nullable<long> OptionalValue12 { get { return this.optionalValue12; } }
-        internal System.Nullable<long> OptionalValue13 { get { return this.optionalValue13; } }
-        internal System.Nullable<double> OptionalScoreValue { get { return this.optionalScoreValue; } }
-        internal string Label { get { return this.label; } }
-        internal string Description { get { return this.description; } }
-        internal string Notes { get { return this.notes; } }
+        internal System.Nullable<long> FieldId { get { return this.fieldId; } }
+        internal System.Nullable<long> HiveId { get { return this.hiveId; } }
+        internal System.Nullable<long> TsId { get { return this.tsId; } }
+        internal System.Nullable<long> Tid { get { return this.tid; } }
+        internal System.Nullable<long> PilotId { get { return this.pilotId; } }
+        internal System.Nullable<long> PopId { get { return this.popId; } }
+        internal System.Nullable<long> TrackId { get { return this.trackId; } }
+        internal System.Nullable<long> MarkId { get { return this.markId; } }
+        internal System.Nullable<long> StateId { get { return this.stateId; } }
+        internal System.Nullable<long> CellId { get { return this.cellId; } }
+        internal System.Nullable<long> ConfigType { get { return this.configType; } }
+        internal System.Nullable<long> SecondTid { get { return this.secondTid; } }
+        internal System.Nullable<long> TestTime { get { return this.testTime; } }
+        internal System.Nullable<double> TraceFrequency { get { return this.traceFrequency; } }
+        internal string ConfigFile { get { return this.configFile; } }
+        internal string SystemInit { get { return this.systemInit; } }
+        internal string RfInit { get { return this.rfInit; } }
         /// <summary>
         /// These getters return the stored array itself, not a copy, so writes by a caller show up
         /// in the record.
         /// </summary>
-        internal byte[] PayloadOne { get { return this.payloadOne; } }
-        internal byte[] PayloadTwo { get { return this.payloadTwo; } }
+        internal byte[] SystemSettings { get { return this.systemSettings; } }
+        internal byte[] RfSettings { get { return this.rfSettings; } }
         /// <summary>
         /// Reads every Config row into a dictionary keyed by Id. An empty table gives an empty
         /// dictionary.
@@ -94,8 +85,8 @@ namespace App.Data {
                 var stateIdOrdinal = reader.GetOrdinal("StateId");
                 var cellIdOrdinal = reader.GetOrdinal("CellId");
                 var configTypeOrdinal = reader.GetOrdinal("ConfigType");
-                // This asks for the same Tid column as tidOrdinal, so OptionalValue12 always holds
-                // the same value as OptionalValue4.
+                // This asks for the same Tid column as tidOrdinal, so SecondTid always holds
+                // the same value as Tid.
                 var secondTidOrdinal = reader.GetOrdinal("Tid");
                 var testTimeOrdinal = reader.GetOrdinal("TestTime");
                 var traceFrequencyOrdinal = reader.GetOrdinal("TraceFrequency");
@@ -114,47 +105,47 @@ namespace App.Data {
                     // The as operator yields null instead of throwing when the boxed type differs.
                     // A TEXT value such as "12" therefore loads as null, not 12.
                     if (fieldIdOrdinal >= 0)
-                        record.optionalValue1 = !reader.IsDBNull(fieldIdOrdinal) ? reader.GetValue(fieldIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.fieldId = !reader.IsDBNull(fieldIdOrdinal) ? reader.GetValue(fieldIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (hiveIdOrdinal >= 0)
-                        record.optionalValue2 = !reader.IsDBNull(hiveIdOrdinal) ? reader.GetValue(hiveIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.hiveId = !reader.IsDBNull(hiveIdOrdinal) ? reader.GetValue(hiveIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (tsIdOrdinal >= 0)
-                        record.optionalValue3 = !reader.IsDBNull(tsIdOrdinal) ? reader.GetValue(tsIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.tsId = !reader.IsDBNull(tsIdOrdinal) ? reader.GetValue(tsIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (tidOrdinal >= 0)
-                        record.optionalValue4 = !reader.IsDBNull(tidOrdinal) ? reader.GetValue(tidOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.tid = !reader.IsDBNull(tidOrdinal) ? reader.GetValue(tidOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (pilotIdOrdinal >= 0)
-                        record.optionalValue5 = !reader.IsDBNull(pilotIdOrdinal) ? reader.GetValue(pilotIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.pilotId = !reader.IsDBNull(pilotIdOrdinal) ? reader.GetValue(pilotIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (popIdOrdinal >= 0)
-                        record.optionalValue6 = !reader.IsDBNull(popIdOrdinal) ? reader.GetValue(popIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.popId = !reader.IsDBNull(popIdOrdinal) ? reader.GetValue(popIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (trackIdOrdinal >= 0)
-                        record.optionalValue7 = !reader.IsDBNull(trackIdOrdinal) ? reader.GetValue(trackIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.trackId = !reader.IsDBNull(trackIdOrdinal) ? reader.GetValue(trackIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (markIdOrdinal >= 0)
-                        record.optionalValue8 = !reader.IsDBNull(markIdOrdinal) ? reader.GetValue(markIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.markId = !reader.IsDBNull(markIdOrdinal) ? reader.GetValue(markIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (stateIdOrdinal >= 0)
-                        record.optionalValue9 = !reader.IsDBNull(stateIdOrdinal) ? reader.GetValue(stateIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.stateId = !reader.IsDBNull(stateIdOrdinal) ? reader.GetValue(stateIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (cellIdOrdinal >= 0)
-                        record.optionalValue10 = !reader.IsDBNull(cellIdOrdinal) ? reader.GetValue(cellIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.cellId = !reader.IsDBNull(cellIdOrdinal) ? reader.GetValue(cellIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (configTypeOrdinal >= 0)
-                        record.optionalValue11 = !reader.IsDBNull(configTypeOrdinal) ? reader.GetValue(configTypeOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.configType = !reader.IsDBNull(configTypeOrdinal) ? reader.GetValue(configTypeOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (secondTidOrdinal >= 0)
-                        record.optionalValue12 = !reader.IsDBNull(secondTidOrdinal) ? reader.GetValue(secondTidOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.secondTid = !reader.IsDBNull(secondTidOrdinal) ? reader.GetValue(secondTidOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (testTimeOrdinal >= 0)
-                        record.optionalValue13 = !reader.IsDBNull(testTimeOrdinal) ? reader.GetValue(testTimeOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.testTime = !reader.IsDBNull(testTimeOrdinal) ? reader.GetValue(testTimeOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     // The as operator needs an exact boxed double. If the provider returns a value
                     // stored as INTEGER as a boxed long, for example 50, it loads as null, while
                     // 50.0 loads as 50.
                     if (traceFrequencyOrdinal >= 0)
-                        record.optionalScoreValue = !reader.IsDBNull(traceFrequencyOrdinal) ? reader.GetValue(traceFrequencyOrdinal) as System.Nullable<double> : default(System.Nullable<double>);
+                        record.traceFrequency = !reader.IsDBNull(traceFrequencyOrdinal) ? reader.GetValue(traceFrequencyOrdinal) as System.Nullable<double> : default(System.Nullable<double>);
                     // Non-string values, such as a BLOB in this column, load as null.
                     if (configFileOrdinal >= 0)
-                        record.label = !reader.IsDBNull(configFileOrdinal) ? reader.GetValue(configFileOrdinal) as string : null;
+                        record.configFile = !reader.IsDBNull(configFileOrdinal) ? reader.GetValue(configFileOrdinal) as string : null;
                     if (systemInitOrdinal >= 0)
-                        record.description = !reader.IsDBNull(systemInitOrdinal) ? reader.GetValue(systemInitOrdinal) as string : null;
+                        record.systemInit = !reader.IsDBNull(systemInitOrdinal) ? reader.GetValue(systemInitOrdinal) as string : null;
                     if (rfInitOrdinal >= 0)
-                        record.notes = !reader.IsDBNull(rfInitOrdinal) ? reader.GetValue(rfInitOrdinal) as string : null;
+                        record.rfInit = !reader.IsDBNull(rfInitOrdinal) ? reader.GetValue(rfInitOrdinal) as string : null;
                     if (systemSettingsOrdinal >= 0)
-                        record.payloadOne = !reader.IsDBNull(systemSettingsOrdinal) ? reader.GetValue(systemSettingsOrdinal) as byte[] : null;
+                        record.systemSettings = !reader.IsDBNull(systemSettingsOrdinal) ? reader.GetValue(systemSettingsOrdinal) as byte[] : null;
                     if (rfSettingsOrdinal >= 0)
-                        record.payloadTwo = !reader.IsDBNull(rfSettingsOrdinal) ? reader.GetValue(rfSettingsOrdinal) as byte[] : null;
+                        record.rfSettings = !reader.IsDBNull(rfSettingsOrdinal) ? reader.GetValue(rfSettingsOrdinal) as byte[] : null;
                     // The indexer is used instead of Add, so a repeated Id does not throw. The row
                     // read last replaces the earlier one.
                     result[record.recordId] = record;
@@ -171,33 +162,29 @@ namespace App.Data {
     {
         public SecondaryRecord() { }
         private long recordId;
-        /// <summary>
-        /// OptionalValue1 to 6 come from FieldId, HIVEId, ConfigId, Tid, TestTime and Temperature.
-        /// Label comes from ProductNo and Payload comes from Recorder.
-        /// </summary>
-        private System.Nullable<long> optionalValue1 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue2 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue3 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue4 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue5 = default(System.Nullable<long>);
-        private System.Nullable<long> optionalValue6 = default(System.Nullable<long>);
-        private string label;
-        private byte[] payload;
+        private System.Nullable<long> fieldId = default(System.Nullable<long>);
+        private System.Nullable<long> hiveId = default(System.Nullable<long>);
+        private System.Nullable<long> configId = default(System.Nullable<long>);
+        private System.Nullable<long> tid = default(System.Nullable<long>);
+        private System.Nullable<long> testTime = default(System.Nullable<long>);
+        private System.Nullable<long> temperature = default(System.Nullable<long>);
+        private string productNo;
+        private byte[] recorder;
 
         internal long RecordId {
             get { return this.recordId; }
         }
-        internal System.Nullable<long> OptionalValue1 { get { return this.optionalValue1; } }
-        internal System.Nullable<long> OptionalValue2 { get { return this.optionalValue2; } }
-        internal System.Nullable<long> OptionalValue3 { get { return this.optionalValue3; } }
-        internal System.Nullable<long> OptionalValue4 { get { return this.optionalValue4; } }
-        internal System.Nullable<long> OptionalValue5 { get { return this.optionalValue5; } }
-        internal System.Nullable<long> OptionalValue6 { get { return this.optionalValue6; } }
-        internal string Label { get { return this.label; } }
+        internal System.Nullable<long> FieldId { get { return this.fieldId; } }
+        internal System.Nullable<long> HiveId { get { return this.hiveId; } }
+        internal System.Nullable<long> ConfigId { get { return this.configId; } }
+        internal System.Nullable<long> Tid { get { return this.tid; } }
+        internal System.Nullable<long> TestTime { get { return this.testTime; } }
+        internal System.Nullable<long> Temperature { get { return this.temperature; } }
+        internal string ProductNo { get { return this.productNo; } }
         /// <summary>
         /// This returns the stored array itself, so changes made through it reach the record.
         /// </summary>
-        internal byte[] Payload { get { return this.payload; } }
+        internal byte[] Recorder { get { return this.recorder; } }
         /// <summary>
         /// Reads every TestRecordDetail row into a dictionary keyed by Id, with the same null and
         /// type rules as PrimaryRecord.LoadAll.
@@ -220,23 +207,23 @@ namespace App.Data {
                     if (idOrdinal >= 0)
                         record.recordId = ((long)(reader.GetValue(idOrdinal)));
                     if (fieldIdOrdinal >= 0)
-                        record.optionalValue1 = !reader.IsDBNull(fieldIdOrdinal) ? reader.GetValue(fieldIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.fieldId = !reader.IsDBNull(fieldIdOrdinal) ? reader.GetValue(fieldIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (hiveIdOrdinal >= 0)
-                        record.optionalValue2 = !reader.IsDBNull(hiveIdOrdinal) ? reader.GetValue(hiveIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.hiveId = !reader.IsDBNull(hiveIdOrdinal) ? reader.GetValue(hiveIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (configIdOrdinal >= 0)
-                        record.optionalValue3 = !reader.IsDBNull(configIdOrdinal) ? reader.GetValue(configIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.configId = !reader.IsDBNull(configIdOrdinal) ? reader.GetValue(configIdOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (tidOrdinal >= 0)
-                        record.optionalValue4 = !reader.IsDBNull(tidOrdinal) ? reader.GetValue(tidOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.tid = !reader.IsDBNull(tidOrdinal) ? reader.GetValue(tidOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (testTimeOrdinal >= 0)
-                        record.optionalValue5 = !reader.IsDBNull(testTimeOrdinal) ? reader.GetValue(testTimeOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.testTime = !reader.IsDBNull(testTimeOrdinal) ? reader.GetValue(testTimeOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     // Temperature is read as a whole number. A value stored as REAL, such as 23.5,
                     // does not unbox through as and loads as null.
                     if (temperatureOrdinal >= 0)
-                        record.optionalValue6 = !reader.IsDBNull(temperatureOrdinal) ? reader.GetValue(temperatureOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
+                        record.temperature = !reader.IsDBNull(temperatureOrdinal) ? reader.GetValue(temperatureOrdinal) as System.Nullable<long> : default(System.Nullable<long>);
                     if (productNoOrdinal >= 0)
-                        record.label = !reader.IsDBNull(productNoOrdinal) ? reader.GetValue(productNoOrdinal) as string : null;
+                        record.productNo = !reader.IsDBNull(productNoOrdinal) ? reader.GetValue(productNoOrdinal) as string : null;
                     if (recorderOrdinal >= 0)
-                        record.payload = !reader.IsDBNull(recorderOrdinal) ? reader.GetValue(recorderOrdinal) as byte[] : null;
+                        record.recorder = !reader.IsDBNull(recorderOrdinal) ? reader.GetValue(recorderOrdinal) as byte[] : null;
                     // A repeated Id keeps the row read last.
                     result[record.recordId] = record;
                 }

@@ -116,8 +116,8 @@ internal sealed class TopicLoader : ICacheProvider {
       }
       public long GetUserId() {
          long nr_replicate;
-         if (detail != null && detail.OptionalValue8 != null) {
-            nr_replicate = detail.OptionalValue8.Value;
+         if (detail != null && detail.MarkId != null) {
+            nr_replicate = detail.MarkId.Value;
          } else {
             nr_replicate = 0;
          }
