@@ -89,17 +89,17 @@ internal sealed class ForumLoader : ICacheProvider {
       private static List<long> allowedKinds = new List<long>(){1000L, 1500L, 1501L, 1503L, 1552L, 1600L, 1601L, 1602L, 3571L, 3572L, 3573L};
       private void ResolveDocuments() {
          // Every view scans the whole link list, so building all entries costs items times links.
-         var mfm = owner.links.FindAll((ForumPostLink link) => {return link.SecondKey == record.Id;});
-         Dictionary<long, DocumentRecord> _mols = new Dictionary<long, DocumentRecord>();
-         for(int i=0; i<mfm.Count; i++) {
+         var links = owner.links.FindAll((ForumPostLink link) => {return link.SecondKey == record.Id;});
+         Dictionary<long, DocumentRecord> documents = new Dictionary<long, DocumentRecord>();
+         for(int i=0; i<links.Count; i++) {
             DocumentRecord document;
-            if(owner.documents.TryGetValue(mfm[i].FirstKey, out document)) {
+            if(owner.documents.TryGetValue(links[i].FirstKey, out document)) {
                // Keyed by category Key, so repeated links to one category give a single tag; links
                // to unknown categories are dropped.
-               _mols[document.Key] = document;
+               documents[document.Key] = document;
             }
          }
-         linkedDocuments = _mols;
+         linkedDocuments = documents;
       }
       public long GetId() {
          return record.Id;
@@ -115,17 +115,16 @@ internal sealed class ForumLoader : ICacheProvider {
       public string GetQualifiedName() {
          // A null AllTitlesSortOrder concatenates as empty, so the result still holds the separator and the
          // Id.
-         string _r = (record.AllTitlesSortOrder + (StringTable.Get(17488) + record.Id));
-         return _r;
+         return (record.AllTitlesSortOrder + (StringTable.Get(17488) + record.Id));
       }
       public long GetUserId() {
-         long nr_replicate;
+         long userId;
          if (detail != null && detail.Offset != null) {
-            nr_replicate = detail.Offset.Value;
+            userId = detail.Offset.Value;
          } else {
-            nr_replicate = 0;
+            userId = 0;
          }
-         return nr_replicate;
+         return userId;
       }
       public DateTime GetCreatedAt() {
          // Seconds count from 2001-01-01 with unspecified kind, and HostTrackId2 takes precedence over
@@ -140,26 +139,26 @@ internal sealed class ForumLoader : ICacheProvider {
          return result;
       }
       public List<string> GetTags() {
-         List<string> _mols = new List<string>();
-         List<DocumentRecord> _mfms = new List<DocumentRecord>(linkedDocuments.Values);
-         for(int i=0; i<_mfms.Count; i++) {
-            DocumentRecord _mfm = _mfms[i];
-            if (_mfm != null) {
+         List<string> tags = new List<string>();
+         List<DocumentRecord> documents = new List<DocumentRecord>(linkedDocuments.Values);
+         for(int i=0; i<documents.Count; i++) {
+            DocumentRecord document = documents[i];
+            if (document != null) {
                // A category with no kind passes and keeps its Title; a kind outside allowedKinds
                // drops the category.
-               if (_mfm.SixthValue != null && !allowedKinds.Contains(_mfm.SixthValue.Value)) continue;
-               string _mfm_name = _mfm.Title;
-               if (_mfm.SixthValue != null) {
-                  if (_mfm.SixthValue.Value == ((long) 1000) as Nullable<long>) {
-                     _mfm_name = StringTable.Get(17491);
-                  } else if (_mfm.SixthValue.Value == ((long) 1500) as Nullable<long>) {
-                     _mfm_name = StringTable.Get(17514);
+               if (document.SixthValue != null && !allowedKinds.Contains(document.SixthValue.Value)) continue;
+               string tag = document.Title;
+               if (document.SixthValue != null) {
+                  if (document.SixthValue.Value == 1000L) {
+                     tag = StringTable.Get(17491);
+                  } else if (document.SixthValue.Value == 1500L) {
+                     tag = StringTable.Get(17514);
                   }
                }
-               _mols.Add(_mfm_name);
+               tags.Add(tag);
             }
          }
-         return _mols;
+         return tags;
       }
    }
 }

@@ -87,17 +87,17 @@ internal sealed class TopicLoader : ICacheProvider {
       private static List<long> allowedKinds = new List<long>(){1000L, 1500L, 1501L, 1503L, 1552L, 1600L, 1601L, 1602L, 3571L, 3572L, 3573L};
       private void ResolveDocuments() {
          // Linear scan of all links for each page.
-         var mfm = owner.links.FindAll((LinkRecord3 link) => {return link.SecondKey == record.Id;});
-         Dictionary<long, DocumentRecord3> _mols = new Dictionary<long, DocumentRecord3>();
-         for(int i=0; i<mfm.Count; i++) {
+         var links = owner.links.FindAll((LinkRecord3 link) => {return link.SecondKey == record.Id;});
+         Dictionary<long, DocumentRecord3> documents = new Dictionary<long, DocumentRecord3>();
+         for(int i=0; i<links.Count; i++) {
             DocumentRecord3 document;
-            if(owner.documents.TryGetValue(mfm[i].FirstKey, out document)) {
+            if(owner.documents.TryGetValue(links[i].FirstKey, out document)) {
                // Keyed by document Id, so duplicate links collapse to one tag and dangling
                // FirstKey values are ignored.
-               _mols[document.Id] = document;
+               documents[document.Id] = document;
             }
          }
-         linkedDocuments = _mols;
+         linkedDocuments = documents;
       }
       public long GetId() {
          return record.Id;
@@ -111,17 +111,16 @@ internal sealed class TopicLoader : ICacheProvider {
       }
       public string GetQualifiedName() {
          // A null Text3 becomes empty in the concatenation.
-         string _r = (record.Text3 + (StringTable.Get(17488) + record.Id));
-         return _r;
+         return (record.Text3 + (StringTable.Get(17488) + record.Id));
       }
       public long GetUserId() {
-         long nr_replicate;
+         long userId;
          if (detail != null && detail.MarkId != null) {
-            nr_replicate = detail.MarkId.Value;
+            userId = detail.MarkId.Value;
          } else {
-            nr_replicate = 0;
+            userId = 0;
          }
-         return nr_replicate;
+         return userId;
       }
       public DateTime GetCreatedAt() {
          // Measure2 is preferred over Measure1, both in seconds since 2001-01-01. For example,
@@ -135,26 +134,26 @@ internal sealed class TopicLoader : ICacheProvider {
          return result;
       }
       public List<string> GetTags() {
-         List<string> _mols = new List<string>();
-         List<DocumentRecord3> _mfms = new List<DocumentRecord3>(linkedDocuments.Values);
-         for(int i=0; i<_mfms.Count; i++) {
-            DocumentRecord3 _mfm = _mfms[i];
-            if (_mfm != null) {
+         List<string> tags = new List<string>();
+         List<DocumentRecord3> documents = new List<DocumentRecord3>(linkedDocuments.Values);
+         for(int i=0; i<documents.Count; i++) {
+            DocumentRecord3 document = documents[i];
+            if (document != null) {
                // A document with no GroupId is kept with its Title; a GroupId not in allowedKinds
                // is skipped.
-               if (_mfm.GroupId != null && !allowedKinds.Contains(_mfm.GroupId.Value)) continue;
-               string _mfm_name = _mfm.Title;
-               if (_mfm.GroupId != null) {
-                  if (_mfm.GroupId.Value == ((long) 1000) as Nullable<long>) {
-                     _mfm_name = StringTable.Get(17491);
-                  } else if (_mfm.GroupId.Value == ((long) 1500) as Nullable<long>) {
-                     _mfm_name = StringTable.Get(17514);
+               if (document.GroupId != null && !allowedKinds.Contains(document.GroupId.Value)) continue;
+               string tag = document.Title;
+               if (document.GroupId != null) {
+                  if (document.GroupId.Value == 1000L) {
+                     tag = StringTable.Get(17491);
+                  } else if (document.GroupId.Value == 1500L) {
+                     tag = StringTable.Get(17514);
                   }
                }
-               _mols.Add(_mfm_name);
+               tags.Add(tag);
             }
          }
-         return _mols;
+         return tags;
       }
    }
 }
