@@ -157,16 +157,16 @@ namespace App.Data {
         /// <summary>
         /// Array of the combined sources.
         /// </summary>
-        private IDevice[] _restrictions = new IDevice[0];
+        private IDevice[] _sources = new IDevice[0];
         /// <summary>
         /// Constructor.
         /// </summary>
-        /// <param name="pRestrictions">The optional sources to combine.</param>
-        public CompositeLookup(params IDevice[] pRestrictions) {
+        /// <param name="pSources">The optional sources to combine.</param>
+        public CompositeLookup(params IDevice[] pSources) {
             // A null params array keeps the empty array, so every member loops zero times. Null
             // elements are not filtered and must not be passed.
-            if (pRestrictions != null)
-                _restrictions = pRestrictions;
+            if (pSources != null)
+                _sources = pSources;
         }
 
         /// <summary>
@@ -180,8 +180,8 @@ namespace App.Data {
                 new Dictionary<long, LibraryTrackItem>();
             List<Dictionary<long, LibraryTrackItem>> tempList =
                 new List<Dictionary<long, LibraryTrackItem>>();
-            for (int i = 0; i < _restrictions.Length; i++) {
-                tempList.Add(_restrictions[i].MergeAll());
+            for (int i = 0; i < _sources.Length; i++) {
+                tempList.Add(_sources[i].MergeAll());
             }
             for (int i = 0; i < tempList.Count; i++) {
                 List<long> keys = new List<long>(tempList[i].Keys);
@@ -215,8 +215,8 @@ namespace App.Data {
         public LibraryTrackItem Find(long pId) {
             LibraryTrackItem retValue;
             List<LibraryTrackItem> tempValues = new List<LibraryTrackItem>();
-            for (int i = 0; i < _restrictions.Length; i++) {
-                LibraryTrackItem val = _restrictions[i].Find(pId);
+            for (int i = 0; i < _sources.Length; i++) {
+                LibraryTrackItem val = _sources[i].Find(pId);
                 if (val != null)
                     tempValues.Add(val);
             }
@@ -235,8 +235,8 @@ namespace App.Data {
         public long FirstStart {
             get {
                 long retValue = -1;
-                for (int i = 0; i < _restrictions.Length; i++) {
-                    long newRetValue = _restrictions[i].FirstStart;
+                for (int i = 0; i < _sources.Length; i++) {
+                    long newRetValue = _sources[i].FirstStart;
                     if (newRetValue != -1) {
                         retValue = newRetValue;
                         break;
@@ -251,8 +251,8 @@ namespace App.Data {
         public long FirstEnd {
             get {
                 long retValue = -1;
-                for (int i = 0; i < _restrictions.Length; i++) {
-                    long newRetValue = _restrictions[i].FirstEnd;
+                for (int i = 0; i < _sources.Length; i++) {
+                    long newRetValue = _sources[i].FirstEnd;
                     if (newRetValue != -1) {
                         retValue = newRetValue;
                         break;
@@ -267,8 +267,8 @@ namespace App.Data {
         public long FirstStep {
             get {
                 long retValue = -1;
-                for (int i = 0; i < _restrictions.Length; i++) {
-                    long newRetValue = _restrictions[i].FirstStep;
+                for (int i = 0; i < _sources.Length; i++) {
+                    long newRetValue = _sources[i].FirstStep;
                     if (newRetValue != -1) {
                         retValue = newRetValue;
                         break;
@@ -283,8 +283,8 @@ namespace App.Data {
         /// </summary>
         public TrackDatabase FirstResult() {
             TrackDatabase retValue = null;
-            for (int i = 0; i < _restrictions.Length; i++) {
-                TrackDatabase val = _restrictions[i].FirstResult();
+            for (int i = 0; i < _sources.Length; i++) {
+                TrackDatabase val = _sources[i].FirstResult();
                 if (val != null) {
                     retValue = val;
                     break;
@@ -297,8 +297,8 @@ namespace App.Data {
         /// </summary>
         public bool ContainsKey(long id) {
             bool retValue = false;
-            for (int i = 0; i < _restrictions.Length; i++) {
-                retValue = _restrictions[i].ContainsKey(id);
+            for (int i = 0; i < _sources.Length; i++) {
+                retValue = _sources[i].ContainsKey(id);
                 if (retValue)
                     break;
             }
