@@ -45,8 +45,8 @@ namespace App.Data
 		{
 			// The remainder is the header length minus the bytes already consumed from the tag
 			// onward. For a 76-byte header whose subclass parsed 52 bytes, 24 bytes remain.
-			long num = reader.BaseStream.Position - this.headerStart;
-			this.remainderBytes = reader.ReadBytes((int)((long)this.headerLength - num));
+			long consumed = reader.BaseStream.Position - this.headerStart;
+			this.remainderBytes = reader.ReadBytes((int)(this.headerLength - consumed));
 		}
 
 		protected static HeaderChunk ReadChild(BinaryReader reader)
@@ -72,12 +72,12 @@ namespace App.Data
 				dictionary.Add(StringTable.Get(9742), 10);
 				HeaderChunk.chunkTypes = dictionary;
 			}
-			int num;
-			if (!HeaderChunk.chunkTypes.TryGetValue(tag, out num))
+			int chunkType;
+			if (!HeaderChunk.chunkTypes.TryGetValue(tag, out chunkType))
 			{
-				num = -1;
+				chunkType = -1;
 			}
-			switch (num)
+			switch (chunkType)
 			{
 			case 0:
 				result = new ListBlock();
@@ -150,21 +150,21 @@ namespace App.Data
 		/// </summary>
 		protected void WriteRemainder(BinaryWriter writer)
 		{
-			long num = writer.BaseStream.Position - this.headerStart;
-			long num2 = (long)this.headerLength - num;
+			long written = writer.BaseStream.Position - this.headerStart;
+			long remaining = this.headerLength - written;
 			if (this.remainderBytes == null)
 			{
-				this.remainderBytes = new byte[num2];
+				this.remainderBytes = new byte[remaining];
 				writer.Write(this.remainderBytes);
 				return;
 			}
-			if ((long)this.remainderBytes.Length >= num2)
+			if (this.remainderBytes.Length >= remaining)
 			{
-				writer.Write(this.remainderBytes, 0, (int)num2);
+				writer.Write(this.remainderBytes, 0, (int)remaining);
 				return;
 			}
 			writer.Write(this.remainderBytes, 0, this.remainderBytes.Length);
-			writer.Write(new byte[num2 - (long)this.remainderBytes.Length]);
+			writer.Write(new byte[remaining - this.remainderBytes.Length]);
 		}
 
 		protected static byte[] SerializeChunk(HeaderChunk chunk)
