@@ -235,13 +235,13 @@ namespace App.Data
             }
         }
 
-        protected List<BinaryBlock> BlockList2 = new List<BinaryBlock>();
+        protected List<BinaryBlock> BinaryBlockList = new List<BinaryBlock>();
 
         public List<BinaryBlock> Blocks
         {
             get
             {
-                return BlockList2;
+                return BinaryBlockList;
             }
         }
 
@@ -256,7 +256,7 @@ namespace App.Data
                 var item = HeaderChunk.ReadChild( reader ) as BinaryBlock;
                 if( item != null )
                 {
-                    BlockList2.Add( item );
+                    BinaryBlockList.Add( item );
                 }
             }
         }

@@ -164,7 +164,7 @@ namespace App.Data
         /// <summary>
         /// Defaults to 0 until assigned, like Id.
         /// </summary>
-        private long m_ArtwokID;
+        private long m_ArtworkID;
 
         /// <summary>
         /// Artwork ID associated to the song.
@@ -173,11 +173,11 @@ namespace App.Data
         {
             get
             {
-                return m_ArtwokID;
+                return m_ArtworkID;
             }
             set
             {
-                m_ArtwokID = value;
+                m_ArtworkID = value;
             }
         } // end ArtworkId
 
