@@ -14,7 +14,7 @@ namespace App.Data
         /// The class only stores what it is given; no setter validates or copies, so null is
         /// accepted everywhere.
         /// </summary>
-        private MediaEntry m_trackAlbum;
+        private MediaEntry m_track;
         private long m_trackId;
 
 
@@ -28,11 +28,11 @@ namespace App.Data
         {
             get
             {
-                return m_trackAlbum;
+                return m_track;
             }
             set
             {
-                m_trackAlbum = value;
+                m_track = value;
             }
         } // end Track
 
