@@ -122,19 +122,19 @@ namespace App.Data
                 TrackRecord record = new TrackRecord();
 
                 //Copy properties
-                record.Attribute5 = metadata.Year;
-                record.Attribute3 = metadata.TrackNumber;
-                record.Attribute4 = metadata.TrackCount;
-                record.Attribute8 = metadata.DiscNumber;
-                record.Attribute9 = metadata.DiscCount;
+                record.Year = metadata.Year;
+                record.TrackNumber = metadata.TrackNumber;
+                record.TrackCount = metadata.TrackCount;
+                record.DiscNumber = metadata.DiscNumber;
+                record.DiscCount = metadata.DiscCount;
                 // The cast drops the fractional part, so 1234.9 ms is stored as 1234.
-                record.Attribute2 = (uint)metadata.Duration.TotalMilliseconds;
-                record.Attribute7 = (uint)metadata.AudioSampleRate;
-                record.Attribute23 = (byte)(metadata.IsVideo.HasValue ? (metadata.IsVideo.Value ? 1 : 0) : 0);                    
-                record.Attribute16 = (ushort)(hasArtwork ? 1 : 0);
+                record.DurationMilliseconds = (uint)metadata.Duration.TotalMilliseconds;
+                record.SampleRate = (uint)metadata.AudioSampleRate;
+                record.IsVideo = (byte)(metadata.IsVideo.HasValue ? (metadata.IsVideo.Value ? 1 : 0) : 0);                    
+                record.HasArtwork = (ushort)(hasArtwork ? 1 : 0);
                 // This is 1 when artwork is present and 2 when it is absent, never 0.
                 record.Attribute17 = (byte)(hasArtwork ? 1 : 2);
-                record.Attribute20 = (byte)(
+                record.IsPodcast = (byte)(
                     metadata.SectionType == TracksSectionType.Podcast || metadata.SectionType == TracksSectionType.VideoPodcast
                     ? 1
                     : 0);
@@ -142,8 +142,8 @@ namespace App.Data
                 // Extension must be non-empty and start with a dot. For example, ".mp3" gives
                 // "MP3".
                 record.FourCharCode = metadata.Extension.Substring(1).ToUpper();
-                record.Attribute1 = (uint)metadata.ByteSize;
-                record.Attribute12 = trackId;
+                record.FileSize = (uint)metadata.ByteSize;
+                record.UniqueId = trackId;
 
                 //Uniqueids
 
@@ -218,11 +218,11 @@ namespace App.Data
                 if (null != playlist)
                 {
                     var playlistEntry = new ContainerChunk();
-                    // The entry refers to the track by both Sequence and Attribute12.
+                    // The entry refers to the track by both Sequence and UniqueId.
                     // RemoveTrackFromPlaylists matches on either, so both must be set to the
                     // record's values.
                     playlistEntry.Counter = record.Sequence;
-                    playlistEntry.LargeValue = record.Attribute12;
+                    playlistEntry.LargeValue = record.UniqueId;
                     playlistEntry.Timestamp = record.Modified;
                     // The new position is one past the highest existing position. An empty
                     // playlist, or one whose entries lack position atoms, gives position 1.
@@ -246,7 +246,7 @@ namespace App.Data
                 // The record is added before the lookup, so library.Find can see the new track
                 // through the same database.
                 tracksBlock.Tracks.Add(record);
-                return library.Find(record.Attribute12);
+                return library.Find(record.UniqueId);
             }
 
             return null;
@@ -347,12 +347,12 @@ namespace App.Data
                 var tracksBlock = database.Children.Find(bl => bl.BlockType == ListBlock.ListBlockType.Tracks).Container as TrackListRecord;
                 if (null != tracksBlock)
                 {
-                    var track = tracksBlock.Tracks.Find(t => t.Attribute12 == trackIdentifier);
+                    var track = tracksBlock.Tracks.Find(t => t.UniqueId == trackIdentifier);
 
                     if (null != track)
                     {
                         // The track is removed from the track list before its playlist entries are
-                        // cleared. The removed record is still passed on so its Attribute12 and
+                        // cleared. The removed record is still passed on so its UniqueId and
                         // Sequence can be matched.
                         tracksBlock.Tracks.Remove(track);
 
@@ -400,7 +400,7 @@ namespace App.Data
                 {
                     var playlistEntry = list.ItemAtoms[i];
                     // An entry matches if either its id or its sequence equals the track's.
-                    if (playlistEntry.LargeValue == track.Attribute12 ||
+                    if (playlistEntry.LargeValue == track.UniqueId ||
                         playlistEntry.Counter == track.Sequence)
                     {
                         list.ItemAtoms.RemoveAt(i);
@@ -422,7 +422,7 @@ namespace App.Data
             if (tracksBlock == null)
                 return null;
 
-            var modelTrack = tracksBlock.Tracks.Find(t => t.Attribute12 == trackInfo.Id);
+            var modelTrack = tracksBlock.Tracks.Find(t => t.UniqueId == trackInfo.Id);
             if (modelTrack != null)
             {
                 // The old title atoms are removed before new ones are added, so entries are never
@@ -436,7 +436,7 @@ namespace App.Data
 
                 // The lookup goes through library after the edit, so the returned item reflects
                 // the new title.
-                return library.Find(modelTrack.Attribute12);
+                return library.Find(modelTrack.UniqueId);
             }
             else
             {

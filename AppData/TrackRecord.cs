@@ -26,32 +26,32 @@
         private byte tertiaryFlag;
         private byte quaternaryFlag;
         protected DateTime CreatedDate = new DateTime();
-        private uint attribute1 = 0;
-        private uint attribute2 = 0;
-        private uint attribute3 = 0;
-        private uint attribute4 = 0;
-        private uint attribute5 = 0;
+        private uint fileSize = 0;
+        private uint durationMilliseconds = 0;
+        private uint trackNumber = 0;
+        private uint trackCount = 0;
+        private uint year = 0;
         private uint attribute6 = 0;
-        private uint attribute7 = 0;
+        private uint sampleRate = 0;
         protected byte[] Data28 = null;
-        private uint attribute8 = 0;
-        private uint attribute9 = 0;
+        private uint discNumber = 0;
+        private uint discCount = 0;
         private int attribute10 = 0;
         private DateTime modifiedDate = new DateTime();
         private uint attribute11 = 0;
-        private long attribute12 = 0;
+        private long uniqueId = 0;
         private byte attribute13;
         private byte attribute14 = 0;
         private UInt16 attribute15 = 0;
-        private UInt16 attribute16 = 0;
+        private UInt16 hasArtwork = 0;
         protected byte[] Data38 = null;
         private byte attribute17;
         private byte attribute18;
         private byte attribute19 = 0;
-        private byte attribute20 = 0;
+        private byte isPodcast = 0;
         private long attribute21 = 0;
         private byte attribute22;
-        private byte attribute23 = 0;
+        private byte isVideo = 0;
         protected byte[] Data30 = null;
         private int kindValue = 0;
         private TrackType kind;
@@ -115,44 +115,44 @@
                 this.CreatedDate = value;
             }
         }
-        public uint Attribute1 {
+        public uint FileSize {
             get {
-                return this.attribute1;
+                return this.fileSize;
             }
             set {
-                this.attribute1 = value;
+                this.fileSize = value;
             }
         }
-        public uint Attribute2 {
+        public uint DurationMilliseconds {
             get {
-                return this.attribute2;
+                return this.durationMilliseconds;
             }
             set {
-                this.attribute2 = value;
+                this.durationMilliseconds = value;
             }
         }
-        public uint Attribute3 {
+        public uint TrackNumber {
             get {
-                return this.attribute3;
+                return this.trackNumber;
             }
             set {
-                this.attribute3 = value;
+                this.trackNumber = value;
             }
         }
-        public uint Attribute4 {
+        public uint TrackCount {
             get {
-                return this.attribute4;
+                return this.trackCount;
             }
             set {
-                this.attribute4 = value;
+                this.trackCount = value;
             }
         }
-        public uint Attribute5 {
+        public uint Year {
             get {
-                return this.attribute5;
+                return this.year;
             }
             set {
-                this.attribute5 = value;
+                this.year = value;
             }
         }
         public uint Attribute6 {
@@ -163,28 +163,28 @@
                 this.attribute6 = value;
             }
         }
-        public uint Attribute7 {
+        public uint SampleRate {
             get {
-                return this.attribute7;
+                return this.sampleRate;
             }
             set {
-                this.attribute7 = value;
+                this.sampleRate = value;
             }
         }
-        public uint Attribute8 {
+        public uint DiscNumber {
             get {
-                return this.attribute8;
+                return this.discNumber;
             }
             set {
-                this.attribute8 = value;
+                this.discNumber = value;
             }
         }
-        public uint Attribute9 {
+        public uint DiscCount {
             get {
-                return this.attribute9;
+                return this.discCount;
             }
             set {
-                this.attribute9 = value;
+                this.discCount = value;
             }
         }
         public int Attribute10 {
@@ -205,12 +205,12 @@
                 return this.attribute11;
             }
         }
-        public long Attribute12 {
+        public long UniqueId {
             get {
-                return this.attribute12;
+                return this.uniqueId;
             }
             set {
-                this.attribute12 = value;
+                this.uniqueId = value;
             }
         }
         public byte Attribute13 {
@@ -229,12 +229,12 @@
                 this.attribute15 = value;
             }
         }
-        public UInt16 Attribute16 {
+        public UInt16 HasArtwork {
             get {
-                return this.attribute16;
+                return this.hasArtwork;
             }
             set {
-                this.attribute16 = value;
+                this.hasArtwork = value;
             }
         }
         public byte Attribute17 {
@@ -261,12 +261,12 @@
                 this.attribute19 = value;
             }
         }
-        public byte Attribute20 {
+        public byte IsPodcast {
             get {
-                return this.attribute20;
+                return this.isPodcast;
             }
             set {
-                this.attribute20 = value;
+                this.isPodcast = value;
             }
         }
         public long Attribute21 {
@@ -282,12 +282,12 @@
                 return this.attribute22;
             }
         }
-        public byte Attribute23 {
+        public byte IsVideo {
             get {
-                return this.attribute23;
+                return this.isVideo;
             }
             set {
-                this.attribute23 = value;
+                this.isVideo = value;
             }
         }
         public TrackType Kind {
@@ -350,40 +350,40 @@
              // 1904-01-02. The largest value, 4294967295, lands in 2040. No time-zone conversion
              // is applied.
              this.CreatedDate = new DateTime(1904, 1, 1).AddSeconds(createdSeconds) ;
-             this.attribute1 = reader.ReadUInt32() ;
-             this.attribute2 = reader.ReadUInt32() ;
-             this.attribute3 = reader.ReadUInt32() ;
-             this.attribute4 = reader.ReadUInt32() ;
-             this.attribute5 = reader.ReadUInt32() ;
+             this.fileSize = reader.ReadUInt32() ;
+             this.durationMilliseconds = reader.ReadUInt32() ;
+             this.trackNumber = reader.ReadUInt32() ;
+             this.trackCount = reader.ReadUInt32() ;
+             this.year = reader.ReadUInt32() ;
              this.attribute6 = reader.ReadUInt32() ;
              // Only the upper 16 bits of this word are kept. For example, 0x00030000 reads as 3.
              // The lower 16 bits are discarded and written back as zero.
-             this.attribute7 = reader.ReadUInt32() >> 0x10;
+             this.sampleRate = reader.ReadUInt32() >> 0x10;
              // The opaque blocks (0x1c = 28, 0x26 = 38, 0x1e = 30 and 0x4c = 76 bytes) are held as
              // raw bytes so they round-trip unchanged. Their sizes must match the zero-filled
              // defaults used on write.
              this.Data28 = reader.ReadBytes(0x1c);
-             this.attribute8 = reader.ReadUInt32() ;
-             this.attribute9 = reader.ReadUInt32() ;
+             this.discNumber = reader.ReadUInt32() ;
+             this.discCount = reader.ReadUInt32() ;
              this.attribute10 = reader.ReadInt32() ;
              uint modifiedSeconds = reader.ReadUInt32() ;
              this.modifiedDate = new DateTime(1904, 1, 1).AddSeconds(modifiedSeconds) ;
              this.attribute11 = reader.ReadUInt32() ;
-             this.attribute12 = reader.ReadInt64();
+             this.uniqueId = reader.ReadInt64();
              this.attribute13 = reader.ReadByte() ;
              // attribute14 and attribute25 have no property but are still carried through to keep
              // the layout.
              this.attribute14 = reader.ReadByte() ;
              this.attribute15 = reader.ReadUInt16() ;
-             this.attribute16 = reader.ReadUInt16() ;
+             this.hasArtwork = reader.ReadUInt16() ;
              this.Data38 = reader.ReadBytes(0x26);
              this.attribute17 = reader.ReadByte() ;
              this.attribute18 = reader.ReadByte() ;
              this.attribute19 = reader.ReadByte() ;
-             this.attribute20 = reader.ReadByte() ;
+             this.isPodcast = reader.ReadByte() ;
              this.attribute21 = reader.ReadInt64();
              this.attribute22 = reader.ReadByte() ;
-             this.attribute23 = reader.ReadByte() ;
+             this.isVideo = reader.ReadByte() ;
              this.Data30 = reader.ReadBytes(0x1e);
              this.kindValue = reader.ReadInt32() ;
              // IsDefined needs an exact enum value. Any other value, including bit combinations
@@ -455,34 +455,34 @@
              writer.Write(this.tertiaryFlag) ;
              writer.Write(this.quaternaryFlag) ;
              writer.Write(createdSeconds) ;
-             writer.Write(this.attribute1) ;
-             writer.Write(this.attribute2) ;
-             writer.Write(this.attribute3) ;
-             writer.Write(this.attribute4) ;
-             writer.Write(this.attribute5) ;
+             writer.Write(this.fileSize) ;
+             writer.Write(this.durationMilliseconds) ;
+             writer.Write(this.trackNumber) ;
+             writer.Write(this.trackCount) ;
+             writer.Write(this.year) ;
              writer.Write(this.attribute6) ;
-             // Shifting back restores the upper-16-bit position. Bits above 0xFFFF in attribute7
+             // Shifting back restores the upper-16-bit position. Bits above 0xFFFF in sampleRate
              // are lost.
-             writer.Write(this.attribute7 << 0x10) ;
+             writer.Write(this.sampleRate << 0x10) ;
              writer.Write(this.Data28);
-             writer.Write(this.attribute8) ;
-             writer.Write(this.attribute9) ;
+             writer.Write(this.discNumber) ;
+             writer.Write(this.discCount) ;
              writer.Write(this.attribute10) ;
              writer.Write(modifiedSeconds) ;
              writer.Write(this.attribute11) ;
-             writer.Write(this.attribute12);
+             writer.Write(this.uniqueId);
              writer.Write(this.attribute13) ;
              writer.Write(this.attribute14) ;
              writer.Write(this.attribute15) ;
-             writer.Write(this.attribute16) ;
+             writer.Write(this.hasArtwork) ;
              writer.Write(this.Data38);
              writer.Write(this.attribute17) ;
              writer.Write(this.attribute18) ;
              writer.Write(this.attribute19) ;
-             writer.Write(this.attribute20) ;
+             writer.Write(this.isPodcast) ;
              writer.Write(this.attribute21);
              writer.Write(this.attribute22) ;
-             writer.Write(this.attribute23) ;
+             writer.Write(this.isVideo) ;
              writer.Write(this.Data30) ;
              writer.Write(this.kindValue);
              writer.Write(this.Data76) ;
