@@ -15,7 +15,7 @@
         /// count always matches the children that follow.
         /// </summary>
         protected int ChildCount = 0;
-        protected int TrackId = 0;
+        protected int SequenceNumber = 0;
         /// <summary>
         /// New records write version 1 unless a read value replaces it.
         /// </summary>
@@ -70,10 +70,10 @@
         }
         public int Sequence {
             get {
-                return this.TrackId;
+                return this.SequenceNumber;
             }
             set {
-                this.TrackId = value;
+                this.SequenceNumber = value;
             }
         }
         public string FourCharCode {
@@ -333,7 +333,7 @@
         protected override void ReadHeaderFields(BinaryReader reader) {
              base.ReadHeaderFields(reader) ;
              this.ChildCount = reader.ReadInt32() ;
-             this.TrackId = reader.ReadInt32() ;
+             this.SequenceNumber = reader.ReadInt32() ;
              this.Version = reader.ReadInt32() ;
              // The four-character code is stored reversed on disk. For example, "ABCD" in memory
              // appears as "DCBA" in the file, so it is reversed back here and reversed again on
@@ -447,7 +447,7 @@
              // This order must mirror ReadHeaderFields exactly; any change shifts every later
              // field.
              writer.Write(this.ChildCount) ;
-             writer.Write(this.TrackId) ;
+             writer.Write(this.SequenceNumber) ;
              writer.Write(this.Version) ;
              writer.Write(chars) ;
              writer.Write(this.primaryFlag) ;
