@@ -16,7 +16,7 @@ namespace App.Data
 
 		private int unknownValue2;
 
-		private int counter;
+		private int trackSequence;
 
 		private DateTime timestamp;
 
@@ -24,7 +24,7 @@ namespace App.Data
 
 		private long unknownLong;
 
-		private long largeValue;
+		private long trackUniqueId;
 
 		private List<DataAtom> children = new List<DataAtom>();
 
@@ -36,15 +36,15 @@ namespace App.Data
 			}
 		}
 
-		public int Counter
+		public int TrackSequence
 		{
 			get
 			{
-				return this.counter;
+				return this.trackSequence;
 			}
 			set
 			{
-				this.counter = value;
+				this.trackSequence = value;
 			}
 		}
 
@@ -60,15 +60,15 @@ namespace App.Data
 			}
 		}
 
-		public long LargeValue
+		public long TrackUniqueId
 		{
 			get
 			{
-				return this.largeValue;
+				return this.trackUniqueId;
 			}
 			set
 			{
-				this.largeValue = value;
+				this.trackUniqueId = value;
 			}
 		}
 
@@ -101,14 +101,14 @@ namespace App.Data
 			this.childCount = reader.ReadInt32();
 			this.unknownValue1 = reader.ReadInt32();
 			this.unknownValue2 = reader.ReadInt32();
-			this.counter = reader.ReadInt32();
+			this.trackSequence = reader.ReadInt32();
 			uint value = reader.ReadUInt32();
 			// The value is unsigned seconds from a fixed epoch. WriteHeaderFields converts back
 			// from that same epoch.
 			this.timestamp = new DateTime(1904, 1, 1).AddSeconds((double)value);
 			this.unknownValue3 = reader.ReadInt32();
 			this.unknownLong = reader.ReadInt64();
-			this.largeValue = reader.ReadInt64();
+			this.trackUniqueId = reader.ReadInt64();
 		}
 
 		protected override void Write(BinaryWriter writer)
@@ -143,11 +143,11 @@ namespace App.Data
 			writer.Write(this.childCount);
 			writer.Write(this.unknownValue1);
 			writer.Write(this.unknownValue2);
-			writer.Write(this.counter);
+			writer.Write(this.trackSequence);
 			writer.Write(value);
 			writer.Write(this.unknownValue3);
 			writer.Write(this.unknownLong);
-			writer.Write(this.largeValue);
+			writer.Write(this.trackUniqueId);
 		}
 	}
 }

@@ -221,8 +221,8 @@ namespace App.Data
                     // The entry refers to the track by both Sequence and UniqueId.
                     // RemoveTrackFromPlaylists matches on either, so both must be set to the
                     // record's values.
-                    playlistEntry.Counter = record.Sequence;
-                    playlistEntry.LargeValue = record.UniqueId;
+                    playlistEntry.TrackSequence = record.Sequence;
+                    playlistEntry.TrackUniqueId = record.UniqueId;
                     playlistEntry.Timestamp = record.Modified;
                     // The new position is one past the highest existing position. An empty
                     // playlist, or one whose entries lack position atoms, gives position 1.
@@ -400,8 +400,8 @@ namespace App.Data
                 {
                     var playlistEntry = list.ItemAtoms[i];
                     // An entry matches if either its id or its sequence equals the track's.
-                    if (playlistEntry.LargeValue == track.UniqueId ||
-                        playlistEntry.Counter == track.Sequence)
+                    if (playlistEntry.TrackUniqueId == track.UniqueId ||
+                        playlistEntry.TrackSequence == track.Sequence)
                     {
                         list.ItemAtoms.RemoveAt(i);
                     }
