@@ -33,22 +33,22 @@ namespace App.Data {
 		private static Func<bool, TracksSectionType> selectKnownSectionType;
 		private static Func<string, LibraryTrackItem> selectFilePath;
 		private static Func<long, LibraryTrackItem> selectDuration;
-		private static Func<bool, long> selectGreaterThanZero1;
+		private static Func<bool, long> selectLongGreaterThanZero;
 		private static Func<System.DateTime, LibraryTrackItem> selectReleaseDate;
 		private static Func<bool, System.DateTime> selectAfter2001;
 		/// <summary>
 		/// Starts empty, so a node with no sources returns each attribute's default instead of
 		/// throwing.
 		/// </summary>
-		private LibraryTrackItem[] attributeStrategies = new LibraryTrackItem[0];
+		private LibraryTrackItem[] sources = new LibraryTrackItem[0];
 		/// <summary>
 		/// Source order is priority order, and index 0 wins. The array is kept as passed, so later
 		/// changes by the caller alter the results. A null element throws when it is reached.
 		/// </summary>
-		public ResolverNode (long id, params LibraryTrackItem[] attributeReaders) {
+		public ResolverNode (long id, params LibraryTrackItem[] sources) {
 			this.id = id;
-			if ( attributeReaders != null ) {
-				this.attributeStrategies = attributeReaders;
+			if ( sources != null ) {
+				this.sources = sources;
 			}
 		}
 		public long NodeId () {
@@ -60,8 +60,8 @@ namespace App.Data {
 		/// </summary>
 		private T ApplyOrFallback<T> ( Func<T, LibraryTrackItem> selector, T defaultValue, Func<bool, T> predicate ) {
 			T result = defaultValue;
-			for ( int num = 0; num < attributeStrategies.Length; num++ ) {
-				T val = selector (attributeStrategies [num]);
+			for ( int num = 0; num < sources.Length; num++ ) {
+				T val = selector (sources [num]);
 				if ( predicate (val) ) {
 					result = val;
 					break;
@@ -74,12 +74,11 @@ namespace App.Data {
 		/// null.
 		/// </summary>
 		private string ApplyOrFallback ( Func<string, LibraryTrackItem> selector ) {
-			Func<string, LibraryTrackItem> func = selector;
 			string defaultValue = null;
 			if ( selectNotNullAndNotEmpty == null ) {
-				selectNotNullAndNotEmpty = new Func<bool, string> (selectItemWithValidName);
+				selectNotNullAndNotEmpty = new Func<bool, string> (isNotNullOrEmpty);
 			}
-			return ApplyOrFallback<string> (func, defaultValue, selectNotNullAndNotEmpty);
+			return ApplyOrFallback<string> (selector, defaultValue, selectNotNullAndNotEmpty);
 		}
 		public string ResolveTitle () {
 			if ( selectTitle == null ) {
@@ -207,10 +206,10 @@ namespace App.Data {
 			}
 			Func<long, LibraryTrackItem> selector = selectDuration;
 			long defaultValue = 0L;
-			if ( selectGreaterThanZero1 == null ) {
-				selectGreaterThanZero1 = new Func<bool, long> (isGreaterThanZero1);
+			if ( selectLongGreaterThanZero == null ) {
+				selectLongGreaterThanZero = new Func<bool, long> (isLongGreaterThanZero);
 			}
-			return ApplyOrFallback<long> (selector, defaultValue, selectGreaterThanZero1);
+			return ApplyOrFallback<long> (selector, defaultValue, selectLongGreaterThanZero);
 		}
 		public System.DateTime ResolveReleaseDate () {
 			if ( selectReleaseDate == null ) {
@@ -225,71 +224,71 @@ namespace App.Data {
 			}
 			return ApplyOrFallback<System.DateTime> (selector, defaultValue, selectAfter2001);
 		}
-		private static bool selectItemWithValidName ( string item ) {
+		private static bool isNotNullOrEmpty ( string item ) {
 			return !string.IsNullOrEmpty (item);
 		}
-		private static string readTitle ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveTitle ();
+		private static string readTitle ( LibraryTrackItem source ) {
+			return source.ResolveTitle ();
 		}
-		private static string readArtist ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveArtist ();
+		private static string readArtist ( LibraryTrackItem source ) {
+			return source.ResolveArtist ();
 		}
-		private static string readAlbum ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveAlbum ();
+		private static string readAlbum ( LibraryTrackItem source ) {
+			return source.ResolveAlbum ();
 		}
-		private static string readGenre ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveGenre ();
+		private static string readGenre ( LibraryTrackItem source ) {
+			return source.ResolveGenre ();
 		}
-		private static string readComment ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveComment ();
+		private static string readComment ( LibraryTrackItem source ) {
+			return source.ResolveComment ();
 		}
-		private static string readComposer ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveComposer ();
+		private static string readComposer ( LibraryTrackItem source ) {
+			return source.ResolveComposer ();
 		}
-		private static string readLyrics ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveLyrics ();
+		private static string readLyrics ( LibraryTrackItem source ) {
+			return source.ResolveLyrics ();
 		}
-		private static string readAlbumArtist ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveAlbumArtist ();
+		private static string readAlbumArtist ( LibraryTrackItem source ) {
+			return source.ResolveAlbumArtist ();
 		}
-		private static string readPerformer ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolvePerformer ();
+		private static string readPerformer ( LibraryTrackItem source ) {
+			return source.ResolvePerformer ();
 		}
-		private static string readCopyright ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveCopyright ();
+		private static string readCopyright ( LibraryTrackItem source ) {
+			return source.ResolveCopyright ();
 		}
-		private static string readGrouping ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveGrouping ();
+		private static string readGrouping ( LibraryTrackItem source ) {
+			return source.ResolveGrouping ();
 		}
-		private static int readTrackNumber ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveTrackNumber ();
+		private static int readTrackNumber ( LibraryTrackItem source ) {
+			return source.ResolveTrackNumber ();
 		}
 		private static bool isGreaterThanZero ( int item ) {
 			return item > 0;
 		}
-		private static bool readIsCompilation ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveIsCompilation ();
+		private static bool readIsCompilation ( LibraryTrackItem source ) {
+			return source.ResolveIsCompilation ();
 		}
 		private static bool isTrue ( bool item ) {
 			return item;
 		}
-		private static TracksSectionType readSectionType ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveSectionType ();
+		private static TracksSectionType readSectionType ( LibraryTrackItem source ) {
+			return source.ResolveSectionType ();
 		}
 		private static bool isKnownSectionType ( TracksSectionType item ) {
 			return item != TracksSectionType.Unknown;
 		}
-		private static string readFilePath ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveFilePath ();
+		private static string readFilePath ( LibraryTrackItem source ) {
+			return source.ResolveFilePath ();
 		}
-		private static long readDuration ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveDuration ();
+		private static long readDuration ( LibraryTrackItem source ) {
+			return source.ResolveDuration ();
 		}
-		private static bool isGreaterThanZero1 ( long item ) {
+		private static bool isLongGreaterThanZero ( long item ) {
 			return item > 0L;
 		}
-		private static System.DateTime readReleaseDate ( LibraryTrackItem attributeStrategy ) {
-			return attributeStrategy.ResolveReleaseDate ();
+		private static System.DateTime readReleaseDate ( LibraryTrackItem source ) {
+			return source.ResolveReleaseDate ();
 		}
 		private static bool isAfter2001 ( System.DateTime item ) {
 			return item.Year > 2001;
