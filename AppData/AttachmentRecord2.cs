@@ -129,7 +129,7 @@ namespace App.Data {
                 // The command is disposed even when reading or a cast throws, and the exception
                 // still reaches the caller.
                 if ((command != null)) {
-                    ((System.IDisposable)(command)).Dispose();
+                    command.Dispose();
                 }
             }
             return result;

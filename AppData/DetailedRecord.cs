@@ -121,7 +121,7 @@ namespace App.Data
             {
                 // Disposal runs even when reading throws, so the command does not outlive this
                 // call.
-                if (command != null) ((System.IDisposable) command).Dispose();
+                if (command != null) command.Dispose();
             }
             return result;
         }
@@ -326,7 +326,7 @@ namespace App.Data
             finally
             {
                 // Runs on both success and failure.
-                if (command != null) ((System.IDisposable) command).Dispose();
+                if (command != null) command.Dispose();
             }
             return result;
         }

@@ -223,7 +223,7 @@ namespace App.Data {
                 // Disposing the command in finally releases it whether the loop finishes or a cast
                 // throws partway through.
                 if ((command != null)) {
-                    ((System.IDisposable)(command)).Dispose();
+                    command.Dispose();
                 }
             }
             return result;

@@ -77,7 +77,7 @@ namespace App.Data {
 			}
 			finally {
 				if (command!=null) {
-					((System.IDisposable)(command)).Dispose();
+					command.Dispose();
 				}
 			}
 			return records;

@@ -50,7 +50,7 @@ namespace App.Data {
 			}
 			finally {
 				if (command!=null) {
-					((System.IDisposable)(command)).Dispose();
+					command.Dispose();
 				}
 			}
 			return records;

@@ -96,7 +96,7 @@ namespace App.Data
 				{
 					if (dbTransaction != null)
 					{
-						((IDisposable)dbTransaction).Dispose();
+						dbTransaction.Dispose();
 					}
 				}
 				dbConnection.Close();

@@ -93,7 +93,7 @@ namespace App.Data {
             }
             finally {
                 if ((command != null)) {
-                    ((System.IDisposable)(command)).Dispose();
+                    command.Dispose();
                 }
             }
             return result;

@@ -364,7 +364,7 @@ namespace App.Data
 			{
 				if (command != null)
 				{
-					((System.IDisposable)command).Dispose();
+					command.Dispose();
 				}
 			}
 			return pages;

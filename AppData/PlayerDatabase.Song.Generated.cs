@@ -87,7 +87,7 @@ namespace App.Data
 			{
 				if (command != null)
 				{
-					((System.IDisposable)command).Dispose();
+					command.Dispose();
 				}
 			}
 			return summaries;

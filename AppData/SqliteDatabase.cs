@@ -21,7 +21,7 @@ namespace App.Data
             try
             {
                 var connection = new SQLiteConnection(StringTable.Get(9799) + databasePath);
-                ((DbConnection) connection).Open();
+                connection.Open();
                 return connection;
             }
             catch
@@ -36,8 +36,7 @@ namespace App.Data
         /// </summary>
         internal DbCommand CreateCommand(string sql, DbConnection conn, DbTransaction tran = null)
         {
-            var command = new SQLiteCommand(sql, (SQLiteConnection) conn, (SQLiteTransaction) tran);
-            return command;
+            return new SQLiteCommand(sql, (SQLiteConnection) conn, (SQLiteTransaction) tran);
         }
     }
 }

@@ -91,7 +91,7 @@ namespace App.Data {
                 // Runs even when reading throws. The exception then propagates, and the partly
                 // filled dictionary is dropped.
                 if ((command != null)) {
-                    ((System.IDisposable)(command)).Dispose();
+                    command.Dispose();
                 }
             }
             return result;
@@ -185,7 +185,7 @@ namespace App.Data {
             }
             finally {
                 if ((command != null)) {
-                    ((System.IDisposable)(command)).Dispose();
+                    command.Dispose();
                 }
             }
             return result;
@@ -402,7 +402,7 @@ namespace App.Data {
             }
             finally {
                 if ((command != null)) {
-                    ((System.IDisposable)(command)).Dispose();
+                    command.Dispose();
                 }
             }
             return result;
@@ -483,7 +483,7 @@ namespace App.Data {
             }
             finally {
                 if ((command != null)) {
-                    ((System.IDisposable)(command)).Dispose();
+                    command.Dispose();
                 }
             }
             return result;
@@ -563,7 +563,7 @@ namespace App.Data {
             }
             finally {
                 if ((command != null)) {
-                    ((System.IDisposable)(command)).Dispose();
+                    command.Dispose();
                 }
             }
             return result;
