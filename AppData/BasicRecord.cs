@@ -50,9 +50,9 @@ string PersistentId { get { return persistentId; } }
                     BasicRecord record = new BasicRecord();
                     if (idOrdinal >= 0) record.id = (long)r.GetValue(idOrdinal);
                     if (artworkPidOrdinal >= 0) { record.artworkPid = r.GetValue(artworkPidOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.artworkPid = noLong; }
+                    else { record.artworkPid = null; }
                     if (assetFlavorIdOrdinal >= 0) { record.assetFlavorId = r.GetValue(assetFlavorIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.assetFlavorId = noLong; }
+                    else { record.assetFlavorId = null; }
                     // Persistent_ID is read here as a string, while ExtendedRecord reads the same
                     // column name as a double. A value not boxed as string reads as null.
                     if (persistentIdOrdinal >= 0) { record.persistentId = r.GetValue(persistentIdOrdinal) as string; }

@@ -176,37 +176,37 @@ byte[] ChapterData { get { return chapterData; } }
                     // null when the value is boxed as any type other than long, for example an
                     // Int32. Every nullable long below follows the same rule.
                     if (artworkPidOrdinal >= 0) { record.artworkPid = r.GetValue(artworkPidOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.artworkPid = noLong; }
+                    else { record.artworkPid = null; }
                     if (assetFlavorIdOrdinal >= 0) { record.assetFlavorId = r.GetValue(assetFlavorIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.assetFlavorId = noLong; }
+                    else { record.assetFlavorId = null; }
                     if (managementFlagsOrdinal >= 0) { record.managementFlags = r.GetValue(managementFlagsOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.managementFlags = noLong; }
+                    else { record.managementFlags = null; }
                     if (locationKindIdOrdinal >= 0) { record.locationKindId = r.GetValue(locationKindIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.locationKindId = noLong; }
+                    else { record.locationKindId = null; }
                     if (locationTypeOrdinal >= 0) { record.locationType = r.GetValue(locationTypeOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.locationType = noLong; }
+                    else { record.locationType = null; }
                     if (pidOrdinal >= 0) { record.pid = r.GetValue(pidOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.pid = noLong; }
+                    else { record.pid = null; }
                     if (playlistPersistentIdOrdinal >= 0) { record.playlistPersistentId = r.GetValue(playlistPersistentIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.playlistPersistentId = noLong; }
+                    else { record.playlistPersistentId = null; }
                     if (hostPlaylistPersistentIdOrdinal >= 0) { record.hostPlaylistPersistentId = r.GetValue(hostPlaylistPersistentIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.hostPlaylistPersistentId = noLong; }
+                    else { record.hostPlaylistPersistentId = null; }
                     if (childPersistentIdOrdinal >= 0) { record.childPersistentId = r.GetValue(childPersistentIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.childPersistentId = noLong; }
+                    else { record.childPersistentId = null; }
                     if (trackIdOrdinal >= 0) { record.trackId = r.GetValue(trackIdOrdinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.trackId = noLong; }
+                    else { record.trackId = null; }
                     if (trackId2Ordinal >= 0) { record.trackId2 = r.GetValue(trackId2Ordinal) as System.Nullable<long>; }
-                    else { System.Nullable<long> noLong = null; record.trackId2 = noLong; }
+                    else { record.trackId2 = null; }
                     // NULL is tested first because GetDouble cannot return null. A non-NULL value
                     // goes through the provider's GetDouble conversion.
                     if (hostTrackIdOrdinal >= 0) { record.hostTrackId = r.IsDBNull(hostTrackIdOrdinal) ? (System.Nullable<double>)null : r.GetDouble(hostTrackIdOrdinal); }
-                    else { System.Nullable<double> noDouble = null; record.hostTrackId = noDouble; }
+                    else { record.hostTrackId = null; }
                     if (hostTrackId2Ordinal >= 0) { record.hostTrackId2 = r.IsDBNull(hostTrackId2Ordinal) ? (System.Nullable<double>)null : r.GetDouble(hostTrackId2Ordinal); }
-                    else { System.Nullable<double> noDouble = null; record.hostTrackId2 = noDouble; }
+                    else { record.hostTrackId2 = null; }
                     // Unlike HostTrackId and HostTrackId2, PersistentId uses `as`. It is non-null only when the
                     // value is boxed as double, so an integer-stored value reads as null.
                     if (persistentIdOrdinal >= 0) { record.persistentId = r.GetValue(persistentIdOrdinal) as System.Nullable<double>; }
-                    else { System.Nullable<double> noDouble = null; record.persistentId = noDouble; }
+                    else { record.persistentId = null; }
                     // NULL and any non-text value read as null, never as an empty string. The same
                     // applies to the other string fields.
                     if (titleOrdinal >= 0) { record.title = r.GetValue(titleOrdinal) as string; }
