@@ -161,8 +161,7 @@ namespace App.Data
 			public string GetKey()
 			{
 				// Example: Name "Notes" and Id 42 give "Notes-42". A null Name gives "-42".
-				string key = this.page.Name + "-" + this.page.Id;
-				return key;
+				return this.page.Name + "-" + this.page.Id;
 			}
 			
 			public long GetVersion()
