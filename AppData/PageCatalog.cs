@@ -31,18 +31,18 @@ namespace App.Data
         {
             bool rc = false;
             //
-            DbConnection sl = _DataSource.OpenConnection();
-            if (sl != null)
+            DbConnection connection = _DataSource.OpenConnection();
+            if (connection != null)
             {
                 // All four tables are read in one transaction. Any exception rolls it back, is
                 // swallowed, and makes Open return null.
-                DbTransaction trans = sl.BeginTransaction();
+                DbTransaction trans = connection.BeginTransaction();
                 try
                 {
-                    _Tracks = DetailRecord2.LoadDetails(_DataSource, sl, trans);
-                    _Lists = DetailedRecord.LoadAll(_DataSource, sl, trans);
-                    _Collections = FullRecord.LoadAll(_DataSource, sl, trans);
-                    _CollectionItems = CounterRow.LoadCounters(_DataSource, sl, trans);
+                    _Tracks = DetailRecord2.LoadDetails(_DataSource, connection, trans);
+                    _Lists = DetailedRecord.LoadAll(_DataSource, connection, trans);
+                    _Collections = FullRecord.LoadAll(_DataSource, connection, trans);
+                    _CollectionItems = CounterRow.LoadCounters(_DataSource, connection, trans);
                     //
                     trans.Commit();
                     rc = true;
@@ -55,7 +55,7 @@ namespace App.Data
                 {
                     if (trans != null) trans.Dispose();
                 }
-                sl.Close();
+                connection.Close();
             }
             return rc;
         }
@@ -63,14 +63,14 @@ namespace App.Data
         {
             Dictionary<long, ICacheEntry> tracks = new Dictionary<long, ICacheEntry>();
             //
-            List<DetailRecord2> l = new List<DetailRecord2>(_Tracks.Values);
-            for (int i = 0; i < l.Count; i++)
+            List<DetailRecord2> trackList = new List<DetailRecord2>(_Tracks.Values);
+            for (int i = 0; i < trackList.Count; i++)
             {
-                if (l[i].Revision == 257) continue;
+                if (trackList[i].Revision == 257) continue;
 
                 // Entries are keyed by RecordId, so a later track with the same id replaces the
                 // earlier one.
-                tracks[l[i].RecordId] = new PageView(this, l[i]);
+                tracks[trackList[i].RecordId] = new PageView(this, trackList[i]);
             }
             //
             return tracks;
@@ -179,9 +179,9 @@ namespace App.Data
                     if (lists[i] == null)
                         continue;
 
-                    // Collections whose OptionalValue6 is in list_type_names produce no text. 1000
+                    // Collections whose OptionalValue6 is in excludedListTypes produce no text. 1000
                     // and 1500 are replaced by fixed labels, and all others use their own Label.
-                    if (lists[i].OptionalValue6 != null && list_type_names.Contains(lists[i].OptionalValue6.Value))
+                    if (lists[i].OptionalValue6 != null && excludedListTypes.Contains(lists[i].OptionalValue6.Value))
                         continue;
 
                     string tag = lists[i].Label;
@@ -199,7 +199,7 @@ namespace App.Data
                 return tags;
             }
 
-            static List<long> list_type_names = new List<long>()
+            static List<long> excludedListTypes = new List<long>()
                                                                 { 1501,
                                                                         1503,
                                                                         1552,
