@@ -103,7 +103,7 @@ namespace App.Data
                 ListKind == ListBlockType.Playlists ||
                 ListKind == ListBlockType.Playlists2)
             {
-                bytes = HeaderChunk.SerializeChunk((HeaderChunk)ContainerData);
+                bytes = HeaderChunk.SerializeChunk(ContainerData);
             }
             else
             {
@@ -117,7 +117,7 @@ namespace App.Data
             }
 
             // Set before base.Write so the header goes out with the recomputed length.
-            totalLength = bytes.Length + (int)headerLength;
+            totalLength = bytes.Length + headerLength;
 
             base.Write(writer);
             writer.Write(bytes);
@@ -162,7 +162,7 @@ namespace App.Data
             // Each item takes at least one byte, so a count larger than the bytes left cannot be
             // valid.
             if (reader.BaseStream.CanSeek &&
-                (long)totalLength > reader.BaseStream.Length - reader.BaseStream.Position)
+                totalLength > reader.BaseStream.Length - reader.BaseStream.Position)
             {
                 throw new InvalidDataException("Item count exceeds the remaining data.");
             }
@@ -181,11 +181,11 @@ namespace App.Data
 
         protected override void Write(BinaryWriter writer)
         {
-            using (var memoryStream = new BinaryWriter(new MemoryStream()))
+            using (var buffer = new BinaryWriter(new MemoryStream()))
             {
                 for (int i = 0; i < Items.Count; i++)
                 {
-                    memoryStream.Write(HeaderChunk.SerializeChunk((HeaderChunk)Items[i]));
+                    buffer.Write(HeaderChunk.SerializeChunk(Items[i]));
                 }
 
                 if(headerLength <= 0)
@@ -197,7 +197,7 @@ namespace App.Data
                 totalLength = Items.Count;
 
                 base.Write(writer);
-                writer.Write(((MemoryStream)memoryStream.BaseStream).ToArray());
+                writer.Write(((MemoryStream)buffer.BaseStream).ToArray());
             }
         }
     }

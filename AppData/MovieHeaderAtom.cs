@@ -90,11 +90,11 @@ namespace App.Data {
 			using (BinaryWriter bodyWriter = new BinaryWriter(new MemoryStream())) {
 				#region Write DataObjects and SubData items
 				for (int i = 0; i < dataAtoms.Count; ++i) {
-					bodyWriter.Write(HeaderChunk.SerializeChunk((HeaderChunk)dataAtoms[i]));
+					bodyWriter.Write(HeaderChunk.SerializeChunk(dataAtoms[i]));
 				}
 
 				for (int i = 0; i < itemAtoms.Count; ++i) {
-					bodyWriter.Write(HeaderChunk.SerializeChunk((HeaderChunk)itemAtoms[i]));
+					bodyWriter.Write(HeaderChunk.SerializeChunk(itemAtoms[i]));
 				}
 				#endregion
 
