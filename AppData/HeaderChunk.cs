@@ -104,7 +104,7 @@ namespace App.Data
 				result = new BinaryBlock();
 				break;
 			case 8:
-				result = new MovieHeaderAtom();
+				result = new PlaylistChunk();
 				break;
 			case 9:
 				result = new ContainerChunk();

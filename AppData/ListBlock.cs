@@ -138,8 +138,8 @@ namespace App.Data
 
     internal sealed class ItemListBlock : GroupBase
     {
-        protected System.Collections.Generic.List<MovieHeaderAtom> Items = new System.Collections.Generic.List<MovieHeaderAtom>();
-        public System.Collections.Generic.List<MovieHeaderAtom> ItemList
+        protected System.Collections.Generic.List<PlaylistChunk> Items = new System.Collections.Generic.List<PlaylistChunk>();
+        public System.Collections.Generic.List<PlaylistChunk> ItemList
         {
             get
             {
@@ -170,9 +170,9 @@ namespace App.Data
             // In this chunk totalLength holds the number of child items, not a byte count.
             for (int i = 0; i < totalLength; i++)
             {
-                MovieHeaderAtom item = HeaderChunk.ReadChild(reader) as MovieHeaderAtom;
+                PlaylistChunk item = HeaderChunk.ReadChild(reader) as PlaylistChunk;
 
-                // Children that are not MovieHeaderAtom are dropped here and are not written back
+                // Children that are not PlaylistChunk are dropped here and are not written back
                 // by Write.
                 if (item != null)
                     Items.Add(item);

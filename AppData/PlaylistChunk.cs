@@ -6,7 +6,7 @@ namespace App.Data {
 	/// <summary>
 	/// Represents a playlist, containing an ordered list of songs
 	/// </summary>
-	internal sealed class MovieHeaderAtom : HeaderChunk {
+	internal sealed class PlaylistChunk : HeaderChunk {
 		public override string Tag {
 			get { return StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(9724); }
 		}
