@@ -285,19 +285,19 @@ namespace App.Data
     /// </summary>
     public sealed class VersionedSnapshot : IKeyedItem
     {
-        private ICacheProvider m_changes;
+        private ICacheProvider m_provider;
         private KeyedItemCollection<CacheDependency> m_dependencies = new KeyedItemCollection<CacheDependency>();
 
         /// <summary>
         /// Field initializers run before the base constructor, so m_dependencies exists before the
         /// entries below are added.
         /// </summary>
-        internal VersionedSnapshot(string name, ICacheProvider changes) : base(name)
+        internal VersionedSnapshot(string name, ICacheProvider provider) : base(name)
         {
-            this.m_changes = changes;
+            this.m_provider = provider;
             // GetAllEntries sits outside the per-entry try, so a failure there escapes the
             // constructor.
-            Dictionary<long, ICacheEntry> allEntries = changes.GetAllEntries();
+            Dictionary<long, ICacheEntry> allEntries = provider.GetAllEntries();
             foreach (KeyValuePair<long, ICacheEntry> current in allEntries)
             {
                 try
