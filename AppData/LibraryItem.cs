@@ -176,19 +176,19 @@ namespace App.Data
         /// <summary>
         /// Remove the specified item
         /// </summary>
-        /// <param name="trackInfor">Item to be removed</param>
+        /// <param name="trackInfo">Item to be removed</param>
         /// <returns> Whether or not the item was removed</returns>
-        internal virtual bool RemoveTrackFromAlbum(CacheItem trackInfor)
+        internal virtual bool RemoveTrackFromAlbum(CacheItem trackInfo)
         {
             // List.Add accepts duplicates. Removing takes out one occurrence and subtracts its
             // Version once.
-            bool ret = m_Tracks.Remove(trackInfor);
+            bool ret = m_Tracks.Remove(trackInfo);
             if (ret)
             {
-                m_size -= trackInfor.Version;
+                m_size -= trackInfo.Version;
                 // A rescan is needed only when the removed item held the newest date. If another
                 // item shares that date, the rescan finds it again.
-                if (m_maxDate == trackInfor.LastModified)
+                if (m_maxDate == trackInfo.LastModified)
                 {
                     // With no items left, Date falls back to the same baseline m_maxDate starts
                     // from.
