@@ -16,7 +16,7 @@ namespace App.Data
         /// <summary>
         /// Holds the latest Timestamp among entries: Add raises it and Remove rescans.
         /// </summary>
-        private DateTime _oldestTime = new DateTime(1904, 01, 01);
+        private DateTime _latestTime = new DateTime(1904, 01, 01);
 
 
         internal BlobCache(string name)
@@ -43,9 +43,9 @@ namespace App.Data
         }
 
 
-        public DateTime OldestTime
+        public DateTime LatestTime
         {
-            get { return _oldestTime; }
+            get { return _latestTime; }
         }
 
 
@@ -65,8 +65,8 @@ namespace App.Data
                 item.Finished += OnItemFinished;
                 item.Processor += ProcessItems;
 
-                if (_oldestTime < item.Timestamp)
-                    _oldestTime = item.Timestamp;
+                if (_latestTime < item.Timestamp)
+                    _latestTime = item.Timestamp;
             }
         }
 
@@ -92,7 +92,7 @@ namespace App.Data
 
                     // A rescan is needed only when the removed item held the newest timestamp;
                     // with no entries left the value falls back to default(DateTime).
-                    if (_oldestTime == item.Timestamp)
+                    if (_latestTime == item.Timestamp)
                     {
                         DateTime latest = default(DateTime);
                         for (int i = 0; i < _entries.Count; i++)
@@ -100,7 +100,7 @@ namespace App.Data
                             if (latest < _entries[i].Timestamp)
                                 latest = _entries[i].Timestamp;
                         }
-                        _oldestTime = latest;
+                        _latestTime = latest;
                     }
                 }
                 return removed;
