@@ -241,7 +241,7 @@ namespace App.Data {
 		private Nullable<long> _optionalValue3 = default (Nullable<long>);
 		private Nullable<long> _optionalValue4 = default (Nullable<long>);
 		private Nullable<long> _optionalValue5 = default (Nullable<long>);
-		private Nullable<long> _optionalValue6 = default (Nullable<long>);
+		private Nullable<long> _mediaKind = default (Nullable<long>);
 		private Nullable<long> _optionalValue7 = default (Nullable<long>);
 		private Nullable<long> _optionalValue8 = default (Nullable<long>);
 		private Nullable<long> _optionalValue9 = default (Nullable<long>);
@@ -285,9 +285,9 @@ namespace App.Data {
 			}
 		}
 	
-		internal Nullable<long> OptionalValue6 {
+		internal Nullable<long> MediaKind {
 			get {
-				return _optionalValue6;
+				return _mediaKind;
 			}
 		}
 	
@@ -361,7 +361,7 @@ namespace App.Data {
 				var optionalValue3Ordinal = reader.GetOrdinal(StringTable.Get(18875));
 				var optionalValue4Ordinal = reader.GetOrdinal(StringTable.Get(18900));
 				var optionalValue5Ordinal = reader.GetOrdinal(StringTable.Get(18937));
-				var optionalValue6Ordinal = reader.GetOrdinal(StringTable.Get(18974));
+				var mediaKindOrdinal = reader.GetOrdinal(StringTable.Get(18974));
 				var optionalValue7Ordinal = reader.GetOrdinal(StringTable.Get(18686));
 				var optionalValue8Ordinal = reader.GetOrdinal(StringTable.Get(18985));
 				var optionalValue9Ordinal = reader.GetOrdinal(StringTable.Get(19020));
@@ -397,8 +397,8 @@ namespace App.Data {
 						record._optionalValue5 = (((reader.GetValue(optionalValue5Ordinal) is Nullable<long>) ? ((Nullable<long>)(reader.GetValue(optionalValue5Ordinal))) : default (Nullable<long>)));
 					}
 		
-					if ((optionalValue6Ordinal >= 0)) {
-						record._optionalValue6 = (((reader.GetValue(optionalValue6Ordinal) is Nullable<long>) ? ((Nullable<long>)(reader.GetValue(optionalValue6Ordinal))) : default (Nullable<long>)));
+					if ((mediaKindOrdinal >= 0)) {
+						record._mediaKind = (((reader.GetValue(mediaKindOrdinal) is Nullable<long>) ? ((Nullable<long>)(reader.GetValue(mediaKindOrdinal))) : default (Nullable<long>)));
 					}
 		
 					if ((optionalValue7Ordinal >= 0)) {

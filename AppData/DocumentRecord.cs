@@ -18,7 +18,7 @@ namespace App.Data {
         private System.Nullable<long> thirdValue = default(System.Nullable<long>);
         private System.Nullable<long> fourthValue = default(System.Nullable<long>);
         private System.Nullable<long> fifthValue = default(System.Nullable<long>);
-        private System.Nullable<long> sixthValue = default(System.Nullable<long>);
+        private System.Nullable<long> mediaKind = default(System.Nullable<long>);
         private System.Nullable<long> seventhValue = default(System.Nullable<long>);
         private System.Nullable<long> eighthValue = default(System.Nullable<long>);
         private System.Nullable<long> ninthValue = default(System.Nullable<long>);
@@ -66,9 +66,9 @@ namespace App.Data {
             }
         }
         
-        internal System.Nullable<long> SixthValue {
+        internal System.Nullable<long> MediaKind {
             get {
-                return this.sixthValue;
+                return this.mediaKind;
             }
         }
         
@@ -144,7 +144,7 @@ namespace App.Data {
                 int thirdOrdinal = reader.GetOrdinal(StringTable.Get(18875));
                 int fourthOrdinal = reader.GetOrdinal(StringTable.Get(18900));
                 int fifthOrdinal = reader.GetOrdinal(StringTable.Get(18937));
-                int sixthOrdinal = reader.GetOrdinal(StringTable.Get(18974));
+                int mediaKindOrdinal = reader.GetOrdinal(StringTable.Get(18974));
                 int seventhOrdinal = reader.GetOrdinal(StringTable.Get(18686));
                 int eighthOrdinal = reader.GetOrdinal(StringTable.Get(18985));
                 int ninthOrdinal = reader.GetOrdinal(StringTable.Get(19020));
@@ -180,8 +180,8 @@ namespace App.Data {
                     if ((0 <= fifthOrdinal)) {
                         record.fifthValue = ((!reader.IsDBNull(fifthOrdinal) ? reader.GetValue(fifthOrdinal) as System.Nullable<long> : null));
                     }
-                    if ((0 <= sixthOrdinal)) {
-                        record.sixthValue = ((!reader.IsDBNull(sixthOrdinal) ? reader.GetValue(sixthOrdinal) as System.Nullable<long> : null));
+                    if ((0 <= mediaKindOrdinal)) {
+                        record.mediaKind = ((!reader.IsDBNull(mediaKindOrdinal) ? reader.GetValue(mediaKindOrdinal) as System.Nullable<long> : null));
                     }
                     if ((0 <= seventhOrdinal)) {
                         record.seventhValue = ((!reader.IsDBNull(seventhOrdinal) ? reader.GetValue(seventhOrdinal) as System.Nullable<long> : null));

@@ -2,8 +2,8 @@ using System.Data;
 
 namespace App.Data { using System; 
     /// <summary>
-    /// Read-only document row: tree links (parent, previous, first and last child, sibling), group
-    /// and six person references, a title and two binary payloads. All fields except id are
+    /// Read-only document row: tree links (parent, previous, first and last child, sibling), media
+    /// kind and six person references, a title and two binary payloads. All fields except id are
     /// nullable references, and LoadById is the only writer.
     /// </summary>
     internal sealed class DocumentRecord3 { 
@@ -14,7 +14,7 @@ namespace App.Data { using System;
         private System.Nullable<long> firstChildId =   default(System.Nullable<long>);
         private System.Nullable<long> lastChildId =   default(System.Nullable<long>);
         private System.Nullable<long> siblingId =   default(System.Nullable<long>);
-        private System.Nullable<long> groupId =   default(System.Nullable<long>);
+        private System.Nullable<long> mediaKind =   default(System.Nullable<long>);
         private System.Nullable<long> ownerId =   default(System.Nullable<long>);
         private System.Nullable<long> reviewerId =   default(System.Nullable<long>);
         private System.Nullable<long> approverId =   default(System.Nullable<long>);
@@ -48,8 +48,8 @@ namespace App.Data { using System;
             get { return siblingId; }
         }
 
-        internal System.Nullable<long> GroupId {
-            get { return groupId; }
+        internal System.Nullable<long> MediaKind {
+            get { return mediaKind; }
         }
 
         internal System.Nullable<long> OwnerId {
@@ -106,7 +106,7 @@ namespace App.Data { using System;
                 int firstChildId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18875));
                 int lastChildId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18900));
                 int siblingId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18937));
-                int groupId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18974));
+                int mediaKind = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18974));
                 int ownerId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18686));
                 int reviewerId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18985));
                 int approverId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(19020));
@@ -137,8 +137,8 @@ namespace App.Data { using System;
                         item.lastChildId = reader.IsDBNull(lastChildId) ? null : reader.GetValue(lastChildId) as System.Nullable<long>;
                     if (siblingId >= 0)
                         item.siblingId = reader.IsDBNull(siblingId) ? null : reader.GetValue(siblingId) as System.Nullable<long>;
-                    if (groupId >= 0)
-                        item.groupId = reader.IsDBNull(groupId) ? null : reader.GetValue(groupId) as System.Nullable<long>;
+                    if (mediaKind >= 0)
+                        item.mediaKind = reader.IsDBNull(mediaKind) ? null : reader.GetValue(mediaKind) as System.Nullable<long>;
                     if (ownerId >= 0)
                         item.ownerId = reader.IsDBNull(ownerId) ? null : reader.GetValue(ownerId) as System.Nullable<long>;
                     if (reviewerId >= 0)

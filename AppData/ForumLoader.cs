@@ -146,12 +146,12 @@ internal sealed class ForumLoader : ICacheProvider {
             if (document != null) {
                // A category with no kind passes and keeps its Title; a kind outside allowedKinds
                // drops the category.
-               if (document.SixthValue != null && !allowedKinds.Contains(document.SixthValue.Value)) continue;
+               if (document.MediaKind != null && !allowedKinds.Contains(document.MediaKind.Value)) continue;
                string tag = document.Title;
-               if (document.SixthValue != null) {
-                  if (document.SixthValue.Value == 1000L) {
+               if (document.MediaKind != null) {
+                  if (document.MediaKind.Value == 1000L) {
                      tag = StringTable.Get(17491);
-                  } else if (document.SixthValue.Value == 1500L) {
+                  } else if (document.MediaKind.Value == 1500L) {
                      tag = StringTable.Get(17514);
                   }
                }

@@ -179,18 +179,18 @@ namespace App.Data
                     if (lists[i] == null)
                         continue;
 
-                    // Collections whose OptionalValue6 is in excludedListTypes produce no text. 1000
+                    // Collections whose MediaKind is in excludedMediaKinds produce no text. 1000
                     // and 1500 are replaced by fixed labels, and all others use their own Label.
-                    if (lists[i].OptionalValue6 != null && excludedListTypes.Contains(lists[i].OptionalValue6.Value))
+                    if (lists[i].MediaKind != null && excludedMediaKinds.Contains(lists[i].MediaKind.Value))
                         continue;
 
                     string tag = lists[i].Label;
 
-                    if (lists[i].OptionalValue6 != null)
+                    if (lists[i].MediaKind != null)
                     {
-                        if (lists[i].OptionalValue6.Value == 1000)
+                        if (lists[i].MediaKind.Value == 1000)
                             tag = DataExInfo.TagsLabel;
-                        else if (lists[i].OptionalValue6.Value == 1500)
+                        else if (lists[i].MediaKind.Value == 1500)
                             tag = DataExInfo.PlaylistLabel;
                     }
                     tags.Add(tag);
@@ -199,7 +199,7 @@ namespace App.Data
                 return tags;
             }
 
-            static List<long> excludedListTypes = new List<long>()
+            static List<long> excludedMediaKinds = new List<long>()
                                                                 { 1501,
                                                                         1503,
                                                                         1552,

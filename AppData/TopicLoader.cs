@@ -139,14 +139,14 @@ internal sealed class TopicLoader : ICacheProvider {
          for(int i=0; i<documents.Count; i++) {
             DocumentRecord3 document = documents[i];
             if (document != null) {
-               // A document with no GroupId is kept with its Title; a GroupId not in allowedKinds
+               // A document with no MediaKind is kept with its Title; a MediaKind not in allowedKinds
                // is skipped.
-               if (document.GroupId != null && !allowedKinds.Contains(document.GroupId.Value)) continue;
+               if (document.MediaKind != null && !allowedKinds.Contains(document.MediaKind.Value)) continue;
                string tag = document.Title;
-               if (document.GroupId != null) {
-                  if (document.GroupId.Value == 1000L) {
+               if (document.MediaKind != null) {
+                  if (document.MediaKind.Value == 1000L) {
                      tag = StringTable.Get(17491);
-                  } else if (document.GroupId.Value == 1500L) {
+                  } else if (document.MediaKind.Value == 1500L) {
                      tag = StringTable.Get(17514);
                   }
                }
