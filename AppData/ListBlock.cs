@@ -103,7 +103,7 @@ namespace App.Data
                 ListKind == ListBlockType.Playlists ||
                 ListKind == ListBlockType.Playlists2)
             {
-                bytes = HeaderChunk.SerializeChunk((HeaderChunk)ContainerData);
+                bytes = HeaderChunk.SerializeChunk(ContainerData);
             }
             else
             {
@@ -117,7 +117,7 @@ namespace App.Data
             }
 
             // Set before base.Write so the header goes out with the recomputed length.
-            totalLength = bytes.Length + (int)headerLength;
+            totalLength = bytes.Length + headerLength;
 
             base.Write(writer);
             writer.Write(bytes);
@@ -138,8 +138,8 @@ namespace App.Data
 
     internal sealed class ItemListBlock : GroupBase
     {
-        protected System.Collections.Generic.List<MovieHeaderAtom> Items = new System.Collections.Generic.List<MovieHeaderAtom>();
-        public System.Collections.Generic.List<MovieHeaderAtom> ItemList
+        protected System.Collections.Generic.List<PlaylistChunk> Items = new System.Collections.Generic.List<PlaylistChunk>();
+        public System.Collections.Generic.List<PlaylistChunk> ItemList
         {
             get
             {
@@ -162,7 +162,7 @@ namespace App.Data
             // Each item takes at least one byte, so a count larger than the bytes left cannot be
             // valid.
             if (reader.BaseStream.CanSeek &&
-                (long)totalLength > reader.BaseStream.Length - reader.BaseStream.Position)
+                totalLength > reader.BaseStream.Length - reader.BaseStream.Position)
             {
                 throw new InvalidDataException("Item count exceeds the remaining data.");
             }
@@ -170,9 +170,9 @@ namespace App.Data
             // In this chunk totalLength holds the number of child items, not a byte count.
             for (int i = 0; i < totalLength; i++)
             {
-                MovieHeaderAtom item = HeaderChunk.ReadChild(reader) as MovieHeaderAtom;
+                PlaylistChunk item = HeaderChunk.ReadChild(reader) as PlaylistChunk;
 
-                // Children that are not MovieHeaderAtom are dropped here and are not written back
+                // Children that are not PlaylistChunk are dropped here and are not written back
                 // by Write.
                 if (item != null)
                     Items.Add(item);
@@ -181,11 +181,11 @@ namespace App.Data
 
         protected override void Write(BinaryWriter writer)
         {
-            using (var memoryStream = new BinaryWriter(new MemoryStream()))
+            using (var buffer = new BinaryWriter(new MemoryStream()))
             {
                 for (int i = 0; i < Items.Count; i++)
                 {
-                    memoryStream.Write(HeaderChunk.SerializeChunk((HeaderChunk)Items[i]));
+                    buffer.Write(HeaderChunk.SerializeChunk(Items[i]));
                 }
 
                 if(headerLength <= 0)
@@ -197,7 +197,7 @@ namespace App.Data
                 totalLength = Items.Count;
 
                 base.Write(writer);
-                writer.Write(((MemoryStream)memoryStream.BaseStream).ToArray());
+                writer.Write(((MemoryStream)buffer.BaseStream).ToArray());
             }
         }
     }

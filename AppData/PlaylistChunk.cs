@@ -6,7 +6,7 @@ namespace App.Data {
 	/// <summary>
 	/// Represents a playlist, containing an ordered list of songs
 	/// </summary>
-	internal sealed class MovieHeaderAtom : HeaderChunk {
+	internal sealed class PlaylistChunk : HeaderChunk {
 		public override string Tag {
 			get { return StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(9724); }
 		}
@@ -90,11 +90,11 @@ namespace App.Data {
 			using (BinaryWriter bodyWriter = new BinaryWriter(new MemoryStream())) {
 				#region Write DataObjects and SubData items
 				for (int i = 0; i < dataAtoms.Count; ++i) {
-					bodyWriter.Write(HeaderChunk.SerializeChunk((HeaderChunk)dataAtoms[i]));
+					bodyWriter.Write(HeaderChunk.SerializeChunk(dataAtoms[i]));
 				}
 
 				for (int i = 0; i < itemAtoms.Count; ++i) {
-					bodyWriter.Write(HeaderChunk.SerializeChunk((HeaderChunk)itemAtoms[i]));
+					bodyWriter.Write(HeaderChunk.SerializeChunk(itemAtoms[i]));
 				}
 				#endregion
 

@@ -3,11 +3,11 @@ namespace App.Data
     using System.Data.Common;
     using System.Data.SQLite;
 
-    internal sealed class SqliteDatabase2
+    internal sealed class SqliteDatabase
     {
         private string databasePath;
 
-        internal SqliteDatabase2(string databasePath)
+        internal SqliteDatabase(string databasePath)
         {
             this.databasePath = databasePath;
         }
@@ -21,7 +21,7 @@ namespace App.Data
             try
             {
                 var connection = new SQLiteConnection(StringTable.Get(9799) + databasePath);
-                ((DbConnection) connection).Open();
+                connection.Open();
                 return connection;
             }
             catch
@@ -36,8 +36,7 @@ namespace App.Data
         /// </summary>
         internal DbCommand CreateCommand(string sql, DbConnection conn, DbTransaction tran = null)
         {
-            var command = new SQLiteCommand(sql, (SQLiteConnection) conn, (SQLiteTransaction) tran);
-            return command;
+            return new SQLiteCommand(sql, (SQLiteConnection) conn, (SQLiteTransaction) tran);
         }
     }
 }
