@@ -121,12 +121,12 @@ namespace App.Data {
                 new Dictionary<long, IdEntry>();
             // Get the Command to read the table.
             using (DbCommand cmd = pDb.CreateCommand(
-                StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17333), cnnMusicDB, transMusicDB)) {
+                StringTable.Get(17333), cnnMusicDB, transMusicDB)) {
                 // Get the Reader to Read the Items.
                 using DbDataReader reader = cmd.ExecuteReader();
                 // Get the Column Ordinals.
-                int colOrdinalId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(11822));
-                int colOrdinalLabel = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17382));
+                int colOrdinalId = reader.GetOrdinal(StringTable.Get(11822));
+                int colOrdinalLabel = reader.GetOrdinal(StringTable.Get(17382));
 
                 // Read the Items.
                 while (reader.Read()) { // Only one row at a time.

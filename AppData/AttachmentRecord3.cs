@@ -54,18 +54,18 @@ namespace App.Data { using System;
         internal static System.Collections.Generic.Dictionary<long, AttachmentRecord3> LoadById(SqliteDatabase database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
             System.Collections.Generic.Dictionary<long, AttachmentRecord3> ret = new System.Collections.Generic.Dictionary<long, AttachmentRecord3>();
 
-            using (System.Data.Common.DbCommand cmd = database.CreateCommand(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18723), connection, transaction)) {
+            using (System.Data.Common.DbCommand cmd = database.CreateCommand(StringTable.Get(18723), connection, transaction)) {
                 System.Data.Common.DbDataReader reader = cmd.ExecuteReader();
                 // Each ordinal is looked up once, before the loop, and reused for every row, so
                 // all rows must share one column layout.
-                int id = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17864));
-                int parentId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17873));
-                int previousId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17884));
-                int nextId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18537));
-                int sourceId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18268));
-                int targetId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(20534));
-                int content = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18762));
-                int preview = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18783));
+                int id = reader.GetOrdinal(StringTable.Get(17864));
+                int parentId = reader.GetOrdinal(StringTable.Get(17873));
+                int previousId = reader.GetOrdinal(StringTable.Get(17884));
+                int nextId = reader.GetOrdinal(StringTable.Get(18537));
+                int sourceId = reader.GetOrdinal(StringTable.Get(18268));
+                int targetId = reader.GetOrdinal(StringTable.Get(20534));
+                int content = reader.GetOrdinal(StringTable.Get(18762));
+                int preview = reader.GetOrdinal(StringTable.Get(18783));
 
                 while (reader.Read()) {
                     AttachmentRecord3 item = new AttachmentRecord3();

@@ -95,27 +95,27 @@ namespace App.Data { using System;
         internal static System.Collections.Generic.Dictionary<long, DocumentRecord3> LoadById(SqliteDatabase database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
             System.Collections.Generic.Dictionary<long, DocumentRecord3> ret = new System.Collections.Generic.Dictionary<long, DocumentRecord3>();
 
-            using (System.Data.Common.DbCommand cmd = database.CreateCommand(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18820), connection, transaction)) {
+            using (System.Data.Common.DbCommand cmd = database.CreateCommand(StringTable.Get(18820), connection, transaction)) {
                 System.Data.Common.DbDataReader reader = cmd.ExecuteReader();
                 // Ordinals are resolved once before reading. Every field below is guarded by its
                 // ordinal being non-negative, so a column with a negative ordinal is skipped and
                 // its field stays at its default.
-                int id = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17864));
-                int parentId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17873));
-                int previousId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17884));
-                int firstChildId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18875));
-                int lastChildId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18900));
-                int siblingId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18937));
-                int groupId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18974));
-                int ownerId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18686));
-                int reviewerId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18985));
-                int approverId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(19020));
-                int creatorId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(20553));
-                int editorId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(19064));
-                int modifierId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(19111));
-                int title = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(19166));
-                int body = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18414));
-                int signature = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(19179));
+                int id = reader.GetOrdinal(StringTable.Get(17864));
+                int parentId = reader.GetOrdinal(StringTable.Get(17873));
+                int previousId = reader.GetOrdinal(StringTable.Get(17884));
+                int firstChildId = reader.GetOrdinal(StringTable.Get(18875));
+                int lastChildId = reader.GetOrdinal(StringTable.Get(18900));
+                int siblingId = reader.GetOrdinal(StringTable.Get(18937));
+                int groupId = reader.GetOrdinal(StringTable.Get(18974));
+                int ownerId = reader.GetOrdinal(StringTable.Get(18686));
+                int reviewerId = reader.GetOrdinal(StringTable.Get(18985));
+                int approverId = reader.GetOrdinal(StringTable.Get(19020));
+                int creatorId = reader.GetOrdinal(StringTable.Get(20553));
+                int editorId = reader.GetOrdinal(StringTable.Get(19064));
+                int modifierId = reader.GetOrdinal(StringTable.Get(19111));
+                int title = reader.GetOrdinal(StringTable.Get(19166));
+                int body = reader.GetOrdinal(StringTable.Get(18414));
+                int signature = reader.GetOrdinal(StringTable.Get(19179));
 
                 while (reader.Read()) {
                     DocumentRecord3 item = new DocumentRecord3();

@@ -42,14 +42,14 @@ namespace App.Data {
 		/// </summary>
 		internal static System.Collections.Generic.Dictionary<long, ExtendedRecord2> ReadAll(SqliteDatabase database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
 			System.Collections.Generic.Dictionary<long, ExtendedRecord2> records = new System.Collections.Generic.Dictionary<long, ExtendedRecord2>();
-			System.Data.Common.DbCommand command = database.CreateCommand(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(21340), connection, transaction);
+			System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(21340), connection, transaction);
 			try {
 				using System.Data.Common.DbDataReader reader = command.ExecuteReader();
-				int idOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(20844));
-				int parentIdOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(21391));
-				int ownerIdOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(21412));
-				int sequenceNumberOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(21433));
-				int extraValueOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17322));
+				int idOrdinal = reader.GetOrdinal(StringTable.Get(20844));
+				int parentIdOrdinal = reader.GetOrdinal(StringTable.Get(21391));
+				int ownerIdOrdinal = reader.GetOrdinal(StringTable.Get(21412));
+				int sequenceNumberOrdinal = reader.GetOrdinal(StringTable.Get(21433));
+				int extraValueOrdinal = reader.GetOrdinal(StringTable.Get(17322));
 				while (reader.Read()) {
 					ExtendedRecord2 record = new ExtendedRecord2();
 					if (idOrdinal>=0) {

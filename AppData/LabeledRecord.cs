@@ -25,12 +25,12 @@ namespace App.Data {
 		/// </summary>
 		internal static System.Collections.Generic.Dictionary<long, LabeledRecord> ReadAll(SqliteDatabase database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
 			System.Collections.Generic.Dictionary<long, LabeledRecord> records = new System.Collections.Generic.Dictionary<long, LabeledRecord>();
-			System.Data.Common.DbCommand command = database.CreateCommand(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(21493), connection, transaction);
+			System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(21493), connection, transaction);
 			try {
 				using System.Data.Common.DbDataReader reader = command.ExecuteReader();
-				int idOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(20844));
-				int titleOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(21412));
-				int payloadOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17322));
+				int idOrdinal = reader.GetOrdinal(StringTable.Get(20844));
+				int titleOrdinal = reader.GetOrdinal(StringTable.Get(21412));
+				int payloadOrdinal = reader.GetOrdinal(StringTable.Get(17322));
 				while (reader.Read()) {
 					LabeledRecord record = new LabeledRecord();
 					if (idOrdinal>=0) {

@@ -39,13 +39,13 @@ namespace App.Data { using System;
         internal static System.Collections.Generic.Dictionary<long, LinkRecord> LoadById(SqliteDatabase database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
             System.Collections.Generic.Dictionary<long, LinkRecord> ret = new System.Collections.Generic.Dictionary<long, LinkRecord>();
 
-            using (System.Data.Common.DbCommand cmd = database.CreateCommand(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18637), connection, transaction)) {
+            using (System.Data.Common.DbCommand cmd = database.CreateCommand(StringTable.Get(18637), connection, transaction)) {
                 using System.Data.Common.DbDataReader reader = cmd.ExecuteReader();
-                int id = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17864));
-                int parentId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17873));
-                int previousId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(17884));
-                int nextId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18537));
-                int ownerId = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(18686));
+                int id = reader.GetOrdinal(StringTable.Get(17864));
+                int parentId = reader.GetOrdinal(StringTable.Get(17873));
+                int previousId = reader.GetOrdinal(StringTable.Get(17884));
+                int nextId = reader.GetOrdinal(StringTable.Get(18537));
+                int ownerId = reader.GetOrdinal(StringTable.Get(18686));
 
                 while (reader.Read()) {
                     LinkRecord item = new LinkRecord();

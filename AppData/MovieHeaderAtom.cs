@@ -8,7 +8,7 @@ namespace App.Data {
 	/// </summary>
 	internal sealed class MovieHeaderAtom : HeaderChunk {
 		public override string Tag {
-			get { return StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(9724); }
+			get { return StringTable.Get(9724); }
 		}
 
 

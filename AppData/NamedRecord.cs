@@ -20,11 +20,11 @@ namespace App.Data {
 		/// </summary>
 		internal static System.Collections.Generic.Dictionary<long, NamedRecord> ReadAll(SqliteDatabase database, System.Data.Common.DbConnection connection, System.Data.Common.DbTransaction transaction = null) {
 			System.Collections.Generic.Dictionary<long, NamedRecord> records = new System.Collections.Generic.Dictionary<long, NamedRecord>();
-			System.Data.Common.DbCommand command = database.CreateCommand(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(21450), connection, transaction);
+			System.Data.Common.DbCommand command = database.CreateCommand(StringTable.Get(21450), connection, transaction);
 			try {
 				using System.Data.Common.DbDataReader reader = command.ExecuteReader();
-				int idOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(20844));
-				int nameOrdinal = reader.GetOrdinal(StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(14587));
+				int idOrdinal = reader.GetOrdinal(StringTable.Get(20844));
+				int nameOrdinal = reader.GetOrdinal(StringTable.Get(14587));
 				while (reader.Read()) {
 					NamedRecord record = new NamedRecord();
 					if (idOrdinal>=0) {

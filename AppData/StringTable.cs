@@ -15,10 +15,5 @@ namespace App.Data
         {
             return Get(id);
         }
-
-        public static string c4ba500be81ceb2123cccb34d77c5d0e8(int id)
-        {
-            return Get(id);
-        }
     }
 }

@@ -7,7 +7,7 @@ using Common.WinInterop.Helpers;
 namespace App.Data {
 	internal sealed class DataAtom : HeaderChunk {
 		public override string Tag {
-			get { return StringTable.c4ba500be81ceb2123cccb34d77c5d0e8(9742); }
+			get { return StringTable.Get(9742); }
 		}
 
 		public enum DataObjectType {
