@@ -361,7 +361,7 @@ namespace App {
 						sourceAccess.WriteBlock(buffer, writePosition, chunkSize);
 						writePosition += chunkSize;
 						double doubleValue = ((double)sourceAccess.GetPosition() / fs.Length);
-						Device.TryInvokeBackend(doubleValue, deviceDestinationPath, source);
+						Device.SendFileProgress(doubleValue, deviceDestinationPath, source);
 						OnWriteProgressed(Device.Udid, new UploadProgressEventArgs() {
 							WritedBytesPortion = chunkSize
 						});
@@ -370,7 +370,7 @@ namespace App {
 						fs.Read(buffer, 0, (int)(fs.Length - writePosition));
 						sourceAccess.WriteBlock(buffer, writePosition, (uint)(fs.Length - writePosition));
 						double doubleValue = ((double)sourceAccess.GetPosition() / fs.Length);
-						Device.TryInvokeBackend(doubleValue, deviceDestinationPath, source);
+						Device.SendFileProgress(doubleValue, deviceDestinationPath, source);
 						OnWriteProgressed(Device.Udid, new UploadProgressEventArgs() {
 							WritedBytesPortion = (ulong)(fs.Length - writePosition)
 						});
@@ -390,7 +390,7 @@ namespace App {
 
 		public bool FlushStream(AfcFileStream2 fileStream, string source, string deviceDestinationPath) {
             bool flushed = fileStream.SetSize((ulong)fileStream.GetSize());
-            Device.TryInvokeBackend(1d, deviceDestinationPath, source);
+            Device.SendFileProgress(1d, deviceDestinationPath, source);
             return flushed;
 		}
 
@@ -404,7 +404,7 @@ namespace App {
 							writed = fileStream.WriteBlock(chunk, fileStream.GetPosition(), (uint)chunk.Length);
 							
 							double doubleValue = ((double)fileStream.GetPosition() / length);
-							Device.TryInvokeBackend(doubleValue, deviceDestinationPath, source);
+							Device.SendFileProgress(doubleValue, deviceDestinationPath, source);
 							OnWriteProgressed(Device.Udid, new UploadProgressEventArgs() {
 								WritedBytesPortion = (uint)chunk.Length
 							});

@@ -66,7 +66,7 @@ namespace App
             // Dispose may run on another thread meanwhile: the check works on what it read first.
             var polledDevice = Device;
             var callback = TrustTappedCallback;
-            if (polledDevice == null || polledDevice.IsDisposed || !polledDevice.IsAvailable2)
+            if (polledDevice == null || polledDevice.IsDisposed || !polledDevice.IsConnected)
             {
                 return;
             }

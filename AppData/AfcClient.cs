@@ -110,7 +110,7 @@ namespace App.Data {
             if (device == null) {
                 throw new ArgumentNullException(StringTable.Get(21536));
             }
-            if (!device.IsAvailable2) {
+            if (!device.IsConnected) {
                 throw new ArgumentException(StringTable.Get(21549), StringTable.Get(21536));
             }
             if (String.IsNullOrEmpty(appIdentifier)) {
@@ -127,7 +127,7 @@ namespace App.Data {
         private static AfcClient OpenCore(DeviceInfo device, String appIdentifier) {
             if (appIdentifier == StringTable.Get(1040) || appIdentifier == StringTable.Get(289)) {
                 IntPtr connectionHandle;
-                if (AMDeviceSecureStartService(device.Connection2, CoreFoundation.CreateCFStringFromString(appIdentifier), 0, out connectionHandle) == 0) {
+                if (AMDeviceSecureStartService(device.ActiveHandle, CoreFoundation.CreateCFStringFromString(appIdentifier), 0, out connectionHandle) == 0) {
                     IntPtr afcConnection;
                     Int32 socket = AMDServiceConnectionGetSocket(connectionHandle);
                     if (socket != 0) {
@@ -142,7 +142,7 @@ namespace App.Data {
                 }
             } else {
                 IntPtr afcConnection;
-                if (AMDeviceCreateHouseArrestService(device.Connection2, CoreFoundation.CreateCFStringFromString(appIdentifier), IntPtr.Zero, out afcConnection) == 0) {
+                if (AMDeviceCreateHouseArrestService(device.ActiveHandle, CoreFoundation.CreateCFStringFromString(appIdentifier), IntPtr.Zero, out afcConnection) == 0) {
                     return new AfcClient(device, appIdentifier, IntPtr.Zero, afcConnection);
                 }
             }

@@ -47,7 +47,7 @@ namespace App.Data
 			else
 				secondaryHandle = handle;
 			ComputeHash();
-			isConnected = Connection2.IsValid;
+			isConnected = ActiveHandle.IsValid;
 		}
 
 		public void SetActiveAMDeviceHandle(DeviceHandle handle)
@@ -70,16 +70,16 @@ namespace App.Data
 			if (secondaryHandle.DangerousGetHandle() == p)
 				secondaryHandle = new DeviceHandle();
 			ComputeHash();
-			isConnected = Connection2.IsValid;
+			isConnected = ActiveHandle.IsValid;
 		}
 
 		/// <summary>
-		/// Connects, checks the pairing and starts a session; RefreshCore undoes it. With askToPair, a
+		/// Connects, checks the pairing and starts a session; DisconnectCore undoes it. With askToPair, a
 		/// device not paired yet is asked to pair, so that it shows its trust prompt.
 		/// </summary>
 		private bool TryVerifyCore(bool askToPair = false)
 		{
-			DeviceHandle handle = Connection2;
+			DeviceHandle handle = ActiveHandle;
 			if (!handle.IsValid || AMDeviceConnect(handle) != 0)
 				return false;
 			pairingResult = (AMDeviceIsPaired(handle) || askToPair && AMDevicePair(handle) == 0) && AMDeviceValidatePairing(handle) == 0;
@@ -89,9 +89,9 @@ namespace App.Data
 			return false;
 		}
 
-		private void RefreshCore()
+		private void DisconnectCore()
 		{
-			DeviceHandle handle = Connection2;
+			DeviceHandle handle = ActiveHandle;
 			if (handle.IsValid)
 			{
 				AMDeviceStopSession(handle);
@@ -106,7 +106,7 @@ namespace App.Data
 
 		private bool IsPairedCore()
 		{
-			DeviceHandle handle = Connection2;
+			DeviceHandle handle = ActiveHandle;
 			if (!handle.IsValid || AMDeviceConnect(handle) != 0)
 				return false;
 			pairingResult = AMDeviceIsPaired(handle);
@@ -126,7 +126,7 @@ namespace App.Data
 		{
 			bool valid = TryVerifyCore(true);
 			if (valid)
-				RefreshCore();
+				DisconnectCore();
 			return valid;
 		}
 
@@ -145,15 +145,15 @@ namespace App.Data
 		/// </summary>
 		public string Udid => Invoke<string>(new Common.Core.Func<string>(ReadUdid));
 
-		private string CacheVersion => ReadUdid();
+		private string CacheFolderName => ReadUdid();
 
 		private string ReadUdid()
 		{
-			if (udid == null && Connection2.IsValid)
+			if (udid == null && ActiveHandle.IsValid)
 			{
 				try
 				{
-					udid = CoreFoundation.CFStringToString(AMDeviceCopyDeviceIdentifier(Connection2), true);
+					udid = CoreFoundation.CFStringToString(AMDeviceCopyDeviceIdentifier(ActiveHandle), true);
 				} catch { }
 			}
 			return udid;
@@ -185,7 +185,7 @@ namespace App.Data
 				{
 					watcher = NotificationProxy.Create(this);
 				} catch { }
-				RefreshCore();
+				DisconnectCore();
 				if (watcher != null)
 					watcher.NotificationReceived += HandleStateChange;
 			}
@@ -215,7 +215,7 @@ namespace App.Data
 				{
 					client = AfcClient.Open(this, id);
 				} catch { }
-				RefreshCore();
+				DisconnectCore();
 				if (client != null)
 					entries[id] = client;
 			}
@@ -266,7 +266,7 @@ namespace App.Data
 				Invoke(new Common.Core.Action(ReleaseCore));
 			} catch { }
 			isDisposed = true;
-			uiDispatcher.InvokeShutdown();
+			workerDispatcher.InvokeShutdown();
 		}
 
 		private void ReleaseCore()

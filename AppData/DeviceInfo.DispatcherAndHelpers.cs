@@ -17,9 +17,9 @@ namespace App.Data
 
             public void RunDispatcher()
             {
-                this.Owner.uiDispatcher = Dispatcher.CurrentDispatcher;
-                this.Owner.uiDispatcher.UnhandledException += new DispatcherUnhandledExceptionEventHandler(this.Owner.OnDispatcherUnhandledException);
-                this.Owner.uiDispatcher.BeginInvoke(DispatcherPriority.Normal, new Common.Core.Action(this.SignalCompletion));
+                this.Owner.workerDispatcher = Dispatcher.CurrentDispatcher;
+                this.Owner.workerDispatcher.UnhandledException += new DispatcherUnhandledExceptionEventHandler(this.Owner.OnDispatcherUnhandledException);
+                this.Owner.workerDispatcher.BeginInvoke(DispatcherPriority.Normal, new Common.Core.Action(this.SignalCompletion));
                 Dispatcher.Run();
             }
 
@@ -44,7 +44,7 @@ namespace App.Data
 
                 try
                 {
-                    value = CoreFoundation.CFStringToString(DeviceInfo.AMDeviceCopyValue(this.Connection2, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(4683))), true);
+                    value = CoreFoundation.CFStringToString(DeviceInfo.AMDeviceCopyValue(this.ActiveHandle, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(4683))), true);
                 }
                 catch
                 {
@@ -53,30 +53,30 @@ namespace App.Data
                 if (!string.IsNullOrEmpty(value))
                     this.serialNumber = value;
 
-                this.RefreshCore();
+                this.DisconnectCore();
             }
 
             return this.serialNumber;
         }
 
-        private bool IsLoaded()
+        private bool CheckConnected()
         {
             return this.isConnected;
         }
 
-        private string GetStatusText()
+        private string GetCacheRoot()
         {
-            return this.statusText;
+            return this.cacheRoot;
         }
 
-        private void SetStatusText(string value)
+        private void SetCacheRoot(string value)
         {
-            this.statusText = value;
+            this.cacheRoot = value;
         }
 
-        private bool HasReferences()
+        private bool HasOpenSession()
         {
-            return this.deviceId > 0;
+            return this.sessionDepth > 0;
         }
     }
 }

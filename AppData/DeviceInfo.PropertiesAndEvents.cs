@@ -56,27 +56,27 @@ namespace App.Data
 		{
 			add
 			{
-				Common.Core.Action<DeviceInfo, AppInfo> current = onItemRemoved, previous;
+				Common.Core.Action<DeviceInfo, AppInfo> current = onItemUpdated, previous;
 				do
 				{
 					previous = current;
-					current = Interlocked.CompareExchange(ref onItemRemoved, (Common.Core.Action<DeviceInfo, AppInfo>)Delegate.Combine(previous, value), previous);
+					current = Interlocked.CompareExchange(ref onItemUpdated, (Common.Core.Action<DeviceInfo, AppInfo>)Delegate.Combine(previous, value), previous);
 				} while (!ReferenceEquals(current, previous));
 			}
 			remove
 			{
-				Common.Core.Action<DeviceInfo, AppInfo> current = onItemRemoved, previous;
+				Common.Core.Action<DeviceInfo, AppInfo> current = onItemUpdated, previous;
 				do
 				{
 					previous = current;
-					current = Interlocked.CompareExchange(ref onItemRemoved, (Common.Core.Action<DeviceInfo, AppInfo>)Delegate.Remove(previous, value), previous);
+					current = Interlocked.CompareExchange(ref onItemUpdated, (Common.Core.Action<DeviceInfo, AppInfo>)Delegate.Remove(previous, value), previous);
 				} while (!ReferenceEquals(current, previous));
 			}
 		}
 
 		private void RaiseUpdated(AppInfo value)
 		{
-			var handler = onItemRemoved;
+			var handler = onItemUpdated;
 			if (handler == null)
 				return;
 			Thread thread = new Thread(delegate ()
@@ -87,34 +87,34 @@ namespace App.Data
 			thread.Start();
 		}
 
-		internal SafeDeviceHandle ResolveOnUiThread()
+		internal AppUninstallService GetUninstallService()
 		{
-			return Invoke<SafeDeviceHandle>(new Common.Core.Func<SafeDeviceHandle>(CreateProxy));
+			return Invoke<AppUninstallService>(new Common.Core.Func<AppUninstallService>(CreateUninstallService));
 		}
 
-		private SafeDeviceHandle CreateProxy()
+		private AppUninstallService CreateUninstallService()
 		{
 			// A cached handle is returned as is; only when none is stored is verification
 			// attempted.
-			var handle = (SafeDeviceHandle)ownerReference.Target;
-			if (handle == null)
+			var service = (AppUninstallService)uninstallServiceReference.Target;
+			if (service == null)
 			{
 				try
 				{
 					if (TryVerifyCore())
-						handle = SafeDeviceHandle.Create(this);
+						service = AppUninstallService.Create(this);
 					else
-						handle = null;
+						service = null;
 				} catch (Exception)
 				{
-					handle = null;
+					service = null;
 				}
 				// Refresh runs whether or not a handle was created, before the result is stored. A
 				// stored null lets the next call try again.
-				RefreshCore();
-				ownerReference.Target = handle;
+				DisconnectCore();
+				uninstallServiceReference.Target = service;
 			}
-			return handle;
+			return service;
 		}
 
 		internal HostConnection Backend => monitor;
@@ -131,7 +131,7 @@ namespace App.Data
 			return CheckVersionAboveFive() == true && monitor.Connect();
 		}
 
-		public bool TryInvokeBackend(double progress, string fileName, string message)
+		public bool SendFileProgress(double progress, string fileName, string message)
 		{
 			return Invoke<bool, double, string, string>(new Common.Core.Func<bool, double, string, string>(SendProgressCore), progress, fileName, message);
 		}
@@ -235,25 +235,25 @@ namespace App.Data
 			// handles give 0. Handles 16 and 32 give 16 ^ 32 = 48, and swapping them gives the
 			// same value.
 			int h = 0;
-			var c = primaryHandle;
-			var c02 = secondaryHandle;
-			if (!c.IsInvalid)
+			var primary = primaryHandle;
+			var secondary = secondaryHandle;
+			if (!primary.IsInvalid)
 				unchecked {
-					h ^= c.DangerousGetHandle().ToInt64().GetHashCode();
+					h ^= primary.DangerousGetHandle().ToInt64().GetHashCode();
 				}
-			if (!c02.IsInvalid)
+			if (!secondary.IsInvalid)
 				unchecked
 				{
-					h ^= c02.DangerousGetHandle().ToInt64().GetHashCode();
+					h ^= secondary.DangerousGetHandle().ToInt64().GetHashCode();
 				}
-			lastErrorCode = h;
+			hashCode = h;
 		}
 
 		public override int GetHashCode()
 		{
 			// Returns the value stored by ComputeHash; it changes only when ComputeHash runs
 			// again.
-			return lastErrorCode;
+			return hashCode;
 		}
 
 		public static bool operator ==(DeviceInfo x, DeviceInfo y)
@@ -308,7 +308,7 @@ namespace App.Data
 				string tmp = null;
 				try
 				{
-					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(Connection2, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2733))), true);
+					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(ActiveHandle, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2733))), true);
 				} catch { }
 				if (!string.IsNullOrEmpty(tmp))
 					machineName = tmp;
@@ -331,7 +331,7 @@ namespace App.Data
 				string tmp = null;
 				try
 				{
-					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(Connection2, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2772))), true);
+					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(ActiveHandle, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2772))), true);
 				} catch { }
 				if (!string.IsNullOrEmpty(tmp))
 					productName = tmp;
@@ -354,7 +354,7 @@ namespace App.Data
 				string tmp = null;
 				try
 				{
-					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(Connection2, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2827))), true);
+					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(ActiveHandle, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2827))), true);
 				} catch { }
 				if (!string.IsNullOrEmpty(tmp))
 					productVersion = tmp;
@@ -377,7 +377,7 @@ namespace App.Data
 				string tmp = null;
 				try
 				{
-					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(Connection2, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2868))), true);
+					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(ActiveHandle, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2868))), true);
 				} catch { }
 				if (!string.IsNullOrEmpty(tmp))
 					companyName = tmp;
@@ -400,7 +400,7 @@ namespace App.Data
 				string tmp = null;
 				try
 				{
-					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(Connection2, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2903))), true);
+					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(ActiveHandle, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2903))), true);
 				} catch { }
 				if (!string.IsNullOrEmpty(tmp))
 					fileVersion = tmp;
@@ -423,7 +423,7 @@ namespace App.Data
 				string tmp = null;
 				try
 				{
-					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(Connection2, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2934))), true);
+					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(ActiveHandle, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2934))), true);
 				} catch { }
 				if (!string.IsNullOrEmpty(tmp))
 					copyright = tmp;
@@ -446,7 +446,7 @@ namespace App.Data
 				string tmp = null;
 				try
 				{
-					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(Connection2, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2945))), true);
+					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(ActiveHandle, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2945))), true);
 				} catch { }
 				if (!string.IsNullOrEmpty(tmp))
 					trademark = tmp;
@@ -469,7 +469,7 @@ namespace App.Data
 				string tmp = null;
 				try
 				{
-					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(Connection2, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2970))), true);
+					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(ActiveHandle, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(2970))), true);
 				} catch { }
 				if (!string.IsNullOrEmpty(tmp))
 					description = tmp;
@@ -492,7 +492,7 @@ namespace App.Data
 				string tmp = null;
 				try
 				{
-					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(Connection2, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(3025))), true);
+					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(ActiveHandle, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(3025))), true);
 				} catch { }
 				if (!string.IsNullOrEmpty(tmp))
 					internalName = tmp;
@@ -515,7 +515,7 @@ namespace App.Data
 				string tmp = null;
 				try
 				{
-					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(Connection2, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(3062))), true);
+					tmp = CoreFoundation.CFStringToString(AMDeviceCopyValue(ActiveHandle, IntPtr.Zero, CoreFoundation.CreateCFStringFromString(StringTable.Get(3062))), true);
 				} catch { }
 				if (!string.IsNullOrEmpty(tmp))
 					originalFileName = tmp;

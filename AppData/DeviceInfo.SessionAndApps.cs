@@ -37,7 +37,7 @@ namespace App.Data
 		{
 			get
 			{
-				return this.Invoke<bool>(new Func<bool>(this.HasReferences));
+				return this.Invoke<bool>(new Func<bool>(this.HasOpenSession));
 			}
 		}
 
@@ -49,9 +49,9 @@ namespace App.Data
 		private bool TryBeginSession()
 		{
 			bool flag;
-			// deviceId counts nested sessions. When a session is already open, the call only adds
+			// sessionDepth counts nested sessions. When a session is already open, the call only adds
 			// one more level and touches neither the device nor the files.
-			if (this.deviceId != 0)
+			if (this.sessionDepth != 0)
 			{
 				flag = true;
 			}
@@ -62,9 +62,9 @@ namespace App.Data
 					NotificationProxy proxy = this.GetWatcher();
 					if (proxy != null)
 					{
-						bool flag2 = proxy.ObserveNotification(NotificationProxy.DeviceNotification.Event01);
-						bool flag3 = proxy.ObserveNotification(NotificationProxy.DeviceNotification.Event03);
-						bool flag4 = proxy.ObserveNotification(NotificationProxy.DeviceNotification.Event02);
+						proxy.ObserveNotification(NotificationProxy.DeviceNotification.Event01);
+						proxy.ObserveNotification(NotificationProxy.DeviceNotification.Event03);
+						proxy.ObserveNotification(NotificationProxy.DeviceNotification.Event02);
 						// Everything after this depends on Post01 succeeding. Once it has, Post02
 						// is posted below even when locking the marker files fails.
 						flag = proxy.PostNotification(NotificationProxy.PostNotification2.Post01);
@@ -117,14 +117,14 @@ namespace App.Data
 				}
 				catch
 				{
-					// Any exception counts as a failed start and leaves deviceId unchanged.
+					// Any exception counts as a failed start and leaves sessionDepth unchanged.
 					flag = false;
 				}
 			}
 			if (flag)
 			{
 				// Every successful call, outer or nested, must be matched by one EndSession.
-				this.deviceId++;
+				this.sessionDepth++;
 			}
 			return flag;
 		}
@@ -137,10 +137,10 @@ namespace App.Data
 		public void EndSessionCore()
 		{
 			// Unmatched EndSession calls stop at zero instead of going negative.
-			if (this.deviceId > 0)
+			if (this.sessionDepth > 0)
 			{
-				this.deviceId--;
-				if (this.deviceId == 0)
+				this.sessionDepth--;
+				if (this.sessionDepth == 0)
 				{
 					try
 					{
@@ -148,15 +148,15 @@ namespace App.Data
 						// when both are still open.
 						if (this.currentState != null && this.indexFile != null && !this.currentState.IsClosed && !this.indexFile.IsClosed)
 						{
-							bool flag = this.currentState.Unlock();
-							bool flag2 = this.indexFile.Unlock();
+							this.currentState.Unlock();
+							this.indexFile.Unlock();
 							AfcClient client = FindEntry(StringTable.Get(1040));
 							if (client != null)
 							{
 								client.CloseFile(this.currentState);
-								bool flag3 = client.DeleteEntry(this.currentState.Path);
+								client.DeleteEntry(this.currentState.Path);
 								client.CloseFile(this.indexFile);
-								bool flag4 = client.DeleteEntry(this.indexFile.Path);
+								client.DeleteEntry(this.indexFile.Path);
 							}
 							this.currentState = null;
 							this.indexFile = null;
@@ -166,7 +166,7 @@ namespace App.Data
 						NotificationProxy proxy = this.GetWatcher();
 						if (proxy != null)
 						{
-							bool flag5 = proxy.PostNotification(NotificationProxy.PostNotification2.Post03);
+							proxy.PostNotification(NotificationProxy.PostNotification2.Post03);
 						}
 					}
 					catch
@@ -183,13 +183,13 @@ namespace App.Data
 				// Compare-and-swap retry loop. If another thread replaced the delegate in between,
 				// the combine is redone so no subscriber is lost. The same pattern is used by the
 				// other events.
-				Action action = this.connectedHandlers;
+				Action current = this.connectedHandlers;
 				while (true)
 				{
-					Action action2 = action;
-					Action value2 = (Action)System.Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Action>(ref this.connectedHandlers, value2, action2);
-					if (action == action2)
+					Action previous = current;
+					Action updated = (Action)System.Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<Action>(ref this.connectedHandlers, updated, previous);
+					if (current == previous)
 					{
 						break;
 					}
@@ -197,13 +197,13 @@ namespace App.Data
 			}
 			remove
 			{
-				Action action = this.connectedHandlers;
+				Action current = this.connectedHandlers;
 				while (true)
 				{
-					Action action2 = action;
-					Action value2 = (Action)System.Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Action>(ref this.connectedHandlers, value2, action2);
-					if (action == action2)
+					Action previous = current;
+					Action updated = (Action)System.Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<Action>(ref this.connectedHandlers, updated, previous);
+					if (current == previous)
 					{
 						break;
 					}
@@ -226,13 +226,13 @@ namespace App.Data
 		{
 			add
 			{
-				Action action = this.disconnectedHandlers;
+				Action current = this.disconnectedHandlers;
 				while (true)
 				{
-					Action action2 = action;
-					Action value2 = (Action)System.Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Action>(ref this.disconnectedHandlers, value2, action2);
-					if (action == action2)
+					Action previous = current;
+					Action updated = (Action)System.Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<Action>(ref this.disconnectedHandlers, updated, previous);
+					if (current == previous)
 					{
 						break;
 					}
@@ -240,13 +240,13 @@ namespace App.Data
 			}
 			remove
 			{
-				Action action = this.disconnectedHandlers;
+				Action current = this.disconnectedHandlers;
 				while (true)
 				{
-					Action action2 = action;
-					Action value2 = (Action)System.Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Action>(ref this.disconnectedHandlers, value2, action2);
-					if (action == action2)
+					Action previous = current;
+					Action updated = (Action)System.Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<Action>(ref this.disconnectedHandlers, updated, previous);
+					if (current == previous)
 					{
 						break;
 					}
@@ -267,13 +267,13 @@ namespace App.Data
 		{
 			add
 			{
-				Action action = this.onPaired;
+				Action current = this.onReady;
 				while (true)
 				{
-					Action action2 = action;
-					Action value2 = (Action)System.Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Action>(ref this.onPaired, value2, action2);
-					if (action == action2)
+					Action previous = current;
+					Action updated = (Action)System.Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<Action>(ref this.onReady, updated, previous);
+					if (current == previous)
 					{
 						break;
 					}
@@ -281,13 +281,13 @@ namespace App.Data
 			}
 			remove
 			{
-				Action action = this.onPaired;
+				Action current = this.onReady;
 				while (true)
 				{
-					Action action2 = action;
-					Action value2 = (Action)System.Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Action>(ref this.onPaired, value2, action2);
-					if (action == action2)
+					Action previous = current;
+					Action updated = (Action)System.Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<Action>(ref this.onReady, updated, previous);
+					if (current == previous)
 					{
 						break;
 					}
@@ -297,7 +297,7 @@ namespace App.Data
 
 		private void RaiseReady()
 		{
-			Action handler = this.onPaired;
+			Action handler = this.onReady;
 			if (handler != null)
 			{
 				handler();
@@ -320,13 +320,13 @@ namespace App.Data
 				{
 					// Observing Event17–Event19 makes later changes go through TryReload, which
 					// compares against this snapshot.
-					bool flag = proxy.ObserveNotification(NotificationProxy.DeviceNotification.Event17);
-					bool flag2 = proxy.ObserveNotification(NotificationProxy.DeviceNotification.Event18);
-					bool flag3 = proxy.ObserveNotification(NotificationProxy.DeviceNotification.Event19);
+					proxy.ObserveNotification(NotificationProxy.DeviceNotification.Event17);
+					proxy.ObserveNotification(NotificationProxy.DeviceNotification.Event18);
+					proxy.ObserveNotification(NotificationProxy.DeviceNotification.Event19);
 				}
 				if (this.TryVerifyCore())
 				{
-					DeviceHandle handle = this.Connection2;
+					DeviceHandle handle = this.ActiveHandle;
 					Dictionary<object, object> options = new Dictionary<object, object>
 					{
 						{
@@ -358,7 +358,7 @@ namespace App.Data
 							}
 						}
 					}
-					this.RefreshCore();
+					this.DisconnectCore();
 				}
 			}
 			if (this.appCache != null)
@@ -473,7 +473,7 @@ namespace App.Data
 			{
 				if (this.TryVerifyCore())
 				{
-					DeviceHandle handle = this.Connection2;
+					DeviceHandle handle = this.ActiveHandle;
 					Dictionary<object, object> options = new Dictionary<object, object>
 					{
 						{
@@ -534,9 +534,9 @@ namespace App.Data
 							result = true;
 						}
 					}
-					// RefreshCore runs whenever verification succeeded, even if the lookup itself
+					// DisconnectCore runs whenever verification succeeded, even if the lookup itself
 					// failed.
-					this.RefreshCore();
+					this.DisconnectCore();
 				}
 				else
 				{

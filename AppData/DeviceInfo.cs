@@ -2,23 +2,23 @@ using System;
 using Common.Core;
 namespace App.Data {
 	public sealed partial class DeviceInfo {
-		private System.Windows.Threading.Dispatcher uiDispatcher;
+		private System.Windows.Threading.Dispatcher workerDispatcher;
 		private int retryCount;
 		private bool isConnected;
 		private bool isDisposed;
-		private int deviceId;
+		private int sessionDepth;
 		private AfcFileStream2 currentState;
 		private AfcFileStream2 indexFile;
 		private Common.Core.Action connectedHandlers;
 		private Common.Core.Action disconnectedHandlers;
-		private Common.Core.Action onPaired;
+		private Common.Core.Action onReady;
 		private System.Collections.Generic.Dictionary<string, AppInfo> appCache;
 		private Common.Core.Action<DeviceInfo, AppInfo> onItemChanged;
-		private Common.Core.Action<DeviceInfo, AppInfo> onItemRemoved;
+		private Common.Core.Action<DeviceInfo, AppInfo> onItemUpdated;
 		private DeviceMonitor monitor;
 		private bool? pairingResult;
 		private System.Action<System.Exception> errorCallback;
-		private int lastErrorCode;
+		private int hashCode;
 		private string deviceText00;
 		private string deviceText01;
 		private string deviceText02;
@@ -115,18 +115,18 @@ namespace App.Data {
 		private DeviceHandle secondaryHandle = new DeviceHandle();
 		private System.Collections.Generic.Dictionary<int, string> errorMessages = new System.Collections.Generic.Dictionary<int, string>();
 		/// <summary>
-		/// Root of the per-device cache; the device folder is this path joined with CacheVersion.
+		/// Root of the per-device cache; the device folder is this path joined with CacheFolderName.
 		/// </summary>
-		private string statusText = Common.WinInterop.Helpers.TempDirHelper.TempDirectoryPath;
+		private string cacheRoot = Common.WinInterop.Helpers.TempDirHelper.TempDirectoryPath;
 		private bool? primaryReady = default(System.Nullable<bool>);
 		private bool? secondaryReady = default(System.Nullable<bool>);
 		private bool? primaryPaired = default(System.Nullable<bool>);
 		private bool? secondaryPaired = default(System.Nullable<bool>);
 		private bool isEnabled = true;
 		/// <summary>
-		/// Holds no owner yet, and a weak reference never keeps an owner alive.
+		/// Holds no service yet, and a weak reference never keeps the service alive.
 		/// </summary>
-		private System.WeakReference ownerReference = new System.WeakReference(null);
+		private System.WeakReference uninstallServiceReference = new System.WeakReference(null);
 		private DeviceInfo(DeviceHandle handle) {
 			this.monitor = new DeviceMonitor(this);
 			// The handle is assigned before the worker thread starts, so that thread never runs
@@ -160,13 +160,13 @@ namespace App.Data {
 			}
 			// A missing dispatcher or one whose shutdown has started is rejected: Dispatcher.Invoke
 			// would return null without running the delegate.
-			if (uiDispatcher == null || uiDispatcher.HasShutdownStarted) {
+			if (workerDispatcher == null || workerDispatcher.HasShutdownStarted) {
 				throw new System.InvalidOperationException(StringTable.GetString(70));
 			}
 			// On the dispatcher thread itself the delegate runs inline instead of being queued,
 			// and a null method then yields null; DynamicInvoke wraps any exception in
 			// TargetInvocationException.
-			if (uiDispatcher.CheckAccess()) {
+			if (workerDispatcher.CheckAccess()) {
 				if (method != null) {
 					// A null args array is replaced by an empty one so DynamicInvoke is always
 					// given an array.
@@ -178,16 +178,16 @@ namespace App.Data {
 				return null;
 			}
 			if (args == null || args.Length == 0) {
-				return uiDispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, method);
+				return workerDispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, method);
 			}
 			if (args.Length == 1) {
-				return uiDispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, method, args[0]);
+				return workerDispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, method, args[0]);
 			}
 			// Dispatcher.Invoke takes the first argument apart from the rest, so {a, b, c} is
 			// passed as a followed by {b, c}.
 			object[] array = new object[args.Length - 1];
 			System.Array.Copy(args, 1, array, 0, array.Length);
-			return uiDispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, method, args[0], array);
+			return workerDispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, method, args[0], array);
 		}
 		public void Invoke(Common.Core.Action method) {
 			this.Invoke(method, new object[0]);
@@ -244,7 +244,7 @@ namespace App.Data {
 		/// invalid, even if the secondary is invalid too. This read is not marshalled to the
 		/// dispatcher thread.
 		/// </summary>
-		internal DeviceHandle Connection2 {
+		internal DeviceHandle ActiveHandle {
 			get {
 				if (!this.primaryHandle.IsValid) {
 					return this.secondaryHandle;
@@ -269,9 +269,9 @@ namespace App.Data {
 		private bool CheckSecondaryReady() {
 			return this.secondaryHandle.IsValid;
 		}
-		public bool IsAvailable2 {
+		public bool IsConnected {
 			get {
-				return this.Invoke<bool>(new Common.Core.Func<bool>(this.IsLoaded));
+				return this.Invoke<bool>(new Common.Core.Func<bool>(this.CheckConnected));
 			}
 		}
 		/// <summary>
@@ -285,11 +285,11 @@ namespace App.Data {
 		}
 		public string Label {
 			get {
-				return this.Invoke<string>(new Common.Core.Func<string>(this.GetStatusText));
+				return this.Invoke<string>(new Common.Core.Func<string>(this.GetCacheRoot));
 			}
 			set {
 				// Resolves to the void Invoke<T> overload because the delegate is an Action.
-				this.Invoke<string>(new System.Action<string>(this.SetStatusText), value);
+				this.Invoke<string>(new System.Action<string>(this.SetCacheRoot), value);
 			}
 		}
 		public System.IO.DirectoryInfo GetDeviceDirectory() {
@@ -300,7 +300,7 @@ namespace App.Data {
 		/// the directory cannot be read or created.
 		/// </summary>
 		private System.IO.DirectoryInfo ResolveDeviceDirectory() {
-			string text = System.IO.Path.Combine(this.statusText, this.CacheVersion);
+			string text = System.IO.Path.Combine(this.cacheRoot, this.CacheFolderName);
 			return DeviceInfo.EnsureDirectory(text, true);
 		}
 		/// <summary>

@@ -165,7 +165,7 @@ namespace App.Data
         {
             if (device == null)
                 throw new ArgumentNullException(StringTable.Get(21536));
-            if (!device.IsAvailable2) throw new ArgumentException(StringTable.Get(21549), StringTable.Get(21536));
+            if (!device.IsConnected) throw new ArgumentException(StringTable.Get(21549), StringTable.Get(21536));
 
             return device.Invoke<NotificationProxy, DeviceInfo>(
                 new Common.Core.Func<NotificationProxy, DeviceInfo>(TryCreateInstance), device);
@@ -174,7 +174,7 @@ namespace App.Data
         private static NotificationProxy TryCreateInstance(DeviceInfo device)
         {
             IntPtr port;
-            if (AMDeviceSecureStartService(device.Connection2,
+            if (AMDeviceSecureStartService(device.ActiveHandle,
                     CoreFoundation.CreateCFStringFromString(NotificationNamespace), 0, out port) == 0)
             {
                 // The proxy is built before listening because the callback handed to native code

@@ -11,38 +11,38 @@ namespace App.Data;
 /// Holds the connection handle of a service started on the device, used for uninstalling
 /// applications.
 /// </summary>
-public sealed class SafeDeviceHandle : DeviceServiceBase
+public sealed class AppUninstallService : DeviceServiceBase
 {
-    private SafeDeviceHandle(DeviceInfo device, IntPtr connectionHandle) : base(device, connectionHandle)
+    private AppUninstallService(DeviceInfo device, IntPtr connectionHandle) : base(device, connectionHandle)
     {
     }
 
-    public static string ApplicationIdentifier = StringTable.GetString(21933);
+    public static string ServiceName = StringTable.GetString(21933);
 
     /// <summary>
     /// Returns null when the device refuses to start the service.
     /// </summary>
-    internal static SafeDeviceHandle Create(DeviceInfo device)
+    internal static AppUninstallService Create(DeviceInfo device)
     {
         if (device == null)
         {
             throw new ArgumentNullException(StringTable.GetString(21536));
         }
-        if (!device.IsAvailable2)
+        if (!device.IsConnected)
         {
             throw new ArgumentException(StringTable.GetString(21549), StringTable.GetString(21536));
         }
-        return device.Invoke(new Common.Core.Func<SafeDeviceHandle, DeviceInfo>(StartService), device);
+        return device.Invoke(new Common.Core.Func<AppUninstallService, DeviceInfo>(StartService), device);
     }
 
-    private static SafeDeviceHandle StartService(DeviceInfo device)
+    private static AppUninstallService StartService(DeviceInfo device)
     {
-        SafeDeviceHandle result;
+        AppUninstallService result;
         // A non-zero status means failure and gives null rather than an exception.
-        if (DeviceServiceBase.AMDeviceStartService(device.Connection2,
-        CoreFoundation.CreateCFStringFromString(SafeDeviceHandle.ApplicationIdentifier), out var handle) == 0)
+        if (DeviceServiceBase.AMDeviceStartService(device.ActiveHandle,
+        CoreFoundation.CreateCFStringFromString(AppUninstallService.ServiceName), out var handle) == 0)
         {
-            result = new SafeDeviceHandle(device, handle);
+            result = new AppUninstallService(device, handle);
         }
         else
         {
@@ -91,11 +91,11 @@ public sealed class SafeDeviceHandle : DeviceServiceBase
     /// </summary>
     internal bool UninstallApplication(string bundleIdentifier, StatusCallback callback)
     {
-        return SafeDeviceHandle.AMDeviceUninstallApplication(connectionHandle, CoreFoundation.CreateCFStringFromString(bundleIdentifier), IntPtr.Zero, callback, IntPtr.Zero) == 0;
+        return AppUninstallService.AMDeviceUninstallApplication(connectionHandle, CoreFoundation.CreateCFStringFromString(bundleIdentifier), IntPtr.Zero, callback, IntPtr.Zero) == 0;
     }
 
     [DllImport("iTunesMobileDevice.dll", EntryPoint = "AMDeviceUninstallApplication", CallingConvention = CallingConvention.Cdecl)]
-    private static extern int AMDeviceUninstallApplication(nint connectionHandle, nint bundleIdentifier, nint options, SafeDeviceHandle.StatusCallback callback, nint context);
+    private static extern int AMDeviceUninstallApplication(nint connectionHandle, nint bundleIdentifier, nint options, AppUninstallService.StatusCallback callback, nint context);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate void StatusCallback(nint statusCFDictPtr, nint state);
