@@ -243,21 +243,21 @@ namespace App.Data
         }
 
         // вызов обработчика события по подключению устройства
-        private static void RaiseDeviceConnected(DeviceHandle device, uint cookie)
+        private static void RaiseDeviceConnected(DeviceHandle device, uint connectionState)
         {
             // Copying the event to a local first means removing the last handler between the check
             // and the call cannot cause a NullReferenceException.
             Action<DeviceNotification> handler = DeviceConnected;
             if (handler != null)
-                handler(new DeviceNotification(device, cookie));
+                handler(new DeviceNotification(device, connectionState));
         }
 
         // вызов обработчика события по отключению устройства
-        private static void RaiseDeviceDisconnected(DeviceHandle device, uint cookie)
+        private static void RaiseDeviceDisconnected(DeviceHandle device, uint connectionState)
         {
             Action<DeviceNotification> handler = DeviceDisconnected;
             if (handler != null)
-                handler(new DeviceNotification(device, cookie));
+                handler(new DeviceNotification(device, connectionState));
         }
     }
 }

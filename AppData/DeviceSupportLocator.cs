@@ -15,7 +15,7 @@ namespace App.Data
         public const string CoreFoundationFileName = "CoreFoundation.dll";
 
         public static Platform CurrentPlatform;
-        public static string AppleSupportDirectory;
+        public static string ITunesExecutablePath;
 
         /// <summary>
         /// Initializes the <see cref="DeviceSupportLocator"/> class.
@@ -40,24 +40,22 @@ namespace App.Data
         /// </summary>
         public static bool TryAddDriverPathsToEnvironment()
         {
-            string commonProgramFilesDir;
-            string iTunesApplicationSupportDir;
-            LocateSupportDirectories(out commonProgramFilesDir, out iTunesApplicationSupportDir);
+            string mobileDeviceDir;
+            string airTrafficHostDir;
+            LocateSupportDirectories(out mobileDeviceDir, out airTrafficHostDir);
             // PATH is changed only when both folders are found; otherwise nothing is added.
-            if (commonProgramFilesDir != null && iTunesApplicationSupportDir != null)
+            if (mobileDeviceDir != null && airTrafficHostDir != null)
             {
-                string names = "PATH";
-                string seps = ";";
                 string[] strings = new string[3];
                 // The current PATH stays first, so folders already on it are searched before the
                 // added ones. Only this process's environment changes, and each successful call
                 // appends the folders again.
                 strings[0] = Environment.GetEnvironmentVariable("PATH");
-                strings[1] = commonProgramFilesDir;
-                strings[2] = iTunesApplicationSupportDir;
+                strings[1] = mobileDeviceDir;
+                strings[2] = airTrafficHostDir;
                 // E.g. "C:\Windows" with folders A and B gives "C:\Windows;A;B". A null PATH is
                 // joined as empty and leaves a leading ";".
-                Environment.SetEnvironmentVariable(names, string.Join(seps, strings));
+                Environment.SetEnvironmentVariable("PATH", string.Join(";", strings));
                 return true;
             }
             return false;
@@ -93,17 +91,15 @@ namespace App.Data
             string iTunesApplicationSupportDir = LocateCommonDriverDirectory();
             // This runs whether or not the driver directory is found, and it stores the full path
             // of iTunes.exe, not a folder.
-            AppleSupportDirectory = InitITunesInstallationPathFromWindowsRegistry();
+            ITunesExecutablePath = InitITunesInstallationPathFromWindowsRegistry();
             if (iTunesApplicationSupportDir != null)
             {
-                string names = "PATH";
-                string seps = ";";
                 string[] strings = new[]
                 {
                     Environment.GetEnvironmentVariable("PATH"),
                     iTunesApplicationSupportDir
                 };
-                Environment.SetEnvironmentVariable(names, string.Join(seps, strings));
+                Environment.SetEnvironmentVariable("PATH", string.Join(";", strings));
                 return true;
             }
             return false;
@@ -174,30 +170,30 @@ namespace App.Data
                     string value = Convert.ToString(RegistryHelper.SafeGetValue(key, lib.ValueName, null, RegistryValueOptions.None));
                     if(!string.IsNullOrEmpty(value))
                     {
-                        string value2;
+                        string filePath;
                         switch(lib.PathTransformation)
                         {
                             case RegistryLookup.PathTransform.AppendFileName:
                             {
-                                value2 = Path.Combine(value, dllFileName);
+                                filePath = Path.Combine(value, dllFileName);
                                 break;
                             }
                             case RegistryLookup.PathTransform.ParentDirectory:
                             {
-                                value2 = Path.Combine(Path.GetDirectoryName(value), dllFileName);
+                                filePath = Path.Combine(Path.GetDirectoryName(value), dllFileName);
                                 break;
                             }
                             default:
                             {
-                                value2 = value;
+                                filePath = value;
                                 break;
                             }
                         }
                         // The transformed value must name an existing file; the returned directory
                         // is that file's folder, e.g. "D:\X\CoreFoundation.dll" gives "D:\X".
-                        if (File.Exists(value2))
+                        if (File.Exists(filePath))
                         {
-                            dir = Path.GetDirectoryName(value2);
+                            dir = Path.GetDirectoryName(filePath);
                             break;
                         }
                     }
@@ -212,11 +208,11 @@ namespace App.Data
         /// </summary>
         public static bool IsAppleSupportInstalled()
         {
-            string tmpdir;
-            string tmmdir;
-            LocateSupportDirectories(out tmpdir, out tmmdir);
+            string mobileDeviceDir;
+            string airTrafficHostDir;
+            LocateSupportDirectories(out mobileDeviceDir, out airTrafficHostDir);
             // True only when both the mobile-device and air-traffic-host folders are found.
-            return !(tmpdir == null || tmmdir == null);
+            return !(mobileDeviceDir == null || airTrafficHostDir == null);
         }
 
         /// <summary>
@@ -244,16 +240,16 @@ namespace App.Data
         /// <summary>
         /// Reads a binary property list file.
         /// </summary>
-        /// <param name="cosesInfoPath">The property list file path.</param>
-        public static Dictionary<object, object> ReadBinaryPlist(string cosesInfoPath)
+        /// <param name="plistPath">The property list file path.</param>
+        public static Dictionary<object, object> ReadBinaryPlist(string plistPath)
         {
             // Null is returned for a missing file, any read or parse failure, or a root that is
             // not a dictionary.
-            if (File.Exists(cosesInfoPath))
+            if (File.Exists(plistPath))
             {
                 try
                 {
-                    byte[] bplist = File.ReadAllBytes(cosesInfoPath);
+                    byte[] bplist = File.ReadAllBytes(plistPath);
                     return CoreFoundation.ReadPropertyListFromPointer(CoreFoundation.CreateCFDataFromBytes(bplist, -1), true) as Dictionary<object, object>;
                 }
                 catch
@@ -267,13 +263,13 @@ namespace App.Data
         /// <summary>
         /// Locates the directories of the mobile device and air traffic host libraries.
         /// </summary>
-        /// <param name="pathTmp">The mobile device library directory.</param>
-        /// <param name="pathTmm">The air traffic host library directory.</param>
-        public static void LocateSupportDirectories(out string pathTmp, out string pathTmm)
+        /// <param name="mobileDeviceDir">The mobile device library directory.</param>
+        /// <param name="airTrafficHostDir">The air traffic host library directory.</param>
+        public static void LocateSupportDirectories(out string mobileDeviceDir, out string airTrafficHostDir)
         {
             // Both registry views are queried, native first and then Wow6432Node, so a 32-bit
             // install is also found from a 64-bit process.
-            RegistryLookup[] dynamicArray =
+            RegistryLookup[] mobileDeviceLookups =
             {
                 new RegistryLookup
                 {
@@ -289,15 +285,15 @@ namespace App.Data
                 }
             };
             // Two folder spellings under Common Files are tried in this order before the registry.
-            pathTmp = GrabDirPathFromRegistryValue(
+            mobileDeviceDir = GrabDirPathFromRegistryValue(
                 ITunesMobileDeviceFileName,
                 new[]
                 {
                     Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles) + (@"\Apple\Apple Mobile Device Support\bin"),
                     Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles)+ (@"\Apple\Mobile Device Support\bin")
                 },
-                dynamicArray);
-            RegistryLookup[] dynamicArray2 =
+                mobileDeviceLookups);
+            RegistryLookup[] airTrafficHostLookups =
             {
                 new RegistryLookup
                 {
@@ -313,10 +309,10 @@ namespace App.Data
                 }
             };
             // Each output is located on its own, so either may be null while the other is set.
-            pathTmm = GrabDirPathFromRegistryValue(
+            airTrafficHostDir = GrabDirPathFromRegistryValue(
                 AirTrafficHostFileName,
                 new[] { Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles) + @"\Apple\Internet Services" },
-                dynamicArray2);
+                airTrafficHostLookups);
         }
 
         /// <summary>
