@@ -274,7 +274,7 @@ namespace App {
 							using(var fileStream = new FileStream(track.FileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
 								totalLength = fileStream.Length;
 							}
-							AfcFileStream2 deviceFile = bundle.OpenFile(sourcePath,
+							AfcFile deviceFile = bundle.OpenFile(sourcePath,
 								FileAccess.ReadWrite, FileShare.ReadWrite, FileMode.Open);
 							NativeTranscoder.Instance.ClearCallbacks();
 							NativeTranscoder.Instance.ChunkReady += chunk => {
@@ -342,7 +342,7 @@ namespace App {
             trackSourceView.ProgressTrackFilled();
         }
 
-        private bool SourceAccessed(AfcFileStream2 sourceAccess, Stream fs, string source, string deviceDestinationPath, uint chunkSize = 1024 * 1024 * 2) {
+        private bool SourceAccessed(AfcFile sourceAccess, Stream fs, string source, string deviceDestinationPath, uint chunkSize = 1024 * 1024 * 2) {
 			var bundle = Device.ResolveEntry(BundleId);
 			if(bundle == null) {
 				return false;
@@ -384,17 +384,17 @@ namespace App {
 			return false;
 		}
 
-		public bool SeekStream(AfcFileStream2 fileStream, long offset, SeekOrigin origin, long length, string source, string deviceDestinationPath) {
+		public bool SeekStream(AfcFile fileStream, long offset, SeekOrigin origin, long length, string source, string deviceDestinationPath) {
 			return fileStream.Seek(offset, origin);
 		}
 
-		public bool FlushStream(AfcFileStream2 fileStream, string source, string deviceDestinationPath) {
+		public bool FlushStream(AfcFile fileStream, string source, string deviceDestinationPath) {
             bool flushed = fileStream.SetSize((ulong)fileStream.GetSize());
             Device.SendFileProgress(1d, deviceDestinationPath, source);
             return flushed;
 		}
 
-		public bool WriteBytes(AfcFileStream2 fileStream, byte[] chunk, string source, string deviceDestinationPath, long length) {
+		public bool WriteBytes(AfcFile fileStream, byte[] chunk, string source, string deviceDestinationPath, long length) {
 		    var bundle = Device.ResolveEntry(BundleId);
 			bool writed = false;
 			if(bundle != null) {

@@ -90,7 +90,7 @@ namespace App.Data {
         /// it through this client.
         /// </summary>
         private IntPtr afcConnection = IntPtr.Zero;
-        private readonly Dictionary<String, List<AfcFileStream2>> openFiles = new Dictionary<String, List<AfcFileStream2>>();
+        private readonly Dictionary<String, List<AfcFile>> openFiles = new Dictionary<String, List<AfcFile>>();
 
         /// <summary>
         /// connectionHandle goes to the base class. It is IntPtr.Zero when the connection came from
@@ -488,31 +488,31 @@ namespace App.Data {
             return result;
         }
 
-        public AfcFileStream2 OpenFile(String path, FileAccess access, FileShare share, FileMode mode) {
-            return device.Invoke(new Common.Core.Func<AfcFileStream2, String, FileAccess, FileShare, FileMode, Common.Core.Func<AfcFileStream2, AfcClient, String, IntPtr, Boolean, Boolean, FileShare>>(OpenFileCore), path, access, share, mode, (Common.Core.Func<AfcFileStream2, AfcClient, String, IntPtr, Boolean, Boolean, FileShare>)null);
+        public AfcFile OpenFile(String path, FileAccess access, FileShare share, FileMode mode) {
+            return device.Invoke(new Common.Core.Func<AfcFile, String, FileAccess, FileShare, FileMode, Common.Core.Func<AfcFile, AfcClient, String, IntPtr, Boolean, Boolean, FileShare>>(OpenFileCore), path, access, share, mode, (Common.Core.Func<AfcFile, AfcClient, String, IntPtr, Boolean, Boolean, FileShare>)null);
         }
-        public AfcFileStream2 OpenFileWithOptions(String path, FileAccess access, FileShare share, FileMode mode, Boolean buffered) {
+        public AfcFile OpenFileWithOptions(String path, FileAccess access, FileShare share, FileMode mode, Boolean buffered) {
             // The buffered flag is captured here and handed to each AfcFileStream that is created.
             // OpenFile passes null instead of a factory.
-            Common.Core.Func<AfcFileStream2, AfcClient, String, IntPtr, Boolean, Boolean, FileShare> factory = delegate (AfcClient client, String filePath, IntPtr fileHandle, Boolean readable, Boolean writable, FileShare fileShare) {
+            Common.Core.Func<AfcFile, AfcClient, String, IntPtr, Boolean, Boolean, FileShare> factory = delegate (AfcClient client, String filePath, IntPtr fileHandle, Boolean readable, Boolean writable, FileShare fileShare) {
                 return new AfcFileStream(client, filePath, fileHandle, readable, writable, fileShare, buffered);
             };
-            return device.Invoke(new Common.Core.Func<AfcFileStream2, String, FileAccess, FileShare, FileMode, Common.Core.Func<AfcFileStream2, AfcClient, String, IntPtr, Boolean, Boolean, FileShare>>(OpenFileCore), path, access, share, mode, factory);
+            return device.Invoke(new Common.Core.Func<AfcFile, String, FileAccess, FileShare, FileMode, Common.Core.Func<AfcFile, AfcClient, String, IntPtr, Boolean, Boolean, FileShare>>(OpenFileCore), path, access, share, mode, factory);
         }
         /// <summary>
         /// Every stream that opens is recorded under its path exactly as given. Several streams may
         /// share one path. Keys are compared as ordinal, case-sensitive strings. Any exception
         /// while opening is turned into a null return.
         /// </summary>
-        private AfcFileStream2 OpenFileCore(String path, FileAccess access, FileShare share, FileMode mode, Common.Core.Func<AfcFileStream2, AfcClient, String, IntPtr, Boolean, Boolean, FileShare> factory) {
+        private AfcFile OpenFileCore(String path, FileAccess access, FileShare share, FileMode mode, Common.Core.Func<AfcFile, AfcClient, String, IntPtr, Boolean, Boolean, FileShare> factory) {
             try {
-                AfcFileStream2 file = AfcFileStream2.Open(this, path, access, share, mode, factory);
+                AfcFile file = AfcFile.Open(this, path, access, share, mode, factory);
                 if (file != null) {
-                    List<AfcFileStream2> files;
+                    List<AfcFile> files;
                     if (openFiles.TryGetValue(path, out files)) {
                         files.Add(file);
                     } else {
-                        files = new List<AfcFileStream2>();
+                        files = new List<AfcFile>();
                         files.Add(file);
                         openFiles.Add(path, files);
                     }
@@ -531,7 +531,7 @@ namespace App.Data {
                 // This opens for reading only, with no sharing, and fails if the file does not
                 // exist. The stream is closed through CloseFileCore so that its openFiles entry is
                 // removed.
-                AfcFileStream2 file = OpenFileCore(path, FileAccess.Read, FileShare.None, FileMode.Open, null);
+                AfcFile file = OpenFileCore(path, FileAccess.Read, FileShare.None, FileMode.Open, null);
                 if (file != null) {
                     Boolean result = ReadFileToStreamCore(file, target, bufferSize, rewind, cancelation);
                     CloseFileCore(file);
@@ -543,10 +543,10 @@ namespace App.Data {
             return false;
         }
 
-        public Boolean ReadFileToStream(AfcFileStream2 file, Stream target, Int32 bufferSize = 4096, Boolean rewind = false, CancelationObject cancelation = null) {
-            return device.Invoke(new Common.Core.Func<Boolean, AfcFileStream2, Stream, Int32, Boolean, CancelationObject>(ReadFileToStreamCore), file, target, bufferSize, rewind, cancelation);
+        public Boolean ReadFileToStream(AfcFile file, Stream target, Int32 bufferSize = 4096, Boolean rewind = false, CancelationObject cancelation = null) {
+            return device.Invoke(new Common.Core.Func<Boolean, AfcFile, Stream, Int32, Boolean, CancelationObject>(ReadFileToStreamCore), file, target, bufferSize, rewind, cancelation);
         }
-        private Boolean ReadFileToStreamCore(AfcFileStream2 file, Stream target, Int32 bufferSize, Boolean rewind, CancelationObject cancelation) {
+        private Boolean ReadFileToStreamCore(AfcFile file, Stream target, Int32 bufferSize, Boolean rewind, CancelationObject cancelation) {
             if (cancelation == null) {
                 cancelation = new CancelationObject();
             }
@@ -605,7 +605,7 @@ namespace App.Data {
         /// </summary>
         public Boolean ReadFileToStreamUnbuffered(String path, Stream target, Int32 bufferSize = 4096, Boolean rewind = false, CancelationObject cancelation = null) {
             try {
-                AfcFileStream2 file = OpenFile(path, FileAccess.Read, FileShare.None, FileMode.Open);
+                AfcFile file = OpenFile(path, FileAccess.Read, FileShare.None, FileMode.Open);
                 if (file != null) {
                     Boolean result = ReadFileToStreamUnbuffered(file, target, bufferSize, rewind, cancelation);
                     CloseFile(file);
@@ -619,7 +619,7 @@ namespace App.Data {
         /// <summary>
         /// This calls the Core method directly, so the read does not run through device.Invoke.
         /// </summary>
-        public Boolean ReadFileToStreamUnbuffered(AfcFileStream2 file, Stream target, Int32 bufferSize = 4096, Boolean rewind = false, CancelationObject cancelation = null) {
+        public Boolean ReadFileToStreamUnbuffered(AfcFile file, Stream target, Int32 bufferSize = 4096, Boolean rewind = false, CancelationObject cancelation = null) {
             return ReadFileToStreamCore(file, target, bufferSize, rewind, cancelation);
         }
 
@@ -630,7 +630,7 @@ namespace App.Data {
             try {
                 // FileMode.Create with no sharing. The stream is closed through CloseFileCore so
                 // that its openFiles entry is removed.
-                AfcFileStream2 file = OpenFileCore(path, FileAccess.Write, FileShare.None, FileMode.Create, null);
+                AfcFile file = OpenFileCore(path, FileAccess.Write, FileShare.None, FileMode.Create, null);
                 if (file != null) {
                     Boolean result = WriteFileFromStreamCore(file, source, bufferSize, rewind, cancelation);
                     CloseFileCore(file);
@@ -642,10 +642,10 @@ namespace App.Data {
             return false;
         }
 
-        public Boolean WriteFileFromStream(AfcFileStream2 file, Stream source, Int32 bufferSize = 4096, Boolean rewind = true, CancelationObject cancelation = null) {
-            return device.Invoke(new Common.Core.Func<Boolean, AfcFileStream2, Stream, Int32, Boolean, CancelationObject>(WriteFileFromStreamCore), file, source, bufferSize, rewind, cancelation);
+        public Boolean WriteFileFromStream(AfcFile file, Stream source, Int32 bufferSize = 4096, Boolean rewind = true, CancelationObject cancelation = null) {
+            return device.Invoke(new Common.Core.Func<Boolean, AfcFile, Stream, Int32, Boolean, CancelationObject>(WriteFileFromStreamCore), file, source, bufferSize, rewind, cancelation);
         }
-        private Boolean WriteFileFromStreamCore(AfcFileStream2 file, Stream source, Int32 bufferSize, Boolean rewind, CancelationObject cancelation) {
+        private Boolean WriteFileFromStreamCore(AfcFile file, Stream source, Int32 bufferSize, Boolean rewind, CancelationObject cancelation) {
             if (cancelation == null) {
                 cancelation = new CancelationObject();
             }
@@ -684,7 +684,7 @@ namespace App.Data {
         /// </summary>
         public Boolean WriteFileFromStreamUnbuffered(String path, Stream source, Int32 bufferSize = 4096, Boolean rewind = true, CancelationObject cancelation = null) {
             try {
-                AfcFileStream2 file = OpenFile(path, FileAccess.Write, FileShare.None, FileMode.Create);
+                AfcFile file = OpenFile(path, FileAccess.Write, FileShare.None, FileMode.Create);
                 if (file != null) {
                     Boolean result = WriteFileFromStreamUnbuffered(file, source, bufferSize, rewind, cancelation);
                     CloseFile(file);
@@ -695,33 +695,33 @@ namespace App.Data {
             }
             return false;
         }
-        public Boolean WriteFileFromStreamUnbuffered(AfcFileStream2 file, Stream source, Int32 bufferSize = 4096, Boolean rewind = true, CancelationObject cancelation = null) {
+        public Boolean WriteFileFromStreamUnbuffered(AfcFile file, Stream source, Int32 bufferSize = 4096, Boolean rewind = true, CancelationObject cancelation = null) {
             return WriteFileFromStreamCore(file, source, bufferSize, rewind, cancelation);
         }
 
-        public AfcFileStream2[] GetOpenFiles(String path) {
-            return device.Invoke(new Common.Core.Func<AfcFileStream2[], String>(GetOpenFilesCore), path);
+        public AfcFile[] GetOpenFiles(String path) {
+            return device.Invoke(new Common.Core.Func<AfcFile[], String>(GetOpenFilesCore), path);
         }
-        private AfcFileStream2[] GetOpenFilesCore(String path) {
-            List<AfcFileStream2> files;
+        private AfcFile[] GetOpenFilesCore(String path) {
+            List<AfcFile> files;
             // A path with no entry gives an empty array. The array is a copy, so callers may close
             // streams while iterating it.
             if (!openFiles.TryGetValue(path, out files) || files == null) {
-                files = new List<AfcFileStream2>();
+                files = new List<AfcFile>();
             }
             return files.ToArray();
         }
-        public void CloseFile(AfcFileStream2 file) {
-            device.Invoke(new System.Action<AfcFileStream2>(CloseFileCore), file);
+        public void CloseFile(AfcFile file) {
+            device.Invoke(new System.Action<AfcFile>(CloseFileCore), file);
         }
         /// <summary>
         /// The path is read before Close so the openFiles entry can still be found afterwards. An
         /// emptied list is removed so that paths with no open streams do not linger as keys.
         /// </summary>
-        private void CloseFileCore(AfcFileStream2 file) {
+        private void CloseFileCore(AfcFile file) {
             String path = file.Path;
             file.Close();
-            List<AfcFileStream2> files;
+            List<AfcFile> files;
             if (openFiles.TryGetValue(path, out files)) {
                 if (files != null) {
                     files.Remove(file);
@@ -740,7 +740,7 @@ namespace App.Data {
         /// path's entry is removed once, after all of its streams are closed.
         /// </summary>
         private void CloseFilesForPathCore(String path) {
-            AfcFileStream2[] files = GetOpenFilesCore(path);
+            AfcFile[] files = GetOpenFilesCore(path);
             for (Int32 i = 0; i < files.Length; i++) {
                 files[i].Close();
             }

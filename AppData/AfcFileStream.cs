@@ -9,7 +9,7 @@ namespace App.Data
     using Common.Core.Synchronization;
     using Common.Core.Types;
 
-    public sealed class AfcFileStream : AfcFileStream2
+    public sealed class AfcFileStream : AfcFile
     {
         /// <summary>
         /// 7 MiB = 7,340,032 bytes. It is compared with a block's end offset or a new file size,
@@ -298,21 +298,21 @@ namespace App.Data
             this.cacheRanges.Add(block.Range);
         }
 
-        public override bool CanFlush()
+        public override bool Flush()
         {
-            return this.Connection.Device.Invoke(new Common.Core.Func<bool>(this.CanFlushCore));
+            return this.Connection.Device.Invoke(new Common.Core.Func<bool>(this.FlushCore));
         }
 
-        private bool CanFlushCore()
+        private bool FlushCore()
         {
-            bool canFlush = base.CanFlush();
+            bool flushed = base.Flush();
 
-            if (canFlush)
+            if (flushed)
             {
                 this.cacheStream.Flush();
             }
 
-            return canFlush;
+            return flushed;
         }
 
         public override bool SetSize(ulong size)

@@ -883,7 +883,7 @@ namespace App.Data
             }
         }
 
-        public static object ReadPropertyListFromStream(AfcFileStream2 stream)
+        public static object ReadPropertyListFromStream(AfcFile stream)
         {
             MemoryStream mem = new MemoryStream();
             try
@@ -928,7 +928,7 @@ namespace App.Data
         /// binaryFormat is set. It returns false for a null stream or an object that cannot be
         /// converted.
         /// </summary>
-        public static bool ReadPropertyListIntoStream(AfcFileStream2 stream, object toSerialize, bool binaryFormat = false)
+        public static bool ReadPropertyListIntoStream(AfcFile stream, object toSerialize, bool binaryFormat = false)
         {
             if (stream != null)
             {

@@ -80,14 +80,14 @@ namespace App.Data
 							{
 								string stateFileName = StringTable.Get(2042);
 								string indexFileName = StringTable.Get(2097);
-								AfcFileStream2 stateFile = client.OpenFile(stateFileName, FileAccess.ReadWrite, FileShare.None, FileMode.Create);
+								AfcFile stateFile = client.OpenFile(stateFileName, FileAccess.ReadWrite, FileShare.None, FileMode.Create);
 								// The state file must be created and locked before the second file
 								// is opened. A failure at either step leaves flag false, so the
 								// counter is not raised; the files already opened are closed.
 								flag = stateFile != null && stateFile.Lock(true);
 								if (flag)
 								{
-									AfcFileStream2 lockFile = client.OpenFile(indexFileName, FileAccess.ReadWrite, FileShare.None, FileMode.Create);
+									AfcFile lockFile = client.OpenFile(indexFileName, FileAccess.ReadWrite, FileShare.None, FileMode.Create);
 									flag = lockFile != null && lockFile.Lock(true);
 									if (flag)
 									{

@@ -7,8 +7,8 @@ namespace App.Data {
 		private bool isConnected;
 		private bool isDisposed;
 		private int sessionDepth;
-		private AfcFileStream2 currentState;
-		private AfcFileStream2 indexFile;
+		private AfcFile currentState;
+		private AfcFile indexFile;
 		private Common.Core.Action connectedHandlers;
 		private Common.Core.Action disconnectedHandlers;
 		private Common.Core.Action onReady;

@@ -104,7 +104,7 @@ namespace App.Data
                 if (sentFiles.Contains(entry))
                     continue;
                 bundle.CreateDirectory(Path.GetDirectoryName(entry.FilePath).Replace('\\', '/'));
-                AfcFileStream2 created = bundle.OpenFile(entry.FilePath, FileAccess.Write, FileShare.ReadWrite, FileMode.Create);
+                AfcFile created = bundle.OpenFile(entry.FilePath, FileAccess.Write, FileShare.ReadWrite, FileMode.Create);
                 bool sent = false;
                 if (created != null)
                 {

@@ -4,7 +4,7 @@ using System.IO;
 
 namespace App.Data
 {
-    public sealed class InMemoryFileStream : AfcFileStream2
+    public sealed class InMemoryFileStream : AfcFile
     {
         long pos;
         long length;
@@ -82,7 +82,7 @@ namespace App.Data
         {
             return length;
         }
-        public override bool ReadBlock(long nOffset, UInt32 nToLock, out Byte[] ppResult)
+        public override bool ReadBlock(long nOffset, UInt32 nCount, out Byte[] ppResult)
         {
             try
             {
@@ -93,11 +93,11 @@ namespace App.Data
                 }
 
                 // Reads are clipped to the bytes left before the end, e.g. length 100, offset 90,
-                // nToLock 32 gives 10 zero bytes and leaves pos at 100.
+                // nCount 32 gives 10 zero bytes and leaves pos at 100.
                 long rRead = length - pos;
 
-                if (rRead > (long)nToLock)
-                    rRead = (long)nToLock;
+                if (rRead > nCount)
+                    rRead = nCount;
 
                 if (rRead <= 0)
                     ppResult = new Byte[0];
@@ -114,30 +114,30 @@ namespace App.Data
                 return false;
             }
         }
-        public override bool WriteBlock(Byte[] pBuffToUnlock, long nOffset, UInt32 nNewSize)
+        public override bool WriteBlock(Byte[] pBuffer, long nOffset, UInt32 nCount)
         {
             try
             {
-                // The buffer must hold at least nNewSize bytes, but its contents are never kept. A
+                // The buffer must hold at least nCount bytes, but its contents are never kept. A
                 // null buffer throws and is caught, returning false.
-                if (pBuffToUnlock.Length < (long)nNewSize)
+                if (pBuffer.Length < nCount)
                     return false;
 
                 if (false == Seek(nOffset, SeekOrigin.Begin))
                     return false;
 
-                long rRead = pos + nNewSize;
+                long rEnd = pos + nCount;
 
                 // A negative sum means the add overflowed.
-                if (rRead < 0)
+                if (rEnd < 0)
                     return false;
 
                 // Writing past the end grows the size, e.g. length 50, offset 40, size 20 gives
                 // length 60.
-                if (rRead > length)
-                    length = rRead;
+                if (rEnd > length)
+                    length = rEnd;
 
-                pos = rRead;
+                pos = rEnd;
 
                 return true;
             }
@@ -146,7 +146,7 @@ namespace App.Data
                 return false;
             }
         }
-        public override Boolean CanFlush()
+        public override Boolean Flush()
         {
             return true;
         }

@@ -25,7 +25,7 @@ namespace App.Data
         /// source null instead of failing. When both load, they are combined with the track
         /// database first. When neither loads, the result is null.
         /// </summary>
-        internal static ArtworkResult LoadArtwork(AfcFileStream2 libraryStream, string mediaHeadPath, string deviceUniqueID)
+        internal static ArtworkResult LoadArtwork(AfcFile libraryStream, string mediaHeadPath, string deviceUniqueID)
         {
             LibraryDatabase libraryDatabase;
             if (null != mediaHeadPath)
@@ -291,7 +291,7 @@ namespace App.Data
         /// <param name="stream">Stream to write to</param>
         /// <param name="library">Library of the device</param>
         /// <param name="fixChecksumFunc"></param>
-        internal static bool TryWriteHexPayload(AfcFileStream2 stream, IDevice library, Common.Core.Func<byte[], byte[], byte[]> fixChecksumFunc, out bool didEncryption)
+        internal static bool TryWriteHexPayload(AfcFile stream, IDevice library, Common.Core.Func<byte[], byte[], byte[]> fixChecksumFunc, out bool didEncryption)
         {
             bool res;
             var database = library.FirstResult();

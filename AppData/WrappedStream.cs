@@ -8,10 +8,10 @@ using System.IO;
 namespace App.Data;
 
 /// <summary>
-/// Adapts a plain Stream to the AfcFileStream2 contract. Every member reports failure through its
+/// Adapts a plain Stream to the AfcFile contract. Every member reports failure through its
 /// return value and never lets an exception escape.
 /// </summary>
-public sealed class WrappedStream : AfcFileStream2
+public sealed class WrappedStream : AfcFile
 {
     public WrappedStream(Stream stream, bool leaveOpen = false)
         : base(null, null, IntPtr.Zero, stream.CanRead, stream.CanWrite, FileShare.None)
@@ -52,7 +52,7 @@ public sealed class WrappedStream : AfcFileStream2
         {
             if (stream.CanSeek)
             {
-                var num = stream.Seek(offset, origin);
+                stream.Seek(offset, origin);
                 return true;
             }
             return false;
@@ -103,9 +103,9 @@ public sealed class WrappedStream : AfcFileStream2
                 data = null;
                 return false;
             }
-            var num = stream.Read(array, 0, array.Length);
-            data = new byte[num];
-            Array.Copy(array, data, num);
+            var bytesRead = stream.Read(array, 0, array.Length);
+            data = new byte[bytesRead];
+            Array.Copy(array, data, bytesRead);
             return true;
         }
         catch
@@ -140,7 +140,7 @@ public sealed class WrappedStream : AfcFileStream2
     /// <summary>
     /// This performs the flush, and the result tells whether it succeeded.
     /// </summary>
-    public override bool CanFlush()
+    public override bool Flush()
     {
         try
         {

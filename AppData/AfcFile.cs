@@ -3,14 +3,14 @@ using System.Runtime.InteropServices;
 using System.IO;
 namespace App.Data {
     using Common.Core;
-    public class AfcFileStream2 : FinalizableFile {
+    public class AfcFile : FinalizableFile {
         private AfcClient connection;
         private string path;
         private bool canRead;
         private bool canWrite;
         private FileShare share;
         protected bool disposed = false;
-        private static Func<AfcFileStream2, AfcClient, string, IntPtr, bool, bool, FileShare> defaultFactory;
+        private static Func<AfcFile, AfcClient, string, IntPtr, bool, bool, FileShare> defaultFactory;
         /// <summary>
         /// Member values are passed unchanged to the native open call, so their order and numbers
         /// must stay as they are. For example, Write must remain 5.
@@ -26,9 +26,9 @@ namespace App.Data {
             Reserved7,
         }
         [DllImport("iTunesMobileDevice.dll", EntryPoint = "AFCFileRefOpen", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int AFCFileRefOpen(IntPtr conn, byte[] path, AfcFileStream2.OpenMode mode, out long handle);
+        private static extern int AFCFileRefOpen(IntPtr conn, byte[] path, AfcFile.OpenMode mode, out long handle);
         [DllImport("iTunesMobileDevice.dll", EntryPoint = "AFCOperationCreateOpenFile", CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr AFCOperationCreateOpenFile(IntPtr allocator, IntPtr path, AfcFileStream2.OpenMode mode, IntPtr context);
+        private static extern IntPtr AFCOperationCreateOpenFile(IntPtr allocator, IntPtr path, AfcFile.OpenMode mode, IntPtr context);
         [DllImport("iTunesMobileDevice.dll", EntryPoint = "AFCFileRefRead", CallingConvention = CallingConvention.Cdecl)]
         private static extern int AFCFileRefRead(IntPtr conn, long handle, byte[] buffer, ref uint length);
         [DllImport("iTunesMobileDevice.dll", EntryPoint = "AFCFileDescriptorCreateReadOperation", CallingConvention = CallingConvention.Cdecl)]
@@ -64,7 +64,7 @@ namespace App.Data {
         [DllImport("iTunesMobileDevice.dll", EntryPoint = "AFCFileDescriptorCreateUnlockOperation", CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr AFCFileDescriptorCreateUnlockOperation(IntPtr descriptor, IntPtr context);
         private IntPtr descriptor = IntPtr.Zero;
-        protected AfcFileStream2(AfcClient connection, string path, IntPtr descriptor, bool canRead, bool canWrite, FileShare share) {
+        protected AfcFile(AfcClient connection, string path, IntPtr descriptor, bool canRead, bool canWrite, FileShare share) {
             this.connection = connection;
             this.path = path;
             this.descriptor = descriptor;
@@ -104,18 +104,18 @@ namespace App.Data {
                 return connection.Device.Invoke(()=>disposed);
             }
         }
-        internal static AfcFileStream2 Open(AfcClient connection, string path, FileAccess access, FileShare share, FileMode mode, Func<AfcFileStream2, AfcClient, string, IntPtr, bool, bool, FileShare> createStream = null) {
+        internal static AfcFile Open(AfcClient connection, string path, FileAccess access, FileShare share, FileMode mode, Func<AfcFile, AfcClient, string, IntPtr, bool, bool, FileShare> createStream = null) {
             DeviceInfo device = connection.Device;
             // The default factory is built once and cached in a static field. A factory supplied
             // by the caller takes precedence over it.
-            Func<AfcFileStream2, AfcClient, string, IntPtr, bool, bool, FileShare> factory = createStream ?? (defaultFactory ?? (defaultFactory = CreateInstance));
+            Func<AfcFile, AfcClient, string, IntPtr, bool, bool, FileShare> factory = createStream ?? (defaultFactory ?? (defaultFactory = CreateInstance));
             // Opening runs on the device worker. The result is null when the mode and access pair
             // has no mapping or when any native step fails.
-            return (AfcFileStream2)device.Invoke(new Func<AfcFileStream2, AfcClient, string, FileAccess, FileShare, FileMode, Func<AfcFileStream2, AfcClient, string, IntPtr, bool, bool, FileShare>>(OpenCore), new object[] { connection, path, access, share, mode, factory });
+            return (AfcFile)device.Invoke(new Func<AfcFile, AfcClient, string, FileAccess, FileShare, FileMode, Func<AfcFile, AfcClient, string, IntPtr, bool, bool, FileShare>>(OpenCore), new object[] { connection, path, access, share, mode, factory });
         }
-        private static AfcFileStream2 OpenCore(AfcClient connection, string path, FileAccess access, FileShare share, FileMode mode, Func<AfcFileStream2, AfcClient, string, IntPtr, bool, bool, FileShare> createStream) {
-            AfcFileStream2 stream = null;
-            AfcFileStream2.OpenMode? openMode = null;
+        private static AfcFile OpenCore(AfcClient connection, string path, FileAccess access, FileShare share, FileMode mode, Func<AfcFile, AfcClient, string, IntPtr, bool, bool, FileShare> createStream) {
+            AfcFile stream = null;
+            AfcFile.OpenMode? openMode = null;
             IntPtr cfPath, operation, fileDescriptor;
             // FileShare plays no part in choosing the open mode; it is only stored on the stream.
             switch (mode) {
@@ -126,19 +126,19 @@ namespace App.Data {
                 case FileMode.Create:
                 case FileMode.Truncate:
                     if (access == FileAccess.Write) {
-                        openMode = AfcFileStream2.OpenMode.WriteNew;
+                        openMode = AfcFile.OpenMode.WriteNew;
                     } else if (access == FileAccess.ReadWrite) {
-                        openMode = AfcFileStream2.OpenMode.CreateReadWrite;
+                        openMode = AfcFile.OpenMode.CreateReadWrite;
                     } else {
-                        openMode = AfcFileStream2.OpenMode.CreateReadWrite;
+                        openMode = AfcFile.OpenMode.CreateReadWrite;
                     }
                     break;
                 case FileMode.Open:
                     if (access == FileAccess.Read) {
-                        openMode = AfcFileStream2.OpenMode.Read;
+                        openMode = AfcFile.OpenMode.Read;
                     } else if (access == FileAccess.Write || access == FileAccess.ReadWrite) {
                         // Write (5) appends; an open file is written in place, as ReadWrite.
-                        openMode = AfcFileStream2.OpenMode.ReadWrite;
+                        openMode = AfcFile.OpenMode.ReadWrite;
                     }
                     break;
                 // Append is accepted only with Write access, and any other access leaves openMode
@@ -146,7 +146,7 @@ namespace App.Data {
                 // no seek to the end is done here.
                 case FileMode.Append:
                     if (access == FileAccess.Write) {
-                        openMode = AfcFileStream2.OpenMode.Write;
+                        openMode = AfcFile.OpenMode.Write;
                     }
                     break;
             }
@@ -242,7 +242,7 @@ namespace App.Data {
             byte[] data = null;
             // The count is cast to int for the unmanaged buffer size, so it must stay below
             // int.MaxValue; a larger request returns null without touching the file.
-            if (count < 2147483647) {
+            if (count < int.MaxValue) {
                 // The seek is skipped when the device position already equals the requested one,
                 // which saves a round trip on sequential reads. A failed seek also yields null.
                 if (GetPositionCore() == position || SeekCore(position, SeekOrigin.Begin)) {
@@ -289,7 +289,7 @@ namespace App.Data {
         /// <summary>
         /// This always reports true, regardless of the stream's state or open mode.
         /// </summary>
-        public virtual bool CanFlush() {
+        public virtual bool Flush() {
             return true;
         }
         public virtual bool Lock(bool exclusive = true) {
@@ -340,7 +340,7 @@ namespace App.Data {
         /// This closes a stream that was never closed explicitly, still going through the device
         /// worker.
         /// </summary>
-        ~AfcFileStream2() {
+        ~AfcFile() {
             if (!disposed) {
                 try {
                     Close();
@@ -351,8 +351,8 @@ namespace App.Data {
         private bool IsDisposed() {
             return disposed;
         }
-        private static AfcFileStream2 CreateInstance(AfcClient connection, string path, IntPtr descriptor, bool canRead, bool canWrite, FileShare share) {
-            return new AfcFileStream2(connection, path, descriptor, canRead, canWrite, share);
+        private static AfcFile CreateInstance(AfcClient connection, string path, IntPtr descriptor, bool canRead, bool canWrite, FileShare share) {
+            return new AfcFile(connection, path, descriptor, canRead, canWrite, share);
         }
     }
 }
