@@ -21,7 +21,7 @@ namespace App.Data
         /// Returns the first generated-name node in index order, or null when none exists or the
         /// collection is empty.
         /// </summary>
-        public FolderNode FindFirstFlagged()
+        public FolderNode FindFirstGeneratedName()
         {
             FolderNode Node = null;
 

@@ -59,19 +59,19 @@ namespace App.Data
         /// </summary>
         internal static string BuildMessage(string detail, string source, uint code)
         {
-            bool bInfoNull = source == null;
-            bool bMessageNull = detail == null;
-            bool b0 = code == 0;
-            bool bMessageEqualsInfo = String.Equals(source, detail, StringComparison.OrdinalIgnoreCase);
+            bool bSourceNull = source == null;
+            bool bDetailNull = detail == null;
+            bool bNoCode = code == 0;
+            bool bDetailEqualsSource = String.Equals(source, detail, StringComparison.OrdinalIgnoreCase);
 
-            if (bMessageNull && bInfoNull)
+            if (bDetailNull && bSourceNull)
                 return null;
-            else if (bMessageNull || bMessageEqualsInfo)
-                return source + (b0 ? "" : StringTable.Get(25475) + code + StringTable.Get(25480));
-            else if (bInfoNull)
-                return detail + (b0 ? "" : StringTable.Get(25475) + code + StringTable.Get(25480));
+            else if (bDetailNull || bDetailEqualsSource)
+                return source + (bNoCode ? "" : StringTable.Get(25475) + code + StringTable.Get(25480));
+            else if (bSourceNull)
+                return detail + (bNoCode ? "" : StringTable.Get(25475) + code + StringTable.Get(25480));
             else
-                return source + StringTable.Get(25483) + detail + (b0 ? "" : StringTable.Get(25475) + code + StringTable.Get(25480));
+                return source + StringTable.Get(25483) + detail + (bNoCode ? "" : StringTable.Get(25475) + code + StringTable.Get(25480));
         }
     }
 }

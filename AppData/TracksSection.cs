@@ -133,7 +133,7 @@ namespace App.Data {
             T result;
             // When nothing is flagged, a fresh default instance stands in. It is only added if it
             // ends up as the result.
-            T fallback = (T) collection.FindFirstFlagged();
+            T fallback = (T) collection.FindFirstGeneratedName();
             bool isNew = fallback == null;
             if (isNew)
             {
@@ -351,34 +351,29 @@ namespace App.Data {
         /// Removes the item through Detach and returns whether it was removed. Its files are marked
         /// deleted and locked.
         /// </summary>
-        public bool ContainsArtist(DeviceServiceException item)
+        public bool RemoveArtist(DeviceServiceException item)
         {
-            bool flag = this.Detach<DeviceServiceException>(_artists, item);
-            return flag;
+            return this.Detach<DeviceServiceException>(_artists, item);
         }
 
-        public bool ContainsAlbum(NamedItem item)
+        public bool RemoveAlbum(NamedItem item)
         {
-            bool flag = this.Detach<NamedItem>(_albums, item);
-            return flag;
+            return this.Detach<NamedItem>(_albums, item);
         }
 
-        public bool ContainsGenre(SecondaryStoreException item)
+        public bool RemoveGenre(SecondaryStoreException item)
         {
-            bool flag = this.Detach<SecondaryStoreException>(_genres, item);
-            return flag;
+            return this.Detach<SecondaryStoreException>(_genres, item);
         }
 
-        public bool ContainsPlaylist(PrimaryStoreException item)
+        public bool RemovePlaylist(PrimaryStoreException item)
         {
-            bool flag = this.Detach<PrimaryStoreException>(_playlists, item);
-            return flag;
+            return this.Detach<PrimaryStoreException>(_playlists, item);
         }
 
-        public bool ContainsTrack(ParsedDeviceException item)
+        public bool RemoveTrack(ParsedDeviceException item)
         {
-            bool flag = this.Detach<ParsedDeviceException>(_tracks, item);
-            return flag;
+            return this.Detach<ParsedDeviceException>(_tracks, item);
         }
 
         #endregion
