@@ -67,10 +67,10 @@ namespace App.Data
 						proxy.ObserveNotification(NotificationProxy.DeviceNotification.Event02);
 						// Everything after this depends on Post01 succeeding. Once it has, Post02
 						// is posted below even when locking the marker files fails.
-						flag = proxy.PostNotification(NotificationProxy.PostNotification2.Post01);
+						flag = proxy.PostNotification(NotificationProxy.PostedNotification.Post01);
 						if (flag)
 						{
-							proxy.PostNotification(NotificationProxy.PostNotification2.Post04);
+							proxy.PostNotification(NotificationProxy.PostedNotification.Post04);
 							string category = StringTable.Get(1040);
 							AfcClient client;
 							// FindEntry is tried first and ResolveEntry only if it returns null.
@@ -107,7 +107,7 @@ namespace App.Data
 									client.CloseFile(stateFile);
 								}
 							}
-							proxy.PostNotification(NotificationProxy.PostNotification2.Post02);
+							proxy.PostNotification(NotificationProxy.PostedNotification.Post02);
 						}
 					}
 					else
@@ -166,7 +166,7 @@ namespace App.Data
 						NotificationProxy proxy = this.GetWatcher();
 						if (proxy != null)
 						{
-							proxy.PostNotification(NotificationProxy.PostNotification2.Post03);
+							proxy.PostNotification(NotificationProxy.PostedNotification.Post03);
 						}
 					}
 					catch

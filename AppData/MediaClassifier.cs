@@ -5,8 +5,8 @@ using AMDeviceLib.Media;
 namespace App.Data
 {
     /// <summary>
-    /// Maps a track's tags to one ConnectionInfo group. The lookup tables are built on first use
-    /// and kept in static fields on ChunkTypeCache, so every later call reuses them.
+    /// Maps a track's tags to one MediaGroup group. The lookup tables are built on first use
+    /// and kept in static fields on MediaClassifierTables, so every later call reuses them.
     /// </summary>
     public static class MediaClassifier
     {
@@ -106,10 +106,10 @@ namespace App.Data
         /// <summary>
         /// Tries three stages in a fixed order, and the first match wins. First an exact genre
         /// lookup, then kind together with detail, then words inside kind. Input that matches
-        /// nothing, including all-null input, ends at ConnectionInfo.Unknown. Moving a stage
+        /// nothing, including all-null input, ends at MediaGroup.Unknown. Moving a stage
         /// changes the result for tags that would match more than one stage.
         /// </summary>
-        public static ConnectionInfo Classify(string kind, string genre, string detail)
+        public static MediaGroup Classify(string kind, string genre, string detail)
         {
             if (!string.IsNullOrEmpty(genre))
             {
@@ -119,7 +119,7 @@ namespace App.Data
                     // The map is filled completely and only then stored in the cache. If a
                     // duplicate key makes Add throw, the field stays null and the next call tries
                     // to build it again.
-                    if (ChunkTypeCache.GenreIndex == null)
+                    if (MediaClassifierTables.GenreIndex == null)
                     {
                         // The capacity equals the number of entries, and the values run from 0 to
                         // 164 without gaps. The switch below depends on these exact numbers, so a
@@ -292,14 +292,14 @@ namespace App.Data
                         map.Add(StringTable.Get(9252), 164);
                         // This store happens last, so the cache is never set to a map that failed
                         // part way through.
-                        ChunkTypeCache.GenreIndex = map;
+                        MediaClassifierTables.GenreIndex = map;
                     }
 
                     int genreIndex;
                     // The dictionary uses the default comparer, so the genre must match a table
                     // entry exactly, including letter case. A genre that is not found does not end
                     // the call; it falls through to the kind stage below.
-                    if (ChunkTypeCache.GenreIndex.TryGetValue(genreKey, out genreIndex))
+                    if (MediaClassifierTables.GenreIndex.TryGetValue(genreKey, out genreIndex))
                     {
                         // Every index from 0 to 164 has a case, so a genre found in the map always
                         // returns here. An entry added to the map without a matching case would
@@ -312,7 +312,7 @@ namespace App.Data
                         case 3:
                         case 4:
                         case 5:
-                            return ConnectionInfo.Group01;
+                            return MediaGroup.Group01;
                         case 6:
                         case 7:
                         case 8:
@@ -323,7 +323,7 @@ namespace App.Data
                         case 13:
                         case 14:
                         case 15:
-                            return ConnectionInfo.Group02;
+                            return MediaGroup.Group02;
                         case 16:
                         case 17:
                         case 18:
@@ -334,7 +334,7 @@ namespace App.Data
                         case 23:
                         case 24:
                         case 25:
-                            return ConnectionInfo.Group02;
+                            return MediaGroup.Group02;
                         case 26:
                         case 27:
                         case 28:
@@ -344,7 +344,7 @@ namespace App.Data
                         case 32:
                         case 33:
                         case 34:
-                            return ConnectionInfo.Group03;
+                            return MediaGroup.Group03;
                         case 35:
                         case 36:
                         case 37:
@@ -354,7 +354,7 @@ namespace App.Data
                         case 41:
                         case 42:
                         case 43:
-                            return ConnectionInfo.Group04;
+                            return MediaGroup.Group04;
                         case 44:
                         case 45:
                         case 46:
@@ -367,7 +367,7 @@ namespace App.Data
                         case 53:
                         case 54:
                         case 55:
-                            return ConnectionInfo.Group05;
+                            return MediaGroup.Group05;
                         case 56:
                         case 57:
                         case 58:
@@ -380,7 +380,7 @@ namespace App.Data
                         case 65:
                         case 66:
                         case 67:
-                            return ConnectionInfo.Group06;
+                            return MediaGroup.Group06;
                         case 68:
                         case 69:
                         case 70:
@@ -393,7 +393,7 @@ namespace App.Data
                         case 77:
                         case 78:
                         case 79:
-                            return ConnectionInfo.Group07;
+                            return MediaGroup.Group07;
                         case 80:
                         case 81:
                         case 82:
@@ -406,21 +406,21 @@ namespace App.Data
                         case 89:
                         case 90:
                         case 91:
-                            return ConnectionInfo.Group08;
+                            return MediaGroup.Group08;
                         case 92:
                         case 93:
                         case 94:
-                            return ConnectionInfo.Group09;
+                            return MediaGroup.Group09;
                         case 95:
                         case 96:
                         case 97:
-                            return ConnectionInfo.Group10;
+                            return MediaGroup.Group10;
                         case 98:
                         case 99:
                         case 100:
                         case 101:
                         case 102:
-                            return ConnectionInfo.Group10;
+                            return MediaGroup.Group10;
                         case 103:
                         case 104:
                         case 105:
@@ -430,7 +430,7 @@ namespace App.Data
                         case 109:
                         case 110:
                         case 111:
-                            return ConnectionInfo.Group11;
+                            return MediaGroup.Group11;
                         case 112:
                         case 113:
                         case 114:
@@ -440,7 +440,7 @@ namespace App.Data
                         case 118:
                         case 119:
                         case 120:
-                            return ConnectionInfo.Group12;
+                            return MediaGroup.Group12;
                         case 121:
                         case 122:
                         case 123:
@@ -453,7 +453,7 @@ namespace App.Data
                         case 130:
                         case 131:
                         case 132:
-                            return ConnectionInfo.Group13;
+                            return MediaGroup.Group13;
                         case 133:
                         case 134:
                         case 135:
@@ -466,35 +466,35 @@ namespace App.Data
                         case 142:
                         case 143:
                         case 144:
-                            return ConnectionInfo.Group14;
+                            return MediaGroup.Group14;
                         case 145:
                         case 146:
                         case 147:
                         case 148:
-                            return ConnectionInfo.Group15;
+                            return MediaGroup.Group15;
                         case 149:
                         case 150:
                         case 151:
                         case 152:
-                            return ConnectionInfo.Group15;
+                            return MediaGroup.Group15;
                         case 153:
                         case 154:
-                            return ConnectionInfo.Group16;
+                            return MediaGroup.Group16;
                         case 155:
                         case 156:
-                            return ConnectionInfo.Group17;
+                            return MediaGroup.Group17;
                         case 157:
                         case 158:
-                            return ConnectionInfo.Group18;
+                            return MediaGroup.Group18;
                         case 159:
                         case 160:
-                            return ConnectionInfo.Group19;
+                            return MediaGroup.Group19;
                         case 161:
                         case 162:
-                            return ConnectionInfo.Group20;
+                            return MediaGroup.Group20;
                         case 163:
                         case 164:
-                            return ConnectionInfo.Group21;
+                            return MediaGroup.Group21;
                         }
                     }
                 }
@@ -508,7 +508,7 @@ namespace App.Data
                 if (kindKey != null)
                 {
                     // Built once and stored in the cache, the same way as the genre map above.
-                    if (ChunkTypeCache.KindIndex == null)
+                    if (MediaClassifierTables.KindIndex == null)
                     {
                         // 21 entries with indices 0 to 20, and each index has a case below. Keep
                         // the capacity, the indices and the cases in step.
@@ -534,22 +534,22 @@ namespace App.Data
                         map.Add(StringTable.Get(9565), 18);
                         map.Add(StringTable.Get(9580), 19);
                         map.Add(StringTable.Get(9595), 20);
-                        ChunkTypeCache.KindIndex = map;
+                        MediaClassifierTables.KindIndex = map;
                     }
 
                     int kindIndex;
                     // This is also an exact, case-sensitive match on kind. A kind that is not
                     // listed here can still match by substring in the last stage.
-                    if (ChunkTypeCache.KindIndex.TryGetValue(kindKey, out kindIndex))
+                    if (MediaClassifierTables.KindIndex.TryGetValue(kindKey, out kindIndex))
                     {
                         // Every listed kind returns from this switch. Some kinds ignore detail.
                         // Others choose between two groups based on detail.
                         switch (kindIndex)
                         {
                         case 0:
-                            return ConnectionInfo.Group01;
+                            return MediaGroup.Group01;
                         case 1:
-                            return ConnectionInfo.Group01;
+                            return MediaGroup.Group01;
                         case 2:
                         case 3:
                         case 4:
@@ -561,56 +561,56 @@ namespace App.Data
                             // detail. For example, a detail with extra text or different letter
                             // case selects Group22, not Group02.
                             if (detail == StringTable.Get(9610))
-                                return ConnectionInfo.Group02;
+                                return MediaGroup.Group02;
                             else
-                                return ConnectionInfo.Group22;
+                                return MediaGroup.Group22;
                         case 9:
                             // This is a substring test, unlike the equality tests in the other
                             // cases. detail is lowercased with the current culture and the table
                             // string is searched for as stored. A match anywhere in detail selects
                             // Group07.
                             if (detail.ToLower().IndexOf(StringTable.Get(9610)) > -1)
-                                return ConnectionInfo.Group07;
+                                return MediaGroup.Group07;
                             else
-                                return ConnectionInfo.Group08;
+                                return MediaGroup.Group08;
                         case 10:
-                            return ConnectionInfo.Group09;
+                            return MediaGroup.Group09;
                         case 11:
-                            return ConnectionInfo.Group10;
+                            return MediaGroup.Group10;
                         case 12:
-                            return ConnectionInfo.Group23;
+                            return MediaGroup.Group23;
                         case 13:
                             // Cases 13 and 14 share the same rule and the same two groups.
                             if (detail == StringTable.Get(9610))
-                                return ConnectionInfo.Group11;
+                                return MediaGroup.Group11;
                             else
-                                return ConnectionInfo.Group12;
+                                return MediaGroup.Group12;
                         case 14:
                             if (detail == StringTable.Get(9610))
-                                return ConnectionInfo.Group11;
+                                return MediaGroup.Group11;
                             else
-                                return ConnectionInfo.Group12;
+                                return MediaGroup.Group12;
                         // Same exact-equality rule as above, but it chooses between Group13 and
                         // Group14.
                         case 15:
                             if (detail == StringTable.Get(9610))
-                                return ConnectionInfo.Group13;
+                                return MediaGroup.Group13;
                             else
-                                return ConnectionInfo.Group14;
+                                return MediaGroup.Group14;
                         case 16:
                         case 17:
                             // Same substring rule as case 9, shared by indices 16 and 17. It
                             // chooses between Group24 and Group25.
                             if (detail.ToLower().IndexOf(StringTable.Get(9610)) > -1)
-                                return ConnectionInfo.Group24;
+                                return MediaGroup.Group24;
                             else
-                                return ConnectionInfo.Group25;
+                                return MediaGroup.Group25;
                         case 18:
-                            return ConnectionInfo.Group26;
+                            return MediaGroup.Group26;
                         case 19:
-                            return ConnectionInfo.Group27;
+                            return MediaGroup.Group27;
                         case 20:
-                            return ConnectionInfo.Group28;
+                            return MediaGroup.Group28;
                         }
                     }
                 }
@@ -625,15 +625,15 @@ namespace App.Data
                 // ToLower and IndexOf(string) both follow the current culture, so results can
                 // differ between machines with different culture settings.
                 if (kind.ToLower().IndexOf(StringTable.Get(9621)) > -1)
-                    return ConnectionInfo.Group05;
+                    return MediaGroup.Group05;
                 else if (kind.ToLower().IndexOf(StringTable.Get(9630)) > -1)
-                    return ConnectionInfo.Group24;
+                    return MediaGroup.Group24;
                 else if (kind.ToLower().IndexOf(StringTable.Get(9643)) > -1)
-                    return ConnectionInfo.Group16;
+                    return MediaGroup.Group16;
             }
             // This is the default for anything not matched above. It is also returned when genre
             // is set but not in the table, and kind is null or has none of the words.
-            return ConnectionInfo.Unknown;
+            return MediaGroup.Unknown;
         }
     }
 }

@@ -53,7 +53,7 @@ namespace App.Data
         private readonly NotificationCallback _nativeCallback;
 
         #region Events
-        public enum PostNotification2
+        public enum PostedNotification
         {
             Post01 = 1,
             Post02 = 2,
@@ -90,13 +90,13 @@ namespace App.Data
             Event25 = 25
         }
 
-        private static readonly Dictionary<PostNotification2, string> PostNotifications =
-            new Dictionary<PostNotification2, string>
+        private static readonly Dictionary<PostedNotification, string> PostNotifications =
+            new Dictionary<PostedNotification, string>
             {
-                {PostNotification2.Post01, StringTable.Get(22187)},
-                {PostNotification2.Post02, StringTable.Get(22262)},
-                {PostNotification2.Post03, StringTable.Get(22335)},
-                {PostNotification2.Post04, StringTable.Get(22410)}
+                {PostedNotification.Post01, StringTable.Get(22187)},
+                {PostedNotification.Post02, StringTable.Get(22262)},
+                {PostedNotification.Post03, StringTable.Get(22335)},
+                {PostedNotification.Post04, StringTable.Get(22410)}
             };
 
         private static readonly Dictionary<DeviceNotification, string> DeviceNotifications =
@@ -209,7 +209,7 @@ namespace App.Data
         /// <summary>
         /// Values missing from the table return false without calling the device.
         /// </summary>
-        public bool PostNotification(PostNotification2 notification)
+        public bool PostNotification(PostedNotification notification)
         {
             string data;
             if (PostNotifications.TryGetValue(notification, out data))

@@ -5,7 +5,7 @@ namespace App.Data
     /// <summary>
     /// The group that MediaClassifier.Classify puts a track's tags in.
     /// </summary>
-    public enum ConnectionInfo
+    public enum MediaGroup
     {
         Unknown,
         Group01,
@@ -41,7 +41,7 @@ namespace App.Data
     /// <summary>
     /// The lookup tables of MediaClassifier, built on first use.
     /// </summary>
-    internal static class ChunkTypeCache
+    internal static class MediaClassifierTables
     {
         public static Dictionary<string, int> GenreIndex { get; set; }
 
