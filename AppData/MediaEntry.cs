@@ -359,17 +359,17 @@ namespace App.Data
 			string oldTitle = this.title;
 			uint oldTrackNumber = this.trackNumber;
 			bool subtitleChanged = newSubtitle != oldSubtitle;
-			bool flag = newTitle != oldTitle;
-			bool flag2 = newTrackNumber != oldTrackNumber;
+			bool titleChanged = newTitle != oldTitle;
+			bool trackNumberChanged = newTrackNumber != oldTrackNumber;
 			if (subtitleChanged)
 			{
 				this.subtitle = newSubtitle;
 			}
-			if (flag)
+			if (titleChanged)
 			{
 				this.title = newTitle;
 			}
-			if (flag2)
+			if (trackNumberChanged)
 			{
 				this.trackNumber = newTrackNumber;
 			}
@@ -377,11 +377,11 @@ namespace App.Data
 			{
 				this.OnSubtitleChanged(newSubtitle, oldSubtitle);
 			}
-			if (flag)
+			if (titleChanged)
 			{
 				this.OnTitleChanged(newTitle, oldTitle);
 			}
-			if (flag2)
+			if (trackNumberChanged)
 			{
 				this.OnTrackNumberChanged(newTrackNumber, oldTrackNumber);
 			}
@@ -597,17 +597,17 @@ namespace App.Data
 				// artist, subtitle and genre, but not album.
 				this.Name = (entrySource.GetCustomName() ?? entrySource.GetName());
 				this.Title = (entrySource.GetCustomTitle() ?? entrySource.GetTitle());
-				string value = entrySource.GetCustomArtist() ?? entrySource.GetArtist();
-				string value2 = entrySource.GetCustomSubtitle() ?? entrySource.GetSubtitle();
+				string artist = entrySource.GetCustomArtist() ?? entrySource.GetArtist();
+				string subtitle = entrySource.GetCustomSubtitle() ?? entrySource.GetSubtitle();
 				// Without an artist, the subtitle fills both ArtistName and Subtitle.
-				if (value == null)
+				if (artist == null)
 				{
-					this.ArtistName = (this.Subtitle = value2);
+					this.ArtistName = (this.Subtitle = subtitle);
 				}
 				else
 				{
-					this.ArtistName = value;
-					this.Subtitle = value2;
+					this.ArtistName = artist;
+					this.Subtitle = subtitle;
 				}
 				this.AlbumName = entrySource.GetAlbum();
 				this.GenreName = (entrySource.GetCustomGenre() ?? entrySource.GetGenre());
@@ -1035,13 +1035,13 @@ namespace App.Data
 		{
 			add
 			{
-				Action<MediaEntry> action = this.closedHandler;
+				Action<MediaEntry> current = this.closedHandler;
 				while (true)
 				{
-					Action<MediaEntry> action2 = action;
-					Action<MediaEntry> value2 = (Action<MediaEntry>)Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Action<MediaEntry>>(ref this.closedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Action<MediaEntry> previous = current;
+					Action<MediaEntry> updated = (Action<MediaEntry>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<Action<MediaEntry>>(ref this.closedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1049,13 +1049,13 @@ namespace App.Data
 			}
 			remove
 			{
-				Action<MediaEntry> action = this.closedHandler;
+				Action<MediaEntry> current = this.closedHandler;
 				while (true)
 				{
-					Action<MediaEntry> action2 = action;
-					Action<MediaEntry> value2 = (Action<MediaEntry>)Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Action<MediaEntry>>(ref this.closedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Action<MediaEntry> previous = current;
+					Action<MediaEntry> updated = (Action<MediaEntry>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<Action<MediaEntry>>(ref this.closedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1080,13 +1080,13 @@ namespace App.Data
 		{
 			add
 			{
-				Common.Core.Action<MediaEntry, bool> action = this.savedHandler;
+				Common.Core.Action<MediaEntry, bool> current = this.savedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, bool> action2 = action;
-					Common.Core.Action<MediaEntry, bool> value2 = (Common.Core.Action<MediaEntry, bool>)Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, bool>>(ref this.savedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, bool> previous = current;
+					Common.Core.Action<MediaEntry, bool> updated = (Common.Core.Action<MediaEntry, bool>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, bool>>(ref this.savedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1094,13 +1094,13 @@ namespace App.Data
 			}
 			remove
 			{
-				Common.Core.Action<MediaEntry, bool> action = this.savedHandler;
+				Common.Core.Action<MediaEntry, bool> current = this.savedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, bool> action2 = action;
-					Common.Core.Action<MediaEntry, bool> value2 = (Common.Core.Action<MediaEntry, bool>)Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, bool>>(ref this.savedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, bool> previous = current;
+					Common.Core.Action<MediaEntry, bool> updated = (Common.Core.Action<MediaEntry, bool>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, bool>>(ref this.savedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1121,13 +1121,13 @@ namespace App.Data
 		{
 			add
 			{
-				Common.Core.Action<MediaEntry, long, long> action = this.durationChangedHandler;
+				Common.Core.Action<MediaEntry, long, long> current = this.durationChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, long, long> action2 = action;
-					Common.Core.Action<MediaEntry, long, long> value2 = (Common.Core.Action<MediaEntry, long, long>)Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, long, long>>(ref this.durationChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, long, long> previous = current;
+					Common.Core.Action<MediaEntry, long, long> updated = (Common.Core.Action<MediaEntry, long, long>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, long, long>>(ref this.durationChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1135,13 +1135,13 @@ namespace App.Data
 			}
 			remove
 			{
-				Common.Core.Action<MediaEntry, long, long> action = this.durationChangedHandler;
+				Common.Core.Action<MediaEntry, long, long> current = this.durationChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, long, long> action2 = action;
-					Common.Core.Action<MediaEntry, long, long> value2 = (Common.Core.Action<MediaEntry, long, long>)Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, long, long>>(ref this.durationChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, long, long> previous = current;
+					Common.Core.Action<MediaEntry, long, long> updated = (Common.Core.Action<MediaEntry, long, long>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, long, long>>(ref this.durationChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1162,13 +1162,13 @@ namespace App.Data
 		{
 			add
 			{
-				Common.Core.Action<MediaEntry, string, string> action = this.titleChangedHandler;
+				Common.Core.Action<MediaEntry, string, string> current = this.titleChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, string, string> action2 = action;
-					Common.Core.Action<MediaEntry, string, string> value2 = (Common.Core.Action<MediaEntry, string, string>)Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.titleChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, string, string> previous = current;
+					Common.Core.Action<MediaEntry, string, string> updated = (Common.Core.Action<MediaEntry, string, string>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.titleChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1176,13 +1176,13 @@ namespace App.Data
 			}
 			remove
 			{
-				Common.Core.Action<MediaEntry, string, string> action = this.titleChangedHandler;
+				Common.Core.Action<MediaEntry, string, string> current = this.titleChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, string, string> action2 = action;
-					Common.Core.Action<MediaEntry, string, string> value2 = (Common.Core.Action<MediaEntry, string, string>)Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.titleChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, string, string> previous = current;
+					Common.Core.Action<MediaEntry, string, string> updated = (Common.Core.Action<MediaEntry, string, string>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.titleChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1203,13 +1203,13 @@ namespace App.Data
 		{
 			add
 			{
-				Common.Core.Action<MediaEntry, string, string> action = this.artistChangedHandler;
+				Common.Core.Action<MediaEntry, string, string> current = this.artistChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, string, string> action2 = action;
-					Common.Core.Action<MediaEntry, string, string> value2 = (Common.Core.Action<MediaEntry, string, string>)Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.artistChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, string, string> previous = current;
+					Common.Core.Action<MediaEntry, string, string> updated = (Common.Core.Action<MediaEntry, string, string>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.artistChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1217,13 +1217,13 @@ namespace App.Data
 			}
 			remove
 			{
-				Common.Core.Action<MediaEntry, string, string> action = this.artistChangedHandler;
+				Common.Core.Action<MediaEntry, string, string> current = this.artistChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, string, string> action2 = action;
-					Common.Core.Action<MediaEntry, string, string> value2 = (Common.Core.Action<MediaEntry, string, string>)Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.artistChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, string, string> previous = current;
+					Common.Core.Action<MediaEntry, string, string> updated = (Common.Core.Action<MediaEntry, string, string>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.artistChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1244,13 +1244,13 @@ namespace App.Data
 		{
 			add
 			{
-				Common.Core.Action<MediaEntry, string, string> action = this.subtitleChangedHandler;
+				Common.Core.Action<MediaEntry, string, string> current = this.subtitleChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, string, string> action2 = action;
-					Common.Core.Action<MediaEntry, string, string> value2 = (Common.Core.Action<MediaEntry, string, string>)Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.subtitleChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, string, string> previous = current;
+					Common.Core.Action<MediaEntry, string, string> updated = (Common.Core.Action<MediaEntry, string, string>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.subtitleChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1258,13 +1258,13 @@ namespace App.Data
 			}
 			remove
 			{
-				Common.Core.Action<MediaEntry, string, string> action = this.subtitleChangedHandler;
+				Common.Core.Action<MediaEntry, string, string> current = this.subtitleChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, string, string> action2 = action;
-					Common.Core.Action<MediaEntry, string, string> value2 = (Common.Core.Action<MediaEntry, string, string>)Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.subtitleChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, string, string> previous = current;
+					Common.Core.Action<MediaEntry, string, string> updated = (Common.Core.Action<MediaEntry, string, string>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.subtitleChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1285,13 +1285,13 @@ namespace App.Data
 		{
 			add
 			{
-				Common.Core.Action<MediaEntry, string, string> action = this.albumChangedHandler;
+				Common.Core.Action<MediaEntry, string, string> current = this.albumChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, string, string> action2 = action;
-					Common.Core.Action<MediaEntry, string, string> value2 = (Common.Core.Action<MediaEntry, string, string>)Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.albumChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, string, string> previous = current;
+					Common.Core.Action<MediaEntry, string, string> updated = (Common.Core.Action<MediaEntry, string, string>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.albumChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1299,13 +1299,13 @@ namespace App.Data
 			}
 			remove
 			{
-				Common.Core.Action<MediaEntry, string, string> action = this.albumChangedHandler;
+				Common.Core.Action<MediaEntry, string, string> current = this.albumChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, string, string> action2 = action;
-					Common.Core.Action<MediaEntry, string, string> value2 = (Common.Core.Action<MediaEntry, string, string>)Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.albumChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, string, string> previous = current;
+					Common.Core.Action<MediaEntry, string, string> updated = (Common.Core.Action<MediaEntry, string, string>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.albumChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1326,13 +1326,13 @@ namespace App.Data
 		{
 			add
 			{
-				Common.Core.Action<MediaEntry, string, string> action = this.genreChangedHandler;
+				Common.Core.Action<MediaEntry, string, string> current = this.genreChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, string, string> action2 = action;
-					Common.Core.Action<MediaEntry, string, string> value2 = (Common.Core.Action<MediaEntry, string, string>)Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.genreChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, string, string> previous = current;
+					Common.Core.Action<MediaEntry, string, string> updated = (Common.Core.Action<MediaEntry, string, string>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.genreChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1340,13 +1340,13 @@ namespace App.Data
 			}
 			remove
 			{
-				Common.Core.Action<MediaEntry, string, string> action = this.genreChangedHandler;
+				Common.Core.Action<MediaEntry, string, string> current = this.genreChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, string, string> action2 = action;
-					Common.Core.Action<MediaEntry, string, string> value2 = (Common.Core.Action<MediaEntry, string, string>)Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.genreChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, string, string> previous = current;
+					Common.Core.Action<MediaEntry, string, string> updated = (Common.Core.Action<MediaEntry, string, string>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, string, string>>(ref this.genreChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1367,13 +1367,13 @@ namespace App.Data
 		{
 			add
 			{
-				Common.Core.Action<MediaEntry, uint, uint> action = this.trackNumberChangedHandler;
+				Common.Core.Action<MediaEntry, uint, uint> current = this.trackNumberChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, uint, uint> action2 = action;
-					Common.Core.Action<MediaEntry, uint, uint> value2 = (Common.Core.Action<MediaEntry, uint, uint>)Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, uint, uint>>(ref this.trackNumberChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, uint, uint> previous = current;
+					Common.Core.Action<MediaEntry, uint, uint> updated = (Common.Core.Action<MediaEntry, uint, uint>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, uint, uint>>(ref this.trackNumberChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1381,13 +1381,13 @@ namespace App.Data
 			}
 			remove
 			{
-				Common.Core.Action<MediaEntry, uint, uint> action = this.trackNumberChangedHandler;
+				Common.Core.Action<MediaEntry, uint, uint> current = this.trackNumberChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, uint, uint> action2 = action;
-					Common.Core.Action<MediaEntry, uint, uint> value2 = (Common.Core.Action<MediaEntry, uint, uint>)Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, uint, uint>>(ref this.trackNumberChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, uint, uint> previous = current;
+					Common.Core.Action<MediaEntry, uint, uint> updated = (Common.Core.Action<MediaEntry, uint, uint>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, uint, uint>>(ref this.trackNumberChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1408,13 +1408,13 @@ namespace App.Data
 		{
 			add
 			{
-				Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> action = this.sectionTypeChangedHandler;
+				Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> current = this.sectionTypeChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> action2 = action;
-					Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> value2 = (Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType>)Delegate.Combine(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType>>(ref this.sectionTypeChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> previous = current;
+					Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> updated = (Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType>)Delegate.Combine(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType>>(ref this.sectionTypeChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}
@@ -1422,13 +1422,13 @@ namespace App.Data
 			}
 			remove
 			{
-				Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> action = this.sectionTypeChangedHandler;
+				Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> current = this.sectionTypeChangedHandler;
 				while (true)
 				{
-					Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> action2 = action;
-					Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> value2 = (Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType>)Delegate.Remove(action2, value);
-					action = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType>>(ref this.sectionTypeChangedHandler, value2, action2);
-					if ((object)action == (object)action2)
+					Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> previous = current;
+					Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType> updated = (Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType>)Delegate.Remove(previous, value);
+					current = Interlocked.CompareExchange<Common.Core.Action<MediaEntry, AMDeviceLib.Media.TracksSectionType, AMDeviceLib.Media.TracksSectionType>>(ref this.sectionTypeChangedHandler, updated, previous);
+					if ((object)current == (object)previous)
 					{
 						break;
 					}

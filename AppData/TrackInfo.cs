@@ -66,31 +66,31 @@ namespace App.Data
 					baseInfo = new TrackInfo();
 				}
 				StringType stringEncoding = file.Tag.StringsEncoding;
-				string encoded = this.CleanTagString(file.Tag.Title, stringEncoding);
-				string encoded2 = this.CleanTagString(file.Tag.TitleSort, stringEncoding);
-				string encoded3 = this.CleanTagString(file.Tag.Album, stringEncoding);
-				string encoded4 = this.CleanTagString(file.Tag.AlbumSort, stringEncoding);
-				string encoded5 = this.CleanTagString(file.Tag.FirstPerformer, stringEncoding);
-				string encoded6 = this.CleanTagString(file.Tag.FirstPerformerSort, stringEncoding);
-				string encoded7 = this.CleanTagString(file.Tag.FirstAlbumArtist, stringEncoding);
-				string encoded8 = this.CleanTagString(file.Tag.FirstAlbumArtistSort, stringEncoding);
-				string encoded9 = this.CleanTagString(file.Tag.FirstComposer, stringEncoding);
-				string encoded10 = this.CleanTagString(file.Tag.FirstComposerSort, stringEncoding);
-				string encoded11 = this.CleanTagString(file.Tag.FirstGenre, stringEncoding);
-				string encoded12 = this.CleanTagString(file.Tag.Comment, stringEncoding);
+				string titleTag = this.CleanTagString(file.Tag.Title, stringEncoding);
+				string titleSortTag = this.CleanTagString(file.Tag.TitleSort, stringEncoding);
+				string albumTag = this.CleanTagString(file.Tag.Album, stringEncoding);
+				string albumSortTag = this.CleanTagString(file.Tag.AlbumSort, stringEncoding);
+				string performerTag = this.CleanTagString(file.Tag.FirstPerformer, stringEncoding);
+				string performerSortTag = this.CleanTagString(file.Tag.FirstPerformerSort, stringEncoding);
+				string albumArtistTag = this.CleanTagString(file.Tag.FirstAlbumArtist, stringEncoding);
+				string albumArtistSortTag = this.CleanTagString(file.Tag.FirstAlbumArtistSort, stringEncoding);
+				string composerTag = this.CleanTagString(file.Tag.FirstComposer, stringEncoding);
+				string composerSortTag = this.CleanTagString(file.Tag.FirstComposerSort, stringEncoding);
+				string genreTag = this.CleanTagString(file.Tag.FirstGenre, stringEncoding);
+				string commentTag = this.CleanTagString(file.Tag.Comment, stringEncoding);
 				// Title is the exception: any tag title the cleaning keeps replaces the base title.
-				this.title = ((!string.IsNullOrEmpty(encoded)) ? encoded : baseInfo.title);
+				this.title = ((!string.IsNullOrEmpty(titleTag)) ? titleTag : baseInfo.title);
 				// Each sort name is resolved from the raw base values, before the performer and
 				// album artist fallback below copies anything.
-				this.titleSort = this.ResolveSortName(baseInfo.title, baseInfo.titleSort, encoded, encoded2);
+				this.titleSort = this.ResolveSortName(baseInfo.title, baseInfo.titleSort, titleTag, titleSortTag);
 				// Any non-null base text wins, even an empty string, so a base of "" hides the tag
 				// value.
-				this.album = (baseInfo.album ?? encoded3);
-				this.albumSort = this.ResolveSortName(baseInfo.album, baseInfo.albumSort, encoded3, encoded4);
-				this.performer = (baseInfo.performer ?? encoded5);
-				this.performerSort = this.ResolveSortName(baseInfo.performer, baseInfo.performerSort, encoded5, encoded6);
-				this.albumArtist = (baseInfo.albumArtist ?? encoded7);
-				this.albumArtistSort = this.ResolveSortName(baseInfo.albumArtist, baseInfo.albumArtistSort, encoded7, encoded8);
+				this.album = (baseInfo.album ?? albumTag);
+				this.albumSort = this.ResolveSortName(baseInfo.album, baseInfo.albumSort, albumTag, albumSortTag);
+				this.performer = (baseInfo.performer ?? performerTag);
+				this.performerSort = this.ResolveSortName(baseInfo.performer, baseInfo.performerSort, performerTag, performerSortTag);
+				this.albumArtist = (baseInfo.albumArtist ?? albumArtistTag);
+				this.albumArtistSort = this.ResolveSortName(baseInfo.albumArtist, baseInfo.albumArtistSort, albumArtistTag, albumArtistSortTag);
 				// Performer and album artist stand in for each other, and their sort names move
 				// with them. Composer has no such fallback.
 				if (string.IsNullOrEmpty(this.performer))
@@ -106,10 +106,10 @@ namespace App.Data
 						this.albumArtistSort = this.performerSort;
 					}
 				}
-				this.composer = (baseInfo.composer ?? encoded9);
-				this.composerSort = this.ResolveSortName(baseInfo.composer, baseInfo.composerSort, encoded9, encoded10);
-				this.genre = (baseInfo.genre ?? encoded11);
-				this.comment = (baseInfo.comment ?? encoded12);
+				this.composer = (baseInfo.composer ?? composerTag);
+				this.composerSort = this.ResolveSortName(baseInfo.composer, baseInfo.composerSort, composerTag, composerSortTag);
+				this.genre = (baseInfo.genre ?? genreTag);
+				this.comment = (baseInfo.comment ?? commentTag);
 				// For these numbers zero means unknown, so a base value of zero lets the file's
 				// value through.
 				this.year = ((baseInfo.year != 0u) ? baseInfo.year : file.Tag.Year);
@@ -133,7 +133,7 @@ namespace App.Data
 				if (baseInfo.sectionType == TracksSectionType.Unknown)
 				{
 					// Only the section type is kept; both parsed flags are discarded.
-					this.sectionType = (string.IsNullOrEmpty(this.extension) ? TracksSectionType.Unknown : MediaClassifier.GetSectionType(this.extension, out bool flag, out bool flag2));
+					this.sectionType = (string.IsNullOrEmpty(this.extension) ? TracksSectionType.Unknown : MediaClassifier.GetSectionType(this.extension, out bool needTranscode, out bool isAudio));
 				}
 				else
 				{
@@ -586,7 +586,7 @@ namespace App.Data
 			default:
 				if (mediaTypes == MediaTypes.None)
 				{
-					TracksSectionType tracksSectionType = MediaClassifier.GetSectionType(extension, out bool flag, out bool flag2);
+					TracksSectionType tracksSectionType = MediaClassifier.GetSectionType(extension, out bool needTranscode, out bool isAudio);
 					return tracksSectionType == TracksSectionType.Video;
 				}
 				return (mediaTypes & MediaTypes.Video) != MediaTypes.None;
@@ -668,9 +668,9 @@ namespace App.Data
 		{
 			if (this.sectionType == TracksSectionType.Unknown && !string.IsNullOrEmpty(this.extension))
 			{
-				bool flag;
-				bool flag2;
-				this.sectionType = MediaClassifier.GetSectionType(this.extension, out flag, out flag2);
+				bool needTranscode;
+				bool isAudio;
+				this.sectionType = MediaClassifier.GetSectionType(this.extension, out needTranscode, out isAudio);
 			}
 			if (!this.isVideo.HasValue)
 			{
