@@ -641,9 +641,7 @@ namespace App.Data
             // the array gives IntPtr.Zero. With 10 bytes and length 4, the first 4 bytes are used.
             if (byteArray != null && byteArray.Length >= length)
             {
-                var retValue = IntPtr.Zero;
-                var data = CFDataCreate(retValue, byteArray, length >= 0 ? length : byteArray.Length);
-                return data;
+                return CFDataCreate(IntPtr.Zero, byteArray, length >= 0 ? length : byteArray.Length);
             }
             else
             {
@@ -699,8 +697,7 @@ namespace App.Data
 
                     retValues.Add(value);
                 }
-                var array = CFArrayCreate(IntPtr.Zero, retValues.ToArray(), retValues.Count, GetConstantString(StringTable.GetString(28793)));
-                return array;
+                return CFArrayCreate(IntPtr.Zero, retValues.ToArray(), retValues.Count, GetConstantString(StringTable.GetString(28793)));
             }
             else
             {
@@ -809,17 +806,17 @@ namespace App.Data
 
         public static IntPtr CreateCFNumber(double num)
         {
-            return CreateCFNumber((object)num, NumberType.Float64);
+            return CreateCFNumber(num, NumberType.Float64);
         }
 
         public static IntPtr CreateCFNumber(float num)
         {
-            return CreateCFNumber((object)num, NumberType.Float32);
+            return CreateCFNumber(num, NumberType.Float32);
         }
 
         public static IntPtr CreateCFNumber(long num)
         {
-            return CreateCFNumber((object)num, NumberType.Int64);
+            return CreateCFNumber(num, NumberType.Int64);
         }
 
         /// <summary>
@@ -828,12 +825,12 @@ namespace App.Data
         /// </summary>
         public static IntPtr CreateCFNumber(ulong num)
         {
-            return CreateCFNumber((object)num, NumberType.Int64);
+            return CreateCFNumber(num, NumberType.Int64);
         }
 
         public static IntPtr CreateCFNumber(int num)
         {
-            return CreateCFNumber((object)num, NumberType.Int32);
+            return CreateCFNumber(num, NumberType.Int32);
         }
 
         /// <summary>
@@ -841,22 +838,22 @@ namespace App.Data
         /// </summary>
         public static IntPtr CreateCFNumber(uint num)
         {
-            return CreateCFNumber((object)num, NumberType.Int32);
+            return CreateCFNumber(num, NumberType.Int32);
         }
 
         public static IntPtr CreateCFNumber(short num)
         {
-            return CreateCFNumber((object)num, NumberType.Int16);
+            return CreateCFNumber(num, NumberType.Int16);
         }
 
         public static IntPtr CreateCFNumber(ushort num)
         {
-            return CreateCFNumber((object)num, NumberType.Int16);
+            return CreateCFNumber(num, NumberType.Int16);
         }
 
         public static IntPtr CreateCFNumber(byte num)
         {
-            return CreateCFNumber((object)num, NumberType.Int8);
+            return CreateCFNumber(num, NumberType.Int8);
         }
 
         /// <summary>
@@ -870,8 +867,7 @@ namespace App.Data
             {
                 valHandle = GCHandle.Alloc(num, GCHandleType.Pinned);
                 IntPtr valPtr = valHandle.AddrOfPinnedObject();
-                var cfNum = CFNumberCreate(IntPtr.Zero, numType, valPtr);
-                return cfNum;
+                return CFNumberCreate(IntPtr.Zero, numType, valPtr);
             }
             catch
             {

@@ -157,7 +157,7 @@ namespace App.Data
 				{
 					if (this.folder != null)
 					{
-						bool removed = this.folder.RemoveFile(this);
+						this.folder.RemoveFile(this);
 					}
 					this.folder = value;
 					if (value != null)
@@ -180,7 +180,7 @@ namespace App.Data
 				{
 					if (this.playlist != null)
 					{
-						bool removed = this.playlist.RemoveFile(this);
+						this.playlist.RemoveFile(this);
 					}
 					this.playlist = value;
 					if (value != null)
@@ -203,7 +203,7 @@ namespace App.Data
 				{
 					if (this.album != null)
 					{
-						bool removed = this.album.RemoveFile(this);
+						this.album.RemoveFile(this);
 					}
 					this.album = value;
 					if (value != null)
@@ -226,7 +226,7 @@ namespace App.Data
 				{
 					if (this.artist != null)
 					{
-						bool removed = this.artist.RemoveFile(this);
+						this.artist.RemoveFile(this);
 					}
 					this.artist = value;
 					if (value != null)
@@ -249,7 +249,7 @@ namespace App.Data
 				{
 					if (this.track != null)
 					{
-						bool removed = this.track.RemoveFile(this);
+						this.track.RemoveFile(this);
 					}
 					this.track = value;
 					if (value != null)

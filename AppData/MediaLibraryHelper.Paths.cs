@@ -15,8 +15,7 @@ namespace App.Data
             // A new GUID is used on every call, so two calls for the same file give different
             // names. The source extension is kept with its case, so "song.MP3" becomes
             // "/Airlock/Media/<guid>.MP3" and can still be classified by extension.
-            string res = MEDIA_FOLDER_NAME + @"/" + Guid.NewGuid() + System.IO.Path.GetExtension(filePath);
-            return res;
+            return MEDIA_FOLDER_NAME + @"/" + Guid.NewGuid() + System.IO.Path.GetExtension(filePath);
         }
 
         /// <summary>
