@@ -782,20 +782,20 @@ namespace App.Data {
         /// </summary>
         public event Common.Core.Action<String, UInt32, Single, Single> Progress {
             add {
-                Common.Core.Action<String, UInt32, Single, Single> s;
-                Common.Core.Action<String, UInt32, Single, Single> wait;
+                Common.Core.Action<String, UInt32, Single, Single> updated;
+                Common.Core.Action<String, UInt32, Single, Single> previous;
                 do {
-                    wait = progress;
-                    s = (Common.Core.Action<String, UInt32, Single, Single>)System.Delegate.Combine(wait, value);
-                } while ((Object)System.Threading.Interlocked.CompareExchange(ref progress, s, wait) != (Object)wait);
+                    previous = progress;
+                    updated = (Common.Core.Action<String, UInt32, Single, Single>)System.Delegate.Combine(previous, value);
+                } while ((Object)System.Threading.Interlocked.CompareExchange(ref progress, updated, previous) != (Object)previous);
             }
             remove {
-                Common.Core.Action<String, UInt32, Single, Single> s;
-                Common.Core.Action<String, UInt32, Single, Single> wait;
+                Common.Core.Action<String, UInt32, Single, Single> updated;
+                Common.Core.Action<String, UInt32, Single, Single> previous;
                 do {
-                    wait = progress;
-                    s = (Common.Core.Action<String, UInt32, Single, Single>)System.Delegate.Remove(wait, value);
-                } while ((Object)System.Threading.Interlocked.CompareExchange(ref progress, s, wait) != (Object)wait);
+                    previous = progress;
+                    updated = (Common.Core.Action<String, UInt32, Single, Single>)System.Delegate.Remove(previous, value);
+                } while ((Object)System.Threading.Interlocked.CompareExchange(ref progress, updated, previous) != (Object)previous);
             }
         }
 

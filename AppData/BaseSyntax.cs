@@ -241,16 +241,16 @@ namespace App.Data
         /// Checks this folder first, then walks up through Parent. Returns null if no archive is
         /// found before the root.
         /// </summary>
-        internal virtual DeviceStorage FindArchiveAncestor()
+        internal virtual DeviceStorage FindStorageAncestor()
         {
-            DeviceStorage archive;
+            DeviceStorage storage;
             FolderNode node = this;
-            while ((archive = node as DeviceStorage) ==
+            while ((storage = node as DeviceStorage) ==
                    null && node != null)
             {
                 node = node.Parent;
             }
-            return archive;
+            return storage;
         }
 
         private static Predicate<MediaEntry> managedFilePredicate;
@@ -295,7 +295,7 @@ namespace App.Data
         /// <summary>
         /// Checks this node first and returns null when no TracksSection lies above it.
         /// </summary>
-        internal virtual TracksSection FindProjectAncestor()
+        internal virtual TracksSection FindSectionAncestor()
         {
             TracksSection section;
             FolderNode node = this;

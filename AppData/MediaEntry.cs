@@ -683,7 +683,7 @@ namespace App.Data
 		}
 
 		/// <summary>
-		/// Returns null in four cases: the folder has no archive ancestor, the archive excludes the
+		/// Returns null in four cases: the folder has no storage ancestor, the storage excludes the
 		/// section type, the extension is unsupported for that section type, or anything throws.
 		/// The section type is Unknown when the parent isn't a DirectoryNode or has no project
 		/// ancestor. Unknown is still checked against the exclusion list.
@@ -693,14 +693,13 @@ namespace App.Data
 			MediaEntry entry;
 			try
 			{
-				DeviceStorage archive = parentFolder.FindArchiveAncestor();
-				if (archive != null)
+				DeviceStorage storage = parentFolder.FindStorageAncestor();
+				if (storage != null)
 				{
 					DirectoryNode directory = parentFolder as DirectoryNode;
-					TracksSection projectSection = (directory != null) ? directory.FindProjectAncestor() : null;
-					TracksSection section = projectSection;
+					TracksSection section = (directory != null) ? directory.FindSectionAncestor() : null;
 					AMDeviceLib.Media.TracksSectionType tracksSectionType = (section != null) ? section.SectionType : AMDeviceLib.Media.TracksSectionType.Unknown;
-					List<AMDeviceLib.Media.TracksSectionType> excludedSectionTypes = archive.ExcludedSectionTypes;
+					List<AMDeviceLib.Media.TracksSectionType> excludedSectionTypes = storage.ExcludedSectionTypes;
 					if (!excludedSectionTypes.Contains(tracksSectionType) && MediaLibraryHelper.IsExtensionSupported(fileName, tracksSectionType))
 					{
 						// "Song.mp3" gives the name "Song". The path is a generated temp name, so
@@ -719,7 +718,7 @@ namespace App.Data
 						// playlist, album, artist. Each kind puts its name in a different field:
 						// folder to Title, playlist to ArtistName, album to AlbumName, artist to
 						// GenreName. A parent of none of these kinds leaves the tag fields empty,
-						// and the entry is still added to the archive.
+						// and the entry is still added to the storage.
 						if (trackNode != null)
 						{
 							// Source, Detail and Code become subtitle, title and track number.
@@ -760,7 +759,7 @@ namespace App.Data
 								}
 							}
 						}
-						archive.AddFile(entry);
+						storage.AddFile(entry);
 					}
 					else
 					{

@@ -33,7 +33,7 @@ namespace App.Data {
         {
             get
             {
-                DeviceStorage storage = this.FindArchiveAncestor();
+                DeviceStorage storage = this.FindStorageAncestor();
                 return storage != null && storage.ExcludedSectionTypes.Contains(this.SectionKind);
             }
         }
@@ -262,7 +262,7 @@ namespace App.Data {
         /// <summary>
         /// The section answers for itself, so upward searches end here.
         /// </summary>
-        internal override TracksSection FindProjectAncestor()
+        internal override TracksSection FindSectionAncestor()
         {
             return this;
         }
