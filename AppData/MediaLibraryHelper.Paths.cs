@@ -61,38 +61,38 @@ namespace App.Data
             return TracksSectionType.Unknown;
         }
 
-        internal static String GetSectionTypeName(String path)
+        internal static String GetSectionTypeName(String extension)
         {
             // The argument is compared against whole extensions such as ".mp3", so a full file
             // path always falls through to null.
-            if (String.Equals(path, ".mp3", StringComparison.OrdinalIgnoreCase))
+            if (String.Equals(extension, ".mp3", StringComparison.OrdinalIgnoreCase))
                 return StringTable.Get(26882);
 
             // ".m4a", ".aac" and ".m4b" all return the same table entry.
-            if (String.Equals(path, ".m4a", StringComparison.OrdinalIgnoreCase) ||
-                 String.Equals(path, ".aac", StringComparison.OrdinalIgnoreCase))
+            if (String.Equals(extension, ".m4a", StringComparison.OrdinalIgnoreCase) ||
+                 String.Equals(extension, ".aac", StringComparison.OrdinalIgnoreCase))
                 return StringTable.Get(26913);
 
-            if (String.Equals(path, ".ogg", StringComparison.OrdinalIgnoreCase))
+            if (String.Equals(extension, ".ogg", StringComparison.OrdinalIgnoreCase))
                 return StringTable.Get(26942);
 
-            if (String.Equals(path, ".mp4", StringComparison.OrdinalIgnoreCase) ||
-                 String.Equals(path, ".m4v", StringComparison.OrdinalIgnoreCase))
+            if (String.Equals(extension, ".mp4", StringComparison.OrdinalIgnoreCase) ||
+                 String.Equals(extension, ".m4v", StringComparison.OrdinalIgnoreCase))
                 return StringTable.Get(26971);
 
-            if (String.Equals(path, ".wmv", StringComparison.OrdinalIgnoreCase))
+            if (String.Equals(extension, ".wmv", StringComparison.OrdinalIgnoreCase))
                 return StringTable.Get(27006);
 
-            if (String.Equals(path, ".m4b", StringComparison.OrdinalIgnoreCase))
+            if (String.Equals(extension, ".m4b", StringComparison.OrdinalIgnoreCase))
                 return StringTable.Get(26913);
 
-            if (String.Equals(path, ".m4r", StringComparison.OrdinalIgnoreCase))
+            if (String.Equals(extension, ".m4r", StringComparison.OrdinalIgnoreCase))
                 return StringTable.Get(7265);
 
-            if (String.Equals(path, ".pdf", StringComparison.OrdinalIgnoreCase))
+            if (String.Equals(extension, ".pdf", StringComparison.OrdinalIgnoreCase))
                 return StringTable.Get(27047);
 
-            if (String.Equals(path, ".epub", StringComparison.OrdinalIgnoreCase))
+            if (String.Equals(extension, ".epub", StringComparison.OrdinalIgnoreCase))
                 return StringTable.Get(7341);
 
             // An unrecognised extension returns null, not an empty string.

@@ -101,8 +101,8 @@ namespace App.Data {
         /// </summary>
         internal override bool RemoveFile(MediaEntry entry)
         {
-            bool flag = base.RemoveFile(entry);
-            if (flag)
+            bool removed = base.RemoveFile(entry);
+            if (removed)
             {
                 entry.TitleChanged -= new Common.Core.Action<MediaEntry, string, string>(this.OnTitleChanged);
                 entry.ArtistChanged -= new Common.Core.Action<MediaEntry, string, string>(this.OnArtistChanged);
@@ -116,7 +116,7 @@ namespace App.Data {
                 entry.Artist = null;
                 entry.Track = null;
             }
-            return flag;
+            return removed;
         }
 
         /// <summary>
@@ -179,14 +179,14 @@ namespace App.Data {
             collection, T item) 
             where T : FolderNode
         {
-            bool flag = false;
+            bool removed = false;
             if (item == null)
             {
-                return flag;
+                return removed;
             }
-            if (!(flag = collection.Remove(item)))
+            if (!(removed = collection.Remove(item)))
             {
-                return flag;
+                return removed;
             }
             int index = 0;
             while (index < item.Files.Count)
@@ -196,7 +196,7 @@ namespace App.Data {
                 index++;
             }
             item.Parent = null;
-            return flag;
+            return removed;
         }
 
         /// <summary>
