@@ -924,7 +924,7 @@ namespace App.Data
         /// binaryFormat is set. It returns false for a null stream or an object that cannot be
         /// converted.
         /// </summary>
-        public static bool ReadPropertyListIntoStream(AfcFile stream, object toSerialize, bool binaryFormat = false)
+        public static bool WritePropertyListToStream(AfcFile stream, object toSerialize, bool binaryFormat = false)
         {
             if (stream != null)
             {
