@@ -439,11 +439,11 @@ namespace App.Data
         #region objects
 
         /// <summary>
-        /// strPtr is the key-value handle passed to AFCKeyValueRead, not a string.
+        /// keyValueHandle is the handle passed to AFCKeyValueRead.
         /// </summary>
-        public static Dictionary<string, string> ReadAfcKeyValueDictionary(IntPtr strPtr)
+        public static Dictionary<string, string> ReadAfcKeyValueDictionary(IntPtr keyValueHandle)
         {
-            if (strPtr == IntPtr.Zero)
+            if (keyValueHandle == IntPtr.Zero)
                 return null;
 
             try
@@ -453,7 +453,7 @@ namespace App.Data
                 IntPtr value;
                 // Reading stops at a nonzero result, an empty or null key, or a null value. A
                 // repeated key makes Add throw.
-                while (AFCKeyValueRead(strPtr, out key, out value) == 0)
+                while (AFCKeyValueRead(keyValueHandle, out key, out value) == 0)
                 {
                     string k;
                     if (string.IsNullOrEmpty((k = PtrToUtf8String(key, -1))))
@@ -471,7 +471,7 @@ namespace App.Data
             {
                 // The handle is closed on every path, including exceptions, so it cannot be read
                 // again after this call.
-                AFCKeyValueClose(strPtr);
+                AFCKeyValueClose(keyValueHandle);
             }
 
         }
