@@ -391,7 +391,7 @@ namespace App
                 else
                 {
                     mDevicesDictionary[deviceUDID] = new DeviceUploader(pDevice);
-                    pDevice.Label = UpdateFolders.GetFullPath("TempDeviceFiles");
+                    pDevice.CacheRoot = UpdateFolders.GetFullPath("TempDeviceFiles");
 
                     InvokeDeviceAdded(pDevice.Udid);
                 }

@@ -283,7 +283,7 @@ namespace App.Data {
 				return this.isDisposed;
 			}
 		}
-		public string Label {
+		public string CacheRoot {
 			get {
 				return this.Invoke<string>(new Common.Core.Func<string>(this.GetCacheRoot));
 			}
