@@ -273,7 +273,7 @@ namespace App {
 							using(var fileStream = new FileStream(track.FileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
 								totalLength = fileStream.Length;
 							}
-							AfcFileStream2 deviceFile = bundle.OpenFile(sourcePath,
+							AfcFile deviceFile = bundle.OpenFile(sourcePath,
 								FileAccess.ReadWrite, FileShare.ReadWrite, FileMode.Open);
 							NativeTranscoder.Instance.ClearCallbacks();
 							NativeTranscoder.Instance.ChunkReady += chunk => {
@@ -341,7 +341,7 @@ namespace App {
             trackSourceView.ProgressTrackFilled();
         }
 
-        private bool CopyInChunks(AfcFileStream2 deviceFile, Stream fs, string source, string deviceDestinationPath, uint chunkSize = 1024 * 1024 * 2) {
+        private bool CopyInChunks(AfcFile deviceFile, Stream fs, string source, string deviceDestinationPath, uint chunkSize = 1024 * 1024 * 2) {
 			var bundle = Device.ResolveEntry(BundleId);
 			if(bundle == null) {
 				return false;
@@ -360,7 +360,7 @@ namespace App {
 						deviceFile.WriteBlock(buffer, writePosition, chunkSize);
 						writePosition += chunkSize;
 						double progress = ((double)deviceFile.GetPosition() / fs.Length);
-						Device.TryInvokeBackend(progress, deviceDestinationPath, source);
+						Device.SendFileProgress(progress, deviceDestinationPath, source);
 						OnWriteProgressed(Device.Udid, new UploadProgressEventArgs() {
 							WritedBytesPortion = chunkSize
 						});
@@ -369,7 +369,7 @@ namespace App {
 						fs.Read(buffer, 0, (int)(fs.Length - writePosition));
 						deviceFile.WriteBlock(buffer, writePosition, (uint)(fs.Length - writePosition));
 						double progress = ((double)deviceFile.GetPosition() / fs.Length);
-						Device.TryInvokeBackend(progress, deviceDestinationPath, source);
+						Device.SendFileProgress(progress, deviceDestinationPath, source);
 						OnWriteProgressed(Device.Udid, new UploadProgressEventArgs() {
 							WritedBytesPortion = (ulong)(fs.Length - writePosition)
 						});
@@ -383,17 +383,17 @@ namespace App {
 			return false;
 		}
 
-		public bool SeekStream(AfcFileStream2 fileStream, long offset, SeekOrigin origin, long length, string source, string deviceDestinationPath) {
+		public bool SeekStream(AfcFile fileStream, long offset, SeekOrigin origin, long length, string source, string deviceDestinationPath) {
 			return fileStream.Seek(offset, origin);
 		}
 
-		public bool FlushStream(AfcFileStream2 fileStream, string source, string deviceDestinationPath) {
+		public bool FlushStream(AfcFile fileStream, string source, string deviceDestinationPath) {
             bool flushed = fileStream.SetSize((ulong)fileStream.GetSize());
-            Device.TryInvokeBackend(1d, deviceDestinationPath, source);
+            Device.SendFileProgress(1d, deviceDestinationPath, source);
             return flushed;
 		}
 
-		public bool WriteBytes(AfcFileStream2 fileStream, byte[] chunk, string source, string deviceDestinationPath, long length) {
+		public bool WriteBytes(AfcFile fileStream, byte[] chunk, string source, string deviceDestinationPath, long length) {
 		    var bundle = Device.ResolveEntry(BundleId);
 			bool writed = false;
 			if(bundle != null) {
@@ -403,7 +403,7 @@ namespace App {
 							writed = fileStream.WriteBlock(chunk, fileStream.GetPosition(), (uint)chunk.Length);
 							
 							double progress = ((double)fileStream.GetPosition() / length);
-							Device.TryInvokeBackend(progress, deviceDestinationPath, source);
+							Device.SendFileProgress(progress, deviceDestinationPath, source);
 							OnWriteProgressed(Device.Udid, new UploadProgressEventArgs() {
 								WritedBytesPortion = (uint)chunk.Length
 							});

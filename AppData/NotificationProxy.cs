@@ -53,7 +53,7 @@ namespace App.Data
         private readonly NotificationCallback _nativeCallback;
 
         #region Events
-        public enum PostNotification2
+        public enum PostedNotification
         {
             Post01 = 1,
             Post02 = 2,
@@ -90,13 +90,13 @@ namespace App.Data
             Event25 = 25
         }
 
-        private static readonly Dictionary<PostNotification2, string> PostNotifications =
-            new Dictionary<PostNotification2, string>
+        private static readonly Dictionary<PostedNotification, string> PostNotifications =
+            new Dictionary<PostedNotification, string>
             {
-                {PostNotification2.Post01, StringTable.Get(22187)},
-                {PostNotification2.Post02, StringTable.Get(22262)},
-                {PostNotification2.Post03, StringTable.Get(22335)},
-                {PostNotification2.Post04, StringTable.Get(22410)}
+                {PostedNotification.Post01, StringTable.Get(22187)},
+                {PostedNotification.Post02, StringTable.Get(22262)},
+                {PostedNotification.Post03, StringTable.Get(22335)},
+                {PostedNotification.Post04, StringTable.Get(22410)}
             };
 
         private static readonly Dictionary<DeviceNotification, string> DeviceNotifications =
@@ -165,7 +165,7 @@ namespace App.Data
         {
             if (device == null)
                 throw new ArgumentNullException(StringTable.Get(21536));
-            if (!device.IsAvailable2) throw new ArgumentException(StringTable.Get(21549), StringTable.Get(21536));
+            if (!device.IsConnected) throw new ArgumentException(StringTable.Get(21549), StringTable.Get(21536));
 
             return device.Invoke<NotificationProxy, DeviceInfo>(
                 new Common.Core.Func<NotificationProxy, DeviceInfo>(TryCreateInstance), device);
@@ -174,7 +174,7 @@ namespace App.Data
         private static NotificationProxy TryCreateInstance(DeviceInfo device)
         {
             IntPtr port;
-            if (AMDeviceSecureStartService(device.Connection2,
+            if (AMDeviceSecureStartService(device.ActiveHandle,
                     CoreFoundation.CreateCFStringFromString(NotificationNamespace), 0, out port) == 0)
             {
                 // The proxy is built before listening because the callback handed to native code
@@ -209,7 +209,7 @@ namespace App.Data
         /// <summary>
         /// Values missing from the table return false without calling the device.
         /// </summary>
-        public bool PostNotification(PostNotification2 notification)
+        public bool PostNotification(PostedNotification notification)
         {
             string data;
             if (PostNotifications.TryGetValue(notification, out data))

@@ -33,7 +33,7 @@ namespace App.Data {
         {
             get
             {
-                DeviceStorage storage = this.FindArchiveAncestor();
+                DeviceStorage storage = this.FindStorageAncestor();
                 return storage != null && storage.ExcludedSectionTypes.Contains(this.SectionKind);
             }
         }
@@ -101,8 +101,8 @@ namespace App.Data {
         /// </summary>
         internal override bool RemoveFile(MediaEntry entry)
         {
-            bool flag = base.RemoveFile(entry);
-            if (flag)
+            bool removed = base.RemoveFile(entry);
+            if (removed)
             {
                 entry.TitleChanged -= new Common.Core.Action<MediaEntry, string, string>(this.OnTitleChanged);
                 entry.ArtistChanged -= new Common.Core.Action<MediaEntry, string, string>(this.OnArtistChanged);
@@ -116,7 +116,7 @@ namespace App.Data {
                 entry.Artist = null;
                 entry.Track = null;
             }
-            return flag;
+            return removed;
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace App.Data {
             T result;
             // When nothing is flagged, a fresh default instance stands in. It is only added if it
             // ends up as the result.
-            T fallback = (T) collection.FindFirstFlagged();
+            T fallback = (T) collection.FindFirstGeneratedName();
             bool isNew = fallback == null;
             if (isNew)
             {
@@ -179,14 +179,14 @@ namespace App.Data {
             collection, T item) 
             where T : FolderNode
         {
-            bool flag = false;
+            bool removed = false;
             if (item == null)
             {
-                return flag;
+                return removed;
             }
-            if (!(flag = collection.Remove(item)))
+            if (!(removed = collection.Remove(item)))
             {
-                return flag;
+                return removed;
             }
             int index = 0;
             while (index < item.Files.Count)
@@ -196,7 +196,7 @@ namespace App.Data {
                 index++;
             }
             item.Parent = null;
-            return flag;
+            return removed;
         }
 
         /// <summary>
@@ -262,7 +262,7 @@ namespace App.Data {
         /// <summary>
         /// The section answers for itself, so upward searches end here.
         /// </summary>
-        internal override TracksSection FindProjectAncestor()
+        internal override TracksSection FindSectionAncestor()
         {
             return this;
         }
@@ -351,34 +351,29 @@ namespace App.Data {
         /// Removes the item through Detach and returns whether it was removed. Its files are marked
         /// deleted and locked.
         /// </summary>
-        public bool ContainsArtist(DeviceServiceException item)
+        public bool RemoveArtist(DeviceServiceException item)
         {
-            bool flag = this.Detach<DeviceServiceException>(_artists, item);
-            return flag;
+            return this.Detach<DeviceServiceException>(_artists, item);
         }
 
-        public bool ContainsAlbum(NamedItem item)
+        public bool RemoveAlbum(NamedItem item)
         {
-            bool flag = this.Detach<NamedItem>(_albums, item);
-            return flag;
+            return this.Detach<NamedItem>(_albums, item);
         }
 
-        public bool ContainsGenre(SecondaryStoreException item)
+        public bool RemoveGenre(SecondaryStoreException item)
         {
-            bool flag = this.Detach<SecondaryStoreException>(_genres, item);
-            return flag;
+            return this.Detach<SecondaryStoreException>(_genres, item);
         }
 
-        public bool ContainsPlaylist(PrimaryStoreException item)
+        public bool RemovePlaylist(PrimaryStoreException item)
         {
-            bool flag = this.Detach<PrimaryStoreException>(_playlists, item);
-            return flag;
+            return this.Detach<PrimaryStoreException>(_playlists, item);
         }
 
-        public bool ContainsTrack(ParsedDeviceException item)
+        public bool RemoveTrack(ParsedDeviceException item)
         {
-            bool flag = this.Detach<ParsedDeviceException>(_tracks, item);
-            return flag;
+            return this.Detach<ParsedDeviceException>(_tracks, item);
         }
 
         #endregion
